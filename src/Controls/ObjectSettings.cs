@@ -1,0 +1,79 @@
+using eFiscal.Shared.Models;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace eFiscalTray.Controls
+{
+    public partial class ObjectSettings : UserControl
+    {
+        private FiscalContext db;
+        int enuId;
+
+        public ObjectSettings()
+        {
+            InitializeComponent();
+
+            db = new FiscalContext(false, false);
+
+            enuId = App.id;
+
+            // The hotel code list and its label are shown only when at least one HOTELCODE row
+            // exists.
+            if (db.fiscMisc.Any(a => a.TYPE == "HOTELCODE"))
+            {
+                this.cbxHotelCode.Visible = true;
+                var meals = new List<string>();
+                // Items are ordered by MEALS and show PLACEHOLDER2, while the saved code is
+                // matched against PLACEHOLDER1.
+                foreach (var element in db.fiscMisc.Where(a => a.TYPE == "HOTELCODE").OrderBy(a => a.MEALS))
+                {
+                    meals.Add(element.PLACEHOLDER2);
+                }
+                this.cbxHotelCode.Items.AddRange(meals.ToArray());
+            }
+            else
+            {
+                this.cbxHotelCode.Visible = false;
+                this.lblKodHotela.Visible = false;
+            }
+
+            // This lookup assumes a HOTELCODE row matches App.hotelCode; when none does,
+            // FirstOrDefault returns null and reading PLACEHOLDER2 throws.
+            if(App.hotelCode != null && App.hotelCode != "")
+            {
+                this.cbxHotelCode.Text = db.fiscMisc.FirstOrDefault(a => a.TYPE == "HOTELCODE" && a.PLACEHOLDER1 == App.hotelCode).PLACEHOLDER2;
+            }
+        }
+
+        private void btnSelectFolder_Click(object sender, EventArgs e)
+        {
+
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+
+            openFileDialog.InitialDirectory = @"c:\";
+
+            openFileDialog.Filter = "Image files (*.jpg, *.jpeg, *.jpe, *.jfif, *.png, *.bmp) | *.jpg; *.jpeg; *.jpe; *.jfif; *.png; *.bmp";
+            openFileDialog.FilterIndex = 1;
+            openFileDialog.RestoreDirectory = true;
+
+            if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+
+                txtLogoObjekta.Text = openFileDialog.FileName;
+
+                // The file path is written right away, not on a later save, and this needs an
+                // existing LogoO row for this ENU.
+                db.fiscSettings.Where(x => x.TYPE == "Objekat" && x.KEY == "LogoO" && x.ENU == enuId).FirstOrDefault().VALUE = txtLogoObjekta.Text;
+
+                db.SaveChanges();
+            }
+
+
+        }
+    
+    }
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Windows.Forms;
+using eFiscal.Shared;
+using eFiscalTray.Properties;
+using eFiscal.Shared.PosPrint;
+using eFiscal.Shared.PosPrint.Enums;
+
+namespace eFiscalTray
+{
+    /// <summary>
+    /// http://msdn.microsoft.com/en-us/library/4zc42wh1(v=vs.90).aspx
+    /// http://msdn.microsoft.com/en-us/library/system.windows.forms.applicationcontext(v=vs.90).aspx
+    /// </summary>
+    internal partial class eFiscalTrayContext : ApplicationContext
+    {
+        #region Private methods
+
+        /// <summary>
+        /// Fires a card status check with a freshly created auth token on every call. The call's
+        /// result is never awaited or kept, so any outcome or exception from it is not seen here.
+        /// </summary>
+        private void B2BClientTest()
+        {
+            eFiscal.Shared.External.B2B.CardStatusAsync(eFiscal.Shared.External.B2B.CreateAuthToken());
+        }
+
+        private void TrayIcon_Click(object sender, EventArgs e)
+        {
+            // The cast assumes this handler is only wired to a mouse-raised Click; any other
+            // EventArgs would throw InvalidCastException.
+            if (((MouseEventArgs)e).Button == MouseButtons.Left)
+            {
+                // Shown at the cursor so a left click opens the menu where the user clicked.
+                TrayIconContextMenu.Show(Cursor.Position.X, Cursor.Position.Y);
+            }
+        }
+
+        #endregion
+
+        private void RegisterMealsClick(object sender, EventArgs e)
+        {
+            RegisterMeal _RegisterMeal = new RegisterMeal();
+            _RegisterMeal.Show();
+        }
+
+        private void ManualRoomEntry_Click(object sender, EventArgs e)
+        {
+            ManualRoomEntry _ManualRoomEntry = new ManualRoomEntry();
+            _ManualRoomEntry.Show();
+        }
+
+        private void MenuItemGenerisiIKOF(object sender, EventArgs e)
+        {
+            GenerisiIKOF _GenerisiIKOF = new GenerisiIKOF();
+            _GenerisiIKOF.Show();
+        }
+
+        /// <summary>
+        /// Modal, unlike the meal, room and IKOF windows, so the tray waits until it closes.
+        /// </summary>
+        private void ManualInvoiceItem_Click(object sender, EventArgs e)
+        {
+            var form = new ManuelniUnos();
+            form.ShowDialog();
+        }
+
+        private void MenuItemPodesavanja(object sender, EventArgs e)
+        {
+            new Podesavanja().ShowDialog();
+        }
+    }
+}

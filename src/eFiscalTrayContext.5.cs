@@ -1,0 +1,138 @@
+namespace eFiscalTray
+{
+  using eFiscal.Shared;
+  using eFiscal.Shared.Fiscal;
+  using eFiscal.Shared.FiscalService;
+  using eFiscal.Shared.Models;
+  using System;
+  using System.Linq;
+  using System.Threading;
+  using System.Windows.Forms;
+  internal partial class eFiscalTrayContext : ApplicationContext
+  {
+
+    public eFiscalTrayContext()
+    {
+      using (var tmpDb = new FiscalContext())
+      {
+        // The cutoff is two months back, despite the variable name.
+        var monthAgo = DateTime.Now.AddMonths(-2);
+        var f2Summary = tmpDb.fiscRequests.Where(f1 => f1.INVTYPE == "SUMMARY" && f1.FIC != null && f1.IKOF != null && f1.DATUM_RACUNA > monthAgo);
+        // Only summaries that no request yet points to through SUMMARY_REF are checked; the list
+        // is materialised before the loop writes to the same table.
+        foreach (var summaryCheck in f2Summary.Where(f1 => tmpDb.fiscRequests.Where(f2 => f2.SUMMARY_REF == f1.IKOF).Count() == 0).ToList())
+        {
+          var amount = tmpDb.fiscRequests.Where(a => a.SUMMARY_REF == summaryCheck.IKOF && a.SUBSEQUENT == false && a.IKOF != null && a.ORDERS == true).Sum(a => a.AMOUNT).GetValueOrDefault();
+          // A mismatch between the linked order total and the summary amount means links are
+          // missing, so they are rebuilt from the IIC references stored in the summary request.
+          if (amount != summaryCheck.AMOUNT)
+          {
+            var summaryIic = MutualMethods.DeserializeRequest(summaryCheck).Invoice.IICRefs;
+            foreach (var iicRef in summaryIic)
+            {
+              foreach (var fr in tmpDb.fiscRequests.Where(a => a.IKOF == iicRef.IIC))
+              {
+                fr.SUMMARY_REF = summaryCheck.IKOF;
+                fr.SUMMARY_DATE = summaryCheck.DATUM_RACUNA;
+                // An order is marked summarized only when it was issued on the same calendar day
+                // as the summary.
+                if (fr.DATUM_RACUNA.Date == summaryCheck.DATUM_RACUNA.Date)
+                  fr.SUMMARIZED = true;
+                tmpDb.SaveChanges();
+              }
+            }
+          }
+        }
+      }
+    }
+
+    private void GetFiscalSettings()
+    {
+      Business_unit_code = Settings.FirstOrDefault(a => a.KEY == "BusinessUnitCode" && a.TYPE == "ENU").VALUE;
+      operator_code = Settings.FirstOrDefault(a => a.KEY == "OperatorCode" && a.TYPE == "ENU").VALUE;
+      tin = Settings.FirstOrDefault(a => a.KEY == "IssuerTIN" && a.TYPE == "ENU").VALUE;
+      company = Settings.FirstOrDefault(a => a.KEY == "Company" && a.TYPE == "ENU").VALUE;
+      town = Settings.FirstOrDefault(a => a.KEY == "Town" && a.TYPE == "ENU").VALUE;
+      address = Settings.FirstOrDefault(a => a.KEY == "Address" && a.TYPE == "ENU").VALUE;
+    }
+
+    private void RoomCharge(object o)
+    {
+      if (o == null)
+      {
+        return;
+      }
+      // Expects at least two elements, with the second an integer id; a shorter array or a
+      // non-numeric value throws here, on the calling thread.
+      var str = (string[])o;
+      var txt2 = str[1];
+      var enu_id = int.Parse(txt2);
+      new Thread(() =>
+      {
+        Thread.CurrentThread.IsBackground = true;
+        try
+        {
+          Fiscalization.ReceiptFiscalization.CheckForStorno(txt2);
+        }
+        catch (Exception ex)
+        {
+          MessageBox.Show("Room charge:" + ex.Message);
+        }
+      }).Start();
+    }
+
+    public void CreateReceiptInThread(eFiscal.Shared.FiscalService.RegisterInvoiceRequest req)
+    {
+      var db = new FiscalContext();
+      {
+        var res = "";
+        new Thread(() =>
+        {
+          // Loops until the fiscalized amounts for this till, order and revenue centre sum to
+          // zero, re-sending the order each pass; a null sum also ends the loop. There is no pause
+          // between passes.
+          while (db.fiscRequests.Where(a => a.ORG == req.MICROS_ID && a.ORGJED == req.MICROS_NO && a.REV == req.RevID && a.FIC != null).Sum(a => a.AMOUNT) != 0)
+          {
+            // Items are emptied before the ENU settings are assigned and the order is
+            // recalculated, so each pass starts from an empty item list.
+            req.Invoice.Items = new eFiscal.Shared.FiscalService.InvoiceItemType[] { };
+            Micros.AssignENUSettings(req);
+            res = Fiscalization.ReceiptFiscalization.CalculateOrder(req, false, true, true, false, false, false);
+            if (res == "")
+              res = "OK";
+            MutualMethods.MarkOrdersAsNoSummary(req);
+            // A fresh context on each pass makes the next check read from the database rather than
+            // from entities this context already tracked.
+            db = new FiscalContext();
+          }
+        })
+        { IsBackground = true }.Start();
+      }
+    }
+
+    public static void PrintInThread(eFiscal.Shared.FiscalService.RegisterInvoiceRequest receipt)
+    {
+      new Thread(() =>
+      {
+        PrinterSettings.PrintCopies(receipt);
+        if (eFiscal.Shared.Models.App.printCopies.Any(a => a == "Copy"))
+        {
+          PrinterSettings.PrintReceipt(receipt, true, "", false);
+        }
+      })
+      { IsBackground = true }.Start();
+    }
+    public static void DiscountedPrintInThread(eFiscal.Shared.FiscalService.RegisterInvoiceRequest receipt)
+    {
+      new Thread(() =>
+      {
+        PrinterSettings.PrintCopies(receipt);
+        if (eFiscal.Shared.Models.App.printCopies.Any(a => a == "Copy"))
+        {
+          PrinterSettings.PrintReceipt(receipt, true, "", false);
+        }
+      })
+      { IsBackground = true }.Start();
+    }
+  }
+}
