@@ -39,7 +39,7 @@ namespace eFiscalTray.Fiscalization
             requests = context.fiscRequests.Where(a => a.ORG == receipt.MICROS_ID && a.ORGJED == receipt.MICROS_NO && a.REV == receipt.RevID && (a.STORNO_REF == null || a.STORNO_REF != "SUMMARY") && a.INVTYPE != null && a.SUBSEQUENT == false && a.INVTYPE != "SUMMARY" && ((!amountFix && a.TABLE_NUMBER != "ROOM" && a.TABLE_NUMBER != "PM") || amountFix || a.TABLE_NUMBER == receipt.TableNo || receipt.Group.Contains("VOID CLOSED CHECK")) && a.IKOF != null && ((a.SUMMARY_REF == null && !includeSummarized) || includeSummarized) && a.ENUCODE != null).ToList();
             // A negative fiscalized total means more has been voided than sold, so nothing is
             // corrected.
-            if (requests.Sum(o => o.TotPrice) < 0)
+            if (requests.Sum(o => o.AMOUNT) < 0)
             {
                 return "";
             }
@@ -68,7 +68,7 @@ namespace eFiscalTray.Fiscalization
 
                 // The filter above already requires IKOF and ENUCODE, so with this list as built
                 // the resend branch does not run.
-                if (voidedChecks.Where(a => a.IKOF == null).Sum(o => o.TotPrice) != 0 || voidedChecks.Any(o => o.ENUCODE == null))
+                if (voidedChecks.Where(a => a.IKOF == null).Sum(o => o.AMOUNT) != 0 || voidedChecks.Any(o => o.ENUCODE == null))
                 {
                     if (App.logging)
                         App.Log("CalculateOrder() voidedCh if", receipt.MICROS_ID);
@@ -122,7 +122,7 @@ namespace eFiscalTray.Fiscalization
                 App.Log("CalculateOrder() data", receipt.MICROS_ID);
             // Flattens the item segments of all requests and sums Q per identical line. INVNO null
             // marks voided lines; a non-null INVNO marks the invoice a line was fiscalized on.
-            var data = requests.Select(d => Micros.Desegment2(d.TableNo, d.Group)).SelectMany(_ => _).SelectMany(_ => _).ToList()
+            var data = requests.Select(d => Micros.Desegment2(d.TABLE_NUMBER, d.GROUP_CODE)).SelectMany(_ => _).SelectMany(_ => _).ToList()
                 .GroupBy(o => new { o.C, o.RABAT, o.N, o.INVNO, o.UPA, o.UPB, o.R, o.PA, o.VR, o.vrsta }).Select(o => new buff { vrsta = o.Key.vrsta, R = o.Key.R, PA = o.Key.PA, INVNO = o.Key.INVNO, Q = o.Sum(s => s.Q), RABAT = o.Key.RABAT, UPA = o.Key.UPA, UPB = o.Key.UPB, C = o.Key.C, N = o.Key.N, VR = o.Key.VR }).ToList();
 
             if (App.logging)
@@ -190,11 +190,11 @@ namespace eFiscalTray.Fiscalization
 
             // Rebates on voided closed checks are moved onto data, so the fiscalized quantities
             // used to pick invoices reflect the discounted price.
-            if (requests.Any(o => o.RABAT && o.Group.Contains("VOID CLOSED CHECK")))
+            if (requests.Any(o => o.RABAT && o.GROUP_CODE.Contains("VOID CLOSED CHECK")))
             {
-                foreach (var rabatRequest in requests.Where(o => o.RABAT && o.Group.Contains("VOID CLOSED CHECK")))
+                foreach (var rabatRequest in requests.Where(o => o.RABAT && o.GROUP_CODE.Contains("VOID CLOSED CHECK")))
                 {
-                    foreach (var rabatData in data.Where(o => o.INVNO == rabatRequest.INVBILL))
+                    foreach (var rabatData in data.Where(o => o.INVNO == rabatRequest.INVNO))
                     {
                         var fiscalAmount = data.FirstOrDefault(o => o.C == rabatData.C && o.INVNO == rabatData.INVNO);
                         var voidedAmount = data.FirstOrDefault(o => o.C == rabatData.C && o.INVNO == null);
@@ -395,31 +395,31 @@ namespace eFiscalTray.Fiscalization
                 // Fast path: a single fiscalized request whose total equals the storno total may
                 // cover all storno lines in one corrective invoice, if it holds enough of every
                 // code.
-                if (orderRequests.Where(o => o.TotPrice == stornoOrders.Sum(s => s.PA) * -1).Any())
+                if (orderRequests.Where(o => o.AMOUNT == stornoOrders.Sum(s => s.PA) * -1).Any())
                 {
                     if (App.logging)
                         App.Log("CalculateOrder() dataG else anystorno any", receipt.MICROS_ID);
-                    var matchingRequests = orderRequests.Where(o => o.TotPrice == stornoOrders.Sum(s => s.PA) * -1).ToList();
+                    var matchingRequests = orderRequests.Where(o => o.AMOUNT == stornoOrders.Sum(s => s.PA) * -1).ToList();
                     var invNo = -1;
                     foreach (var match in matchingRequests)
                     {
                         foreach (var s in stornoOrders)
                         {
-                            if (!fiscalItems.Where(f => f.INVNO == match.INVBILL).Any(f => f.C == s.C && f.Q >= Math.Abs(s.Q)))
+                            if (!fiscalItems.Where(f => f.INVNO == match.INVNO).Any(f => f.C == s.C && f.Q >= Math.Abs(s.Q)))
                             {
                                 invNo = -1;
                                 break;
                             }
-                            // Stays the INVBILL of the matching request only when every storno
+                            // Stays the INVNO of the matching request only when every storno
                             // line fits on it.
-                            invNo = fiscalItems.Where(f => f.INVNO == match.INVBILL && f.C == s.C).FirstOrDefault().INVNO;
+                            invNo = fiscalItems.Where(f => f.INVNO == match.INVNO && f.C == s.C).FirstOrDefault().INVNO;
                         }
                         if (invNo != -1)
                             break;
                     }
                     if (invNo != -1)
                     {
-                        var correctiveInv = orderRequests.Where(o => o.INVBILL == invNo).FirstOrDefault();
+                        var correctiveInv = orderRequests.Where(o => o.INVNO == invNo).FirstOrDefault();
                         var txOut = Micros.CreateEmptyInvoice(stornoOrders, receipt);
                         txOut.Invoice.InvType = InvoiceTSType.CORRECTIVE;
                         txOut.Invoice.CorrectiveInv = new CorrectiveInvType();
@@ -520,7 +520,7 @@ namespace eFiscalTray.Fiscalization
                                 if (stornoOrders.Sum(o => o.PA) != totalRefund)
                                 {
                                     var receiptToProcess = myu.Where(o => o.inv == i).Select(o2 => o2.item).ToList();
-                                    var orderItem = orderRequests.Where(o => o.INVBILL == i).FirstOrDefault();
+                                    var orderItem = orderRequests.Where(o => o.INVNO == i).FirstOrDefault();
                                     var txOut = Micros.CreateEmptyInvoice(receiptToProcess, receipt);
                                     txOut.Invoice.InvType = InvoiceTSType.CORRECTIVE;
                                     txOut.Invoice.CorrectiveInv = new CorrectiveInvType();
@@ -696,7 +696,7 @@ namespace eFiscalTray.Fiscalization
                             if (stornoOrders.Sum(o => o.PA) != totalRefund)
                             {
                                 var receiptToProcess = myu.Where(o => o.inv == i).Select(o2 => o2.item).ToList();
-                                var orderItem = orderRequests.Where(o => o.INVBILL == i).FirstOrDefault();
+                                var orderItem = orderRequests.Where(o => o.INVNO == i).FirstOrDefault();
                                 var txOut = Micros.CreateEmptyInvoice(receiptToProcess, receipt);
                                 txOut.Invoice.InvType = InvoiceTSType.CORRECTIVE;
                                 txOut.Invoice.CorrectiveInv = new CorrectiveInvType();
