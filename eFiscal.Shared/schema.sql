@@ -117,7 +117,8 @@ CREATE TABLE operators (
     vrsta text,
     kod_operatora text,
     sifra_sluzbenika text,
-    ime_i_prezime text
+    ime_i_prezime text,
+    vazi_do timestamp
 );
 
 -- The flags are Oracle NUMBER(1) columns there, and the program's raw SQL compares them with numbers

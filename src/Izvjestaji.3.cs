@@ -39,7 +39,7 @@ namespace eFiscalTray
             string location = $"{town}" + ", " + $"{address}";
             string PIB = App.PIB;
             var BUC = App.BUC;
-            string operators = App.operators.Where(a => a.VAZI_DO == null && a.SIFRA == data1.operatorCode).Select(a => a.IME_I_PREZIME).DefaultIfEmpty("").FirstOrDefault();
+            string operators = App.operators.Where(a => a.VAZI_DO == null && a.KOD_OPERATORA == data1.operatorCode).Select(a => a.IME_I_PREZIME).DefaultIfEmpty("").FirstOrDefault();
             bool inVat = App.inVAT;
             string objectName = App.objectName;
             string objectLocation = App.objectTown + ", " + App.objectAddress;

@@ -39,7 +39,7 @@ namespace eFiscalTray
             var buc = App.BUC;
 
             var operatorCode = App.defaultOperator;
-            var oi = App.operators.Where(a => a.OPERATORCODE.ToString() == operatorCode).Select(a => a.IME_I_PREZIME).DefaultIfEmpty("").FirstOrDefault();
+            var oi = App.operators.Where(a => a.KOD_OPERATORA.ToString() == operatorCode).Select(a => a.IME_I_PREZIME).DefaultIfEmpty("").FirstOrDefault();
             var vat = App.inVAT;
             var on = App.objectName;
             var oa = App.objectTown + ", " + App.objectAddress;

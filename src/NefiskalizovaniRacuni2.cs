@@ -97,7 +97,7 @@ namespace eFiscalTray
                 }
 
             }
-            if (App.appType == App.AppType.opera)
+            if (App.appType == App.AppType.Opera)
             {
                 var now = DateTime.Now.Date;
                 var day30 = now.AddDays(-30);

@@ -85,7 +85,7 @@ namespace eFiscalTray
                 case App.AppType.MicrosFiscalPrinter:
                     type = "Micros";
                     break;
-                case App.AppType.OPERA:
+                case App.AppType.Opera:
                 case App.AppType.OPERATablet:
                     type = "Opera";
                     break;

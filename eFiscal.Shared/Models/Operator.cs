@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace eFiscal.Shared.Models
@@ -11,5 +12,7 @@ namespace eFiscal.Shared.Models
         public string KOD_OPERATORA { get; set; }
         public string SIFRA_SLUZBENIKA { get; set; }
         public string IME_I_PREZIME { get; set; }
+        /// <summary>Last day the operator may work; null while still valid.</summary>
+        public DateTime? VAZI_DO { get; set; }
     }
 }

@@ -253,7 +253,7 @@ namespace eFiscalTray.Fiscalization
             switch (App.appType)
             {
                 case App.AppType.POS:
-                case App.AppType.MICROS:
+                case App.AppType.Micros:
                     ind = "M";
                     break;
                 case App.AppType.OSCAR:
