@@ -239,7 +239,7 @@ namespace eFiscalTray
                             string invoiceType = "INVOICE";
                             // Advance payment decides the type first, so an advance invoice that
                             // also carries corrective or summary data is stored as ADVANCE.
-                            if (request.Invoice.PayMethods.Any(a => a.Type == PaymentMethodTypeSType.A))
+                            if (request.Invoice.PayMethods.Any(a => a.Type == PaymentMethodTypeSType.ADVANCE))
                             {
                                 invoiceType = "ADVANCE";
                             }
@@ -327,19 +327,19 @@ namespace eFiscalTray
                                 r.TAX_NONVAT = request.Invoice.TotPrice;
                             }
 
-                            // Order payments start PAYMENT_OTHER, and non-cash "N" payments are
+                            // Order payments start PAYMENT_OTHER, and non-cash OTHER payments are
                             // added to it below. PAYMENT_OTHER was reset to 0 above, so only the
                             // amounts of this request are summed.
-                            if (request.Invoice.PayMethods.Any(a => a.Type == PaymentMethodTypeSType.O))
+                            if (request.Invoice.PayMethods.Any(a => a.Type == PaymentMethodTypeSType.ORDER))
                             {
                                 r.ORDERS = true;
-                                r.PAYMENT_OTHER = request.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.O).Select(a => a.Amt).Sum();
+                                r.PAYMENT_OTHER = request.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.ORDER).Select(a => a.Amt).Sum();
                             }
-                            r.PAYMENT_CASH = request.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.C).Select(a => a.Amt).DefaultIfEmpty(0).Sum();
-                            r.PAYMENT_CC = request.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.K).Select(a => a.Amt).DefaultIfEmpty(0).Sum();
-                            r.PAYMENT_VIRMAN = request.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.T).Select(a => a.Amt).DefaultIfEmpty(0).Sum();
-                            r.PAYMENT_ADVANCE = request.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.A).Select(a => a.Amt).DefaultIfEmpty(0).Sum();
-                            r.PAYMENT_OTHER += request.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.N).Select(a => a.Amt).DefaultIfEmpty(0).Sum();
+                            r.PAYMENT_CASH = request.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.BANKNOTE).Select(a => a.Amt).DefaultIfEmpty(0).Sum();
+                            r.PAYMENT_CC = request.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.CARD).Select(a => a.Amt).DefaultIfEmpty(0).Sum();
+                            r.PAYMENT_VIRMAN = request.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.ACCOUNT).Select(a => a.Amt).DefaultIfEmpty(0).Sum();
+                            r.PAYMENT_ADVANCE = request.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.ADVANCE).Select(a => a.Amt).DefaultIfEmpty(0).Sum();
+                            r.PAYMENT_OTHER += request.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.OTHER).Select(a => a.Amt).DefaultIfEmpty(0).Sum();
 
                             // Subsequent delivery is taken only from the header flag and overrides
                             // the false set at the start of the loop.
@@ -500,7 +500,7 @@ namespace eFiscalTray
             if (paymentCA != 0)
             {
                 PayMethodType cash = new PayMethodType();
-                cash.Type = PaymentMethodTypeSType.C;
+                cash.Type = PaymentMethodTypeSType.BANKNOTE;
                 cash.Amt = paymentCA;
                 methodList.Add(cash);
             }
@@ -509,7 +509,7 @@ namespace eFiscalTray
             if (paymentCC != 0)
             {
                 PayMethodType cc = new PayMethodType();
-                cc.Type = PaymentMethodTypeSType.K;
+                cc.Type = PaymentMethodTypeSType.CARD;
                 cc.Amt = paymentCC;
                 methodList.Add(cc);
             }
@@ -518,7 +518,7 @@ namespace eFiscalTray
             if (paymentCL != 0)
             {
                 PayMethodType cl = new PayMethodType();
-                cl.Type = PaymentMethodTypeSType.T;
+                cl.Type = PaymentMethodTypeSType.ACCOUNT;
                 cl.Amt = paymentCL;
                 methodList.Add(cl);
             }
@@ -527,19 +527,19 @@ namespace eFiscalTray
             if (paymentAD != 0)
             {
                 PayMethodType ad = new PayMethodType();
-                ad.Type = PaymentMethodTypeSType.A;
+                ad.Type = PaymentMethodTypeSType.ADVANCE;
                 ad.Amt = paymentAD;
                 methodList.Add(ad);
             }
 
-            // Room charge and open-table orders are both type O; their PayMethod label is what
+            // Room charge and open-table orders are both type ORDER; their PayMethod label is what
             // separates them in the printed list.
             decimal paymentRC = 0;
             paymentRC = reportData.paymentRC;
             if (paymentRC != 0)
             {
                 PayMethodType rc = new PayMethodType();
-                rc.Type = PaymentMethodTypeSType.O;
+                rc.Type = PaymentMethodTypeSType.ORDER;
                 rc.Amt = paymentRC;
                 rc.PayMethod = "ORDER (ROOM CHARGE)";
                 methodList.Add(rc);
@@ -549,7 +549,7 @@ namespace eFiscalTray
             if (paymentOR != 0)
             {
                 PayMethodType or = new PayMethodType();
-                or.Type = PaymentMethodTypeSType.O;
+                or.Type = PaymentMethodTypeSType.ORDER;
                 or.Amt = paymentOR;
                 or.PayMethod = "ORDER (OPEN TABLE)";
                 methodList.Add(or);
@@ -559,7 +559,7 @@ namespace eFiscalTray
             if (paymentOT != 0)
             {
                 PayMethodType ot = new PayMethodType();
-                ot.Type = PaymentMethodTypeSType.N;
+                ot.Type = PaymentMethodTypeSType.OTHER;
                 ot.Amt = paymentOT;
                 methodList.Add(ot);
             }
@@ -569,24 +569,24 @@ namespace eFiscalTray
                 string paymentMethod = "";
                 switch (payment.Type)
                 {
-                    case PaymentMethodTypeSType.C:
+                    case PaymentMethodTypeSType.BANKNOTE:
                         paymentMethod = "GOTOVINA";
                         break;
-                    case PaymentMethodTypeSType.T:
+                    case PaymentMethodTypeSType.ACCOUNT:
                         paymentMethod = "VIRMAN";
                         break;
-                    case PaymentMethodTypeSType.K:
+                    case PaymentMethodTypeSType.CARD:
                         paymentMethod = "KARTICA";
                         break;
-                    case PaymentMethodTypeSType.O:
-                        // For type O the label comes from the entry built above, so each order
+                    case PaymentMethodTypeSType.ORDER:
+                        // For type ORDER the label comes from the entry built above, so each order
                         // kind prints under its own name.
                         paymentMethod = payment.PayMethod;
                         break;
-                    case PaymentMethodTypeSType.A:
+                    case PaymentMethodTypeSType.ADVANCE:
                         paymentMethod = "AVANS";
                         break;
-                    case PaymentMethodTypeSType.N:
+                    case PaymentMethodTypeSType.OTHER:
                         paymentMethod = "OTHER (NONCASH)";
                         break;
                 }
@@ -651,8 +651,8 @@ namespace eFiscalTray
             decimal prometU = methodList.Sum(a => a.Amt);
             // Non-cash turnover excludes both cash and card, so card is subtracted separately in
             // the cash calculation.
-            decimal prometBez = methodList.Where(a => a.Type != PaymentMethodTypeSType.C).Where(a => a.Type != PaymentMethodTypeSType.K).Sum(a => a.Amt);
-            decimal prometKar = methodList.Where(a => a.Type == PaymentMethodTypeSType.K).Sum(a => a.Amt);
+            decimal prometBez = methodList.Where(a => a.Type != PaymentMethodTypeSType.BANKNOTE).Where(a => a.Type != PaymentMethodTypeSType.CARD).Sum(a => a.Amt);
+            decimal prometKar = methodList.Where(a => a.Type == PaymentMethodTypeSType.CARD).Sum(a => a.Amt);
             decimal prometIzplata = -1;
             if (reportType == 1 || reportType == 2)
             {

@@ -171,9 +171,9 @@ namespace eFiscalTray
 
                             var invType = "INVOICE";
 
-                            // An invoice with any advance (C) payment counts as ADVANCE, even if
+                            // An invoice with any advance (ADVANCE) payment counts as ADVANCE, even if
                             // it also references a corrected or summarised invoice.
-                            if (ri.Invoice.PayMethods.Any(a => a.Type == PaymentMethodTypeSType.C))
+                            if (ri.Invoice.PayMethods.Any(a => a.Type == PaymentMethodTypeSType.ADVANCE))
                             {
                                 invType = "ADVANCE";
                             }
@@ -259,20 +259,20 @@ namespace eFiscalTray
                                 r.TAX_NONVAT = ri.Invoice.TotPrice;
                             }
 
-                            // Order (O) payments set the ORDERS flag and start PAYMENT_OTHER. D
+                            // Order (ORDER) payments set the ORDERS flag and start PAYMENT_OTHER. OTHER
                             // payments are added to it further down, which is why PAYMENT_OTHER
                             // was zeroed at the start of the loop.
-                            if (ri.Invoice.PayMethods.Any(a => a.Type == PaymentMethodTypeSType.O))
+                            if (ri.Invoice.PayMethods.Any(a => a.Type == PaymentMethodTypeSType.ORDER))
                             {
                                 r.ORDERS = true;
-                                r.PAYMENT_OTHER = ri.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.O).Select(a => a.Amt).Sum();
+                                r.PAYMENT_OTHER = ri.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.ORDER).Select(a => a.Amt).Sum();
                             }
 
-                            r.PAYMENT_CASH = ri.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.G).Select(a => a.Amt).DefaultIfEmpty(Decimal.Zero).Sum();
-                            r.PAYMENT_CC = ri.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.K).Select(a => a.Amt).DefaultIfEmpty(Decimal.Zero).Sum();
-                            r.PAYMENT_VIRMAN = ri.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.V).Select(a => a.Amt).DefaultIfEmpty(Decimal.Zero).Sum();
-                            r.PAYMENT_ADVANCE = ri.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.C).Select(a => a.Amt).DefaultIfEmpty(Decimal.Zero).Sum();
-                            r.PAYMENT_OTHER += ri.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.D).Select(a => a.Amt).DefaultIfEmpty(Decimal.Zero).Sum();
+                            r.PAYMENT_CASH = ri.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.BANKNOTE).Select(a => a.Amt).DefaultIfEmpty(Decimal.Zero).Sum();
+                            r.PAYMENT_CC = ri.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.CARD).Select(a => a.Amt).DefaultIfEmpty(Decimal.Zero).Sum();
+                            r.PAYMENT_VIRMAN = ri.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.ACCOUNT).Select(a => a.Amt).DefaultIfEmpty(Decimal.Zero).Sum();
+                            r.PAYMENT_ADVANCE = ri.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.ADVANCE).Select(a => a.Amt).DefaultIfEmpty(Decimal.Zero).Sum();
+                            r.PAYMENT_OTHER += ri.Invoice.PayMethods.Where(a => a.Type == PaymentMethodTypeSType.OTHER).Select(a => a.Amt).DefaultIfEmpty(Decimal.Zero).Sum();
 
                             if (ri.Header.SubseqDelivTypeSpecified)
                             {

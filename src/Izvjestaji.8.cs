@@ -78,22 +78,22 @@ namespace eFiscalTray
                 string vrsta = "";
                 switch (payMethod)
                 {
-                    case PaymentMethodTypeSType.Item0:
+                    case PaymentMethodTypeSType.BANKNOTE:
                         vrsta = "GOTOVINA";
                         break;
-                    case PaymentMethodTypeSType.Item7:
+                    case PaymentMethodTypeSType.ACCOUNT:
                         vrsta = "VIRMAN";
                         break;
-                    case PaymentMethodTypeSType.Item1:
+                    case PaymentMethodTypeSType.CARD:
                         vrsta = "KARTICA";
                         break;
-                    case PaymentMethodTypeSType.Item5:
+                    case PaymentMethodTypeSType.ORDER:
                         vrsta = "KREDIT/ORDER";
                         break;
-                    case PaymentMethodTypeSType.Item9:
+                    case PaymentMethodTypeSType.OTHER:
                         vrsta = "OTHER (NONCASH)";
                         break;
-                    case PaymentMethodTypeSType.Item6:
+                    case PaymentMethodTypeSType.ADVANCE:
                         vrsta = "AVANS";
                         break;
                 }

@@ -673,7 +673,7 @@ namespace eFiscalTray
             if (reportData.paymentCA != 0)
             {
                 var payMethodTypeCA = new PayMethodType();
-                payMethodTypeCA.Type = PaymentMethodTypeSType._1;
+                payMethodTypeCA.Type = PaymentMethodTypeSType.BANKNOTE;
                 payMethodTypeCA.Amt = reportData.paymentCA;
 
                 // The repeated zero check has no effect, since the outer condition already ensures
@@ -684,7 +684,7 @@ namespace eFiscalTray
             if (reportData.paymentCC != 0)
             {
                 var payMethodTypeCC = new PayMethodType();
-                payMethodTypeCC.Type = PaymentMethodTypeSType._2;
+                payMethodTypeCC.Type = PaymentMethodTypeSType.CARD;
                 payMethodTypeCC.Amt = reportData.paymentCC;
 
                 if (payMethodTypeCC.Amt != 0)
@@ -693,7 +693,7 @@ namespace eFiscalTray
             if (reportData.paymentCL != 0)
             {
                 var payMethodTypeCL = new PayMethodType();
-                payMethodTypeCL.Type = PaymentMethodTypeSType._8;
+                payMethodTypeCL.Type = PaymentMethodTypeSType.ACCOUNT;
                 payMethodTypeCL.Amt = reportData.paymentCL;
 
                 if (payMethodTypeCL.Amt != 0)
@@ -703,7 +703,7 @@ namespace eFiscalTray
             if (reportData.paymentAD != 0)
             {
                 var payMethodTypeAD = new PayMethodType();
-                payMethodTypeAD.Type = PaymentMethodTypeSType._7;
+                payMethodTypeAD.Type = PaymentMethodTypeSType.ADVANCE;
                 payMethodTypeAD.Amt = reportData.paymentAD;
 
                 if (payMethodTypeAD.Amt != 0)
@@ -714,8 +714,8 @@ namespace eFiscalTray
             if (reportData.paymentRC != 0)
             {
                 var payMethodTypeRC = new PayMethodType();
-                payMethodTypeRC.Type = PaymentMethodTypeSType._6;
-                // Room-charge and open-table orders share type _6, so PayMethod carries the label
+                payMethodTypeRC.Type = PaymentMethodTypeSType.ORDER;
+                // Room-charge and open-table orders share type ORDER, so PayMethod carries the label
                 // that tells them apart in the payments table.
                 payMethodTypeRC.PayMethod = "ORDER (ROOM CHARGE)";
                 payMethodTypeRC.Amt = reportData.paymentRC;
@@ -727,7 +727,7 @@ namespace eFiscalTray
             if (reportData.paymentOR != 0)
             {
                 var payMethodTypeOR = new PayMethodType();
-                payMethodTypeOR.Type = PaymentMethodTypeSType._6;
+                payMethodTypeOR.Type = PaymentMethodTypeSType.ORDER;
                 payMethodTypeOR.PayMethod = "ORDER (OPEN TABLE)";
                 payMethodTypeOR.Amt = reportData.paymentOR;
 
@@ -739,7 +739,7 @@ namespace eFiscalTray
             if (reportData.paymentOT != 0)
             {
                 var payMethodTypeOT = new PayMethodType();
-                payMethodTypeOT.Type = PaymentMethodTypeSType._10;
+                payMethodTypeOT.Type = PaymentMethodTypeSType.OTHER;
                 payMethodTypeOT.Amt = reportData.paymentOT;
 
                 if (payMethodTypeOT.Amt != 0)
@@ -756,24 +756,24 @@ namespace eFiscalTray
                 var type1 = "";
                 switch (payment.Type)
                 {
-                    case PaymentMethodTypeSType._1:
+                    case PaymentMethodTypeSType.BANKNOTE:
                         type1 = "GOTOVINA";
                         break;
-                    case PaymentMethodTypeSType._8:
+                    case PaymentMethodTypeSType.ACCOUNT:
                         type1 = "VIRMAN";
                         break;
-                    case PaymentMethodTypeSType._2:
+                    case PaymentMethodTypeSType.CARD:
                         type1 = "KARTICA";
                         break;
-                    // Type _6 takes its label from PayMethod, which is set above only for the two
+                    // Type ORDER takes its label from PayMethod, which is set above only for the two
                     // order kinds.
-                    case PaymentMethodTypeSType._6:
+                    case PaymentMethodTypeSType.ORDER:
                         type1 = payment.PayMethod;
                         break;
-                    case PaymentMethodTypeSType._7:
+                    case PaymentMethodTypeSType.ADVANCE:
                         type1 = "AVANS";
                         break;
-                    case PaymentMethodTypeSType._10:
+                    case PaymentMethodTypeSType.OTHER:
                         type1 = "OTHER (NONCASH)";
                         break;
                 }
@@ -816,7 +816,7 @@ namespace eFiscalTray
 
             var restSum = payments.Sum(a => a.Amt);
 
-            var totalPayments = payments.Where(a => a.Type == PaymentMethodTypeSType._2).Sum(a => a.Amt);
+            var totalPayments = payments.Where(a => a.Type == PaymentMethodTypeSType.CARD).Sum(a => a.Amt);
             // Builds a query only; it runs separately for the deposit and the withdrawals, each
             // limited by date to the report range.
             var lastCloseDay = fisContext.fiscRequests.OrderByDescending(x => x.DATUM).Where(x => x.FCDC != null

@@ -287,7 +287,7 @@ namespace eFiscalTray
                     // For a corrective invoice, the buyer must match the buyer of the original
                     // fiscalized invoice, both by name and by ID; a missing buyer on only one side
                     // counts as a mismatch.
-                    if (request.Invoice.InvType == InvoiceTSType.Item2)
+                    if (request.Invoice.InvType == InvoiceTSType.CORRECTIVE)
                     {
                         FiscalRequest correctiveInv = this.db.fiscRequests.Where(a => a.IKOF == request.Invoice.CorrectiveInv.IICRef && a.FIC != null).FirstOrDefault<FiscalRequest>();
                         XmlSerializer serializer = new XmlSerializer(typeof(RegisterInvoiceRequest));
@@ -310,7 +310,7 @@ namespace eFiscalTray
                     {
                         MessageBox.Show(request.Storno_ref);
                     }
-                    else if (request.Invoice.PayMethods.All(a => a.Type == PaymentMethodTypeSType.Item5))
+                    else if (request.Invoice.PayMethods.All(a => a.Type == PaymentMethodTypeSType.ORDER))
                     {
                     }
                     else
@@ -512,16 +512,16 @@ namespace eFiscalTray
                     // time, and has its old signature cleared, so it is signed again as a new
                     // message.
                     orginalReceipt.Header.SubseqDelivTypeSpecified = true;
-                    orginalReceipt.Header.SubseqDelivType = SubseqDelivTypeSType.Item3;
+                    orginalReceipt.Header.SubseqDelivType = SubseqDelivTypeSType.TECHNICALERROR;
                     orginalReceipt.Signature = null;
                     orginalReceipt.Header.UUID = Guid.NewGuid().ToString();
                     orginalReceipt.Header.SendDateTime = Common.forXML(DateTime.Now);
                     var receipt = new RegisterInvoiceRequest();
                     receipt.RevID = orginalReceipt.RevID;
-                    // Requests stored without an invoice type are sent as type Item1.
+                    // Requests stored without an invoice type are sent as type INVOICE.
                     if(!orginalReceipt.Invoice.InvTypeSpecified)
                     {
-                        orginalReceipt.Invoice.InvType = InvoiceTSType.Item1;
+                        orginalReceipt.Invoice.InvType = InvoiceTSType.INVOICE;
                         orginalReceipt.Invoice.InvTypeSpecified = true;
                     }
                     if(orginalReceipt.Invoice.Buyer != null)

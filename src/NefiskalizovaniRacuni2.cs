@@ -327,9 +327,9 @@ namespace eFiscalTray
                         MessageBox.Show(invRequest.Storno_ref);
                         return;
                     }
-                    // When every payment is of type O, nothing is sent, unless Storno_ref is
+                    // When every payment is of type ORDER, nothing is sent, unless Storno_ref is
                     // "MICROS".
-                    if (invRequest.Invoice.PayMethods.All(a => a.Type == eFiscal.Shared.FiscalService.PaymentMethodTypeSType.O) && invRequest.Storno_ref != "MICROS")
+                    if (invRequest.Invoice.PayMethods.All(a => a.Type == eFiscal.Shared.FiscalService.PaymentMethodTypeSType.ORDER) && invRequest.Storno_ref != "MICROS")
                     {
                         return;
                     }
@@ -341,7 +341,7 @@ namespace eFiscalTray
                     // cash deposit is registered first. If that fails, the invoice is not sent.
                     if (!Depozit.Unesen() && autoDeposit)
                     {
-                        if (!FiscalMethods.RegisterCashDeposit(eFiscal.Shared.Opera.CashDeposit(deposit, eFiscal.Shared.FiscalService.CashDepositOperationSType.W)).Success)
+                        if (!FiscalMethods.RegisterCashDeposit(eFiscal.Shared.Opera.CashDeposit(deposit, eFiscal.Shared.FiscalService.CashDepositOperationSType.WITHDRAW)).Success)
                         {
                             MessageBox.Show("Neuspješna registracija depozita!");
                             return;
@@ -467,16 +467,16 @@ namespace eFiscalTray
                         }
                     }
 
-                    // Issued more than two days ago means DELAYED; for example, 3 days gives
-                    // DELAYED and 1 day gives SYNC. Specified must be set or the serializer leaves
+                    // Issued more than two days ago means BUSINESSNEEDS; for example, 3 days gives
+                    // BUSINESSNEEDS and 1 day gives NOINTERNET. Specified must be set or the serializer leaves
                     // the field out.
                     if ((DateTime.Now - invRequest.Invoice.IssueDateTime).TotalDays > 2)
                     {
-                        invRequest.Header.SubseqDelivType = eFiscal.Shared.FiscalService.SubseqDelivTypeSType.DELAYED;
+                        invRequest.Header.SubseqDelivType = eFiscal.Shared.FiscalService.SubseqDelivTypeSType.BUSINESSNEEDS;
                     }
                     else
                     {
-                        invRequest.Header.SubseqDelivType = eFiscal.Shared.FiscalService.SubseqDelivTypeSType.SYNC;
+                        invRequest.Header.SubseqDelivType = eFiscal.Shared.FiscalService.SubseqDelivTypeSType.NOINTERNET;
                     }
                     invRequest.Header.SubseqDelivTypeSpecified = true;
 
@@ -530,10 +530,10 @@ namespace eFiscalTray
                     invRequest.Header.SendDateTime = eFiscal.Shared.FiscalService.Common.forXML(DateTime.Now);
                     var receipt2 = new eFiscal.Shared.FiscalService.RegisterInvoiceRequest();
                     receipt2.RevID = invRequest.RevID;
-                    // An invoice type left unset becomes NORMAL.
+                    // An invoice type left unset becomes INVOICE.
                     if (!invRequest.Invoice.InvTypeSpecified)
                     {
-                        invRequest.Invoice.InvType = eFiscal.Shared.FiscalService.InvoiceTSType.NORMAL;
+                        invRequest.Invoice.InvType = eFiscal.Shared.FiscalService.InvoiceTSType.INVOICE;
                         invRequest.Invoice.InvTypeSpecified = true;
                     }
                     if (invRequest.Invoice.Buyer != null && !invRequest.Invoice.Buyer.IDTypeSpecified)

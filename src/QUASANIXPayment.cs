@@ -78,8 +78,8 @@ namespace eFiscalTray
             System.Windows.MessageBoxResult response = System.Windows.MessageBox.Show(message, "Potvrda plaćanja", System.Windows.MessageBoxButton.YesNo);
             if(response is System.Windows.MessageBoxResult.Yes)
             {
-                paymentMethodType = PaymentMethodTypeSType.Cash;
-                InvoiceSType = InvoiceSType.Normal;
+                paymentMethodType = PaymentMethodTypeSType.BANKNOTE;
+                InvoiceSType = InvoiceSType.CASH;
                 Close();
             }
         }
@@ -119,7 +119,7 @@ namespace eFiscalTray
             // Card payment sets only the payment method.
             if (response is System.Windows.MessageBoxResult.Yes)
             {
-                paymentMethodType = PaymentMethodTypeSType.Card;
+                paymentMethodType = PaymentMethodTypeSType.CARD;
                 Close();
             }
         }
@@ -161,9 +161,9 @@ namespace eFiscalTray
             System.Windows.MessageBoxResult response = System.Windows.MessageBox.Show(message, "Potvrda plaćanja", System.Windows.MessageBoxButton.YesNo);
             if (response is System.Windows.MessageBoxResult.Yes)
             {
-                paymentMethodType = PaymentMethodTypeSType.WireTransfer;
-                // A wire transfer is recorded as an advance invoice.
-                InvoiceSType = InvoiceSType.Advance;
+                paymentMethodType = PaymentMethodTypeSType.ACCOUNT;
+                // A wire transfer is recorded as a NONCASH invoice.
+                InvoiceSType = InvoiceSType.NONCASH;
                 Close();
             }
         }

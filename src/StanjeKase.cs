@@ -128,13 +128,13 @@ namespace eFiscalTray
         private void btnUnesiDepozit_Click(object sender, EventArgs e)
         {
             // The entry dialog gets this form so it can refresh the totals after saving.
-            UnosDepozita unos = new UnosDepozita(CashDepositOperationSType.Increase, this);
+            UnosDepozita unos = new UnosDepozita(CashDepositOperationSType.INITIAL, this);
             unos.ShowDialog();
         }
 
         private void btnPodizanje_Click(object sender, EventArgs e)
         {
-            UnosDepozita unos = new UnosDepozita(CashDepositOperationSType.Decrease, this);
+            UnosDepozita unos = new UnosDepozita(CashDepositOperationSType.WITHDRAW, this);
             unos.ShowDialog();
         }
 

@@ -22,9 +22,9 @@ namespace eFiscalTray
         {
             InitializeComponent();
             // A withdrawal hides the picker, so it keeps the current time set below.
-            if (type == CashDepositOperationSType.Withdrawal)
+            if (type == CashDepositOperationSType.WITHDRAW)
                 depositDate.Visible = false;
-            this.Text = type == CashDepositOperationSType.Deposit ? "Unos depozita" : "Podizanje novca";
+            this.Text = type == CashDepositOperationSType.INITIAL ? "Unos depozita" : "Podizanje novca";
             _type = type;
             _stanjeKase = stanjeKase;
             depositDate.Value = DateTime.Now;
@@ -49,7 +49,7 @@ namespace eFiscalTray
             // branch.
             var cash = Opera.CashDeposit(x, _type, depositDate.Value);
 
-            if(_type == CashDepositOperationSType.Withdrawal)
+            if(_type == CashDepositOperationSType.WITHDRAW)
             {
                 // An amount equal to the balance is allowed. For example, a balance of 100 permits
                 // a withdrawal of 100.

@@ -107,7 +107,7 @@ namespace eFiscalTray
                     // Invoices paid only by transfer, or with a zero total, are neither fiscalized
                     // nor printed here. The transfer test also checks that Storno_ref is not
                     // "MICROS", so MICROS invoices paid by transfer still go on.
-                    if ((request.Invoice.PayMethods.All(a => a.Type == PaymentMethodTypeSType.TRANSFER && request.Storno_ref != "MICROS")) || request.Invoice.TotPrice == 0) //ovdje je za micros, micros sigurno istu cijenu mora imati
+                    if ((request.Invoice.PayMethods.All(a => a.Type == PaymentMethodTypeSType.ORDER && request.Storno_ref != "MICROS")) || request.Invoice.TotPrice == 0) //ovdje je za micros, micros sigurno istu cijenu mora imati
                     {
                         return;
                     }
@@ -136,7 +136,7 @@ namespace eFiscalTray
                     // registered from App.deposit. With it off, the file is left as it is.
                     if (!Depozit.Unesen(request.Invoice.IssueDateTime.Date, false) & depozitAutoRegValid)
                     {
-                        if (!FiscalMethods.RegisterCashDeposit(Opera.CashDeposit(depozitIznos, CashDepositOperationSType.Init)).Success)
+                        if (!FiscalMethods.RegisterCashDeposit(Opera.CashDeposit(depozitIznos, CashDepositOperationSType.INITIAL)).Success)
                         {
                             MessageBox.Show("Neuspješna registracija depozita!");
 

@@ -319,11 +319,11 @@ namespace eFiscalTray.Fiscalization
                     inreq.Invoice.TotVATAmt = Micros.ParseDecimalTotal(inreq.Invoice.SameTaxes.Select(a => a.VATAmt).Sum().ToString(App.ci));
                     inreq.Invoice.TotVATAmtSpecified = true;
 
-                    inreq.Invoice.InvType = InvoiceTSType.Storno;
+                    inreq.Invoice.InvType = InvoiceTSType.CORRECTIVE;
                     inreq.Invoice.CorrectiveInv = new CorrectiveInvType();
                     inreq.Invoice.CorrectiveInv.IICRef = inv.IKOF;
                     inreq.Invoice.CorrectiveInv.IssueDateTime = Common.forXML(inv.DATUM_RACUNA);
-                    inreq.Invoice.CorrectiveInv.Type = CorrectiveInvTypeSType.Inv;
+                    inreq.Invoice.CorrectiveInv.Type = CorrectiveInvTypeSType.CORRECTIVE;
 
                     inreq.Invoice.IssueDateTime = Common.forXML(DateTime.Now);
                     inreq.Header.SendDateTime = Common.forXML(inreq.Invoice.IssueDateTime);

@@ -76,11 +76,11 @@ namespace eFiscalTray.Fiscalization
                                 Micros.AssignENUSettings(correction);
                                 correction.Invoice.CorrectiveInv = new CorrectiveInvType();
                                 correction.Invoice.CorrectiveInv.IICRef = ikof;
-                                correction.Invoice.CorrectiveInv.Type = CorrectiveInvTypeSType.R;
+                                correction.Invoice.CorrectiveInv.Type = CorrectiveInvTypeSType.CORRECTIVE;
                                 // The correction carries the original receipt's issue time, with
-                                // type R and a reference to the corrected IKOF.
+                                // type CORRECTIVE and a reference to the corrected IKOF.
                                 correction.Invoice.CorrectiveInv.IssueDateTime = Common.forXML(originalRequest.DATUM_RACUNA);
-                                correction.Invoice.InvType = InvoiceTSType.Item4;
+                                correction.Invoice.InvType = InvoiceTSType.CORRECTIVE;
                                 // An empty string from Fiskalizuj is the only outcome that counts
                                 // as success.
                                 r.Error = Micros.Fiskalizuj(correction, "M", "");
@@ -128,9 +128,9 @@ namespace eFiscalTray.Fiscalization
                                 Micros.AssignENUSettings(correction);
                                 correction.Invoice.CorrectiveInv = new CorrectiveInvType();
                                 correction.Invoice.CorrectiveInv.IICRef = ikof;
-                                correction.Invoice.CorrectiveInv.Type = CorrectiveInvTypeSType.R;
+                                correction.Invoice.CorrectiveInv.Type = CorrectiveInvTypeSType.CORRECTIVE;
                                 correction.Invoice.CorrectiveInv.IssueDateTime = Common.forXML(originalRequest.DATUM_RACUNA);
-                                correction.Invoice.InvType = InvoiceTSType.Item4;
+                                correction.Invoice.InvType = InvoiceTSType.CORRECTIVE;
                                 r.Error = Micros.Fiskalizuj(correction, "M", "");
                                 if (r.Error == "")
                                     r.Success = true;

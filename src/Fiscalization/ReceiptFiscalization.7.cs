@@ -155,13 +155,13 @@ namespace eFiscalTray.Fiscalization
                     if (App.PIB == "00000001" && App.code == "xx000xx001" || (App.code == "xx000xx002" && App.PIB == "00000002"))
                     {
                         inv.Header.SendDateTime = Common.forXML(DateTime.Now);
-                        inv.Header.SubseqDelivType = SubseqDelivTypeSType.RegularFiscalization;
+                        inv.Header.SubseqDelivType = SubseqDelivTypeSType.BUSINESSNEEDS;
                         inv.Header.SubseqDelivTypeSpecified = true;
                     }
                     else
                     {
                         inv.Header.SendDateTime = Common.forXML(DateTime.Now);
-                        inv.Header.SubseqDelivType = SubseqDelivTypeSType.SingleSummaryFiscalization;
+                        inv.Header.SubseqDelivType = SubseqDelivTypeSType.NOINTERNET;
                         inv.Header.SubseqDelivTypeSpecified = true;
                     }
 
@@ -173,9 +173,9 @@ namespace eFiscalTray.Fiscalization
                         continue;
                     }
 
-                    // Continues only if the receipt has an Item5 payment method or the backup came
+                    // Continues only if the receipt has an ORDER payment method or the backup came
                     // from offline mode.
-                    if (!inv.Invoice.PayMethods.Any(a => a.Type == PaymentMethodTypeSType.Item5)
+                    if (!inv.Invoice.PayMethods.Any(a => a.Type == PaymentMethodTypeSType.ORDER)
                         && offline == false)
                     {
                         continue;
@@ -188,7 +188,7 @@ namespace eFiscalTray.Fiscalization
                         #region Provjera da li je depizit fiskalizovan
                      
                             
-                            eFiscal.Shared.Fiscal.FiscalMethods.RegisterCashDeposit(Opera.CashDeposit(depoziti, CashDepositOperationSType.Item0, inv.Invoice.IssueDateTime.Date));
+                            eFiscal.Shared.Fiscal.FiscalMethods.RegisterCashDeposit(Opera.CashDeposit(depoziti, CashDepositOperationSType.INITIAL, inv.Invoice.IssueDateTime.Date));
                     
 
 

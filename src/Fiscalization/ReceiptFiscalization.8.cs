@@ -57,7 +57,7 @@ namespace eFiscalTray.Fiscalization
             // configured amount is registered once and a failed registration stops here.
             if (!Depozit.Unesen() && autoDep)
             {
-                if (!FiscalMethods.RegisterCashDeposit(Opera.CashDeposit(myDep, CashDepositOperationSType.Deposit)).Success)
+                if (!FiscalMethods.RegisterCashDeposit(Opera.CashDeposit(myDep, CashDepositOperationSType.INITIAL)).Success)
                 {
                     MessageBox.Show("Neuspješna registracija depozita!");
                     return;

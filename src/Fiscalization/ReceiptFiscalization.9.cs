@@ -146,8 +146,8 @@ namespace eFiscalTray.Fiscalization
                                 kombiniraniRacun.Invoice.CorrectiveInv.IssueDateTime = Common.forXML(origReq.DATUM_RACUNA);
                                 // The correction refers back to the original through its IKOF and
                                 // issue date.
-                                kombiniraniRacun.Invoice.CorrectiveInv.Type = CorrectiveInvTypeSType.Item2;
-                                kombiniraniRacun.Invoice.InvType = InvoiceTSType.CorrectiveInvoice;
+                                kombiniraniRacun.Invoice.CorrectiveInv.Type = CorrectiveInvTypeSType.CREDIT;
+                                kombiniraniRacun.Invoice.InvType = InvoiceTSType.CORRECTIVE;
                                 kombiniraniRacun.Invoice.InvTypeSpecified = true;
                                 kombiniraniRacun.MICROS_ID = origReq.ORG;
                                 kombiniraniRacun.MICROS_NO = origReq.ORGJED.Value;

@@ -38,7 +38,7 @@ namespace eFiscalTray.Fiscalization
                 if (rir == null)
                     return;
                 rir.Storno_ref = "SUMMARY";
-                rir.Invoice.InvType = InvoiceTSType.Item2;
+                rir.Invoice.InvType = InvoiceTSType.SUMMARY;
                 rir.Invoice.InvTypeSpecified = true;
                 App.Log("PM2", broj.ToString(), false);
 
@@ -236,7 +236,7 @@ namespace eFiscalTray.Fiscalization
                 if (rir == null)
                     return;
                 rir.Storno_ref = "SUMMARY";
-                rir.Invoice.InvType = InvoiceTSType.Item2;
+                rir.Invoice.InvType = InvoiceTSType.SUMMARY;
                 rir.Invoice.InvTypeSpecified = true;
 
                 var rac = OperaReceipt.ToList().Where(a => a.MANUELNO == "N").ToList();
@@ -486,11 +486,11 @@ namespace eFiscalTray.Fiscalization
 
                             App.Log("Storno 4", broj.ToString(), false);
                             storno.Invoice.CorrectiveInv = new CorrectiveInvType();
-                            storno.Invoice.CorrectiveInv.Type = CorrectiveInvTypeSType.Item0;
+                            storno.Invoice.CorrectiveInv.Type = CorrectiveInvTypeSType.CORRECTIVE;
                             storno.Invoice.CorrectiveInv.IssueDateTime =
                                 eFiscal.Shared.FiscalService.Common.forXML(ox.DATUM_RACUNA);
                             storno.Invoice.CorrectiveInv.IICRef = ox.IKOF;
-                            storno.Invoice.InvType = InvoiceTSType.Item1;
+                            storno.Invoice.InvType = InvoiceTSType.CORRECTIVE;
                             storno.Invoice.InvTypeSpecified = true;
                             // A cancellation must exactly negate the original: 120 + (-120) = 0.
                             // Any difference stops the process.
@@ -815,8 +815,8 @@ namespace eFiscalTray.Fiscalization
                         corrective.Invoice.CorrectiveInv.IICRef = ox.IKOF;
                         corrective.Invoice.CorrectiveInv.IssueDateTime =
                             eFiscal.Shared.FiscalService.Common.forXML(ox.DATUM_RACUNA);
-                        corrective.Invoice.CorrectiveInv.Type = CorrectiveInvTypeSType.Item0;
-                        corrective.Invoice.InvType = InvoiceTSType.Item1;
+                        corrective.Invoice.CorrectiveInv.Type = CorrectiveInvTypeSType.CORRECTIVE;
+                        corrective.Invoice.InvType = InvoiceTSType.CORRECTIVE;
                         corrective.Invoice.InvTypeSpecified = true;
                         var request = FiscalMethods.CreateDbRequest(corrective, ind);
                         if (request == null)
@@ -877,7 +877,7 @@ namespace eFiscalTray.Fiscalization
                 // When the final bill carries no advance payment yet, the advance is found from
                 // the "AVANS#<number>" comment. Its payments are then turned into advance
                 // payments. Throws if no item has that comment.
-                if (!transfer.Invoice.PayMethods.Any(a => a.Type == PaymentMethodTypeSType.Avans))
+                if (!transfer.Invoice.PayMethods.Any(a => a.Type == PaymentMethodTypeSType.ADVANCE))
                 {
                     string[] ficSplit = fisak.STORNO.Split(new string[] { "#" },
                       StringSplitOptions.RemoveEmptyEntries);
@@ -918,7 +918,7 @@ namespace eFiscalTray.Fiscalization
                     // references the advance's IIC. Example: cash advance 200 and final cash 150
                     // makes the 150 an advance payment.
                     if (avans.PAYMENT_CASH != 0 && transfer.Invoice.PayMethods.Any(a =>
-                            a.Type == PaymentMethodTypeSType.Gotovina && a.Amt >
+                            a.Type == PaymentMethodTypeSType.BANKNOTE && a.Amt >
                             avans.PAYMENT_CASH))
                     {
                         MessageBox.Show("Avansno keš plaćanje ima manji iznos od keš plaćanja konačnog računa.", "Greška",
@@ -931,16 +931,16 @@ namespace eFiscalTray.Fiscalization
                     if (avans.PAYMENT_CASH != 0)
                     {
                         var casha = transfer.Invoice.PayMethods.Where(a =>
-                            a.Type == PaymentMethodTypeSType.Gotovina &&
+                            a.Type == PaymentMethodTypeSType.BANKNOTE &&
                             a.Amt <=
                             avans.PAYMENT_CASH).FirstOrDefault();
                         // Throws if no payment of this kind fits the advance amount.
-                        casha.Type = PaymentMethodTypeSType.Avans;
+                        casha.Type = PaymentMethodTypeSType.ADVANCE;
                         casha.AdvIIC = avans.IKOF;
                     }
 
                     if (avans.PAYMENT_CC != 0 && transfer.Invoice.PayMethods.All(a =>
-                            a.Type == PaymentMethodTypeSType.Cek &&
+                            a.Type == PaymentMethodTypeSType.CARD &&
                             a.Amt > avans.PAYMENT_CC))
                     {
                         MessageBox.Show("Avansno kartično plaćanje ima manji iznos od kartičnog plaćanja konačnog računa.", "Greška",
@@ -953,26 +953,26 @@ namespace eFiscalTray.Fiscalization
                     {
                         // With several card payments, one must equal the advance card amount
                         // exactly. With a single card payment, any amount up to it is accepted.
-                        if (transfer.Invoice.PayMethods.Count(a => a.Type == PaymentMethodTypeSType.Cek) != 1)
+                        if (transfer.Invoice.PayMethods.Count(a => a.Type == PaymentMethodTypeSType.CARD) != 1)
                         {
                             var casha = transfer.Invoice.PayMethods.Where(a =>
-                                a.Type == PaymentMethodTypeSType.Cek &&
+                                a.Type == PaymentMethodTypeSType.CARD &&
                                 a.Amt == avans.PAYMENT_CC).FirstOrDefault();
-                            casha.Type = PaymentMethodTypeSType.Avans;
+                            casha.Type = PaymentMethodTypeSType.ADVANCE;
                             casha.AdvIIC = avans.IKOF;
                         }
                         else
                         {
                             var casha = transfer.Invoice.PayMethods.Where(a =>
-                                a.Type == PaymentMethodTypeSType.Cek &&
+                                a.Type == PaymentMethodTypeSType.CARD &&
                                 a.Amt <= avans.PAYMENT_CC).FirstOrDefault();
-                            casha.Type = PaymentMethodTypeSType.Avans;
+                            casha.Type = PaymentMethodTypeSType.ADVANCE;
                             casha.AdvIIC = avans.IKOF;
                         }
                     }
 
                     if (avans.PAYMENT_VIRMAN != 0 && transfer.Invoice.PayMethods.Any(a =>
-                            a.Type == PaymentMethodTypeSType.Virman && a.Amt >
+                            a.Type == PaymentMethodTypeSType.ACCOUNT && a.Amt >
                             avans.PAYMENT_VIRMAN))
                     {
                         MessageBox.Show("Avansno virman plaćanje ima manji iznos od virman plaćanja konačnog računa.", "Greška",
@@ -985,10 +985,10 @@ namespace eFiscalTray.Fiscalization
                     if (avans.PAYMENT_VIRMAN != 0)
                     {
                         var casha = transfer.Invoice.PayMethods.Where(a =>
-                            a.Type == PaymentMethodTypeSType.Virman &&
+                            a.Type == PaymentMethodTypeSType.ACCOUNT &&
                             a.Amt <=
                             avans.PAYMENT_VIRMAN).FirstOrDefault();
-                        casha.Type = PaymentMethodTypeSType.Avans;
+                        casha.Type = PaymentMethodTypeSType.ADVANCE;
                         casha.AdvIIC = avans.IKOF;
                     }
 
@@ -1010,7 +1010,7 @@ namespace eFiscalTray.Fiscalization
                         var casha = transfer.Invoice.PayMethods.Where(a =>
                             a.Amt <=
                             avans.PAYMENT_ADVANCE).FirstOrDefault();
-                        casha.Type = PaymentMethodTypeSType.Avans;
+                        casha.Type = PaymentMethodTypeSType.ADVANCE;
                         casha.AdvIIC = avans.IKOF;
                     }
                 }
@@ -1026,7 +1026,7 @@ namespace eFiscalTray.Fiscalization
                         .STORNO.Split(new char[] { ' ', (char)1 })
                         .FirstOrDefault();
                     transfer.Invoice.PayMethods
-                        .FirstOrDefault(a => a.Type == PaymentMethodTypeSType.Avans).AdvIIC = IcFinal;
+                        .FirstOrDefault(a => a.Type == PaymentMethodTypeSType.ADVANCE).AdvIIC = IcFinal;
                 }
                 else if (OperaReceipt.Any(a => a.PDV == "P" && a.STORNO != null && Guid.TryParse(
                     a.STORNO.Split(new char[] { ' ', (char)1 }).FirstOrDefault(), out Guid outTest)))
@@ -1036,7 +1036,7 @@ namespace eFiscalTray.Fiscalization
                             a.STORNO.Split(new char[] { ' ', (char)1 }).FirstOrDefault(), out Guid outTest))
                         .STORNO.Split(new char[] { ' ', (char)1 }).FirstOrDefault();
                     transfer.Invoice.PayMethods
-                        .FirstOrDefault(a => a.Type == PaymentMethodTypeSType.Avans).AdvIIC = IcFinal;
+                        .FirstOrDefault(a => a.Type == PaymentMethodTypeSType.ADVANCE).AdvIIC = IcFinal;
                 }
 
                 // Payments are merged by kind with their amounts summed. Only the first AdvIIC of
@@ -1048,8 +1048,8 @@ namespace eFiscalTray.Fiscalization
                         Amt = cl.Sum(c => c.Amt),
                         AdvIIC = cl.First().AdvIIC
                     }).ToArray();
-                // Marks the final bill with invoice type Item1 before it is stored and sent.
-                transfer.Invoice.TypeOfInv = InvoiceSType.Item1;
+                // Marks the final bill with invoice type NONCASH before it is stored and sent.
+                transfer.Invoice.TypeOfInv = InvoiceSType.NONCASH;
                 var request = FiscalMethods.CreateDbRequest(transfer, ind);
                 if (request == null)
                     return;

@@ -94,13 +94,13 @@ namespace eFiscalTray.Printing
                     case PaymentMethodTypeSType.BANKNOTE:
                         Type = "GOTOVINA";
                         break;
-                    case PaymentMethodTypeSType.WIRE_TRANSFER:
+                    case PaymentMethodTypeSType.ACCOUNT:
                         Type = "VIRMAN";
                         break;
-                    case PaymentMethodTypeSType.PAYMENT_CARD:
+                    case PaymentMethodTypeSType.CARD:
                         Type = "KARTICA";
                         break;
-                    case PaymentMethodTypeSType.BILL_OF_EXCHANGE:
+                    case PaymentMethodTypeSType.ORDER:
                         Type = "KREDIT/ORDER";
                         break;
                 }
