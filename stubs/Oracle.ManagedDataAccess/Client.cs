@@ -87,7 +87,8 @@ namespace Oracle.ManagedDataAccess.Client
             var cmd = new NpgsqlCommand(text, Connection.Inner, (DbTransaction as OracleTransaction)?.Inner) { CommandTimeout = CommandTimeout, CommandType = CommandType };
             foreach (OracleParameter p in parameters)
             {
-                var np = new NpgsqlParameter(p.ParameterName.TrimStart(':', '@'), p.Value ?? DBNull.Value) { Direction = p.Direction };
+                var value = p.Value is Enum e ? Convert.ChangeType(e, e.GetTypeCode()) : p.Value ?? DBNull.Value;
+                var np = new NpgsqlParameter(p.ParameterName.TrimStart(':', '@'), value) { Direction = p.Direction };
                 if (p.TypeSet) np.DbType = p.DbType;
                 cmd.Parameters.Add(np);
             }
@@ -251,7 +252,12 @@ namespace Oracle.ManagedDataAccess.Client
         public override short GetInt16(int ordinal) => GetFieldValue<short>(ordinal);
         public override int GetInt32(int ordinal) => GetFieldValue<int>(ordinal);
         public override long GetInt64(int ordinal) => GetFieldValue<long>(ordinal);
-        public override string GetString(int ordinal) => (string)GetValue(ordinal);
+        // A number comes as its text too: the program reads max(BILL_NO) and racun with GetString.
+        public override string GetString(int ordinal)
+        {
+            var v = GetValue(ordinal);
+            return v is DBNull ? throw new InvalidCastException("Column " + ordinal + " is null.") : Convert.ToString(v, CultureInfo.InvariantCulture);
+        }
 
         public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length)
         {

@@ -414,6 +414,7 @@ namespace Oracle.ManagedDataAccess.EntityFramework
 
         static string Literal(object value, TypeUsage type)
         {
+            if (value is Enum e) value = Convert.ChangeType(e, e.GetTypeCode());
             switch (value)
             {
                 case string s: return "'" + s.Replace("'", "''") + "'";
