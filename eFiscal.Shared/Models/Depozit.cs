@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using eFiscal.Shared.FiscalService;
+
+namespace eFiscal.Shared.Models
+{
+    /// <summary>The day's initial cash deposit of this ENU.</summary>
+    public static class Depozit
+    {
+        static readonly HashSet<DateTime> registeredDays = new HashSet<DateTime>();
+
+        /// <summary>
+        /// Whether this ENU's initial deposit for the day (today when no date is given) was registered with the
+        /// service (a RegisterCashDepositInitial row with its FCDC). A day once found registered stays so for
+        /// the process when <paramref name="cached"/> is true; false always asks the database.
+        /// </summary>
+        public static bool Unesen(DateTime? date = null, bool cached = true)
+        {
+            var day = (date ?? DateTime.Now).Date;
+            if (cached && registeredDays.Contains(day))
+                return true;
+            var enu = App.code;
+            var next = day.AddDays(1);
+            bool registered;
+            using (var db = new FiscalContext(false, false))
+                registered = db.fiscRequests.Any(a => a.REQUEST_TYPE == nameof(RegisterCashDepositInitial) && a.ENUCODE == enu
+                    && a.FCDC != null && a.DATUM_RACUNA >= day && a.DATUM_RACUNA < next);
+            if (registered)
+                registeredDays.Add(day);
+            return registered;
+        }
+    }
+}
