@@ -38,6 +38,7 @@ namespace Oracle.ManagedDataAccess.EntityFramework
         public OracleProviderManifest() : base(XmlReader.Create(new StringReader(Types))) { }
 
         protected override XmlReader GetDbInformation(string informationType) => null;
+        public override bool SupportsInExpression() => true;
 
         static bool Has(TypeUsage t, string facet, out object value)
         {

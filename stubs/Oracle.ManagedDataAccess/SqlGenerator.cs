@@ -43,9 +43,8 @@ namespace Oracle.ManagedDataAccess.EntityFramework
         public bool Simple => Scope.Cols.All(c => SimpleSql.IsMatch(c.Value));
         public bool Pure => Plain && Simple && Where == null && OrderBy == null;
 
-        public string Sql(int? only = null) =>
-            "SELECT " + (Distinct ? "DISTINCT " : "")
-            + string.Join(", ", Scope.Cols.Select((c, i) => c.Value + " AS c" + i).Where((c, i) => only == null || only == i))
+        public string Sql() =>
+            "SELECT " + (Distinct ? "DISTINCT " : "") + SqlGenerator.Select(Scope)
             + " FROM " + From + (Where == null ? "" : " WHERE " + Where) + (GroupBy == null ? "" : " GROUP BY " + GroupBy)
             + (OrderBy == null ? "" : " ORDER BY " + OrderBy) + (Limit == null ? "" : " LIMIT " + Limit) + (Offset == null ? "" : " OFFSET " + Offset);
     }
@@ -55,17 +54,8 @@ namespace Oracle.ManagedDataAccess.EntityFramework
         static readonly Dictionary<string, string> Functions = new Dictionary<string, string>
         {
             ["Length"] = "LENGTH", ["ToUpper"] = "UPPER", ["ToLower"] = "LOWER", ["Trim"] = "BTRIM", ["LTrim"] = "LTRIM", ["RTrim"] = "RTRIM",
-            ["Replace"] = "REPLACE", ["Substring"] = "SUBSTR", ["Left"] = "LEFT", ["Right"] = "RIGHT", ["Reverse"] = "REVERSE",
-            ["Abs"] = "ABS", ["Floor"] = "FLOOR", ["Ceiling"] = "CEILING", ["Round"] = "ROUND", ["Truncate"] = "TRUNC", ["Power"] = "POWER",
+            ["Replace"] = "REPLACE", ["Substring"] = "SUBSTR", ["Reverse"] = "REVERSE",
             ["Count"] = "COUNT", ["BigCount"] = "COUNT", ["Sum"] = "SUM", ["Max"] = "MAX", ["Min"] = "MIN", ["Avg"] = "AVG",
-        };
-        static readonly Dictionary<string, string> DateParts = new Dictionary<string, string>
-        {
-            ["Year"] = "YEAR", ["Month"] = "MONTH", ["Day"] = "DAY", ["Hour"] = "HOUR", ["Minute"] = "MINUTE", ["Second"] = "SECOND", ["DayOfYear"] = "DOY",
-        };
-        static readonly Dictionary<string, string> AddUnits = new Dictionary<string, string>
-        {
-            ["AddYears"] = "1 year", ["AddMonths"] = "1 month", ["AddDays"] = "1 day", ["AddHours"] = "1 hour", ["AddMinutes"] = "1 minute", ["AddSeconds"] = "1 second", ["AddMilliseconds"] = "1 millisecond",
         };
 
         readonly Dictionary<string, Scope> env = new Dictionary<string, Scope>();
@@ -92,8 +82,7 @@ namespace Oracle.ManagedDataAccess.EntityFramework
             DbExpression returning = null;
             if (m is DbInsertCommandTree ins)
             {
-                cmd.CommandText = "INSERT INTO " + table + (ins.SetClauses.Count == 0 ? " DEFAULT VALUES"
-                    : " (" + Sets(ins.SetClauses, "{0}") + ") VALUES (" + Sets(ins.SetClauses, "{1}") + ")");
+                cmd.CommandText = "INSERT INTO " + table + " (" + Sets(ins.SetClauses, "{0}") + ") VALUES (" + Sets(ins.SetClauses, "{1}") + ")";
                 returning = ins.Returning;
             }
             else if (m is DbUpdateCommandTree upd)
@@ -111,7 +100,7 @@ namespace Oracle.ManagedDataAccess.EntityFramework
             switch (kind)
             {
                 case PrimitiveTypeKind.Boolean: return "bool";
-                case PrimitiveTypeKind.Byte: case PrimitiveTypeKind.SByte: case PrimitiveTypeKind.Int16: return "int2";
+                case PrimitiveTypeKind.Byte: case PrimitiveTypeKind.Int16: return "int2";
                 case PrimitiveTypeKind.Int32: return "int4";
                 case PrimitiveTypeKind.Int64: return "int8";
                 case PrimitiveTypeKind.Decimal: return "numeric";
@@ -243,7 +232,7 @@ namespace Oracle.ManagedDataAccess.EntityFramework
                 {
                     var left = FromItem(j.Left);
                     var right = FromItem(j.Right);
-                    var kind = j.ExpressionKind == DbExpressionKind.InnerJoin ? " JOIN " : j.ExpressionKind == DbExpressionKind.LeftOuterJoin ? " LEFT JOIN " : " FULL JOIN ";
+                    var kind = j.ExpressionKind == DbExpressionKind.InnerJoin ? " JOIN " : j.ExpressionKind == DbExpressionKind.LeftOuterJoin ? " LEFT JOIN " : throw new NotSupportedException("Oracle stand-in: " + j.ExpressionKind);
                     return Joined(left + kind + right + " ON " + Sql(j.JoinCondition), j.Left, j.Right);
                 }
                 case DbCrossJoinExpression c:
@@ -264,33 +253,25 @@ namespace Oracle.ManagedDataAccess.EntityFramework
                     var cross = a.ExpressionKind == DbExpressionKind.CrossApply;
                     return Joined(left + (cross ? " CROSS JOIN " : " LEFT JOIN ") + right + (cross ? "" : " ON TRUE"), a.Input, a.Apply);
                 }
-                case DbUnionAllExpression _:
-                case DbIntersectExpression _:
-                case DbExceptExpression _:
+                case DbUnionAllExpression u:
                 {
-                    var b = (DbBinaryExpression)e;
-                    var left = Rel(b.Left);
-                    var op = e is DbUnionAllExpression ? " UNION ALL " : e is DbIntersectExpression ? " INTERSECT " : " EXCEPT ";
-                    var text = "(" + left.Sql() + ")" + op + "(" + Rel(b.Right).Sql() + ")";
+                    var left = Rel(u.Left);
+                    var text = "(" + left.Sql() + ") UNION ALL (" + Rel(u.Right).Sql() + ")";
                     var alias = Alias();
                     return new Stmt { From = "(" + text + ") AS " + alias, Scope = Columns(left.Scope, alias) };
                 }
                 case DbNewInstanceExpression n:
                 {
-                    var element = ((CollectionType)n.ResultType.EdmType).TypeUsage;
                     var rows = n.Arguments.Select(Resolve).ToList();
-                    var first = rows.FirstOrDefault();
-                    if (first == null) { first = new Scope(); Nulls(first, "", element); }
-                    var text = rows.Count == 0 ? "SELECT " + Select(first) + " WHERE FALSE" : string.Join(" UNION ALL ", rows.Select(r => "SELECT " + Select(r)));
                     var alias = Alias();
-                    return new Stmt { From = "(" + text + ") AS " + alias, Scope = Columns(first, alias) };
+                    return new Stmt { From = "(" + string.Join(" UNION ALL ", rows.Select(r => "SELECT " + Select(r))) + ") AS " + alias, Scope = Columns(rows[0], alias) };
                 }
                 default:
                     throw new NotSupportedException("Oracle stand-in: " + e.ExpressionKind + " as a collection");
             }
         }
 
-        static string Select(Scope s) => string.Join(", ", s.Cols.Select((c, i) => c.Value + " AS c" + i));
+        public static string Select(Scope s) => string.Join(", ", s.Cols.Select((c, i) => c.Value + " AS c" + i));
 
         // The paths of s, read from the sub-query alias by position.
         static Scope Columns(Scope s, string alias)
@@ -326,13 +307,6 @@ namespace Oracle.ManagedDataAccess.EntityFramework
                     var s = new Scope();
                     var members = Props(n.ResultType.EdmType).ToList();
                     for (int i = 0; i < members.Count; i++) s.Add(members[i].Name, Resolve(n.Arguments[i]));
-                    return s;
-                }
-                case DbElementExpression el when !IsPrimitive(e.ResultType):
-                {
-                    var inner = Rel(el.Argument);
-                    var s = new Scope();
-                    for (int i = 0; i < inner.Scope.Cols.Count; i++) s.Add(inner.Scope.Cols[i].Key, "(" + inner.Sql(i) + ")");
                     return s;
                 }
                 default:
@@ -379,8 +353,6 @@ namespace Oracle.ManagedDataAccess.EntityFramework
                 case DbCaseExpression cs:
                     return "CASE" + string.Concat(cs.When.Select((w, i) => " WHEN " + Sql(w) + " THEN " + Sql(cs.Then[i]))) + " ELSE " + Sql(cs.Else) + " END";
                 case DbCastExpression cast: return Cast(Sql(cast.Argument), cast.ResultType);
-                case DbLikeExpression like:
-                    return "(" + Sql(like.Argument) + " LIKE " + Sql(like.Pattern) + (like.Escape is DbNullExpression ? "" : " ESCAPE " + Sql(like.Escape)) + ")";
                 case DbInExpression inList: return "(" + Sql(inList.Item) + " IN (" + string.Join(", ", inList.List.Select(Sql)) + "))";
                 case DbIsEmptyExpression empty: return "(NOT EXISTS (" + Rel(empty.Argument).Sql() + "))";
                 case DbElementExpression el: return "(" + Rel(el.Argument).Sql() + ")";
@@ -393,22 +365,17 @@ namespace Oracle.ManagedDataAccess.EntityFramework
         {
             var a = f.Arguments.Select(Sql).ToArray();
             var name = f.Function.Name;
-            if (f.Function.NamespaceName != "Edm") return name + "(" + string.Join(", ", a) + ")";
-            switch (name)
+            switch (f.Function.NamespaceName == "Edm" ? name : "")
             {
                 case "Concat": return "(" + a[0] + " || " + a[1] + ")";
                 case "Contains": return "(STRPOS(" + a[0] + ", " + a[1] + ") > 0)";
                 case "StartsWith": return "(STRPOS(" + a[0] + ", " + a[1] + ") = 1)";
-                case "EndsWith": return "(RIGHT(" + a[0] + ", LENGTH(" + a[1] + ")) = " + a[1] + ")";
                 case "IndexOf": return "STRPOS(" + a[1] + ", " + a[0] + ")";
                 case "TruncateTime": return "DATE_TRUNC('day', CAST(" + a[0] + " AS timestamp))";
                 case "CurrentDateTime": return "LOCALTIMESTAMP";
-                case "DiffDays": return "(CAST(" + a[1] + " AS date) - CAST(" + a[0] + " AS date))";
-                case "Round" when a.Length == 2: return Cast("ROUND(CAST(" + a[0] + " AS numeric), " + a[1] + ")", f.ResultType);
+                case "Year": case "Month": case "Day": case "Hour": case "Minute": return "CAST(EXTRACT(" + name.ToUpperInvariant() + " FROM " + a[0] + ") AS int4)";
             }
-            if (DateParts.TryGetValue(name, out var part)) return "CAST(FLOOR(EXTRACT(" + part + " FROM " + a[0] + ")) AS int4)";
-            if (AddUnits.TryGetValue(name, out var unit)) return "(" + a[0] + " + " + a[1] + " * INTERVAL '" + unit + "')";
-            if (Functions.TryGetValue(name, out var fn)) return fn + "(" + string.Join(", ", a) + ")";
+            if (f.Function.NamespaceName == "Edm" && Functions.TryGetValue(name, out var fn)) return fn + "(" + string.Join(", ", a) + ")";
             throw new NotSupportedException("Oracle stand-in: function " + name);
         }
 
