@@ -62,8 +62,9 @@ namespace eFiscalTray
                 }
                 paperWidth = settings.Where(x => x.KEY == "PaperWidth" && x.TYPE == "Stampaci" && x.ENU == enuId).FirstOrDefault().VALUE;
                 // Registering this provider is what makes legacy code pages such as IBM860
-                // available on this runtime. The variable alone does not register anything.
+                // available on this runtime.
                 EncodingProvider provider = System.Text.CodePagesEncodingProvider.Instance;
+                Encoding.RegisterProvider(provider);
                 printerName = settings.Where(x => x.KEY == "Name" && x.TYPE == "Stampaci" && x.ENU == enuId).FirstOrDefault().VALUE;
             }
         }
@@ -157,7 +158,7 @@ namespace eFiscalTray
                 {
                     XmlSerializer x = new XmlSerializer(typeof(eFiscal.Shared.FiscalService.RegisterInvoiceRequest));
                     var laZ = (eFiscal.Shared.FiscalService.RegisterInvoiceRequest)x.Deserialize(new StringReader(order.REQUEST));
-                    laZ.MICROS_NO = order.ORGJED.Value;
+                    laZ.FIC = order.FIC;
                     laZ.MICROS_NO = order.ORGJED.Value;
                     laZ.User = order.USER_NAME;
                     PrintReceipt(laZ, false, "", false);
@@ -527,7 +528,7 @@ namespace eFiscalTray
                     // Printing is attempted only when at least one printer target is configured.
                     if ((printerAddress != null && printerAddress != "") ||
                        (printerName != null && printerName != "") ||
-                       (comPort != null && printerAddress != ""))
+                       (comPort != null && comPort != ""))
                     {
                         if (printerType == "Mrežni" && printerAddress != null && tcpPort != null)
                         {
@@ -615,7 +616,7 @@ namespace eFiscalTray
         /// Prints a fiscal receipt or copy and then marks the request with the matching IKOF as
         /// PRINTED. A storno reference containing "RABAT" is never printed.
         /// </summary>
-        public static void PrintReceipt(eFiscal.Shared.FiscalService.RegisterInvoiceRequest receipt, bool copy, string infoCheck = "", bool onRequest = false)
+        public static void PrintReceipt(eFiscal.Shared.FiscalService.RegisterInvoiceRequest receipt, bool copy = false, string infoCheck = "", bool onRequest = false)
         {
             App.Log("Printing...", "Printer", false);
             using (FiscalContext db = new FiscalContext())
@@ -640,7 +641,7 @@ namespace eFiscalTray
                 {
                     if ((printerAddress != null && printerAddress != "") ||
                        (printerName != null && printerName != "") ||
-                       (comPort != null && printerAddress != ""))
+                       (comPort != null && comPort != ""))
                     {
                         // When App.simphonyChecks is on, receipts print only when onRequest is
                         // true. Otherwise every call prints.
