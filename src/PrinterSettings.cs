@@ -1,7 +1,6 @@
 using ESCPOS_NET;
 using eFiscal.Shared;
 using eFiscal.Shared.Models;
-using eFiscal.Shared.Sistem;
 using eFiscalTray.Printing;
 using ESC_POS_USB_NET.Printer;
 using ESCPOS_NET.Emitters;

@@ -59,7 +59,6 @@ namespace eFiscalTray.Printing
 
         /// <summary>
         /// One line per tax group of the invoice (SameTaxes): rate, base and VAT amount in thirds.
-        /// A group exempt from VAT shows its exemption instead of a rate.
         /// </summary>
         private List<String> GetTaxes()
         {
@@ -68,8 +67,7 @@ namespace eFiscalTray.Printing
                 return taxes;
             foreach (SameTaxType tax in _requestInvoice.Invoice.SameTaxes)
             {
-                string taxClass = tax.ExemptFromVATSpecified ? tax.ExemptFromVAT.ToString() : tax.VATRate.ToString("0.##") + "%";
-                taxes.Add(ThreeColumns(taxClass, tax.PriceBefVAT.ToString("F"), tax.VATAmt.ToString("F")));
+                taxes.Add(ThreeColumns(tax.VATRate.ToString("0.##") + "%", tax.PriceBefVAT.ToString("F"), tax.VATAmt.ToString("F")));
             }
             return taxes;
         }

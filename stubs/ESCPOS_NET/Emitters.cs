@@ -17,6 +17,12 @@ namespace ESCPOS_NET.Emitters
         DoubleWidth = 0x20
     }
 
+    /// <summary>Barcode symbologies; the values are m of GS k m n.</summary>
+    public enum BarcodeType
+    {
+        CODE128 = 73
+    }
+
     public interface ICommandEmitter
     {
         byte[] LeftAlign();
@@ -28,6 +34,8 @@ namespace ESCPOS_NET.Emitters
         byte[] FullCut();
         byte[] PartialCutAfterFeed(int lineCount);
         byte[] PrintImage(byte[] image, bool isHiDPI, int maxWidth, int color);
+        byte[] PrintBarcode(BarcodeType type, string barcode);
+        byte[] PrintQRCode(string data);
     }
 
     /// <summary>Epson ESC/POS commands. Text goes out in code page 437, the printer's power-on table.</summary>
@@ -44,6 +52,37 @@ namespace ESCPOS_NET.Emitters
         public byte[] FeedLines(int lineCount) { return new byte[] { ESC, (byte)'d', (byte)lineCount }; }
         public byte[] FullCut() { return new byte[] { GS, (byte)'V', 0 }; }
         public byte[] PartialCutAfterFeed(int lineCount) { return new byte[] { GS, (byte)'V', 66, (byte)lineCount }; }
+
+        /// <summary>
+        /// A barcode 80 dots high with its text printed below (GS h, GS H, GS k). CODE128 data
+        /// goes in code set B ("{B" first).
+        /// </summary>
+        public byte[] PrintBarcode(BarcodeType type, string barcode)
+        {
+            byte[] data = Encoding.ASCII.GetBytes((type == BarcodeType.CODE128 ? "{B" : "") + barcode);
+            var ms = new MemoryStream();
+            ms.Write(new byte[] { GS, (byte)'h', 80, GS, (byte)'H', 2, GS, (byte)'k', (byte)type, (byte)data.Length }, 0, 10);
+            ms.Write(data, 0, data.Length);
+            return ms.ToArray();
+        }
+
+        /// <summary>
+        /// The printer draws the QR code itself (GS ( k): model 2, 6 dots per module, error
+        /// correction M, the data stored in the symbol buffer, then printed.
+        /// </summary>
+        public byte[] PrintQRCode(string data)
+        {
+            byte[] d = Encoding.ASCII.GetBytes(data);
+            int len = d.Length + 3;
+            var ms = new MemoryStream();
+            ms.Write(new byte[] { GS, (byte)'(', (byte)'k', 4, 0, 49, 65, 50, 0 }, 0, 9);
+            ms.Write(new byte[] { GS, (byte)'(', (byte)'k', 3, 0, 49, 67, 6 }, 0, 8);
+            ms.Write(new byte[] { GS, (byte)'(', (byte)'k', 3, 0, 49, 69, 49 }, 0, 8);
+            ms.Write(new byte[] { GS, (byte)'(', (byte)'k', (byte)(len & 0xFF), (byte)(len >> 8), 49, 80, 48 }, 0, 8);
+            ms.Write(d, 0, d.Length);
+            ms.Write(new byte[] { GS, (byte)'(', (byte)'k', 3, 0, 49, 81, 48 }, 0, 8);
+            return ms.ToArray();
+        }
 
         /// <summary>
         /// Decodes the image, scales it down to maxWidth dots when maxWidth > 0, and prints it as a
