@@ -10,11 +10,13 @@ using Xunit;
 
 namespace eFiscalTray.Tests
 {
-    // ENU 9301 / TCR zz930zz001: settings rows, a throw-away certificate and the service stand-in.
+    // An ENU of this test run (ids 930000-930999, apart from other worktrees' runs on the same database):
+    // its settings rows, a throw-away certificate and the service stand-in.
     public sealed class FiscalServiceFixture : IDisposable
     {
-        public const int EnuId = 9301;
-        public const string Tcr = "zz930zz001";
+        static readonly int run = Process.GetCurrentProcess().Id % 1000;
+        public static readonly int EnuId = 930000 + run;
+        public static readonly string Tcr = "zz930zz" + run.ToString("000");
         public readonly EfiStub Service = new EfiStub(Tcr);
         readonly string dir = Path.Combine(Path.GetTempPath(), "efi-" + Guid.NewGuid().ToString("N"));
 
