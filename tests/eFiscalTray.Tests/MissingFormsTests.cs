@@ -1,0 +1,228 @@
+// The forms the tray menu opens (issue #10), each opened as its caller opens it and driven through its controls.
+// Rows seeded here: ENU 10001 (TCR t10aa00001) and its settings, requests with ORG "T10-..."; a registered ENU is "T10-...".
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using eFiscal.Shared.Models;
+using Xunit;
+
+namespace eFiscalTray.Tests
+{
+    public sealed class MissingFormsFixture : IDisposable
+    {
+        public const int EnuId = 10001;
+        public const string Tcr = "t10aa00001";
+        public readonly EfiStub Service = new EfiStub(Tcr);
+        readonly string dir = Path.Combine(Path.GetTempPath(), "t10-" + Guid.NewGuid().ToString("N"));
+
+        public MissingFormsFixture()
+        {
+            Directory.CreateDirectory(dir);
+            Openssl("req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=t10");
+            Openssl("pkcs12 -export -in c.pem -inkey k.pem -out c.pfx -passout pass:pw -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
+            Cleanup();
+            using (var db = new FiscalContext(false, false))
+                db.Database.ExecuteSqlCommand("insert into enus (id, code, descr, host) values ({0}, {1}, 'Kasa T10', 'T10-host')", EnuId, Tcr);
+            App.AddRows(EnuId);
+            using (var db = new FiscalContext(false, false))
+            {
+                foreach (var s in new[] { ("IssuerTIN", "10010001"), ("BusinessUnitCode", "t10bu00001"), ("CertificatePath", Path.Combine(dir, "c.pfx")),
+                    ("CertificatePassword", "pw"), ("ServiceURL", Service.Url) })
+                {
+                    var row = db.fiscSettings.FirstOrDefault(a => a.ENU == EnuId && a.KEY == s.Item1);
+                    if (row == null) db.fiscSettings.Add(new Setting { KEY = s.Item1, VALUE = s.Item2, TYPE = "ENU", ENU = EnuId });
+                    else row.VALUE = s.Item2;
+                }
+                db.SaveChanges();
+            }
+        }
+
+        void Openssl(string args)
+        {
+            using (var p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
+            {
+                p.StandardError.ReadToEnd();
+                p.WaitForExit();
+            }
+        }
+
+        static void Cleanup()
+        {
+            using (var db = new FiscalContext(false, false))
+            {
+                var enus = db.fiscENU.Where(a => a.ID == EnuId || a.DESCR.StartsWith("T10-")).ToList();
+                var ids = enus.Select(a => (int?)a.ID).ToList();
+                var rows = db.fiscRequests.Where(a => a.ENU == EnuId || a.ORG.StartsWith("T10-")).ToList();
+                var iics = rows.Select(a => a.IKOF).ToList();
+                db.fiscData.RemoveRange(db.fiscData.Where(a => iics.Contains(a.IKOF)));
+                db.fiscRequests.RemoveRange(rows);
+                db.fiscSettings.RemoveRange(db.fiscSettings.Where(a => ids.Contains(a.ENU) || a.ENU == EnuId));
+                db.fiscENU.RemoveRange(enus);
+                db.SaveChanges();
+            }
+        }
+
+        public void Dispose()
+        {
+            Cleanup();
+            Service.Dispose();
+            Directory.Delete(dir, true);
+        }
+    }
+
+    public class MissingFormsTests : IClassFixture<MissingFormsFixture>, IDisposable
+    {
+        static readonly string configFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+        readonly string configText = File.ReadAllText(configFile);
+        readonly List<string> messages = new List<string>();
+        readonly Timer closer = new Timer { Interval = 50 };
+
+        public MissingFormsTests(MissingFormsFixture fixture)
+        {
+            ConfigEnu(MissingFormsFixture.EnuId);
+            App.Set();
+            // A modal message box waits for a click: each one the code shows is read and closed.
+            closer.Tick += (s, e) =>
+            {
+                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box));
+                    box.Close();
+                }
+            };
+            closer.Start();
+        }
+
+        public void Dispose()
+        {
+            closer.Dispose();
+            File.WriteAllText(configFile, configText);
+            ConfigurationManager.RefreshSection("appSettings");
+        }
+
+        static void ConfigEnu(int id)
+        {
+            var cfg = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            cfg.AppSettings.Settings.Remove("ENU");
+            cfg.AppSettings.Settings.Add("ENU", id.ToString());
+            cfg.Save(ConfigurationSaveMode.Modified);
+        }
+
+        // Opens the form modally, as its menu item does, and drives it once it shows; closes it if still open.
+        static void ShowDialog<T>(Func<T> create, Action<T> drive) where T : Form
+        {
+            Exception failed = null;
+            var driver = new Timer { Interval = 100 };
+            driver.Tick += (s, e) =>
+            {
+                var form = Application.OpenForms.OfType<T>().FirstOrDefault();
+                if (form == null) return;
+                driver.Stop();
+                try { drive(form); } catch (Exception ex) { failed = ex; }
+                form.Close();
+            };
+            driver.Start();
+            using (var form = create())
+                form.ShowDialog();
+            driver.Dispose();
+            if (failed != null) throw failed;
+        }
+
+        static TControl Find<TControl>(Control form, string name) where TControl : Control
+        {
+            return (TControl)form.Controls.Find(name, true).Single();
+        }
+
+        static void Click(Control form, string name) => Find<Button>(form, name).PerformClick();
+
+        static void Type(Control form, string name, string text) => Find<Control>(form, name).Text = text;
+
+        [Fact]
+        public void Settings_are_saved_and_read_back_by_AppSet()
+        {
+            App.hotelCode = null;
+            ShowDialog(() => new Podesavanja(), f =>
+            {
+                Find<RadioButton>(f, "rbtSpasoft").Checked = true;
+                Find<CheckBox>(f, "cbxMaloprodaja").Checked = true;
+                Type(f, "txtObjekat", "Restoran T10");
+                Type(f, "txtGradObjekta", "Budva");
+                Type(f, "txtPort", "8110");
+                Click(f, "btnSacuvaj");
+            });
+
+            App.Set();
+            Assert.Equal(MissingFormsFixture.EnuId, App.id);
+            Assert.Equal(App.AppType.spasoft, App.appType);
+            Assert.Equal("Restoran T10", App.objectName);
+            Assert.Equal("Budva", App.objectTown);
+            Assert.Equal("8110", App.listenerPort);
+            Assert.Contains(App.settings, a => a.KEY == "Maloprodaja" && a.VALUE == "True");
+        }
+
+        [Fact]
+        public void Settings_open_with_no_ENU_and_refuse_to_save_without_one()
+        {
+            File.WriteAllText(configFile, configText);
+            App.hotelCode = null;
+            ShowDialog(() => new Podesavanja(), f =>
+            {
+                Assert.Null(Find<ComboBox>(f, "cbxENU").SelectedItem);
+                Click(f, "btnSacuvaj");
+                Assert.True(f.Visible);
+            });
+
+            Assert.Equal(new[] { "Izaberite ENU." }, messages);
+            Assert.Equal(-1, App.getENUId());
+        }
+
+        [Fact]
+        public void An_ENU_is_registered_with_the_service_and_its_rows_stored()
+        {
+            App.id = MissingFormsFixture.EnuId;
+            ShowDialog(() => new RegistracijaENU(), f =>
+            {
+                Type(f, "txtNaziv", "T10-Kasa 2");
+                Type(f, "txtPIB", "10010001");
+                Type(f, "txtPoslovnaJedinica", "t10bu00002");
+                Type(f, "txtInterniID", "2");
+                Type(f, "txtSoftver", "t10sw00001");
+                Click(f, "btnRegistruj");
+            });
+
+            using (var db = new FiscalContext(false, false))
+            {
+                var enu = db.fiscENU.Single(a => a.DESCR == "T10-Kasa 2");
+                Assert.Equal(Environment.MachineName, enu.HOST);
+                Assert.Matches("^[a-z]{2}[0-9]{3}[a-z]{2}[0-9]{3}$", enu.CODE);
+                var request = db.fiscRequests.Single(a => a.REQUEST_TYPE == "RegisterTCR" && a.TCR == enu.CODE);
+                Assert.Equal("t10bu00002", request.ORGJEDCODE);
+                Assert.Equal(enu.ID, App.getENUId());
+                Assert.Equal("t10bu00002", db.fiscSettings.Single(a => a.ENU == enu.ID && a.KEY == "BusinessUnitCode").VALUE);
+            }
+        }
+
+        [Fact]
+        public void Unsummarized_orders_are_listed()
+        {
+            using (var db = new FiscalContext(false, false))
+            {
+                foreach (var (org, summary) in new[] { ("T10-O1", (string)null), ("T10-O2", "T10SUMMARY") })
+                    db.fiscRequests.Add(new FiscalRequest { ORG = org, ORGJED = 7, ENU = MissingFormsFixture.EnuId, ENUCODE = MissingFormsFixture.Tcr, IKOF = org + "IKOF",
+                        ORDERS = true, SUMMARY_REF = summary, AMOUNT = 12.5m, TABLE_NUMBER = "5", DATUM = DateTime.Now, DATUM_RACUNA = DateTime.Now });
+                db.SaveChanges();
+            }
+            var listed = new List<string>();
+            ShowDialog(() => new NesumarizovaniRacuni(), f =>
+                listed.AddRange(Find<DataGridView>(f, "dataGridView1").Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["Racun"].Value)));
+
+            Assert.Contains("T10-O1", listed);
+            Assert.DoesNotContain("T10-O2", listed);
+        }
+    }
+}
