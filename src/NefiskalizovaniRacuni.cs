@@ -153,10 +153,10 @@ namespace eFiscalTray
                         continue;
                     }
                     var fileName = item.FullName;
-                    List<SoltevikItem> all = null;
+                    List<SpasoftItem> all = null;
                     try
                     {
-                        all = SoltevikItem.readFile(fileName);
+                        all = SpasoftItem.readFile(fileName);
                     }
                     catch (Exception ex)
                     {
@@ -166,7 +166,7 @@ namespace eFiscalTray
                     // Files that contain any ORDER payment line are not listed.
                     if (all.Any(a => a.PAYMENT_TYPE == "ORDER")) { continue; }
 
-                    SoltevikItem first = all.FirstOrDefault();
+                    SpasoftItem first = all.FirstOrDefault();
                     var invID = first.INV_ID.ToString();
                     var invNo = first.INV_NO;
 
@@ -264,8 +264,8 @@ namespace eFiscalTray
                         {
                             return;
                         }
-                        List<SoltevikItem> model = SoltevikItem.readFile(content);
-                        request = SoltevikItem.CreateRegisterInvoiceRequest(model, this.db, true);
+                        List<SpasoftItem> model = SpasoftItem.readFile(content);
+                        request = SpasoftItem.CreateRegisterInvoiceRequest(model, this.db, true);
                     }
 
                     if (App.appType == App.AppType.LOCALFILE)

@@ -86,8 +86,8 @@ namespace eFiscalTray
                     }
 
                     var ctx = new FiscalContext(false, false);
-                    List<SoltevikItem> items = SoltevikItem.readFile(csv);
-                    var request = SoltevikItem.CreateRegisterInvoiceRequest(items, ctx, false);
+                    List<SpasoftItem> items = SpasoftItem.readFile(csv);
+                    var request = SpasoftItem.CreateRegisterInvoiceRequest(items, ctx, false);
                     
 
                     // This exact message ends processing before any deposit or fiscal call. Other
