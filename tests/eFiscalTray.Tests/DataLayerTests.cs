@@ -1,5 +1,6 @@
 // The data layer against the live database: App's settings and the object-settings control.
-// Rows seeded here carry "dl92" in a code or text and are removed after each test.
+// Rows seeded here carry "dl92" and this run's number in a code or text (runs of the suite in other
+// checkouts share the database) and are removed after each test.
 using System;
 using System.Configuration;
 using System.IO;
@@ -7,6 +8,7 @@ using System.Linq;
 using System.Windows.Forms;
 using eFiscal.Shared.Models;
 using eFiscalTray.Controls;
+using Oracle.ManagedDataAccess.Client;
 using Xunit;
 
 namespace eFiscalTray.Tests
@@ -14,13 +16,16 @@ namespace eFiscalTray.Tests
     public class DataLayerTests : IDisposable
     {
         readonly FiscalContext db = new FiscalContext();
+        static readonly int run = System.Diagnostics.Process.GetCurrentProcess().Id % 100000;
+        static readonly string descr = "Kasa dl92 " + run;
 
-        ENU NewEnu(string code)
+        // ENU ids are 92000000 + run * 10 + n, away from the other tests' ids.
+        ENU NewEnu(int n, string code)
         {
-            var enu = new ENU { CODE = code, DESCR = "Kasa dl92", HOST = "dl92host" };
-            db.fiscENU.Add(enu);
-            db.SaveChanges();
-            return enu;
+            int id = 92000000 + run * 10 + n;
+            db.Database.ExecuteSqlCommand("insert into enus (id, code, descr, host) values (:id, :code, :descr, 'dl92host')",
+                new OracleParameter("id", id), new OracleParameter("code", (object)code ?? DBNull.Value), new OracleParameter("descr", descr));
+            return db.fiscENU.Single(a => a.ID == id);
         }
 
         static readonly string configFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
@@ -43,11 +48,11 @@ namespace eFiscalTray.Tests
 
         public void Dispose()
         {
-            var enus = db.fiscENU.Where(a => a.DESCR == "Kasa dl92").ToList();
+            var enus = db.fiscENU.Where(a => a.DESCR == descr).ToList();
             var ids = enus.Select(a => (int?)a.ID).ToList();
             db.fiscSettings.RemoveRange(db.fiscSettings.Where(a => ids.Contains(a.ENU)));
             db.fiscENU.RemoveRange(enus);
-            db.fiscMisc.RemoveRange(db.fiscMisc.Where(a => a.TYPE == "HOTELCODE" && a.PLACEHOLDER1.StartsWith("DL92")));
+            db.fiscMisc.RemoveRange(db.fiscMisc.Where(a => a.TYPE == "HOTELCODE" && a.PLACEHOLDER1.StartsWith("DL92" + run)));
             db.SaveChanges();
             File.WriteAllText(configFile, configText);
             App.logging = false;
@@ -57,7 +62,7 @@ namespace eFiscalTray.Tests
         [Fact]
         public void SetLoadsTheEnuSettingsAndAppType()
         {
-            var enu = NewEnu("dl920aa001");
+            var enu = NewEnu(1, "dl920aa001");
             ConfigEnu(enu.ID);
             App.AddRows(enu.ID);
             Put(enu.ID, "ENU", "AppType", "Opera");
@@ -72,7 +77,7 @@ namespace eFiscalTray.Tests
 
             Assert.Equal(enu.ID, App.id);
             Assert.Equal("dl920aa001", App.code);
-            Assert.Equal("Kasa dl92", App.name);
+            Assert.Equal(descr, App.name);
             Assert.Equal("dl92host", App.host);
             Assert.True(App.registered);
             Assert.Equal(App.AppType.Opera, App.appType);
@@ -89,7 +94,7 @@ namespace eFiscalTray.Tests
         [Fact]
         public void AddRowsKeepsRowsAndSetHandlesUnregisteredAndReload()
         {
-            var enu = NewEnu(null);
+            var enu = NewEnu(2, null);
             ConfigEnu(enu.ID);
             App.AddRows(enu.ID);
             Put(enu.ID, "ENU", "AppType", "NoSuchType");
@@ -132,16 +137,16 @@ namespace eFiscalTray.Tests
         [Fact]
         public void ObjectSettingsListsHotelCodesByMealsAndShowsTheSavedOne()
         {
-            HotelCode("DL92B", "Hotel B dl92", "2");
-            HotelCode("DL92A", "Hotel A dl92", "1");
-            App.hotelCode = "DL92B";
+            HotelCode("DL92" + run + "B", "Hotel B " + descr, "2");
+            HotelCode("DL92" + run + "A", "Hotel A " + descr, "1");
+            App.hotelCode = "DL92" + run + "B";
 
             var control = new ObjectSettings();
             var combo = (ComboBox)control.Controls.Find("cbxHotelCode", true).Single();
 
             Assert.True(combo.Visible);
-            Assert.Equal(new[] { "Hotel A dl92", "Hotel B dl92" }, combo.Items.Cast<string>().Where(a => a.Contains("dl92")));
-            Assert.Equal("Hotel B dl92", combo.Text);
+            Assert.Equal(new[] { "Hotel A " + descr, "Hotel B " + descr }, combo.Items.Cast<string>().Where(a => a.EndsWith(descr)));
+            Assert.Equal("Hotel B " + descr, combo.Text);
         }
 
         [Fact]
@@ -155,7 +160,7 @@ namespace eFiscalTray.Tests
         [Fact]
         public void ObjectSettingsWritesThePickedLogoToItsSettingsRow()
         {
-            var enu = NewEnu("dl920aa003");
+            var enu = NewEnu(3, "dl920aa003");
             App.AddRows(enu.ID);
             App.id = enu.ID;
             string logo = Path.Combine(Path.GetTempPath(), "dl92logo.png");
