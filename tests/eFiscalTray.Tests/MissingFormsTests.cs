@@ -1,13 +1,19 @@
 // The forms the tray menu opens (issue #10), each opened as its caller opens it and driven through its controls.
-// Rows seeded here: ENU 10001 (TCR t10aa00001) and its settings, requests with ORG "T10-..."; a registered ENU is "T10-...".
+// Rows of this test run (apart from other worktrees' runs on the same database): ENU 100xx (TCR t10aa000xx) and its
+// settings, requests of that ENU or with ORG "T10-xx-..."; an ENU registered here is named "T10-xx-...".
 using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using System.Reflection;
 using System.Windows.Forms;
+using eFiscal.Shared.FiscalService;
 using eFiscal.Shared.Models;
 using Xunit;
 
@@ -15,24 +21,29 @@ namespace eFiscalTray.Tests
 {
     public sealed class MissingFormsFixture : IDisposable
     {
-        public const int EnuId = 10001;
-        public const string Tcr = "t10aa00001";
+        static readonly int run = Process.GetCurrentProcess().Id % 100;
+        public static readonly int EnuId = 10000 + run;
+        public static readonly string Tcr = "t10aa000" + run.ToString("00");
+        public static readonly string Tag = "T10-" + run + "-";
         public readonly EfiStub Service = new EfiStub(Tcr);
+        public readonly TcpListener Printer = new TcpListener(IPAddress.Loopback, 0);
         readonly string dir = Path.Combine(Path.GetTempPath(), "t10-" + Guid.NewGuid().ToString("N"));
 
         public MissingFormsFixture()
         {
             Directory.CreateDirectory(dir);
+            Printer.Start();
             Openssl("req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=t10");
             Openssl("pkcs12 -export -in c.pem -inkey k.pem -out c.pfx -passout pass:pw -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
             Cleanup();
             using (var db = new FiscalContext(false, false))
-                db.Database.ExecuteSqlCommand("insert into enus (id, code, descr, host) values ({0}, {1}, 'Kasa T10', 'T10-host')", EnuId, Tcr);
+                db.Database.ExecuteSqlCommand("insert into enus (id, code, descr, host) values ({0}, {1}, 'Kasa T10', 'host T10')", EnuId, Tcr);
             App.AddRows(EnuId);
             using (var db = new FiscalContext(false, false))
             {
-                foreach (var s in new[] { ("IssuerTIN", "10010001"), ("BusinessUnitCode", "t10bu00001"), ("CertificatePath", Path.Combine(dir, "c.pfx")),
-                    ("CertificatePassword", "pw"), ("ServiceURL", Service.Url) })
+                foreach (var s in new[] { ("IssuerTIN", "10010001"), ("BusinessUnitCode", "t10bu00001"), ("OperatorCode", "t10op00001"), ("SoftCode", "t10sw00001"),
+                    ("CertificatePath", Path.Combine(dir, "c.pfx")), ("CertificatePassword", "pw"), ("ServiceURL", Service.Url), ("PrinterType", "Mrežni"),
+                    ("IPAdress", "127.0.0.1"), ("TCPPort", ((IPEndPoint)Printer.LocalEndpoint).Port.ToString()), ("PaperWidth", "42") })
                 {
                     var row = db.fiscSettings.FirstOrDefault(a => a.ENU == EnuId && a.KEY == s.Item1);
                     if (row == null) db.fiscSettings.Add(new Setting { KEY = s.Item1, VALUE = s.Item2, TYPE = "ENU", ENU = EnuId });
@@ -55,9 +66,9 @@ namespace eFiscalTray.Tests
         {
             using (var db = new FiscalContext(false, false))
             {
-                var enus = db.fiscENU.Where(a => a.ID == EnuId || a.DESCR.StartsWith("T10-")).ToList();
+                var enus = db.fiscENU.Where(a => a.ID == EnuId || a.DESCR.StartsWith(Tag)).ToList();
                 var ids = enus.Select(a => (int?)a.ID).ToList();
-                var rows = db.fiscRequests.Where(a => a.ENU == EnuId || a.ORG.StartsWith("T10-")).ToList();
+                var rows = db.fiscRequests.Where(a => a.ENU == EnuId || a.ORG.StartsWith(Tag)).ToList();
                 var iics = rows.Select(a => a.IKOF).ToList();
                 db.fiscData.RemoveRange(db.fiscData.Where(a => iics.Contains(a.IKOF)));
                 db.fiscRequests.RemoveRange(rows);
@@ -70,6 +81,7 @@ namespace eFiscalTray.Tests
         public void Dispose()
         {
             Cleanup();
+            Printer.Stop();
             Service.Dispose();
             Directory.Delete(dir, true);
         }
@@ -81,11 +93,14 @@ namespace eFiscalTray.Tests
         readonly string configText = File.ReadAllText(configFile);
         readonly List<string> messages = new List<string>();
         readonly Timer closer = new Timer { Interval = 50 };
+        readonly MissingFormsFixture fixture;
 
         public MissingFormsTests(MissingFormsFixture fixture)
         {
+            this.fixture = fixture;
             ConfigEnu(MissingFormsFixture.EnuId);
             App.Set();
+            PrinterSettings.Set();
             // A modal message box waits for a click: each one the code shows is read and closed.
             closer.Tick += (s, e) =>
             {
@@ -142,6 +157,29 @@ namespace eFiscalTray.Tests
 
         static void Type(Control form, string name, string text) => Find<Control>(form, name).Text = text;
 
+        // What the loopback printer receives while the job runs.
+        string Printed(Action job)
+        {
+            var received = Task.Run(() =>
+            {
+                using (var c = fixture.Printer.AcceptTcpClient())
+                {
+                    var ms = new MemoryStream();
+                    c.GetStream().CopyTo(ms);
+                    return Encoding.ASCII.GetString(ms.ToArray());
+                }
+            });
+            job();
+            Assert.True(received.Wait(20000), "nothing reached the printer");
+            return received.Result;
+        }
+
+        static FiscalRequest Row(string iic)
+        {
+            using (var db = new FiscalContext(false, false))
+                return db.fiscRequests.Single(a => a.IKOF == iic);
+        }
+
         [Fact]
         public void Settings_are_saved_and_read_back_by_AppSet()
         {
@@ -187,7 +225,7 @@ namespace eFiscalTray.Tests
             App.id = MissingFormsFixture.EnuId;
             ShowDialog(() => new RegistracijaENU(), f =>
             {
-                Type(f, "txtNaziv", "T10-Kasa 2");
+                Type(f, "txtNaziv", MissingFormsFixture.Tag + "Kasa 2");
                 Type(f, "txtPIB", "10010001");
                 Type(f, "txtPoslovnaJedinica", "t10bu00002");
                 Type(f, "txtInterniID", "2");
@@ -197,7 +235,7 @@ namespace eFiscalTray.Tests
 
             using (var db = new FiscalContext(false, false))
             {
-                var enu = db.fiscENU.Single(a => a.DESCR == "T10-Kasa 2");
+                var enu = db.fiscENU.Single(a => a.DESCR == MissingFormsFixture.Tag + "Kasa 2");
                 Assert.Equal(Environment.MachineName, enu.HOST);
                 Assert.Matches("^[a-z]{2}[0-9]{3}[a-z]{2}[0-9]{3}$", enu.CODE);
                 var request = db.fiscRequests.Single(a => a.REQUEST_TYPE == "RegisterTCR" && a.TCR == enu.CODE);
@@ -212,7 +250,7 @@ namespace eFiscalTray.Tests
         {
             using (var db = new FiscalContext(false, false))
             {
-                foreach (var (org, summary) in new[] { ("T10-O1", (string)null), ("T10-O2", "T10SUMMARY") })
+                foreach (var (org, summary) in new[] { (MissingFormsFixture.Tag + "O1", (string)null), (MissingFormsFixture.Tag + "O2", "T10SUMMARY") })
                     db.fiscRequests.Add(new FiscalRequest { ORG = org, ORGJED = 7, ENU = MissingFormsFixture.EnuId, ENUCODE = MissingFormsFixture.Tcr, IKOF = org + "IKOF",
                         ORDERS = true, SUMMARY_REF = summary, AMOUNT = 12.5m, TABLE_NUMBER = "5", DATUM = DateTime.Now, DATUM_RACUNA = DateTime.Now });
                 db.SaveChanges();
@@ -221,8 +259,84 @@ namespace eFiscalTray.Tests
             ShowDialog(() => new NesumarizovaniRacuni(), f =>
                 listed.AddRange(Find<DataGridView>(f, "dataGridView1").Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["Racun"].Value)));
 
-            Assert.Contains("T10-O1", listed);
-            Assert.DoesNotContain("T10-O2", listed);
+            Assert.Contains(MissingFormsFixture.Tag + "O1", listed);
+            Assert.DoesNotContain(MissingFormsFixture.Tag + "O2", listed);
+        }
+
+        [Fact]
+        public void A_fiscalized_receipt_is_found_and_reprinted_as_a_copy()
+        {
+            var receipt = Micros.CreateInvoiceRequest(new RegisterInvoiceRequest { Invoice = new InvoiceType {
+                Items = new[] { new InvoiceItemType { N = "Kafa T10", U = "kom", Q = 2, UPA = 1.5m, VR = 21 } },
+                PayMethods = new[] { new PayMethodType { Type = PaymentMethodTypeSType.BANKNOTE } } } }, "S");
+            Assert.Equal("", Micros.Fiskalizuj(receipt, "S"));
+
+            string printed = null;
+            ShowDialog(() => new SviRacuni(), f =>
+            {
+                Type(f, "txtBroj", receipt.Invoice.InvOrdNum.ToString());
+                Click(f, "btnPretrazi");
+                var grid = Find<DataGridView>(f, "dataGridView1");
+                Assert.Equal(new[] { receipt.Invoice.IIC }, grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["IKOF"].Value));
+                grid.Rows[0].Selected = true;
+                printed = Printed(() => Click(f, "btnStampaj"));
+            });
+
+            Assert.Contains("KOPIJA", printed);
+            Assert.Contains("Kafa T10", printed);
+            Assert.Contains("IKOF: " + receipt.Invoice.IIC, printed);
+        }
+
+        [Fact]
+        public void A_manual_invoice_is_fiscalized_and_printed()
+        {
+            string printed = null;
+            ShowDialog(() => new ManuelniUnos(), f =>
+            {
+                foreach (var (name, q, price, vat) in new[] { ("Pica T10", "2", "8.50", "21"), ("Sok T10", "1", "2,20", "7") })
+                {
+                    Type(f, "txtArtikal", name);
+                    Type(f, "txtKolicina", q);
+                    Type(f, "txtCijena", price);
+                    Find<ComboBox>(f, "cbxPDV").Text = vat;
+                    Click(f, "btnDodaj");
+                }
+                Find<ComboBox>(f, "cbxNacinPlacanja").SelectedIndex = 1;
+                Type(f, "txtKupac", "Kupac T10");
+                Type(f, "txtPIBKupca", "10029999");
+                printed = Printed(() => Click(f, "btnFiskalizuj"));
+            });
+
+            Assert.Contains("Račun je fiskalizovan.", messages);
+            using (var db = new FiscalContext(false, false))
+            {
+                var row = db.fiscRequests.Single(a => a.ENU == MissingFormsFixture.EnuId && a.IND == "S" && a.AMOUNT == 19.20m);
+                Assert.NotNull(row.FIC);
+                Assert.Equal(19.20m, row.PAYMENT_CC);
+                Assert.Contains("JIKR: " + row.FIC, printed);
+            }
+            Assert.Contains("Sok T10", printed);
+            Assert.Contains("Kupac T10", printed);
+        }
+
+        [Fact]
+        public void A_room_charge_is_stored_as_a_room_order()
+        {
+            var form = new ManualRoomEntry();
+            form.Show();
+            Type(form, "txtSoba", MissingFormsFixture.Tag + "101");
+            Type(form, "txtOpis", "Minibar");
+            Type(form, "txtIznos", "25.50");
+            Click(form, "btnSacuvaj");
+
+            using (var db = new FiscalContext(false, false))
+            {
+                var row = db.fiscRequests.Single(a => a.ORG == MissingFormsFixture.Tag + "101");
+                Assert.Equal(("M", "ROOM", true, 25.50m), (row.IND, row.TABLE_NUMBER, row.ORDERS, row.AMOUNT.Value));
+                Assert.Null(row.SUMMARY_REF);
+                Assert.NotNull(row.FIC);
+            }
+            Assert.True(form.IsDisposed);
         }
     }
 }
