@@ -5,7 +5,6 @@ using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
-using System.Data.SqlServerCe;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection.Emit;
@@ -275,8 +274,8 @@ namespace eFiscalTray
 
         /// <summary>
         /// Resends one row. The error text picks the path: an exact match on the file marker
-        /// rebuilds the request from the export file. Text that only contains the marker goes to
-        /// the hotel receipt handler. Anything else deserializes the stored request XML and sends
+        /// rebuilds the request from the export file. The "Nefiskalizovan: " text of hotel rows goes
+        /// to the hotel receipt handler. Anything else deserializes the stored request XML and sends
         /// it again.
         /// </summary>
         private void CreateAndFiscalizeInvoice(string request, string invno, string orgjed, string rev, string org, string user, string table, string group, string storno, string error, string ind, string ikof)
@@ -337,11 +336,11 @@ namespace eFiscalTray
                     eFiscal.Shared.FiscalService.RegisterInvoiceRequest receipt = new eFiscal.Shared.FiscalService.RegisterInvoiceRequest();
                     bool autoDeposit = App.autoDeposit;
                     decimal deposit = App.deposit;
-                    // If auto deposit is on and no deposit has been entered, a withdrawal-type
+                    // If auto deposit is on and no deposit has been entered, the day's initial
                     // cash deposit is registered first. If that fails, the invoice is not sent.
                     if (!Depozit.Unesen() && autoDeposit)
                     {
-                        if (!FiscalMethods.RegisterCashDeposit(eFiscal.Shared.Opera.CashDeposit(deposit, eFiscal.Shared.FiscalService.CashDepositOperationSType.WITHDRAW)).Success)
+                        if (!FiscalMethods.RegisterCashDeposit(eFiscal.Shared.Opera.CashDeposit(deposit, eFiscal.Shared.FiscalService.CashDepositOperationSType.INITIAL)).Success)
                         {
                             MessageBox.Show("Neuspješna registracija depozita!");
                             return;
@@ -439,7 +438,7 @@ namespace eFiscalTray
                     }
                     MessageBox.Show(fiscalizationError);
                 }
-                else if (error.Contains("Nema registrovanog pokušaja fiskalizacije."))
+                else if (error.StartsWith("Nefiskalizovan: "))
                 {
                     // orgjed is parsed with App.ci. A non-numeric value throws and is swallowed by
                     // the catch below.
@@ -546,7 +545,7 @@ namespace eFiscalTray
                     {
                         foreach (DataGridViewRow row in unfiscalizedChecksDGV.Rows)
                         {
-                            if (row.Cells[1].Value.ToString().Equals(ikof))
+                            if (row.Cells[6].Value.ToString().Equals(ikof))
                             {
                                 unfiscalizedChecksDGV.Rows.Remove(row);
                                 break;

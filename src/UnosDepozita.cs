@@ -67,7 +67,7 @@ namespace eFiscalTray
                 if (!items.Any(a => a.ENUCODE == App.code &&
                     a.FIC != null &&
                     a.NONCASH == 0 &&
-                    DbFunctions.TruncateTime(a.DATUM_RACUNA) == depositDate.Value))
+                    DbFunctions.TruncateTime(a.DATUM_RACUNA) == depositDate.Value.Date))
                 {
                     if(Depozit.Unesen(depositDate.Value, false))
                     {

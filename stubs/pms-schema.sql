@@ -66,3 +66,41 @@ create table if not exists zdcg (
     zdcg_id        integer,
     zdcg_shortdesc varchar(20)
 );
+
+-- Opera: reservations in house with their guests and meal plan, one row per reservation (views there).
+-- tip is the reservation type ("S/...", "L/...", "P/..."); startni_obrok the first meal ("VECERA" when the
+-- stay starts with dinner). meal_plan_test is the older view, without startni_obrok.
+create table if not exists meal_plan_novi (
+    resort          varchar(20),
+    confirmation_no varchar(50),
+    resv_status     varchar(20),
+    arrival         timestamp,
+    nights          integer,
+    room_no         varchar(20),
+    departure       timestamp,
+    guest_name      varchar(200),
+    adults          integer,
+    ch_02           integer,
+    ch_212          integer,
+    ch1218          integer,
+    mealplan        varchar(10),
+    startni_obrok   varchar(20),
+    tip             varchar(20)
+);
+
+create table if not exists meal_plan_test (
+    resort          varchar(20),
+    confirmation_no varchar(50),
+    resv_status     varchar(20),
+    arrival         timestamp,
+    nights          integer,
+    room_no         varchar(20),
+    departure       timestamp,
+    guest_name      varchar(200),
+    adults          integer,
+    ch_02           integer,
+    ch_212          integer,
+    ch1218          integer,
+    mealplan        varchar(10),
+    tip             varchar(20)
+);

@@ -209,10 +209,10 @@ namespace eFiscal.Shared.Models
         }
 
         /// <summary>Appends a line to this month's log file in the working folder ("{year}{month}LOG.txt").
-        /// Written when logging is on, or always with <paramref name="force"/>.</summary>
-        public static void Log(string msg, string tag = "", bool force = false)
+        /// Written when logging is on, or always with <paramref name="debug_specific"/>.</summary>
+        public static void Log(string msg, string tag = "", bool debug_specific = false)
         {
-            if (!logging && !force)
+            if (!logging && !debug_specific)
                 return;
             lock (logLock)
             {

@@ -1,0 +1,267 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using eFiscal.Shared.Models;
+using Xunit;
+
+namespace eFiscalTray.Tests
+{
+    // ENU 8001 / TCR tt800tt001 with its settings, a throw-away certificate and the service stand-in;
+    // operators named "T8-...", meals of hotel T8HOTEL.
+    public sealed class ExistingFormsFixture : IDisposable
+    {
+        public const int EnuId = 8001;
+        public const string Tcr = "tt800tt001", Hotel = "T8HOTEL";
+        public readonly EfiStub Service = new EfiStub(Tcr);
+        readonly string dir = Path.Combine(Path.GetTempPath(), "t8-" + Guid.NewGuid().ToString("N"));
+
+        public ExistingFormsFixture()
+        {
+            Directory.CreateDirectory(dir);
+            foreach (var args in new[] { "req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=t8",
+                "pkcs12 -export -in c.pem -inkey k.pem -out c.pfx -passout pass:pw -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1" })
+                using (var p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
+                {
+                    p.StandardError.ReadToEnd();
+                    p.WaitForExit();
+                }
+            Cleanup();
+            using (var db = new FiscalContext(false, false))
+            {
+                foreach (var s in new[] { ("IssuerTIN", "80010001"), ("CertificatePath", Path.Combine(dir, "c.pfx")), ("CertificatePassword", "pw"), ("ServiceURL", Service.Url) })
+                    db.fiscSettings.Add(new Setting { KEY = s.Item1, VALUE = s.Item2, TYPE = "ENU", ENU = EnuId });
+                db.SaveChanges();
+            }
+        }
+
+        public static void CleanRequests()
+        {
+            using (var db = new FiscalContext(false, false))
+            {
+                var rows = db.fiscRequests.Where(a => a.ENU == EnuId || a.ENUCODE == Tcr).ToList();
+                var iics = rows.Select(a => a.IKOF).ToList();
+                db.fiscData.RemoveRange(db.fiscData.Where(a => iics.Contains(a.IKOF)));
+                db.fiscRequests.RemoveRange(rows);
+                db.SaveChanges();
+            }
+        }
+
+        static void Cleanup()
+        {
+            CleanRequests();
+            using (var db = new FiscalContext(false, false))
+            {
+                db.fiscSettings.RemoveRange(db.fiscSettings.Where(a => a.ENU == EnuId));
+                db.fiscOperators.RemoveRange(db.fiscOperators.Where(a => a.IME_I_PREZIME.StartsWith("T8-")));
+                db.fiscMisc.RemoveRange(db.fiscMisc.Where(a => a.PLACEHOLDER2 == Hotel));
+                db.Database.ExecuteSqlCommand("delete from meal_plan_novi where resort = {0}", Hotel);
+                db.SaveChanges();
+            }
+        }
+
+        public void Dispose()
+        {
+            Cleanup();
+            Service.Dispose();
+            Directory.Delete(dir, true);
+        }
+    }
+
+    public class ExistingFormsTests : IClassFixture<ExistingFormsFixture>, IDisposable
+    {
+        readonly List<string> messages = new List<string>();
+        readonly Timer closer = new Timer { Interval = 50 };
+
+        public ExistingFormsTests(ExistingFormsFixture fixture)
+        {
+            App.id = ExistingFormsFixture.EnuId;
+            App.code = ExistingFormsFixture.Tcr;
+            App.appType = App.AppType.Opera;
+            App.hotelCode = ExistingFormsFixture.Hotel;
+            App.mealPlan = null;
+            App.autoDeposit = false;
+            ExistingFormsFixture.CleanRequests();
+            // A modal message box waits for a click: each one the code shows is read and closed.
+            closer.Tick += (s, e) =>
+            {
+                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box));
+                    box.Close();
+                }
+            };
+            closer.Start();
+        }
+
+        public void Dispose()
+        {
+            closer.Dispose();
+            App.hotelCode = null;
+        }
+
+        // Runs open, which shows T modally, and drives T once it shows; closes it if it is still open, then
+        // disposes it (the program leaves its dialogs to the finalizer, which fails under Mono).
+        static void Modal<T>(Action open, Action<T> drive) where T : Form
+        {
+            Exception failed = null;
+            T shown = null;
+            var driver = new Timer { Interval = 100 };
+            driver.Tick += (s, e) =>
+            {
+                shown = Application.OpenForms.OfType<T>().FirstOrDefault();
+                if (shown == null) return;
+                driver.Stop();
+                try { drive(shown); } catch (Exception ex) { failed = ex; }
+                if (!shown.IsDisposed) shown.Close();
+            };
+            driver.Start();
+            open();
+            driver.Dispose();
+            shown?.Dispose();
+            if (failed != null) throw failed;
+        }
+
+        static T Get<T>(Control form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
+        static void Click(Control form, string name) => Get<Button>(form, name).PerformClick();
+        static string Money(decimal x) => string.Format("{0:0.00}", x);
+
+        static void Enter(Form owner, string button, string amount, DateTime? date = null)
+        {
+            Modal<UnosDepozita>(() => Click(owner, button), d =>
+            {
+                if (date != null) Get<DateTimePicker>(d, "depositDate").Value = date.Value;
+                Get<TextBox>(d, "txtIznos").Text = amount;
+                Click(d, "btnPotvrdi");
+            });
+        }
+
+        static void CashReceipt(decimal cash)
+        {
+            using (var db = new FiscalContext(false, false))
+            {
+                db.fiscRequests.Add(new FiscalRequest
+                {
+                    ENU = ExistingFormsFixture.EnuId, ENUCODE = ExistingFormsFixture.Tcr, ORG = "T8-" + cash, REQUEST_TYPE = "RegisterInvoice",
+                    IKOF = Guid.NewGuid().ToString("N"), FIC = Guid.NewGuid().ToString(), AMOUNT = cash, CASH = cash, NONCASH = 0,
+                    SUBSEQUENT = false, DATUM = DateTime.Now, DATUM_RACUNA = DateTime.Now,
+                });
+                db.SaveChanges();
+            }
+        }
+
+        static List<FiscalRequest> Deposits()
+        {
+            using (var db = new FiscalContext(false, false))
+                return db.fiscRequests.Where(a => a.ENU == ExistingFormsFixture.EnuId && a.REQUEST_TYPE.StartsWith("RegisterCashDeposit")).OrderBy(a => a.ID).ToList();
+        }
+
+        [Fact]
+        public void Cash_state_shows_the_deposit_cash_and_withdrawal_entered_through_its_dialog()
+        {
+            using (var form = new StanjeKase())
+            {
+                form.Show();
+                Enter(form, "btnUnesiDepozit", "100");
+                CashReceipt(30m);
+                Enter(form, "btnPodizanje", "50");
+
+                Assert.Empty(messages);
+                Assert.Equal(Money(100), Get<TextBox>(form, "txtPocetnoStanje").Text);
+                Assert.Equal(Money(30), Get<TextBox>(form, "txtGotovina").Text);
+                Assert.Equal(Money(50), Get<TextBox>(form, "txtPodizanje").Text);
+                Assert.Equal(Money(80), Get<TextBox>(form, "txtStanje").Text);
+            }
+            var deposits = Deposits();
+            Assert.Equal(new[] { "RegisterCashDepositInitial", "RegisterCashDepositWithdraw" }, deposits.Select(a => a.REQUEST_TYPE));
+            Assert.Equal(new decimal?[] { 100m, 50m }, deposits.Select(a => a.AMOUNT));
+            Assert.All(deposits, a => Assert.NotNull(a.FCDC));
+        }
+
+        [Fact]
+        public void Deposit_dialog_refuses_an_old_date_more_than_the_drawer_holds_and_a_deposit_after_cash_receipts()
+        {
+            CashReceipt(30m);
+            using (var form = new StanjeKase())
+            {
+                form.Show();
+                Enter(form, "btnUnesiDepozit", "100", DateTime.Now.AddDays(-3));
+                Enter(form, "btnPodizanje", "31");
+                Enter(form, "btnUnesiDepozit", "100");
+            }
+            Assert.Equal(new[] { "Nije moguće unijeti depozit za više od 2 dana unazad.", "Nema dovoljno novca u kasi.", "Depozit je već unesen." }, messages);
+            Assert.Empty(Deposits());
+        }
+
+        [Fact]
+        public void Operator_is_added_and_edited_and_a_wrong_code_or_empty_name_is_refused()
+        {
+            using (var form = new Operatori())
+            {
+                form.Show();
+                var grid = Get<DataGridView>(form, "dataGridView1");
+                Modal<DodajIzmijeniOperatora>(() => Click(form, "btnNoviOperator"), d =>
+                {
+                    Get<TextBox>(d, "txtKodOperatora").Text = "TT800tt801";
+                    Click(d, "btnSacuvaj");
+                    Get<TextBox>(d, "txtKodOperatora").Text = "tt800tt801";
+                    Click(d, "btnSacuvaj");
+                    Get<TextBox>(d, "txtSifraSluzbenika").Text = "801";
+                    Get<TextBox>(d, "txtImeIPrezime").Text = "T8-Ana";
+                    Click(d, "btnSacuvaj");
+                });
+                Assert.Equal(new[] { "Šifra poreske uprave nije ispravna (npr. ab123cd456).", "Unesite ime i prezime operatora." }, messages);
+                var row = grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[4].Value == "T8-Ana");
+                Assert.Equal(new object[] { "Opera", "tt800tt801", "801" }, new[] { row.Cells[1].Value, row.Cells[2].Value, row.Cells[3].Value });
+
+                var click = typeof(Operatori).GetMethod("dataGridView1_CellClick", BindingFlags.Instance | BindingFlags.NonPublic);
+                Modal<DodajIzmijeniOperatora>(() => click.Invoke(form, new object[] { grid, new DataGridViewCellEventArgs(grid.Columns["Izmjena"].Index, row.Index) }), d =>
+                {
+                    Assert.Equal("801", Get<TextBox>(d, "txtSifraSluzbenika").Text);
+                    Get<TextBox>(d, "txtImeIPrezime").Text = "T8-Ana Anić";
+                    Click(d, "btnSacuvaj");
+                });
+                Assert.Contains(grid.Rows.Cast<DataGridViewRow>(), r => (string)r.Cells[4].Value == "T8-Ana Anić");
+            }
+            using (var db = new FiscalContext(false, false))
+                Assert.Equal("tt800tt801", db.fiscOperators.Single(a => a.IME_I_PREZIME.StartsWith("T8-")).KOD_OPERATORA);
+        }
+
+        [Fact]
+        public void Room_meal_is_registered_and_counted_against_the_expected_guests()
+        {
+            using (var db = new FiscalContext(false, false))
+                foreach (var (room, guest, adults, kids) in new[] { ("101", "T8 Gost A", 2, 1), ("102", "T8 Gost B", 2, 0) })
+                    db.Database.ExecuteSqlCommand("insert into meal_plan_novi (resort, confirmation_no, room_no, guest_name, adults, ch_02, ch_212, ch1218, arrival, departure, mealplan, startni_obrok) values ({0}, {1}, {2}, {3}, {4}, 0, {5}, 0, {6}, {7}, 'FB', 'RUCAK')",
+                        ExistingFormsFixture.Hotel, "T8" + room, room, guest, adults, kids, DateTime.Today.AddDays(-1), DateTime.Today.AddDays(1));
+            Directory.CreateDirectory("Meals");
+            using (var form = new RegisterMeal())
+            {
+                form.Show();
+                Click(form, "btnStartShift");
+                void Register(string room, string meals)
+                {
+                    Get<TextBox>(form, "txtSoba").Text = room;
+                    Get<TextBox>(form, "txtObrok").Text = meals;
+                }
+                Register("101", "2");
+                Assert.Equal("Uspješno sačuvano jelo.", Get<Label>(form, "lblInfo").Text);
+                Assert.Equal("2 od 5.", Get<Label>(form, "lblRegisteredInfo").Text);
+                Register("101", "2");
+                Assert.Equal("Ovoj sobi je preostalo 1 obroka.", Get<Label>(form, "lblInfo").Text);
+                Register("999", "1");
+                Assert.Equal("Upisana soba nema goste u ovom periodu.", Get<Label>(form, "lblInfo").Text);
+            }
+            using (var db = new FiscalContext(false, false))
+            {
+                var rows = db.fiscMisc.Where(a => a.PLACEHOLDER2 == ExistingFormsFixture.Hotel).ToList();
+                Assert.Equal(5m, rows.Single(a => a.TYPE == "E").ADULTS);
+                var meal = rows.Single(a => a.TYPE == "U");
+                Assert.Equal(("101", "T8 Gost A", 2m), (meal.ROOMNO, meal.RESERVATION, meal.ADULTS.Value));
+            }
+        }
+    }
+}
