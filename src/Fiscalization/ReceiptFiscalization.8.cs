@@ -1,8 +1,6 @@
 using eFiscal.Shared;
-using eFiscal.Shared.Enums;
 using eFiscal.Shared.Fiscal;
 using eFiscal.Shared.Models;
-using eFiscal.Shared.Printer;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

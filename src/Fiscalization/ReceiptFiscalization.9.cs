@@ -6,9 +6,7 @@ using System.IO.Ports;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using eFiscal.Shared.Models;
-using eFiscal.Shared.Serialization;
 using System.Windows.Forms;
-using eFiscal.Shared.Services;
 using eFiscal.Shared.FiscalService;
 using eFiscal.Shared.Fiscal;
 using eFiscal.Shared;
@@ -128,7 +126,7 @@ namespace eFiscalTray.Fiscalization
                                 // recomputed to follow the new sign.
                                 var items1 = origInvoice.Invoice.Items.ToList().Except(newInvoice.Invoice.Items.ToList(), new MyObjectComparer()).ToList().Select(obj => { obj.Q *= -1; return obj; }).ToList();
 
-                                items1.ForEach(obj => MutualMethods.CalculateItemValues(1, obj, false));
+                                items1.ForEach(obj => MutualMethods.CalculateItemValues(1, obj));
                                 // Recalculated lines with no match in the original are added with
                                 // their quantities as they are, so the correction holds only what
                                 // changed.

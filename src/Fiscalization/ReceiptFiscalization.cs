@@ -11,7 +11,7 @@ using eFiscal.Shared.Models;
 
 namespace eFiscalTray.Fiscalization
 {
-    public static class ReceiptFiscalization
+    public static partial class ReceiptFiscalization
     {
         /// <summary>
         /// Dispatches on type: 0 is a summary bill, 1 an order, 2 a plain bill, 3 a summary bill

@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using eFiscal.Shared.Fiscal;
+using eFiscal.Shared.Models;
+using Xunit;
+
+namespace eFiscalTray.Tests
+{
+    // Hotel bills of the PMS (view fiskalizacija) on ENU 6001 / TCR zz600zz001, bills 600000-600099,
+    // resort OPT6; the tax service stand-in and a throw-away certificate.
+    public sealed class OperaFixture : IDisposable
+    {
+        public const int EnuId = 6001;
+        public const string Tcr = "zz600zz001";
+        public readonly EfiStub Service = new EfiStub(Tcr);
+        readonly string dir = Path.Combine(Path.GetTempPath(), "opera-" + Guid.NewGuid().ToString("N"));
+
+        public OperaFixture()
+        {
+            Directory.CreateDirectory(dir);
+            Openssl("req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=zz600");
+            Openssl("pkcs12 -export -in c.pem -inkey k.pem -out c.pfx -passout pass:pw -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
+            Cleanup();
+            using (var db = new FiscalContext(false, false))
+            {
+                foreach (var s in new[] { ("IssuerTIN", "60010001"), ("CertificatePath", Path.Combine(dir, "c.pfx")), ("CertificatePassword", "pw"), ("ServiceURL", Service.Url) })
+                    db.fiscSettings.Add(new Setting { KEY = s.Item1, VALUE = s.Item2, TYPE = "ENU", ENU = EnuId });
+                db.fiscSettings.Add(new Setting { KEY = "Menu", VALUE = "Fidelio", TYPE = "Menu", ENU = EnuId });
+                db.SaveChanges();
+            }
+        }
+
+        void Openssl(string args)
+        {
+            using (var p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
+            {
+                p.StandardError.ReadToEnd();
+                p.WaitForExit();
+            }
+        }
+
+        public static void Cleanup()
+        {
+            using (var db = new FiscalContext(false, false))
+            {
+                var rows = db.fiscRequests.Where(a => a.ENU == EnuId).ToList();
+                var iics = rows.Select(a => a.IKOF).ToList();
+                db.fiscData.RemoveRange(db.fiscData.Where(a => iics.Contains(a.IKOF)));
+                db.fiscRequests.RemoveRange(rows);
+                db.fiscMisc.RemoveRange(db.fiscMisc.Where(a => a.TYPE == "OPERA" && a.PLACEHOLDER4 >= 600000 && a.PLACEHOLDER4 < 600100));
+                db.fiscSettings.RemoveRange(db.fiscSettings.Where(a => a.ENU == EnuId));
+                db.SaveChanges();
+                db.Database.ExecuteSqlCommand("delete from fiskalizacija where racun_br between 600000 and 600099");
+                db.Database.ExecuteSqlCommand("delete from financial_transactions where resort = 'OPT6'");
+            }
+        }
+
+        public void Dispose()
+        {
+            Cleanup();
+            Service.Dispose();
+            Directory.Delete(dir, true);
+        }
+    }
+
+    public class OperaTests : IClassFixture<OperaFixture>, IDisposable
+    {
+        readonly OperaFixture fixture;
+        readonly List<string> messages = new List<string>();
+        readonly TcpListener printer = new TcpListener(IPAddress.Loopback, 0);
+        readonly System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 50 };
+
+        public OperaTests(OperaFixture fixture)
+        {
+            this.fixture = fixture;
+            App.id = OperaFixture.EnuId;
+            App.code = OperaFixture.Tcr;
+            App.name = "Recepcija 6001";
+            App.appType = App.AppType.Opera;
+            App.hotelCode = null;
+            App.PIB = "60010001";
+            App.company = "Hotel Test d.o.o.";
+            App.BUC = "zz600zz600";
+            App.inVAT = true;
+            App.defaultOperator = "zz600zz602";
+            App.settings = new List<Setting> { new Setting { KEY = "SoftCode", VALUE = "zz600zz601", TYPE = "ENU", ENU = OperaFixture.EnuId } };
+            App.autoDeposit = true;
+            App.deposit = 0;
+            App.olderThan48 = false;
+            // A modal message box waits for a click: each one the code shows is read and closed.
+            closer.Tick += (s, e) =>
+            {
+                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box));
+                    box.Close();
+                }
+            };
+            closer.Start();
+            printer.Start();
+            PrinterSettings.printerType = "Mrežni";
+            PrinterSettings.printerAddress = "127.0.0.1";
+            PrinterSettings.tcpPort = ((IPEndPoint)printer.LocalEndpoint).Port.ToString();
+            PrinterSettings.paperWidth = "42";
+            PrinterSettings.printerName = "";
+            PrinterSettings.comPort = "";
+        }
+
+        public void Dispose()
+        {
+            closer.Dispose();
+            printer.Stop();
+        }
+
+        // A bill line (quantity, price with VAT, VAT rate) or, with pdv "P", a payment (kind, amount).
+        static void Line(int bill, string code, string name, decimal quantity, decimal price, string pdv, DateTime date, string vrsta = "R", string storno = null)
+        {
+            using (var db = new FiscalContext(false, false))
+                db.Database.ExecuteSqlCommand("insert into fiskalizacija (racun_br, ind, sifra_usluge, opis_usluge, vrsta_placanja, kolicina, cijena_bruto, bruto, neto, pdv, manuelno, datum, storno) values ({0}, 'O', {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}, 'Y', {9}, {10})",
+                    bill, code, name, vrsta, quantity, price, quantity * price, pdv == "P" ? quantity * price : Math.Round(quantity * price / (1 + decimal.Parse(pdv) / 100), 2), pdv, date, (object)storno ?? DBNull.Value);
+        }
+
+        static void PlainBill(int bill, DateTime date, string storno = null)
+        {
+            var sign = storno == null ? 1 : -1;
+            Line(bill, "101", "Nocenje dvokrevetna", sign * 2, 45m, "21", date);
+            Line(bill, "205", "Boravisna taksa", sign * 2, 1m, "0", date);
+            Line(bill, "G", "Gotovina", 1, sign * 92m, "P", date, "G", storno);
+        }
+
+        // Types the bill number into the form and presses "Fiskalizuj".
+        void Fiscalize(int bill)
+        {
+            using (var form = new Fiskalizuj())
+            {
+                form.Show();
+                form.txtReceiptNumber.Text = bill.ToString();
+                typeof(Fiskalizuj).GetMethod("btnFiscalize_Click_1", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
+            }
+        }
+
+        static List<FiscalRequest> Requests(int bill)
+        {
+            using (var db = new FiscalContext(false, false))
+                return db.fiscRequests.Where(a => a.ENU == OperaFixture.EnuId && a.ORGJED == bill && a.REQUEST_TYPE == "RegisterInvoice").OrderBy(a => a.ID).ToList();
+        }
+
+        [Fact]
+        public void Plain_bill_is_fiscalized_and_printed_with_its_FIC()
+        {
+            PlainBill(600001, DateTime.Now);
+            var printed = Task.Run(() =>
+            {
+                using (var c = printer.AcceptTcpClient())
+                using (var reader = new StreamReader(c.GetStream(), Encoding.ASCII))
+                    return reader.ReadToEnd();
+            });
+
+            Fiscalize(600001);
+
+            var row = Assert.Single(Requests(600001));
+            Assert.NotNull(row.FIC);
+            Assert.Equal(92m, row.AMOUNT);
+            Assert.Equal("INVOICE", row.INVTYPE);
+            Assert.Contains("Uspješno fiskalizovan račun.", messages);
+            Assert.True(printed.Wait(20000), "nothing reached the printer");
+            Assert.Contains("JIKR: " + row.FIC, printed.Result);
+        }
+
+        [Fact]
+        public void Storno_bill_voids_the_original_with_a_corrective_invoice()
+        {
+            PlainBill(600002, DateTime.Now);
+            Fiscalize(600002);
+            var original = Assert.Single(Requests(600002));
+            PlainBill(600003, DateTime.Now, "X#600002");
+
+            Fiscalize(600003);
+
+            var storno = Assert.Single(Requests(600003));
+            Assert.NotNull(storno.FIC);
+            Assert.Equal(-92m, storno.AMOUNT);
+            Assert.Equal("CORRECTIVE", storno.INVTYPE);
+            Assert.Equal(original.IKOF, storno.CORRECTIVE_REF);
+            Assert.Equal("STORNO" + DateTime.Now.Year + "#600002", storno.STORNO_REF);
+        }
+
+        [Fact]
+        public void Bill_older_than_two_days_is_refused()
+        {
+            PlainBill(600004, DateTime.Now.AddDays(-3));
+
+            Fiscalize(600004);
+
+            Assert.Empty(Requests(600004));
+            Assert.Contains(messages, a => a.Contains("više od 2 dana"));
+        }
+
+        [Fact]
+        public void Bill_number_claimed_by_another_ENU_is_refused()
+        {
+            PlainBill(600005, DateTime.Now);
+            using (var db = new FiscalContext(false, false))
+            {
+                db.fiscMisc.Add(new FiscalMisc { DATUM = DateTime.Now, TYPE = "OPERA", MEALS = "Recepcija 6002", PLACEHOLDER4 = 600005, RESERVATION = "zz600zz002" });
+                db.SaveChanges();
+            }
+
+            Fiscalize(600005);
+
+            Assert.Empty(Requests(600005));
+            Assert.Contains("Postoji pokušaj fiskalizacije ovog računa na Recepcija 6002!", messages);
+        }
+
+        [Fact]
+        public void Highest_bill_number_prefills_the_form()
+        {
+            using (var db = new FiscalContext(false, false))
+                db.Database.ExecuteSqlCommand("insert into financial_transactions (resort, bill_no, tc_group, trx_amount) values ('OPT6', 600010, 'PAYMENT', 10), ('OPT6', 600012, 'PAYMENT', 12), ('OPT6', 600011, 'REVENUE', 11)");
+            App.hotelCode = "OPT6";
+            try
+            {
+                using (var form = new Fiskalizuj())
+                {
+                    form.Show();
+                    Assert.Equal("600012", form.txtReceiptNumber.Text);
+                }
+            }
+            finally
+            {
+                App.hotelCode = null;
+            }
+        }
+    }
+}
