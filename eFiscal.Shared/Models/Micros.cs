@@ -352,12 +352,11 @@ namespace eFiscal.Shared.Models
             using (var mc = new MicrosContext())
             {
                 var orders = fc.fiscRequests.Where(a => a.IND == "M" && a.ORDERS == true && a.IKOF != null && a.SUMMARY_REF == null).ToList();
-                int id;
-                var ids = orders.Select(a => int.TryParse(a.ORG, out id) ? id : -1).Where(a => a != -1).Distinct().ToList();
-                var checks = mc.Checks.Where(c => ids.Contains(c.chk_seq)).ToList();
+                var ids = orders.Select(a => a.ORG).Distinct().ToList();
+                var checks = mc.Checks.Where(c => ids.Contains(c.chk_id)).ToList();
                 foreach (var order in orders)
                 {
-                    var check = checks.FirstOrDefault(c => c.chk_seq.ToString() == order.ORG && c.chk_num == order.ORGJED && c.rvc_seq.ToString() == order.REV);
+                    var check = checks.FirstOrDefault(c => c.chk_id == order.ORG && c.chk_num == order.ORGJED && c.rvc == order.REV);
                     if (check == null)
                         continue;
                     order.Status = (Status)check.chk_status;
@@ -377,19 +376,17 @@ namespace eFiscal.Shared.Models
             using (var fc = new FiscalContext(false))
             using (var mc = new MicrosContext())
             {
-                foreach (var check in mc.Checks.Where(c => c.xfer_to_chk_seq != null).ToList())
+                foreach (var check in mc.Checks.Where(c => c.xfer_to_chk_id != null).ToList())
                 {
-                    var target = mc.Checks.Find(check.xfer_to_chk_seq.Value);
+                    var target = mc.Checks.Find(check.xfer_to_chk_id);
                     if (target == null)
                         continue;
-                    var org = check.chk_seq.ToString();
-                    var rev = check.rvc_seq.ToString();
-                    foreach (var order in fc.fiscRequests.Where(a => a.ORG == org && a.ORGJED == check.chk_num && a.REV == rev && a.IKOF != null && a.SUMMARY_REF == null).ToList())
+                    foreach (var order in fc.fiscRequests.Where(a => a.ORG == check.chk_id && a.ORGJED == check.chk_num && a.REV == check.rvc && a.IKOF != null && a.SUMMARY_REF == null).ToList())
                     {
-                        order.ORG = target.chk_seq.ToString();
+                        order.ORG = target.chk_id;
                         order.ORGJED = target.chk_num;
-                        order.REV = target.rvc_seq.ToString();
-                        App.Log($"{org}-{check.chk_num} -> {order.ORG}-{order.ORGJED}", "Xfer");
+                        order.REV = target.rvc;
+                        App.Log($"{check.chk_id}-{check.chk_num} -> {target.chk_id}-{target.chk_num}", "Xfer");
                     }
                 }
                 fc.SaveChanges();

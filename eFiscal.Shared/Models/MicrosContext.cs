@@ -22,19 +22,19 @@ namespace eFiscal.Shared.Models
         public DbSet<MicrosCheck> Checks { get; set; }
     }
 
-    /// <summary>A check of the POS: its fiscalized orders carry ORG = chk_seq, ORGJED = chk_num, REV = rvc_seq.</summary>
+    /// <summary>A check of the POS: its fiscalized orders carry ORG = chk_id, ORGJED = chk_num, REV = rvc.</summary>
     [Table("chk_dtl")]
     public class MicrosCheck
     {
-        [Key, DatabaseGenerated(DatabaseGeneratedOption.None)]
-        public int chk_seq { get; set; }
+        [Key]
+        public string chk_id { get; set; }
         public int chk_num { get; set; }
-        public int rvc_seq { get; set; }
+        public string rvc { get; set; }
         /// <summary>The check's state, as <see cref="Status"/>.</summary>
         public int chk_status { get; set; }
         /// <summary>Kind of tender the check was closed with.</summary>
         public int? tmed_type { get; set; }
         /// <summary>The check this one was transferred to.</summary>
-        public int? xfer_to_chk_seq { get; set; }
+        public string xfer_to_chk_id { get; set; }
     }
 }

@@ -43,7 +43,7 @@ namespace eFiscalTray.Fiscalization
                                 // Line keys on the source quantity and tax rate; for "kg" items
                                 // the line object itself joins the key, so each weighed line stays
                                 // its own group and never merges with another.
-                                check = check.GroupBy(l => new { l.C, l.UPB, l.VR, KgItem = l.U == "kg" ? l : null }, (cl => new InvoiceItemType
+                                check = check.GroupBy(l => new { l.C, l.UPB, l.VR, KgItem = l.U == "kg" ? l : null }).Select(cl => new InvoiceItemType
                                 {
                                     N = cl.Select(x => x.N).First(),
                                     C = cl.Select(x => x.C).First(),
@@ -59,7 +59,7 @@ namespace eFiscalTray.Fiscalization
                                     PB = cl.Sum(x => x.PA) - cl.Sum(x => x.VA),
                                     RR = false,
                                     RRSpecified = true
-                                })).ToList();
+                                }).ToList();
                                 // Lines that cancel out completely, for example 2 ordered and -2
                                 // in the correction, are dropped before the sign check.
                                 check = check.Where(a => a.Q != 0).ToList();
@@ -101,7 +101,7 @@ namespace eFiscalTray.Fiscalization
                                 check.AddRange(correction.Invoice.Items.ToList());
                                 // Here the lines are grouped by UPA instead of UPB, and every line
                                 // gets the unit "kom", including weighed items.
-                                check = check.GroupBy(l => new { l.C, l.UPA, l.VR }, (cl => new InvoiceItemType
+                                check = check.GroupBy(l => new { l.C, l.UPA, l.VR }).Select(cl => new InvoiceItemType
                                 {
                                     N = cl.Select(x => x.N).First(),
                                     C = cl.Select(x => x.C).First(),
@@ -117,7 +117,7 @@ namespace eFiscalTray.Fiscalization
                                     PB = cl.Sum(x => x.PA) - cl.Sum(x => x.VA),
                                     RR = false,
                                     RRSpecified = true
-                                })).ToList();
+                                }).ToList();
                                 check = check.Where(a => a.Q != 0).ToList();
                                 if (check.Any(a => a.Q < 0))
                                 {

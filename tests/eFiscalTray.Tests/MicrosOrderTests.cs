@@ -1,0 +1,250 @@
+// Micros orders: first order, reconciliation of a changed check, the summary and storno repairs.
+// ENU 5001 / TCR t5001aa001 with a throw-away certificate and the service stand-in; checks are ORG "T5-...".
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using eFiscal.Shared.Fiscal;
+using eFiscal.Shared.FiscalService;
+using eFiscal.Shared.Models;
+using eFiscalTray.Fiscalization;
+using Xunit;
+
+namespace eFiscalTray.Tests
+{
+    public sealed class MicrosFixture : IDisposable
+    {
+        public const int EnuId = 5001;
+        public const string Tcr = "t5001aa001";
+        readonly EfiStub service = new EfiStub(Tcr);
+        readonly string dir = Path.Combine(Path.GetTempPath(), "t5-" + Guid.NewGuid().ToString("N"));
+
+        public MicrosFixture()
+        {
+            Directory.CreateDirectory(dir);
+            foreach (var args in new[] { "req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=t5",
+                "pkcs12 -export -in c.pem -inkey k.pem -out c.pfx -passout pass:pw -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1" })
+                using (var p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
+                {
+                    p.StandardError.ReadToEnd();
+                    p.WaitForExit();
+                }
+            Cleanup();
+            using (var db = new FiscalContext(false, false))
+            {
+                foreach (var s in new[] { ("CertificatePath", Path.Combine(dir, "c.pfx")), ("CertificatePassword", "pw"), ("ServiceURL", service.Url), ("SoftCode", "t5001sw001") })
+                    db.fiscSettings.Add(new Setting { KEY = s.Item1, VALUE = s.Item2, TYPE = "ENU", ENU = EnuId });
+                db.SaveChanges();
+            }
+        }
+
+        public static void Cleanup()
+        {
+            using (var db = new FiscalContext(false, false))
+            {
+                var rows = db.fiscRequests.Where(a => a.ENU == EnuId || a.ORG.StartsWith("T5-")).ToList();
+                var iics = rows.Select(a => a.IKOF).ToList();
+                db.fiscData.RemoveRange(db.fiscData.Where(a => iics.Contains(a.IKOF)));
+                db.fiscRequests.RemoveRange(rows);
+                db.fiscSettings.RemoveRange(db.fiscSettings.Where(a => a.ENU == EnuId));
+                db.SaveChanges();
+            }
+        }
+
+        public void Dispose()
+        {
+            Cleanup();
+            service.Dispose();
+            Directory.Delete(dir, true);
+        }
+    }
+
+    public class MicrosOrderTests : IClassFixture<MicrosFixture>, IDisposable
+    {
+        readonly List<string> messages = new List<string>();
+        readonly Timer closer = new Timer { Interval = 200 };
+
+        public MicrosOrderTests(MicrosFixture fixture)
+        {
+            App.id = MicrosFixture.EnuId;
+            App.code = MicrosFixture.Tcr;
+            App.PIB = "50010001";
+            App.BUC = "t5001bu001";
+            App.defaultOperator = "t5001op001";
+            App.company = "T5 restoran";
+            App.inVAT = true;
+            using (var db = new FiscalContext(false, false))
+                App.settings = db.fiscSettings.Where(a => a.ENU == MicrosFixture.EnuId).ToList();
+            // Each modal message box the code shows is read and closed.
+            closer.Tick += (s, e) =>
+            {
+                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box));
+                    box.Close();
+                }
+            };
+            closer.Start();
+        }
+
+        public void Dispose()
+        {
+            closer.Dispose();
+        }
+
+        static InvoiceItemType Item(string code, double q, decimal upa, decimal vr = 21)
+        {
+            var i = new InvoiceItemType { C = code, N = "Artikal " + code, U = "kom", Q = q, UPA = upa, VR = vr };
+            MutualMethods.CalculateItemValues(1, i);
+            i.UPB = Micros.ParseDecimal(i.UPB.ToString(App.ci));
+            i.PA = Micros.ParseDecimal(i.PA.ToString(App.ci));
+            i.VA = Micros.ParseDecimal(i.VA.ToString(App.ci));
+            i.PB = i.PA - i.VA;
+            return i;
+        }
+
+        // The check as the POS sends it: an order of table 12 paid later (ORDER).
+        static RegisterInvoiceRequest Check(string org, params InvoiceItemType[] items)
+        {
+            var pos = new RegisterInvoiceRequest { MICROS_ID = org, MICROS_NO = 1, RevID = "5", TableNo = "12", Group = "", Operator = "Konobar",
+                Invoice = new InvoiceType { PayMethods = new[] { new PayMethodType { Type = PaymentMethodTypeSType.ORDER } } } };
+            var check = Micros.AssignENUSettings(Micros.CreateEmptyInvoice(items.ToList(), pos));
+            check.Storno_ref = "ORDER";
+            return check;
+        }
+
+        static List<FiscalRequest> Rows(string org)
+        {
+            using (var db = new FiscalContext(false, false))
+                return db.fiscRequests.Where(a => a.ORG == org).OrderBy(a => a.ID).ToList();
+        }
+
+        static void FirstOrder(string org)
+        {
+            Assert.Equal("", Micros.Fiskalizuj(Check(org, Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7)), "M", ""));
+        }
+
+        // The repairs the tray's start runs on the text of their C:\Obnora files (internal to the tray).
+        static void Internal(string name, string text)
+        {
+            typeof(ReceiptFiscalization).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { text });
+        }
+
+        static string Reconcile(RegisterInvoiceRequest check)
+        {
+            return ReceiptFiscalization.CalculateOrder(check, false, false, false, true, false, false);
+        }
+
+        [Fact]
+        public void First_order_of_a_table_is_fiscalized_as_an_order()
+        {
+            FirstOrder("T5-1");
+
+            var row = Rows("T5-1").Single();
+            Assert.NotNull(row.FIC);
+            Assert.Equal(17.70m, row.AMOUNT);
+            Assert.Equal("ORDER", row.INVTYPE);
+            Assert.True(row.ORDERS);
+            Assert.Equal(new[] { "A", "B" }, MutualMethods.DeserializeRequest(row).Invoice.Items.Select(a => a.C));
+        }
+
+        [Fact]
+        public void Item_added_to_the_check_is_fiscalized_alone()
+        {
+            FirstOrder("T5-2");
+
+            Assert.Equal("", Reconcile(Check("T5-2", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7), Item("C", 1, 2.50m))));
+
+            var added = Rows("T5-2").Last();
+            Assert.NotNull(added.FIC);
+            Assert.Equal(2.50m, added.AMOUNT);
+            Assert.Equal("C", MutualMethods.DeserializeRequest(added).Invoice.Items.Single().C);
+            Assert.Equal("", Reconcile(Check("T5-2", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7), Item("C", 1, 2.50m))));
+            Assert.Equal(2, Rows("T5-2").Count);
+        }
+
+        [Fact]
+        public void Item_removed_from_the_check_gets_a_corrective_of_its_order()
+        {
+            FirstOrder("T5-3");
+            Reconcile(Check("T5-3", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7), Item("C", 1, 2.50m)));
+
+            Assert.Equal("", Reconcile(Check("T5-3", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7))));
+
+            var rows = Rows("T5-3");
+            var corrective = rows.Last();
+            Assert.Equal(3, rows.Count);
+            Assert.NotNull(corrective.FIC);
+            Assert.Equal("CORRECTIVE", corrective.INVTYPE);
+            Assert.Equal(rows[1].IKOF, corrective.CORRECTIVE_REF);
+            Assert.Equal(-2.50m, corrective.AMOUNT);
+            var line = MutualMethods.DeserializeRequest(corrective).Invoice.Items.Single();
+            Assert.Equal(("C", -1d), (line.C, line.Q));
+        }
+
+        // A stored request (ORG, IIC, items) that the tax service answered, as the program leaves it.
+        static FiscalRequest Stored(FiscalContext db, string org, string iic, string type, params InvoiceItemType[] items)
+        {
+            var request = Check(org, items);
+            request.Invoice.IIC = iic;
+            var xml = new StringWriter();
+            App.serializer.Serialize(xml, request);
+            var row = new FiscalRequest { IND = "M", ORG = org, ORGJED = 1, REV = "5", INVTYPE = type, REQUEST_TYPE = "RegisterInvoice", ENUCODE = App.code, ENU = App.id,
+                IKOF = iic, FIC = Guid.NewGuid().ToString(), ORDERS = type == "ORDER", SUBSEQUENT = false, DATUM = DateTime.Now, DATUM_RACUNA = DateTime.Now,
+                AMOUNT = request.Invoice.TotPrice, REQUEST = xml.ToString() };
+            db.fiscRequests.Add(row);
+            db.SaveChanges();
+            return row;
+        }
+
+        [Fact]
+        public void Summary_whose_orders_differ_writes_the_difference_file()
+        {
+            var file = @"C:\Intel\T5-S4.txt";
+            using (var db = new FiscalContext(false, false))
+            {
+                Stored(db, "T5-4", "T5-S4", "SUMMARY", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7));
+                Stored(db, "T5-4", "T5-O4a", "ORDER", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7)).SUMMARY_REF = "T5-S4";
+                Stored(db, "T5-4", "T5-O4b", "ORDER", Item("C", 1, 2.50m)).SUMMARY_REF = "T5-S4";
+                db.SaveChanges();
+            }
+            try
+            {
+                Internal("CheckSummary", "T5-S4");
+
+                var json = File.ReadAllText(file);
+                var diff = Newtonsoft.Json.JsonConvert.DeserializeObject<RegisterInvoiceRequest>(json.Substring(0, json.LastIndexOf('\n')));
+                var line = diff.Invoice.Items.Single();
+                Assert.Equal(("C", 1d, 2.50m), (line.C, line.Q, line.PA));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void Storno_check_links_the_orders_to_their_fiscalized_summary()
+        {
+            using (var db = new FiscalContext(false, false))
+            {
+                db.fiscRequests.Add(new FiscalRequest { REQUEST_TYPE = "RegisterCashDepositInitial", ENUCODE = App.code, ENU = App.id, FCDC = "T5-FCDC", AMOUNT = 0,
+                    DATUM = DateTime.Now, DATUM_RACUNA = DateTime.Now, ORDERS = false, SUBSEQUENT = false });
+                Stored(db, "T5-5", "T5-O5a", "ORDER", Item("A", 2, 3.50m));
+                Stored(db, "T5-5", "T5-O5b", "ORDER", Item("C", 1, 2.50m)).DATUM_RACUNA = DateTime.Now.AddDays(-1);
+                Stored(db, "T5-5", "T5-S5", "SUMMARY", Item("A", 2, 3.50m), Item("C", 1, 2.50m));
+                db.SaveChanges();
+            }
+
+            Internal("CheckForStorno", "T5-5,1,5");
+
+            var orders = Rows("T5-5").Where(a => a.INVTYPE == "ORDER").ToList();
+            Assert.All(orders, o => Assert.Equal("T5-S5", o.SUMMARY_REF));
+            Assert.Equal(new bool?[] { true, null }, orders.Select(o => o.SUMMARIZED));
+            Assert.Contains("No more missions.", messages);
+        }
+    }
+}
