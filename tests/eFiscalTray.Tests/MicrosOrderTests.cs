@@ -46,7 +46,7 @@ namespace eFiscalTray.Tests
             using (var db = new FiscalContext(false, false))
             {
                 var rows = db.fiscRequests.Where(a => a.ENU == EnuId || a.ORG.StartsWith("T5-")).ToList();
-                var iics = rows.Select(a => a.IKOF).ToList();
+                var iics = rows.Where(a => a.IKOF != null).Select(a => a.IKOF).ToList();
                 db.fiscData.RemoveRange(db.fiscData.Where(a => iics.Contains(a.IKOF)));
                 db.fiscRequests.RemoveRange(rows);
                 db.fiscSettings.RemoveRange(db.fiscSettings.Where(a => a.ENU == EnuId));
@@ -66,6 +66,7 @@ namespace eFiscalTray.Tests
     {
         readonly List<string> messages = new List<string>();
         readonly Timer closer = new Timer { Interval = 200 };
+        readonly (int, string, string, string, string, string, bool, List<Setting>) app = (App.id, App.code, App.PIB, App.BUC, App.defaultOperator, App.company, App.inVAT, App.settings);
 
         public MicrosOrderTests(MicrosFixture fixture)
         {
@@ -93,6 +94,7 @@ namespace eFiscalTray.Tests
         public void Dispose()
         {
             closer.Dispose();
+            (App.id, App.code, App.PIB, App.BUC, App.defaultOperator, App.company, App.inVAT, App.settings) = app;
         }
 
         static InvoiceItemType Item(string code, double q, decimal upa, decimal vr = 21)
