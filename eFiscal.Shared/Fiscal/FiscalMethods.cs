@@ -66,6 +66,7 @@ namespace eFiscal.Shared.Fiscal
                     ORDERS = orders,
                     SUBSEQUENT = request.Header != null && request.Header.SubseqDelivTypeSpecified,
                     VOIDED = false,
+                    FISCALIZED = false,
                     DATUM = DateTime.Now,
                     DATUM_RACUNA = inv.IssueDateTime,
                     AMOUNT = inv.TotPrice,
@@ -130,6 +131,9 @@ namespace eFiscal.Shared.Fiscal
                     {
                         row.FIC = answer["FIC", Common.Namespace].InnerText;
                         row.FISCALIZED = true;
+                        // earlier unsent requests of the same bill (same IIC) are done with as well
+                        foreach (var earlier in db.fiscRequests.Where(a => a.IKOF == row.IKOF && a.ID != row.ID && a.FIC == null))
+                            earlier.FISCALIZED = true;
                         request.FIC = row.FIC;
                         row.REQUEST = Stored(request);
                         db.SaveChanges();

@@ -5,17 +5,21 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using eFiscal.Shared.Fiscal;
+using eFiscal.Shared.FiscalService;
 using eFiscal.Shared.Models;
 using Xunit;
 
 namespace eFiscalTray.Tests
 {
-    // ENU 8001 / TCR tt800tt001 with its settings, a throw-away certificate and the service stand-in;
-    // operators named "T8-...", meals of hotel T8HOTEL.
+    // An ENU of this test run (ids 8000-8099, apart from other worktrees' runs on the same database) with its
+    // settings, a throw-away certificate and the service stand-in; operators named "T8-{run}-...", meals of hotel T8H{run}.
     public sealed class ExistingFormsFixture : IDisposable
     {
-        public const int EnuId = 8001;
-        public const string Tcr = "tt800tt001", Hotel = "T8HOTEL";
+        static readonly string run = (Process.GetCurrentProcess().Id % 100).ToString("00");
+        public static readonly int EnuId = 8000 + int.Parse(run);
+        public static readonly string Tcr = "tt8" + run + "tt001", Hotel = "T8H" + run, Name = "T8-" + run + "-";
+        public static readonly int Bill = EnuId * 100 + 1;
         public readonly EfiStub Service = new EfiStub(Tcr);
         readonly string dir = Path.Combine(Path.GetTempPath(), "t8-" + Guid.NewGuid().ToString("N"));
 
@@ -43,7 +47,7 @@ namespace eFiscalTray.Tests
             using (var db = new FiscalContext(false, false))
             {
                 var rows = db.fiscRequests.Where(a => a.ENU == EnuId || a.ENUCODE == Tcr).ToList();
-                var iics = rows.Select(a => a.IKOF).ToList();
+                var iics = rows.Where(a => a.IKOF != null).Select(a => a.IKOF).ToList();
                 db.fiscData.RemoveRange(db.fiscData.Where(a => iics.Contains(a.IKOF)));
                 db.fiscRequests.RemoveRange(rows);
                 db.SaveChanges();
@@ -56,9 +60,12 @@ namespace eFiscalTray.Tests
             using (var db = new FiscalContext(false, false))
             {
                 db.fiscSettings.RemoveRange(db.fiscSettings.Where(a => a.ENU == EnuId));
-                db.fiscOperators.RemoveRange(db.fiscOperators.Where(a => a.IME_I_PREZIME.StartsWith("T8-")));
+                db.fiscOperators.RemoveRange(db.fiscOperators.Where(a => a.IME_I_PREZIME.StartsWith(Name)));
                 db.fiscMisc.RemoveRange(db.fiscMisc.Where(a => a.PLACEHOLDER2 == Hotel));
                 db.Database.ExecuteSqlCommand("delete from meal_plan_novi where resort = {0}", Hotel);
+                db.Database.ExecuteSqlCommand("delete from financial_transactions where resort = {0}", Hotel);
+                db.Database.ExecuteSqlCommand("delete from folio_history where resort = {0}", Hotel);
+                db.Database.ExecuteSqlCommand("delete from fiskalizacija where racun_br = {0}", Bill);
                 db.SaveChanges();
             }
         }
@@ -75,6 +82,8 @@ namespace eFiscalTray.Tests
     {
         readonly List<string> messages = new List<string>();
         readonly Timer closer = new Timer { Interval = 50 };
+        readonly (int, string, App.AppType, string, string, bool, decimal, string, string, string, string, bool, List<Setting>) app =
+            (App.id, App.code, App.appType, App.hotelCode, App.mealPlan, App.autoDeposit, App.deposit, App.PIB, App.company, App.BUC, App.defaultOperator, App.inVAT, App.settings);
 
         public ExistingFormsTests(ExistingFormsFixture fixture)
         {
@@ -100,7 +109,7 @@ namespace eFiscalTray.Tests
         public void Dispose()
         {
             closer.Dispose();
-            App.hotelCode = null;
+            (App.id, App.code, App.appType, App.hotelCode, App.mealPlan, App.autoDeposit, App.deposit, App.PIB, App.company, App.BUC, App.defaultOperator, App.inVAT, App.settings) = app;
         }
 
         // Runs open, which shows T modally, and drives T once it shows; closes it if it is still open, then
@@ -124,6 +133,8 @@ namespace eFiscalTray.Tests
             shown?.Dispose();
             if (failed != null) throw failed;
         }
+
+        static readonly string N = ExistingFormsFixture.Name, Code = ExistingFormsFixture.Tcr.Replace("001", "801");
 
         static T Get<T>(Control form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
         static void Click(Control form, string name) => Get<Button>(form, name).PerformClick();
@@ -205,29 +216,29 @@ namespace eFiscalTray.Tests
                 var grid = Get<DataGridView>(form, "dataGridView1");
                 Modal<DodajIzmijeniOperatora>(() => Click(form, "btnNoviOperator"), d =>
                 {
-                    Get<TextBox>(d, "txtKodOperatora").Text = "TT800tt801";
+                    Get<TextBox>(d, "txtKodOperatora").Text = Code.ToUpper();
                     Click(d, "btnSacuvaj");
-                    Get<TextBox>(d, "txtKodOperatora").Text = "tt800tt801";
+                    Get<TextBox>(d, "txtKodOperatora").Text = Code;
                     Click(d, "btnSacuvaj");
                     Get<TextBox>(d, "txtSifraSluzbenika").Text = "801";
-                    Get<TextBox>(d, "txtImeIPrezime").Text = "T8-Ana";
+                    Get<TextBox>(d, "txtImeIPrezime").Text = N + "Ana";
                     Click(d, "btnSacuvaj");
                 });
                 Assert.Equal(new[] { "Šifra poreske uprave nije ispravna (npr. ab123cd456).", "Unesite ime i prezime operatora." }, messages);
-                var row = grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[4].Value == "T8-Ana");
-                Assert.Equal(new object[] { "Opera", "tt800tt801", "801" }, new[] { row.Cells[1].Value, row.Cells[2].Value, row.Cells[3].Value });
+                var row = grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[4].Value == N + "Ana");
+                Assert.Equal(new object[] { "Opera", Code, "801" }, new[] { row.Cells[1].Value, row.Cells[2].Value, row.Cells[3].Value });
 
                 var click = typeof(Operatori).GetMethod("dataGridView1_CellClick", BindingFlags.Instance | BindingFlags.NonPublic);
                 Modal<DodajIzmijeniOperatora>(() => click.Invoke(form, new object[] { grid, new DataGridViewCellEventArgs(grid.Columns["Izmjena"].Index, row.Index) }), d =>
                 {
                     Assert.Equal("801", Get<TextBox>(d, "txtSifraSluzbenika").Text);
-                    Get<TextBox>(d, "txtImeIPrezime").Text = "T8-Ana Anić";
+                    Get<TextBox>(d, "txtImeIPrezime").Text = N + "Ana Anić";
                     Click(d, "btnSacuvaj");
                 });
-                Assert.Contains(grid.Rows.Cast<DataGridViewRow>(), r => (string)r.Cells[4].Value == "T8-Ana Anić");
+                Assert.Contains(grid.Rows.Cast<DataGridViewRow>(), r => (string)r.Cells[4].Value == N + "Ana Anić");
             }
             using (var db = new FiscalContext(false, false))
-                Assert.Equal("tt800tt801", db.fiscOperators.Single(a => a.IME_I_PREZIME.StartsWith("T8-")).KOD_OPERATORA);
+                Assert.Equal(Code, db.fiscOperators.Single(a => a.IME_I_PREZIME.StartsWith(N)).KOD_OPERATORA);
         }
 
         [Fact]
@@ -261,6 +272,88 @@ namespace eFiscalTray.Tests
                 Assert.Equal(5m, rows.Single(a => a.TYPE == "E").ADULTS);
                 var meal = rows.Single(a => a.TYPE == "U");
                 Assert.Equal(("101", "T8 Gost A", 2m), (meal.ROOMNO, meal.RESERVATION, meal.ADULTS.Value));
+            }
+        }
+
+        // An invoice of this ENU stored as the program stores it and left unsent: its send found the service down.
+        static FiscalRequest Unsent(int no, decimal price)
+        {
+            var pb = Math.Round(price / 1.21m, 2);
+            var invoice = new RegisterInvoiceRequest
+            {
+                Header = new RegisterInvoiceRequestHeaderType(), MICROS_ID = "T8-" + no, MICROS_NO = no,
+                Invoice = new InvoiceType
+                {
+                    TypeOfInv = InvoiceSType.CASH, IssueDateTime = Common.forXML(DateTime.Now), InvOrdNum = no, BusinUnitCode = "tt800tt800",
+                    TCRCode = ExistingFormsFixture.Tcr, SoftCode = "tt800tt802", OperatorCode = "tt800tt803", IsIssuerInVAT = true,
+                    Seller = new SellerType { IDType = IDTypeSType.TIN, IDNum = "80010001", Name = "T8" },
+                    Items = new[] { new InvoiceItemType { N = "Kafa", U = "kom", Q = 1, UPA = price, UPB = pb, PA = price, PB = pb, VA = price - pb, VR = 21, VRSpecified = true, VASpecified = true } },
+                    SameTaxes = new[] { new SameTaxType { NumOfItems = 1, PriceBefVAT = pb, VATRate = 21, VATRateSpecified = true, VATAmt = price - pb, VATAmtSpecified = true } },
+                    PayMethods = new[] { new PayMethodType { Type = PaymentMethodTypeSType.BANKNOTE, Amt = price } },
+                    TotPrice = price, TotPriceWoVAT = pb, TotVATAmt = price - pb, TotVATAmtSpecified = true,
+                },
+            };
+            var row = FiscalMethods.CreateDbRequest(invoice, "S");
+            using (var db = new FiscalContext(false, false))
+            {
+                var url = db.fiscSettings.Single(a => a.ENU == ExistingFormsFixture.EnuId && a.KEY == "ServiceURL");
+                var service = url.VALUE;
+                url.VALUE = "http://127.0.0.1:1/";
+                db.SaveChanges();
+                FiscalMethods.RegisterInvoiceFiscalize(invoice, row.ID, "S", false);
+                url.VALUE = service;
+                var stored = db.fiscRequests.Find(row.ID);
+                stored.ERROR = "Offline Mode";
+                db.SaveChanges();
+                return stored;
+            }
+        }
+
+        [Fact]
+        public void Unfiscalized_list_shows_unsent_requests_and_hotel_bills_and_fiscalizes_the_checked_ones()
+        {
+            App.PIB = "80010001";
+            App.company = "T8";
+            App.BUC = "tt800tt800";
+            App.defaultOperator = "tt800tt803";
+            App.settings = new List<Setting> { new Setting { KEY = "SoftCode", VALUE = "tt800tt802", TYPE = "ENU", ENU = ExistingFormsFixture.EnuId } };
+            App.inVAT = true;
+            App.autoDeposit = true;
+            App.deposit = 0;
+            PrinterSettings.printerAddress = PrinterSettings.printerName = PrinterSettings.comPort = "";
+            var a = Unsent(ExistingFormsFixture.Bill + 10, 3m);
+            var b = Unsent(ExistingFormsFixture.Bill + 11, 4m);
+            int bill = ExistingFormsFixture.Bill;
+            using (var db = new FiscalContext(false, false))
+            {
+                db.Database.ExecuteSqlCommand("insert into financial_transactions (resort, bill_no, ft_subtype, trx_amount) values ({0}, {1}, 'FC', 12)", ExistingFormsFixture.Hotel, bill);
+                db.Database.ExecuteSqlCommand("insert into folio_history (resort, bill_no, bill_generation_date) values ({0}, {1}, {2})", ExistingFormsFixture.Hotel, bill, DateTime.Now);
+                foreach (var (code, name, pdv, vrsta, neto) in new[] { ("101", "Nocenje", "21", "R", 9.92m), ("G", "Gotovina", "P", "G", 12m) })
+                    db.Database.ExecuteSqlCommand("insert into fiskalizacija (racun_br, ind, sifra_usluge, opis_usluge, vrsta_placanja, kolicina, cijena_bruto, bruto, neto, pdv, manuelno, datum) values ({0}, 'O', {1}, {2}, {3}, 1, 12, 12, {4}, {5}, 'Y', {6})",
+                        bill, code, name, vrsta, neto, pdv, DateTime.Now);
+            }
+            using (var form = new NefiskalizovaniRacuni2())
+            {
+                form.Show();
+                var grid = Get<DataGridView>(form, "unfiscalizedChecksDGV");
+                DataGridViewRow Row(int? orgjed) => grid.Rows.Cast<DataGridViewRow>().SingleOrDefault(r => (int?)r.Cells[0].Value == orgjed);
+                Assert.StartsWith("Nefiskalizovan: Iznos:12", (string)Row(bill).Cells[2].Value);
+                Assert.Equal(a.IKOF, Row(a.ORGJED).Cells[6].Value);
+                Assert.Equal(b.IKOF, Row(b.ORGJED).Cells[6].Value);
+
+                Row(bill).Cells[3].Value = true;
+                Row(a.ORGJED).Cells[3].Value = true;
+                Click(form, "FiscalizeRows");
+
+                Assert.Null(Row(bill));
+                Assert.Null(Row(a.ORGJED));
+                Assert.NotNull(Row(b.ORGJED));
+            }
+            using (var db = new FiscalContext(false, false))
+            {
+                Assert.Single(db.fiscRequests.Where(r => r.ORGJED == bill && r.IND == "O" && r.FIC != null));
+                Assert.Single(db.fiscRequests.Where(r => r.IKOF == a.IKOF && r.FIC != null));
+                Assert.Empty(db.fiscRequests.Where(r => r.IKOF == b.IKOF && r.FIC != null));
             }
         }
     }
