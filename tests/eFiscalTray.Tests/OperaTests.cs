@@ -76,6 +76,7 @@ namespace eFiscalTray.Tests
     {
         readonly OperaFixture fixture;
         readonly List<string> messages = new List<string>();
+        string password;
         readonly TcpListener printer = new TcpListener(IPAddress.Loopback, 0);
         readonly System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 50 };
 
@@ -103,6 +104,11 @@ namespace eFiscalTray.Tests
                 {
                     messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box));
                     box.Close();
+                }
+                foreach (var dialog in Application.OpenForms.OfType<AdministratorskaLozinka>().ToList())
+                {
+                    dialog.Controls["txtLozinka"].Text = password;
+                    dialog.AcceptButton.PerformClick();
                 }
             };
             closer.Start();
@@ -138,7 +144,7 @@ namespace eFiscalTray.Tests
         }
 
         // Types the bill number into the form and presses "Fiskalizuj".
-        void Fiscalize(int bill)
+        void Fiscalize(object bill)
         {
             using (var form = new Fiskalizuj())
             {
@@ -192,6 +198,31 @@ namespace eFiscalTray.Tests
             Assert.Equal("CORRECTIVE", storno.INVTYPE);
             Assert.Equal(original.IKOF, storno.CORRECTIVE_REF);
             Assert.Equal("STORNO" + DateTime.Now.Year + "#600002", storno.STORNO_REF);
+        }
+
+        [Fact]
+        public void Bill_number_with_S_is_voided_after_the_admin_password()
+        {
+            PlainBill(600006, DateTime.Now);
+            Fiscalize(600006);
+            using (var db = new FiscalContext(false, false))
+            {
+                db.fiscSettings.Add(new Setting { KEY = "Fiscalization", TYPE = "OperaVoid", VALUE = "lozinka6", ENU = OperaFixture.EnuId });
+                db.SaveChanges();
+            }
+
+            password = "pogresna";
+            Fiscalize("S600006");
+            Assert.Single(Requests(600006));
+
+            password = "lozinka6";
+            Fiscalize("S600006");
+            var rows = Requests(600006);
+            Assert.Equal(2, rows.Count);
+            Assert.True(rows[0].VOIDED);
+            Assert.Equal(-92m, rows[1].AMOUNT);
+            Assert.Equal(rows[0].IKOF, rows[1].CORRECTIVE_REF);
+            Assert.NotNull(rows[1].FIC);
         }
 
         [Fact]
