@@ -15,12 +15,16 @@ using Xunit;
 
 namespace eFiscalTray.Tests
 {
-    // Hotel bills of the PMS (view fiskalizacija) on ENU 6001 / TCR zz600zz001, bills 600000-600099,
-    // resort OPT6; the tax service stand-in and a throw-away certificate.
+    // Hotel bills of the PMS (view fiskalizacija) on an ENU of this run (6000-6099, so that runs from other
+    // checkouts sharing the database keep apart), its bills Bill(0..99) and resort; the tax service
+    // stand-in and a throw-away certificate.
     public sealed class OperaFixture : IDisposable
     {
-        public const int EnuId = 6001;
-        public const string Tcr = "zz600zz001";
+        public static readonly int Run = new Random().Next(100);
+        public static readonly int EnuId = 6000 + Run;
+        public static readonly string Tcr = "zz6" + Run.ToString("00") + "zz001";
+        public static readonly string Resort = "OP" + Run.ToString("00");
+        public static int Bill(int n) => 600000 + Run * 100 + n;
         public readonly EfiStub Service = new EfiStub(Tcr);
         readonly string dir = Path.Combine(Path.GetTempPath(), "opera-" + Guid.NewGuid().ToString("N"));
 
@@ -50,17 +54,18 @@ namespace eFiscalTray.Tests
 
         public static void Cleanup()
         {
+            int first = Bill(0), last = Bill(99);
             using (var db = new FiscalContext(false, false))
             {
                 var rows = db.fiscRequests.Where(a => a.ENU == EnuId).ToList();
                 var iics = rows.Select(a => a.IKOF).ToList();
                 db.fiscData.RemoveRange(db.fiscData.Where(a => iics.Contains(a.IKOF)));
                 db.fiscRequests.RemoveRange(rows);
-                db.fiscMisc.RemoveRange(db.fiscMisc.Where(a => a.TYPE == "OPERA" && a.PLACEHOLDER4 >= 600000 && a.PLACEHOLDER4 < 600100));
+                db.fiscMisc.RemoveRange(db.fiscMisc.Where(a => a.TYPE == "OPERA" && a.PLACEHOLDER4 >= first && a.PLACEHOLDER4 <= last));
                 db.fiscSettings.RemoveRange(db.fiscSettings.Where(a => a.ENU == EnuId));
                 db.SaveChanges();
-                db.Database.ExecuteSqlCommand("delete from fiskalizacija where racun_br between 600000 and 600099");
-                db.Database.ExecuteSqlCommand("delete from financial_transactions where resort = 'OPT6'");
+                db.Database.ExecuteSqlCommand("delete from fiskalizacija where racun_br between {0} and {1}", first, last);
+                db.Database.ExecuteSqlCommand("delete from financial_transactions where resort = {0}", Resort);
             }
         }
 
@@ -74,6 +79,7 @@ namespace eFiscalTray.Tests
 
     public class OperaTests : IClassFixture<OperaFixture>, IDisposable
     {
+        static int Bill(int n) => OperaFixture.Bill(n);
         readonly OperaFixture fixture;
         readonly List<string> messages = new List<string>();
         string password;
@@ -85,7 +91,7 @@ namespace eFiscalTray.Tests
             this.fixture = fixture;
             App.id = OperaFixture.EnuId;
             App.code = OperaFixture.Tcr;
-            App.name = "Recepcija 6001";
+            App.name = "Recepcija " + OperaFixture.EnuId;
             App.appType = App.AppType.Opera;
             App.hotelCode = null;
             App.PIB = "60010001";
@@ -163,7 +169,7 @@ namespace eFiscalTray.Tests
         [Fact]
         public void Plain_bill_is_fiscalized_and_printed_with_its_FIC()
         {
-            PlainBill(600001, DateTime.Now);
+            PlainBill(Bill(1), DateTime.Now);
             var printed = Task.Run(() =>
             {
                 using (var c = printer.AcceptTcpClient())
@@ -171,9 +177,9 @@ namespace eFiscalTray.Tests
                     return reader.ReadToEnd();
             });
 
-            Fiscalize(600001);
+            Fiscalize(Bill(1));
 
-            var row = Assert.Single(Requests(600001));
+            var row = Assert.Single(Requests(Bill(1)));
             Assert.NotNull(row.FIC);
             Assert.Equal(92m, row.AMOUNT);
             Assert.Equal("INVOICE", row.INVTYPE);
@@ -185,26 +191,26 @@ namespace eFiscalTray.Tests
         [Fact]
         public void Storno_bill_voids_the_original_with_a_corrective_invoice()
         {
-            PlainBill(600002, DateTime.Now);
-            Fiscalize(600002);
-            var original = Assert.Single(Requests(600002));
-            PlainBill(600003, DateTime.Now, "X#600002");
+            PlainBill(Bill(2), DateTime.Now);
+            Fiscalize(Bill(2));
+            var original = Assert.Single(Requests(Bill(2)));
+            PlainBill(Bill(3), DateTime.Now, "X#" + Bill(2));
 
-            Fiscalize(600003);
+            Fiscalize(Bill(3));
 
-            var storno = Assert.Single(Requests(600003));
+            var storno = Assert.Single(Requests(Bill(3)));
             Assert.NotNull(storno.FIC);
             Assert.Equal(-92m, storno.AMOUNT);
             Assert.Equal("CORRECTIVE", storno.INVTYPE);
             Assert.Equal(original.IKOF, storno.CORRECTIVE_REF);
-            Assert.Equal("STORNO" + DateTime.Now.Year + "#600002", storno.STORNO_REF);
+            Assert.Equal("STORNO" + DateTime.Now.Year + "#" + Bill(2), storno.STORNO_REF);
         }
 
         [Fact]
         public void Bill_number_with_S_is_voided_after_the_admin_password()
         {
-            PlainBill(600006, DateTime.Now);
-            Fiscalize(600006);
+            PlainBill(Bill(6), DateTime.Now);
+            Fiscalize(Bill(6));
             using (var db = new FiscalContext(false, false))
             {
                 db.fiscSettings.Add(new Setting { KEY = "Fiscalization", TYPE = "OperaVoid", VALUE = "lozinka6", ENU = OperaFixture.EnuId });
@@ -212,12 +218,12 @@ namespace eFiscalTray.Tests
             }
 
             password = "pogresna";
-            Fiscalize("S600006");
-            Assert.Single(Requests(600006));
+            Fiscalize("S" + Bill(6));
+            Assert.Single(Requests(Bill(6)));
 
             password = "lozinka6";
-            Fiscalize("S600006");
-            var rows = Requests(600006);
+            Fiscalize("S" + Bill(6));
+            var rows = Requests(Bill(6));
             Assert.Equal(2, rows.Count);
             Assert.True(rows[0].VOIDED);
             Assert.Equal(-92m, rows[1].AMOUNT);
@@ -228,27 +234,27 @@ namespace eFiscalTray.Tests
         [Fact]
         public void Bill_older_than_two_days_is_refused()
         {
-            PlainBill(600004, DateTime.Now.AddDays(-3));
+            PlainBill(Bill(4), DateTime.Now.AddDays(-3));
 
-            Fiscalize(600004);
+            Fiscalize(Bill(4));
 
-            Assert.Empty(Requests(600004));
+            Assert.Empty(Requests(Bill(4)));
             Assert.Contains(messages, a => a.Contains("više od 2 dana"));
         }
 
         [Fact]
         public void Bill_number_claimed_by_another_ENU_is_refused()
         {
-            PlainBill(600005, DateTime.Now);
+            PlainBill(Bill(5), DateTime.Now);
             using (var db = new FiscalContext(false, false))
             {
-                db.fiscMisc.Add(new FiscalMisc { DATUM = DateTime.Now, TYPE = "OPERA", MEALS = "Recepcija 6002", PLACEHOLDER4 = 600005, RESERVATION = "zz600zz002" });
+                db.fiscMisc.Add(new FiscalMisc { DATUM = DateTime.Now, TYPE = "OPERA", MEALS = "Recepcija 6002", PLACEHOLDER4 = Bill(5), RESERVATION = "zz600zz002" });
                 db.SaveChanges();
             }
 
-            Fiscalize(600005);
+            Fiscalize(Bill(5));
 
-            Assert.Empty(Requests(600005));
+            Assert.Empty(Requests(Bill(5)));
             Assert.Contains("Postoji pokušaj fiskalizacije ovog računa na Recepcija 6002!", messages);
         }
 
@@ -256,14 +262,15 @@ namespace eFiscalTray.Tests
         public void Highest_bill_number_prefills_the_form()
         {
             using (var db = new FiscalContext(false, false))
-                db.Database.ExecuteSqlCommand("insert into financial_transactions (resort, bill_no, tc_group, trx_amount) values ('OPT6', 600010, 'PAYMENT', 10), ('OPT6', 600012, 'PAYMENT', 12), ('OPT6', 600011, 'REVENUE', 11)");
-            App.hotelCode = "OPT6";
+                db.Database.ExecuteSqlCommand("insert into financial_transactions (resort, bill_no, tc_group, trx_amount) values ({0}, {1}, 'PAYMENT', 10), ({0}, {2}, 'PAYMENT', 12), ({0}, {3}, 'REVENUE', 11)",
+                    OperaFixture.Resort, Bill(10), Bill(12), Bill(11));
+            App.hotelCode = OperaFixture.Resort;
             try
             {
                 using (var form = new Fiskalizuj())
                 {
                     form.Show();
-                    Assert.Equal("600012", form.txtReceiptNumber.Text);
+                    Assert.Equal(Bill(12).ToString(), form.txtReceiptNumber.Text);
                 }
             }
             finally
