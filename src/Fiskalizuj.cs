@@ -177,7 +177,7 @@ namespace eFiscalTray
                             }
                             else if(App.appType == App.AppType.Niss)
                             {
-                                sql = "select max(racun_br) from fiskalizacija";
+                                sql = "select max(racun) from fiskalizacija";
                             }
                             
                             cmd.CommandText = sql;
@@ -229,7 +229,7 @@ namespace eFiscalTray
                             }
                             else if (App.appType == App.AppType.Niss)
                             {
-                                sql = "select max(racun_br) from fiskalizacija";
+                                sql = "select max(racun) from fiskalizacija";
                             }
 
                             cmd.CommandText = sql;

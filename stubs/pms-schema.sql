@@ -9,6 +9,7 @@ create table if not exists fiskalizacija (
     id              integer,
     id1             integer,
     racun_br        integer not null,
+    racun           integer generated always as (racun_br) stored,  -- the bill number under the name the Niss/report SQL reads
     ind             varchar(1),
     kod_operator    varchar(50),
     kupac           varchar(200),
