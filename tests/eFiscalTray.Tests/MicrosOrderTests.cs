@@ -1,5 +1,6 @@
 // Micros orders: first order, reconciliation of a changed check, the summary and storno repairs.
-// ENU 5001 / TCR t5001aa001 with a throw-away certificate and the service stand-in; checks are ORG "T5-...".
+// An ENU of this test run (5000-5099, apart from other worktrees' runs on the same database) with a throw-away
+// certificate and the service stand-in; its checks are ORG "T5-<run>-...".
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -17,8 +18,10 @@ namespace eFiscalTray.Tests
 {
     public sealed class MicrosFixture : IDisposable
     {
-        public const int EnuId = 5001;
-        public const string Tcr = "t5001aa001";
+        static readonly int run = Process.GetCurrentProcess().Id % 100;
+        public static readonly int EnuId = 5000 + run;
+        public static readonly string Tcr = "t5000aa0" + run.ToString("00");
+        public static readonly string Org = "T5-" + run + "-";
         readonly EfiStub service = new EfiStub(Tcr);
         readonly string dir = Path.Combine(Path.GetTempPath(), "t5-" + Guid.NewGuid().ToString("N"));
 
@@ -45,7 +48,7 @@ namespace eFiscalTray.Tests
         {
             using (var db = new FiscalContext(false, false))
             {
-                var rows = db.fiscRequests.Where(a => a.ENU == EnuId || a.ORG.StartsWith("T5-")).ToList();
+                var rows = db.fiscRequests.Where(a => a.ENU == EnuId || a.ORG.StartsWith(Org)).ToList();
                 var iics = rows.Where(a => a.IKOF != null).Select(a => a.IKOF).ToList();
                 db.fiscData.RemoveRange(db.fiscData.Where(a => iics.Contains(a.IKOF)));
                 db.fiscRequests.RemoveRange(rows);
@@ -64,6 +67,7 @@ namespace eFiscalTray.Tests
 
     public class MicrosOrderTests : IClassFixture<MicrosFixture>, IDisposable
     {
+        static readonly string Org = MicrosFixture.Org;
         readonly List<string> messages = new List<string>();
         readonly Timer closer = new Timer { Interval = 200 };
         readonly (int, string, string, string, string, string, bool, List<Setting>) app = (App.id, App.code, App.PIB, App.BUC, App.defaultOperator, App.company, App.inVAT, App.settings);
@@ -143,9 +147,9 @@ namespace eFiscalTray.Tests
         [Fact]
         public void First_order_of_a_table_is_fiscalized_as_an_order()
         {
-            FirstOrder("T5-1");
+            FirstOrder(Org + "1");
 
-            var row = Rows("T5-1").Single();
+            var row = Rows(Org + "1").Single();
             Assert.NotNull(row.FIC);
             Assert.Equal(17.70m, row.AMOUNT);
             Assert.Equal("ORDER", row.INVTYPE);
@@ -156,27 +160,27 @@ namespace eFiscalTray.Tests
         [Fact]
         public void Item_added_to_the_check_is_fiscalized_alone()
         {
-            FirstOrder("T5-2");
+            FirstOrder(Org + "2");
 
-            Assert.Equal("", Reconcile(Check("T5-2", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7), Item("C", 1, 2.50m))));
+            Assert.Equal("", Reconcile(Check(Org + "2", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7), Item("C", 1, 2.50m))));
 
-            var added = Rows("T5-2").Last();
+            var added = Rows(Org + "2").Last();
             Assert.NotNull(added.FIC);
             Assert.Equal(2.50m, added.AMOUNT);
             Assert.Equal("C", MutualMethods.DeserializeRequest(added).Invoice.Items.Single().C);
-            Assert.Equal("", Reconcile(Check("T5-2", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7), Item("C", 1, 2.50m))));
-            Assert.Equal(2, Rows("T5-2").Count);
+            Assert.Equal("", Reconcile(Check(Org + "2", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7), Item("C", 1, 2.50m))));
+            Assert.Equal(2, Rows(Org + "2").Count);
         }
 
         [Fact]
         public void Item_removed_from_the_check_gets_a_corrective_of_its_order()
         {
-            FirstOrder("T5-3");
-            Reconcile(Check("T5-3", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7), Item("C", 1, 2.50m)));
+            FirstOrder(Org + "3");
+            Reconcile(Check(Org + "3", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7), Item("C", 1, 2.50m)));
 
-            Assert.Equal("", Reconcile(Check("T5-3", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7))));
+            Assert.Equal("", Reconcile(Check(Org + "3", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7))));
 
-            var rows = Rows("T5-3");
+            var rows = Rows(Org + "3");
             var corrective = rows.Last();
             Assert.Equal(3, rows.Count);
             Assert.NotNull(corrective.FIC);
@@ -205,17 +209,17 @@ namespace eFiscalTray.Tests
         [Fact]
         public void Summary_whose_orders_differ_writes_the_difference_file()
         {
-            var file = @"C:\Intel\T5-S4.txt";
+            var file = @"C:\Intel\" + Org + "S4.txt";
             using (var db = new FiscalContext(false, false))
             {
-                Stored(db, "T5-4", "T5-S4", "SUMMARY", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7));
-                Stored(db, "T5-4", "T5-O4a", "ORDER", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7)).SUMMARY_REF = "T5-S4";
-                Stored(db, "T5-4", "T5-O4b", "ORDER", Item("C", 1, 2.50m)).SUMMARY_REF = "T5-S4";
+                Stored(db, Org + "4", Org + "S4", "SUMMARY", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7));
+                Stored(db, Org + "4", Org + "O4a", "ORDER", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7)).SUMMARY_REF = Org + "S4";
+                Stored(db, Org + "4", Org + "O4b", "ORDER", Item("C", 1, 2.50m)).SUMMARY_REF = Org + "S4";
                 db.SaveChanges();
             }
             try
             {
-                Internal("CheckSummary", "T5-S4");
+                Internal("CheckSummary", Org + "S4");
 
                 var json = File.ReadAllText(file);
                 var diff = Newtonsoft.Json.JsonConvert.DeserializeObject<RegisterInvoiceRequest>(json.Substring(0, json.LastIndexOf('\n')));
@@ -235,16 +239,16 @@ namespace eFiscalTray.Tests
             {
                 db.fiscRequests.Add(new FiscalRequest { REQUEST_TYPE = "RegisterCashDepositInitial", ENUCODE = App.code, ENU = App.id, FCDC = "T5-FCDC", AMOUNT = 0,
                     DATUM = DateTime.Now, DATUM_RACUNA = DateTime.Now, ORDERS = false, SUBSEQUENT = false });
-                Stored(db, "T5-5", "T5-O5a", "ORDER", Item("A", 2, 3.50m));
-                Stored(db, "T5-5", "T5-O5b", "ORDER", Item("C", 1, 2.50m)).DATUM_RACUNA = DateTime.Now.AddDays(-1);
-                Stored(db, "T5-5", "T5-S5", "SUMMARY", Item("A", 2, 3.50m), Item("C", 1, 2.50m));
+                Stored(db, Org + "5", Org + "O5a", "ORDER", Item("A", 2, 3.50m));
+                Stored(db, Org + "5", Org + "O5b", "ORDER", Item("C", 1, 2.50m)).DATUM_RACUNA = DateTime.Now.AddDays(-1);
+                Stored(db, Org + "5", Org + "S5", "SUMMARY", Item("A", 2, 3.50m), Item("C", 1, 2.50m));
                 db.SaveChanges();
             }
 
-            Internal("CheckForStorno", "T5-5,1,5");
+            Internal("CheckForStorno", Org + "5,1,5");
 
-            var orders = Rows("T5-5").Where(a => a.INVTYPE == "ORDER").ToList();
-            Assert.All(orders, o => Assert.Equal("T5-S5", o.SUMMARY_REF));
+            var orders = Rows(Org + "5").Where(a => a.INVTYPE == "ORDER").ToList();
+            Assert.All(orders, o => Assert.Equal(Org + "S5", o.SUMMARY_REF));
             Assert.Equal(new bool?[] { true, null }, orders.Select(o => o.SUMMARIZED));
             Assert.Contains("No more missions.", messages);
         }
