@@ -8,6 +8,8 @@ using System.Linq;
 using eFiscal.Shared.Fiscal;
 using eFiscal.Shared.FiscalService;
 using eFiscal.Shared.Models;
+using eFiscal.Shared.Models.Simphony;
+using eFiscalTray.Fiscalization;
 using Xunit;
 
 namespace eFiscalTray.Tests
@@ -110,6 +112,57 @@ namespace eFiscalTray.Tests
         {
             using (var db = new FiscalContext(false, false))
                 return db.fiscRequests.Find(id);
+        }
+
+        [Fact]
+        public void AMOUNTS_check_is_rebuilt_from_the_Datastore_and_fiscalized()
+        {
+            SimphonyDatabase.Set();
+            App.operators = new List<Operator> { new Operator { SIFRA_SLUZBENIKA = "71", KOD_OPERATORA = "t7100op071", IME_I_PREZIME = "Konobar T7" } };
+            using (var s = new SimphonyServerContext())
+            {
+                s.ChecksTrans.Add(new ChecksTrans { GUID = "T7-D1", CHECKNUMBER = 71, REVCTRID = 7, EMPLOYEEID = 71, CHECKCLOSE = DateTime.Now, PAYMENT = 17.70m });
+                s.DetailsTrans.Add(new DetailsTrans { GUID = "T7-D1", DETAILTYPE = 1, OBJECTNUMBER = 101, NAME = "Kafa", QUANTITY = 2, PRICE = 3.50m, VATRATE = 21 });
+                s.DetailsTrans.Add(new DetailsTrans { GUID = "T7-D1", DETAILTYPE = 1, OBJECTNUMBER = 102, NAME = "Pizza", QUANTITY = 1, PRICE = 10.70m, VATRATE = 7 });
+                s.DetailsTrans.Add(new DetailsTrans { GUID = "T7-D1", DETAILTYPE = 4, NAME = "Visa", TOTAL = 17.70m, PAYMENTTYPE = "CARD" });
+                s.SaveChanges();
+            }
+
+            // the start's AMOUNTS.txt pass
+            var ctx = new SimphonyServerContext();
+            var DS = SimphonyDatabase.Datastore;
+            foreach (var line in "T7-D1".Split(new[] { NL }, StringSplitOptions.None))
+            {
+                var check = ctx.ChecksTrans.Where(a => a.GUID == line.Trim()).FirstOrDefault();
+                ReceiptFiscalization.CalculateOrder(DS.GetInvoiceFromDatastore(check, check.GUID, check.CHECKNUMBER, check.REVCTRID, check.EMPLOYEEID), true, false, false, true, true, false);
+            }
+            App.operators = new List<Operator>();
+
+            var row = Rows("T7-D1").Single();
+            Assert.NotNull(row.FIC);
+            Assert.Equal(17.70m, row.AMOUNT);
+            Assert.Equal(17.70m, row.PAYMENT_CC);
+            Assert.Equal((71, "7", "Konobar T7"), (row.ORGJED.Value, row.REV, row.USER_NAME));
+            var invoice = MutualMethods.DeserializeRequest(row).Invoice;
+            Assert.Equal("t7100op071", invoice.OperatorCode);
+            Assert.Equal(new[] { "101", "102" }, invoice.Items.Select(a => a.C).OrderBy(a => a));
+        }
+
+        [Fact]
+        public void Storno_file_bill_is_voided_with_a_corrective()
+        {
+            var bill = Send("T7-S1", null, null, ("A", 1, 8m));
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, "T7-S1,1");
+
+            var result = MutualMethods.StornoChecks(File.ReadAllLines(file).Select(a => StornoModel.ReadLines(a)).ToList(), "", false);
+            File.Delete(file);
+
+            Assert.Equal("OK", result);
+            Assert.True(Row(bill.ID).VOIDED);
+            var corrective = Rows("T7-S1").Single(a => a.CORRECTIVE_REF == bill.IKOF);
+            Assert.NotNull(corrective.FIC);
+            Assert.Equal(-8m, corrective.AMOUNT);
         }
 
         [Fact]
