@@ -307,6 +307,13 @@ namespace eFiscal.Shared.Fiscal
             return response;
         }
 
+        /// <summary>Sets the IIC and IIC signature of the invoice's fields as they are set when it is sent (with this ENU's certificate).</summary>
+        public static void CalculateIIC(RegisterInvoiceRequest request)
+        {
+            using (var db = new FiscalContext(false, false))
+                SetIIC(request, ToXml(Common.ServiceSerializer, request), Certificate(db));
+        }
+
         // The IIC signature signs "IssuerTIN|IssueDateTime|InvOrdNum|BusinUnitCode|TCRCode|SoftCode|TotPrice" of the
         // message (RSA-SHA256, PKCS#1 v1.5); the IIC is the MD5 of that signature. Both go in hex, upper case.
         static void SetIIC(RegisterInvoiceRequest request, XmlDocument message, X509Certificate2 cert)

@@ -288,6 +288,27 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
+        public void The_IKOF_of_entered_fields_is_the_one_the_invoice_got_when_fiscalized()
+        {
+            var receipt = Micros.CreateInvoiceRequest(new RegisterInvoiceRequest { Invoice = new InvoiceType {
+                Items = new[] { new InvoiceItemType { N = "Caj T10", U = "kom", Q = 3, UPA = 1.7m, VR = 21 } },
+                PayMethods = new[] { new PayMethodType { Type = PaymentMethodTypeSType.BANKNOTE } } } }, "S");
+            Assert.Equal("", Micros.Fiskalizuj(receipt, "S"));
+
+            var form = new GenerisiIKOF();
+            form.Show();
+            Find<DateTimePicker>(form, "dtpDatum").Value = receipt.Invoice.IssueDateTime;
+            Type(form, "txtBroj", receipt.Invoice.InvOrdNum.ToString());
+            Type(form, "txtIznos", "5.10");
+            Click(form, "btnGenerisi");
+
+            Assert.Equal(receipt.Invoice.IIC, Find<TextBox>(form, "txtIKOF").Text);
+            Assert.Equal(receipt.Invoice.IICSignature, Find<TextBox>(form, "txtPotpis").Text);
+            Assert.Empty(messages);
+            form.Close();
+        }
+
+        [Fact]
         public void A_manual_invoice_is_fiscalized_and_printed()
         {
             string printed = null;
