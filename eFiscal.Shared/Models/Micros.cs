@@ -306,7 +306,9 @@ namespace eFiscal.Shared.Models
                         if (original == null)
                             continue;
                         r.DISCOUNT = original.AMOUNT != Math.Abs(invoice.TotPrice);
-                        if (db.fiscRequests.Where(a => a.CORRECTIVE_REF == iic && a.FIC != null).Sum(a => a.AMOUNT) == -original.AMOUNT)
+                        var id = r.ID;
+                        var corrected = (db.fiscRequests.Where(a => a.CORRECTIVE_REF == iic && a.FIC != null && a.ID != id).Sum(a => a.AMOUNT) ?? 0) + (r.FIC != null ? r.AMOUNT ?? 0 : 0);
+                        if (corrected == -original.AMOUNT)
                             original.VOIDED = true;
                     }
                     else if (invoice.IICRefs != null || invoice.SumInvIICRefs != null)

@@ -55,6 +55,11 @@ namespace eFiscalTray.Tests
                 db.fiscSettings.RemoveRange(db.fiscSettings.Where(a => a.ENU == EnuId));
                 db.SaveChanges();
             }
+            using (var mc = new MicrosContext())
+            {
+                mc.Checks.RemoveRange(mc.Checks.Where(c => c.chk_id.StartsWith(Org)));
+                mc.SaveChanges();
+            }
         }
 
         public void Dispose()
@@ -117,7 +122,7 @@ namespace eFiscalTray.Tests
         {
             var pos = new RegisterInvoiceRequest { MICROS_ID = org, MICROS_NO = 1, RevID = "5", TableNo = "12", Group = "", Operator = "Konobar",
                 Invoice = new InvoiceType { PayMethods = new[] { new PayMethodType { Type = PaymentMethodTypeSType.ORDER } } } };
-            var check = Micros.AssignENUSettings(Micros.CreateEmptyInvoice(items.ToList(), pos));
+            var check = Micros.CreateEmptyInvoice(items.ToList(), Micros.AssignENUSettings(pos));
             check.Storno_ref = "ORDER";
             return check;
         }
@@ -251,6 +256,73 @@ namespace eFiscalTray.Tests
             Assert.All(orders, o => Assert.Equal(Org + "S5", o.SUMMARY_REF));
             Assert.Equal(new bool?[] { true, null }, orders.Select(o => o.SUMMARIZED));
             Assert.Contains("No more missions.", messages);
+        }
+
+        [Fact]
+        public void Orders_of_a_check_transferred_in_the_POS_move_to_the_new_check()
+        {
+            using (var db = new FiscalContext(false, false))
+            {
+                Stored(db, Org + "6", Org + "O6", "ORDER", Item("A", 2, 3.50m));
+                Stored(db, Org + "6", Org + "O6s", "ORDER", Item("C", 1, 2.50m)).SUMMARY_REF = Org + "S";
+                db.SaveChanges();
+            }
+            using (var mc = new MicrosContext())
+            {
+                mc.Checks.Add(new MicrosCheck { chk_id = Org + "6", chk_num = 1, rvc = "5", xfer_to_chk_id = Org + "7" });
+                mc.Checks.Add(new MicrosCheck { chk_id = Org + "7", chk_num = 4, rvc = "6" });
+                mc.SaveChanges();
+            }
+
+            Micros.CheckIfXferedTestRES();
+
+            var moved = Rows(Org + "7").Single();
+            Assert.Equal((Org + "O6", 4, "6"), (moved.IKOF, moved.ORGJED, moved.REV));
+            Assert.Equal(Org + "O6s", Rows(Org + "6").Single().IKOF);
+        }
+
+        [Fact]
+        public void Check_state_and_tender_from_the_POS_go_onto_its_orders()
+        {
+            using (var db = new FiscalContext(false, false))
+                Stored(db, Org + "8", Org + "O8", "ORDER", Item("A", 2, 3.50m));
+            using (var mc = new MicrosContext())
+            {
+                mc.Checks.Add(new MicrosCheck { chk_id = Org + "8", chk_num = 1, rvc = "5", chk_status = (int)Status.Voided, tmed_type = 3 });
+                mc.SaveChanges();
+            }
+
+            Micros.UpdateOrders();
+
+            var order = Rows(Org + "8").Single();
+            Assert.Equal((Status.Voided, (int?)3), (order.Status, order.PAYTYPE));
+        }
+
+        [Fact]
+        public void Columns_missing_on_a_stored_corrective_are_worked_out_from_its_request()
+        {
+            int id;
+            using (var db = new FiscalContext(false, false))
+            {
+                var original = Stored(db, Org + "9", Org + "O9", "ORDER", Item("A", 2, 3.50m));
+                var corrective = Stored(db, Org + "9", Org + "C9", null, Item("A", -2, 3.50m));
+                var request = MutualMethods.DeserializeRequest(corrective);
+                request.Invoice.CorrectiveInv = new CorrectiveInvType { IICRef = original.IKOF, IssueDateTime = original.DATUM_RACUNA };
+                var xml = new StringWriter();
+                App.serializer.Serialize(xml, request);
+                corrective.REQUEST = xml.ToString();
+                corrective.SUBSEQUENT = null;
+                db.SaveChanges();
+                id = corrective.ID;
+            }
+
+            Micros.UpdateColumns(Rows(Org + "9").Where(a => a.ID == id));
+
+            var rows = Rows(Org + "9");
+            var fixedRow = rows.Single(a => a.ID == id);
+            Assert.Equal(("CORRECTIVE", Org + "O9", true, false), (fixedRow.INVTYPE, fixedRow.CORRECTIVE_REF, fixedRow.ORDERS, fixedRow.SUBSEQUENT));
+            Assert.Equal(-1.21m, fixedRow.TAX_A);
+            Assert.True(rows.Single(a => a.ID != id).VOIDED);
         }
     }
 }
