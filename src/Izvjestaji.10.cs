@@ -38,7 +38,7 @@ namespace eFiscalTray
 
             #region Get Enu info
             // enuCode is trimmed before any lookup, because the comparisons below are exact string
-            // matches against DESCR and ENUCODE.
+            // matches against the ENU list and ENUCODE.
             enuCode = enuCode.Trim();
 
             if (admin)
@@ -58,7 +58,7 @@ namespace eFiscalTray
                 }
                 else
                 {
-                    enu_id = enuLista.Where(a => a.DESCR == enuCode).FirstOrDefault().ID;
+                    enu_id = enuLista.Where(a => a.CODE == enuCode).FirstOrDefault().ID;
                 }
 
                 // Any missing setting makes FirstOrDefault return null and throws; the catch then
@@ -204,7 +204,7 @@ namespace eFiscalTray
                     XmlSerializer xml = new XmlSerializer(typeof(RegisterInvoiceRequest));
                     // Newest rows are processed first. Each row is stored on its own, so a failure
                     // partway leaves earlier rows repaired.
-                    List<FiscalRequest> requests = db.fiscRequests.Where(a => DbFunctions.TruncateTime(a.DATUM) > monthAgo && a.IKOF != null && a.AMOUNT != 0 && a.ENUCODE == enuCode && (a.INVTYPE == null || a.SUBSEQUENT == null) && db.fiscRequests.Any(b => b.IKOF == a.IKOF && a.FIC != null)).OrderByDescending(a => a.DATUM).ToList();
+                    List<FiscalRequest> requests = db.fiscRequests.Where(a => DbFunctions.TruncateTime(a.DATUM) > monthAgo && a.IKOF != null && a.AMOUNT != 0 && a.ENUCODE == enuCode && (a.INVTYPE == null || a.SUBSEQUENT == null) && db.fiscRequests.Any(b => b.IKOF == a.IKOF && b.FIC != null)).OrderByDescending(a => a.DATUM).ToList();
                     if (requests.Any())
                     {
                         foreach (FiscalRequest r in requests)
@@ -317,7 +317,7 @@ namespace eFiscalTray
                             // Turnover counts as exempt when the buyer has a tax number or the
                             // issuer is outside VAT. A non-VAT issuer therefore fills both
                             // TAX_EXEMPT and TAX_NONVAT with the same total.
-                            if ((request.Invoice.Buyer != null && request.Invoice.Buyer.TIC != null) || !request.Invoice.IsIssuerInVAT)
+                            if ((request.Invoice.Buyer != null && request.Invoice.Buyer.IDNum != null) || !request.Invoice.IsIssuerInVAT)
                             {
                                 r.TAX_EXEMPT = request.Invoice.TotPrice;
                             }

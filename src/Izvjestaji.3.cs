@@ -4,12 +4,12 @@ using ESCPOS_NET.Emitters;
 using eFiscal.Shared;
 using eFiscal.Shared.FiscalService;
 using eFiscal.Shared.Models;
+using eFiscalTray.Reports;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Entity;
 using System.Data.OleDb;
-using System.Data.SqlServerCe;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -131,7 +131,7 @@ namespace eFiscalTray
                     // Only rows whose IKOF also appears on a request that has a FIC are repaired.
                     // Newest first, so the corrective and summary lookups below read the
                     // referenced originals as they are now stored.
-                    var update = db2.fiscRequests.Where(a => a.ID >= minId && a.AMOUNT != 0 && a.ENUCODE == enuCode && (a.INVTYPE == null || a.SUBSEQUENT == null) && db2.fiscRequests.Any(b => b.IKOF == a.IKOF && a.FIC != null)).OrderByDescending(a => a.DATUM).ToList();
+                    var update = db2.fiscRequests.Where(a => a.ID >= minId && a.AMOUNT != 0 && a.ENUCODE == enuCode && (a.INVTYPE == null || a.SUBSEQUENT == null) && db2.fiscRequests.Any(b => b.IKOF == a.IKOF && b.FIC != null)).OrderByDescending(a => a.DATUM).ToList();
                     if (update.Any())
                     {
                         foreach (var upd in update)
@@ -243,7 +243,7 @@ namespace eFiscalTray
                             // The whole total counts as tax exempt when the buyer has a tax ID or
                             // the issuer is outside VAT. A non-VAT issuer's total also goes to
                             // TAX_NONVAT.
-                            if ((ric.Invoice.Buyer != null && ric.Invoice.Buyer.TIC != null) || !ric.Invoice.IsIssuerInVAT)
+                            if ((ric.Invoice.Buyer != null && ric.Invoice.Buyer.IDNum != null) || !ric.Invoice.IsIssuerInVAT)
                             {
                                 upd.TAX_EXEMPT = ric.Invoice.TotPrice;
                             }

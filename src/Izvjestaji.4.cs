@@ -11,7 +11,7 @@ using ESCPOS_NET.Emitters;
 using ESCPOS_NET.Utilities;
 using eFiscal.Shared;
 using System.Windows.Forms;
-using eFiscal.Shared.Automation;
+using eFiscalTray.Reports;
 using Newtonsoft.Json;
 
 namespace eFiscalTray
@@ -142,7 +142,7 @@ namespace eFiscalTray
                     // keep null INVTYPE and are picked up again on the next run.
                     var records = db.fiscRequests.Where(a => a.ID >= minId && a.IKOF != null && a.AMOUNT != 0 && a.ENUCODE == enuCode 
                     && ((a.INVTYPE == null || a.SUBSEQUENT == null))
-                    && db.fiscRequests.Any(b => b.IKOF == a.IKOF && a.FIC != null)).OrderByDescending(a => a.DATUM).ToList();
+                    && db.fiscRequests.Any(b => b.IKOF == a.IKOF && b.FIC != null)).OrderByDescending(a => a.DATUM).ToList();
 
                     if (records.Any())
                     {
@@ -249,7 +249,7 @@ namespace eFiscalTray
                             // The whole total counts as exempt when the buyer has a tax ID or the
                             // issuer is outside VAT. The total is not split by rate in either
                             // case.
-                            if ((ri.Invoice.Buyer != null && ri.Invoice.Buyer.TIC != null) || (!ri.Invoice.IsIssuerInVAT))
+                            if ((ri.Invoice.Buyer != null && ri.Invoice.Buyer.IDNum != null) || (!ri.Invoice.IsIssuerInVAT))
                             {
                                 r.TAX_EXEMPT = ri.Invoice.TotPrice;
                             }

@@ -9,8 +9,6 @@ using System.IO;
 using ESCPOS_NET;
 using ESCPOS_NET.Emitters;
 using System.Globalization;
-using eFiscal.Shared.Util;
-using CrystalDecisions.Shared;
 using CrystalDecisions.CrystalReports.Engine;
 using CrystalDecisions.Windows.Forms;
 using System.Threading;
@@ -37,7 +35,7 @@ namespace eFiscalTray
                     adminOrg = true;
                     adminEnu = false;
 
-                    enuCode = enuCode.Substring(enuCode.IndexOf(":") + 1);
+                    enuCode = enuCode.Substring(enuCode.IndexOf(":") + 1).Trim();
                 }
                 else
                 {

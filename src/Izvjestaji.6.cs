@@ -3,6 +3,7 @@ using eFiscal.Shared;
 using eFiscal.Shared.FiscalService;
 using eFiscal.Shared.Models;
 using eFiscal.Shared.Models.Misc;
+using eFiscalTray.Reports;
 using System;
 using System.Data;
 using System.Data.Entity;

@@ -1,5 +1,4 @@
 using CrystalDecisions.CrystalReports.Engine;
-using CrystalDecisions.Shared;
 using eFiscal.Shared;
 using eFiscal.Shared.Models;
 using ESC_POS_USB_NET.Printer;

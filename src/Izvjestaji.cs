@@ -1,13 +1,7 @@
 using ClosedXML.Excel;
-using CrystalDecisions.Shared;
 using eFiscal.Shared;
-using eFiscal.Shared.Enum;
 using eFiscal.Shared.Models;
-using eFiscal.Shared.Repository;
-using eFiscalTray.Extenstions;
-using eFiscalTray.Models;
 using eFiscalTray.Reports;
-using eFiscalTray.Services;
 using ESC_POS_USB_NET;
 using ESC_POS_USB_NET.Printer;
 using Newtonsoft.Json;
@@ -22,8 +16,6 @@ using System.Reflection;
 using System.Resources;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
-using eFiscal.Shared.Models.FE;
-using eFiscalTray.FE;
 
 namespace eFiscalTray
 {
@@ -316,9 +308,9 @@ namespace eFiscalTray
                         adminEnu = false;
                         if (enuCode != "Svi ENU")
                         {
-                            // Keeps everything after the colon of a "PJ: " entry. The leading
-                            // space added in the constructor stays in enuCode.
-                            enuCode = enuCode.Substring(enuCode.IndexOf(":")+1);
+                            // Keeps everything after the colon of a "PJ: " entry, without the
+                            // space added in the constructor.
+                            enuCode = enuCode.Substring(enuCode.IndexOf(":")+1).Trim();
                         }
                     }
                     else
