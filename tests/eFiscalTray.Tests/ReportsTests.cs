@@ -1,0 +1,300 @@
+// The reports form ("Izvještaji") through its own controls, on fiscalized requests of ENU 9000 seeded
+// for two days and two operators. Seeded rows carry ORG / ROOMNO "T9-..." or ENU 9000 and are removed
+// after each test.
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Serialization;
+using ClosedXML.Excel;
+using eFiscal.Shared.FiscalService;
+using eFiscal.Shared.Models;
+using Xunit;
+
+namespace eFiscalTray.Tests
+{
+    public class ReportsTests : IDisposable
+    {
+        const int Enu = 9000;
+        const string Code = "tt900aa900";
+        static readonly DateTime Today = DateTime.Today, Yesterday = DateTime.Today.AddDays(-1);
+        readonly FiscalContext db = new FiscalContext(false, false);
+        readonly string configFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+        readonly string configText;
+        readonly CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        Izvjestaji form;
+
+        // The test host's domain has no entry assembly (the program's exe, whose folder the form reads):
+        // a do-nothing exe run in the domain becomes it.
+        static ReportsTests()
+        {
+            if (Assembly.GetEntryAssembly() != null)
+                return;
+            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            var exe = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("t9entry"), AssemblyBuilderAccess.Save, dir);
+            var type = exe.DefineDynamicModule("t9entry", "t9entry.exe").DefineType("Entry");
+            var main = type.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), Type.EmptyTypes);
+            main.GetILGenerator().Emit(OpCodes.Ret);
+            type.CreateType();
+            exe.SetEntryPoint(main);
+            exe.Save("t9entry.exe");
+            AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(dir, "t9entry.exe"));
+        }
+
+        public ReportsTests()
+        {
+            configText = File.ReadAllText(configFile);
+            Cleanup();
+            db.Database.ExecuteSqlCommand("INSERT INTO enus (id, code, descr, host, org) VALUES (9000, 'tt900aa900', 'T9 Kasa', 't9host', 'T9-PJ')");
+            App.AddRows(Enu);
+            Put("ENU", "Company", "T9 Firma");
+            Put("ENU", "OperatorCode", "aa111aa111");
+            Put("Objekat", "HotelCode", "ZENVANO*4");
+            Put("OperatorsSummary", "Reports", "True");
+            db.fiscSettings.Add(new Setting { KEY = "SoftCode", VALUE = "cl141rw453", TYPE = "ENU", ENU = Enu });
+            // Yesterday: Ana's coffee in cash, Marko's pizza by card. Today: a coffee, its reversal, and a
+            // transfer that has no FIC (already classified); the rest are classified by the report.
+            Add(1, Yesterday.AddHours(9), "T9 Ana", "T9 Kafa", 2, 1.21m, 21, PaymentMethodTypeSType.BANKNOTE);
+            Add(2, Yesterday.AddHours(10), "T9 Marko", "T9 Pizza", 1, 10.70m, 7, PaymentMethodTypeSType.CARD);
+            Add(3, Today.AddHours(9), "T9 Ana", "T9 Kafa", 1, 1.21m, 21, PaymentMethodTypeSType.BANKNOTE);
+            Add(4, Today.AddHours(10), "T9 Marko", "T9 Kafa", -1, 1.21m, 21, PaymentMethodTypeSType.BANKNOTE, "T9IKOF3");
+            var offline = Add(5, Today.AddHours(11), "T9 Marko", "T9 Sok", 1, 2.14m, 7, PaymentMethodTypeSType.ACCOUNT);
+            offline.FIC = null;
+            offline.INVTYPE = "INVOICE";
+            offline.SUBSEQUENT = false;
+            offline.TAX_B = 0.14m;
+            offline.TAX_B_BASE = 2.00m;
+            offline.PAYMENT_VIRMAN = 2.14m;
+            Meal(Today, "E", "Dorucak", 10, "Regular meal");
+            Meal(Today, "U", "Dorucak", 8, "Regular meal");
+            Meal(Yesterday, "U", "Vecera", 6, "Personal meal");
+            db.SaveChanges();
+
+            var cfg = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            cfg.AppSettings.Settings.Remove("ENU");
+            cfg.AppSettings.Settings.Add("ENU", Enu.ToString());
+            cfg.Save(ConfigurationSaveMode.Modified);
+            App.Set();
+        }
+
+        void Put(string type, string key, string value)
+        {
+            db.fiscSettings.Single(a => a.ENU == Enu && a.TYPE == type && a.KEY == key).VALUE = value;
+            db.SaveChanges();
+        }
+
+        FiscalRequest Add(int no, DateTime when, string user, string item, double q, decimal upa, decimal rate, PaymentMethodTypeSType pay, string correctiveOf = null)
+        {
+            decimal total = (decimal)q * upa, net = Math.Round(total / (1 + rate / 100), 2) + 0.00m;
+            var invoice = new RegisterInvoiceRequest
+            {
+                Header = new RegisterInvoiceRequestHeaderType(),
+                Invoice = new InvoiceType
+                {
+                    IIC = "T9IKOF" + no, InvNum = "T9/" + no, IssueDateTime = when, TotPrice = total, IsIssuerInVAT = true, OperatorCode = user,
+                    Items = new[] { new InvoiceItemType { N = item, C = item, Q = q, UPA = upa, VR = rate, VRSpecified = true } },
+                    SameTaxes = new[] { new SameTaxType { VATRate = rate, VATRateSpecified = true, PriceBefVAT = net, VATAmt = total - net, VATAmtSpecified = true } },
+                    PayMethods = new[] { new PayMethodType { Type = pay, Amt = total } },
+                    CorrectiveInv = correctiveOf == null ? null : new CorrectiveInvType { IICRef = correctiveOf, IssueDateTime = when },
+                }
+            };
+            var xml = new StringWriter();
+            new XmlSerializer(typeof(RegisterInvoiceRequest)).Serialize(xml, invoice);
+            var request = new FiscalRequest
+            {
+                IND = "M", ORG = "T9-" + no, ORGJED = 100 + no, ORGJEDCODE = "T9-PJ", ENUCODE = Code, ENU = Enu, INVNO = no,
+                IKOF = "T9IKOF" + no, FIC = "T9-FIC-" + no, DATUM = when, DATUM_RACUNA = when, AMOUNT = total,
+                USER_NAME = user, REQUEST = xml.ToString(), REQUEST_TYPE = "RegisterInvoice"
+            };
+            db.fiscRequests.Add(request);
+            return request;
+        }
+
+        void Meal(DateTime day, string type, string meal, int adults, string reservation)
+        {
+            db.fiscMisc.Add(new FiscalMisc { DATUM = day, TYPE = type, PLACEHOLDER1 = meal, PLACEHOLDER2 = "ZENVANO", PLACEHOLDER3 = "4", ADULTS = adults, RESERVATION = reservation, ROOMNO = "T9-" + meal });
+        }
+
+        void Cleanup()
+        {
+            db.Database.ExecuteSqlCommand("DELETE FROM fiscalrequests WHERE org LIKE 'T9-%'");
+            db.Database.ExecuteSqlCommand("DELETE FROM fiscalmisc WHERE roomno LIKE 'T9-%'");
+            db.Database.ExecuteSqlCommand("DELETE FROM settings WHERE enu = 9000");
+            db.Database.ExecuteSqlCommand("DELETE FROM enus WHERE id = 9000");
+        }
+
+        public void Dispose()
+        {
+            form?.Dispose();
+            Cleanup();
+            File.WriteAllText(configFile, configText);
+            App.admin = false;
+            App.hotelCode = null;
+            App.operatorsSummary = false;
+            Thread.CurrentThread.CurrentCulture = culture;
+        }
+
+        T Control<T>(string name)
+        {
+            return (T)typeof(Izvjestaji).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        void Open()
+        {
+            form = new Izvjestaji();
+            form.Show();
+            Application.DoEvents();
+        }
+
+        // Picks the report and the days, then clicks the button; returns what the viewer shows.
+        string Run(string report, DateTime from, DateTime to, string button = "btnPokreniIzvjestaj")
+        {
+            Control<ComboBox>("cbxIzvjestaj").SelectedItem = report;
+            Control<DateTimePicker>("dtpPocetniDatum").Value = from;
+            Control<DateTimePicker>("dtpKrajnjiDatum").Value = to;
+            Control<DateTimePicker>("dtpDatumKrajDana").Value = from;
+            Control<Button>(button).PerformClick();
+            return Control<Control>("crystalReportViewer1").Controls[0].Text;
+        }
+
+        [Fact]
+        public void EachReportRendersItsFiguresAndTheThermalVersionPrints()
+        {
+            var expected = new Dictionary<string, string[]>
+            {
+                { "Presjek stanja", new[] { "7% | 2.00 | 0.14", "VIRMAN | 2.14", "Računi sa korekcijom | 1 | -1.21 | -0.21", "Računi u offline režimu rada | 1 | 2.14 | 0.14" } },
+                { "Kraj dana", new[] { "21% | 2.00 | 0.42", "7% | 10.00 | 0.70", "GOTOVINA | 2.42", "KARTICA | 10.70" } },
+                { "Periodični izvještaj", new[] { "21% | 2.00 | 0.42", "7% | 12.00 | 0.84", "GOTOVINA | 2.42", "KARTICA | 10.70", "VIRMAN | 2.14" } },
+                { "Prodati artikli", new[] { "T9 Kafa (21%) | 2 | 0 | 2.42", "T9 Pizza (7%) | 1 | 0 | 10.70", "T9 Sok (7%) | 1 | 0 | 2.14" } },
+                { "Fiskalizovani računi", new[] { "T9 Pizza | 1 | 10.70 | T9/2 | T9IKOF2 | T9-FIC-2", "T9 Kafa | -1 | -1.21 | T9/4 | T9IKOF4 | T9-FIC-4" } },
+                { "Nefiskalizovani računi", new[] { "T9 Sok | 1 | 2.14 | T9/5 | T9IKOF5" } },
+                { "Stornirani računi", new[] { "T9 Kafa | -1 | -1.21 | T9/4 | T9IKOF4 | T9-FIC-4" } },
+                { "PDV promet i vrste plaćanja", new[] { "21% | 2.00 | 0.42", "7% | 12.00 | 0.84", "GOTOVINA | 2.42", "KARTICA | 10.70", "VIRMAN | 2.14" } },
+                { "Registracija obroka", new[] { "Očekivanih gostiju | 10", "Pansionska ishrana | 8", "Personalna ishrana | 6" } },
+            };
+            Open();
+            var items = Control<ComboBox>("cbxIzvjestaj").Items.Cast<string>().ToList();
+            Assert.Equal(expected.Keys.OrderBy(a => a), items.OrderBy(a => a));
+            foreach (var report in items)
+            {
+                var from = report == "Kraj dana" ? Yesterday : report == "Presjek stanja" ? Today : Yesterday;
+                var text = Run(report, from, Today);
+                foreach (var line in expected[report])
+                    Assert.True(text.Contains(line), report + ": no \"" + line + "\" in\n" + text);
+                if (report == "Fiskalizovani računi")
+                    Assert.DoesNotContain("T9IKOF5", text);
+            }
+
+            // The end-of-day receipt, then the turnover of each operator, on a printer at 127.0.0.1.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var printed = new List<string>();
+            var reader = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = listener.AcceptTcpClient())
+                        using (var ms = new MemoryStream())
+                        {
+                            client.GetStream().CopyTo(ms);
+                            lock (printed) printed.Add(Encoding.GetEncoding("ISO-8859-1").GetString(ms.ToArray()));
+                        }
+                }
+                catch (Exception) { } // the listener stopped
+            });
+            reader.Start();
+            var saved = new[] { PrinterSettings.printerType, PrinterSettings.printerAddress, PrinterSettings.tcpPort, PrinterSettings.paperWidth };
+            PrinterSettings.printerType = "Mrežni";
+            PrinterSettings.printerAddress = "127.0.0.1";
+            PrinterSettings.tcpPort = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+            PrinterSettings.paperWidth = "42";
+            Run("Kraj dana", Yesterday, Yesterday, "btnStampaj");
+            for (int i = 0; i < 50 && printed.Count < 2; i++) Thread.Sleep(100);
+            listener.Stop();
+            reader.Join();
+            PrinterSettings.printerType = saved[0];
+            PrinterSettings.printerAddress = saved[1];
+            PrinterSettings.tcpPort = saved[2];
+            PrinterSettings.paperWidth = saved[3];
+            Assert.Equal(2, printed.Count);
+            foreach (var line in new[] { "KRAJ DANA", "PORESKA STOPA = 21%", "2,42", "PORESKA STOPA = 7%", "10,70", "KARTICA" })
+                Assert.Contains(line, printed[0]);
+            Assert.Contains("T9 Ana", printed[1]);
+            Assert.Contains("T9 Marko", printed[1]);
+        }
+
+        [Fact]
+        public void AdminExportsTheFiscalizedInvoicesAndAnEmptyPeriodShowsTheMessage()
+        {
+            App.admin = true;
+            Open();
+            var path = Path.Combine(Path.GetTempPath(), "t9-racuni.xlsx");
+            File.Delete(path);
+            using (var dialogs = new Dialogs(path))
+            {
+                Control<ComboBox>("cbxEnuSelector").SelectedItem = "T9 Kasa(tt900aa900)";
+                var text = Run("Fiskalizovani računi", Yesterday, Today);
+                Assert.Contains("T9-FIC-1", text);
+                // Mono 6.8 cannot open the saved file with its application (Process.Start of a document).
+                var error = Record.Exception(() => Control<Button>("excelFile").PerformClick());
+                Assert.True(error == null || error is System.ComponentModel.Win32Exception, error?.ToString());
+                using (var wb = new XLWorkbook(path))
+                {
+                    var sheet = wb.Worksheet("Fiskalizovani racuni");
+                    var rows = sheet.RowsUsed().Skip(1).ToList();
+                    Assert.Equal(new[] { "T9IKOF1", "T9IKOF2", "T9IKOF3", "T9IKOF4" }, rows.Select(r => r.Cell(4).GetString()).OrderBy(a => a));
+                    Assert.Equal(10.70m, rows.Single(r => r.Cell(4).GetString() == "T9IKOF2").Cell(5).GetValue<decimal>());
+                    Assert.Contains(rows, r => r.Cell(11).GetString() == "T9 Marko");
+                }
+
+                Run("Fiskalizovani računi", new DateTime(2001, 1, 1), new DateTime(2001, 1, 2));
+                Assert.Equal(new[] { "Nema fiskalizovanih računa za zadate kriterijume." }, dialogs.Messages);
+            }
+        }
+
+        // Closes the modal dialogs the form opens (under Mono, forms of this thread's message loop): keeps a
+        // message box's text; types the file name into a save dialog and saves.
+        sealed class Dialogs : IDisposable
+        {
+            readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
+            readonly string saveAs;
+            public readonly List<string> Messages = new List<string>();
+
+            public Dialogs(string saveAs)
+            {
+                this.saveAs = saveAs;
+                timer.Tick += (s, e) =>
+                {
+                    foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        var text = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                        if (text != null)
+                        {
+                            Messages.Add((string)text.GetValue(dialog));
+                            dialog.Close();
+                            continue;
+                        }
+                        dialog.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle != ComboBoxStyle.DropDownList).Text = this.saveAs;
+                        dialog.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick();
+                    }
+                };
+                timer.Start();
+            }
+
+            public void Dispose()
+            {
+                timer.Dispose();
+            }
+        }
+    }
+}
