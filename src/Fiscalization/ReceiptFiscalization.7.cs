@@ -250,7 +250,7 @@ namespace eFiscalTray.Fiscalization
                                 // receipt printed.
                                 if (fiscStatus == "" || fiscStatus == "OK")
                                 {
-                                    PrinterSettings.PrintReceipt(inv, false);
+                                    PrinterSettings.PrintReceipt(inv);
                                 }
                             }
                             else
@@ -266,7 +266,7 @@ namespace eFiscalTray.Fiscalization
                                         // printed here.
                                         if (!offline)
                                         {
-                                            PrinterSettings.PrintReceipt(inv, false);
+                                            PrinterSettings.PrintReceipt(inv);
                                         }
                                     }
                                 }

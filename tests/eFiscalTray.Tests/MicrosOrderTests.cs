@@ -324,5 +324,35 @@ namespace eFiscalTray.Tests
             Assert.Equal(-1.21m, fixedRow.TAX_A);
             Assert.True(rows.Single(a => a.ID != id).VOIDED);
         }
+
+        [Fact]
+        public void Room_charge_backup_file_is_fiscalized_and_marked_done()
+        {
+            using (var db = new FiscalContext(false, false))
+            {
+                db.fiscRequests.Add(new FiscalRequest { REQUEST_TYPE = "RegisterCashDepositInitial", ENUCODE = App.code, ENU = App.id, FCDC = "T5-FCDC", AMOUNT = 0,
+                    DATUM = DateTime.Now, DATUM_RACUNA = DateTime.Now, ORDERS = false, SUBSEQUENT = false });
+                db.SaveChanges();
+            }
+            var check = Check(Org + "10", Item("A", 2, 3.50m));
+            check.TableNo = "ROOM";
+            // The till's backup folder as the code names it (a folder of that name in the working folder under Mono).
+            var file = Path.Combine(Directory.CreateDirectory("C:\\Intel\\").FullName, "ROOM_" + Org + "10.txt");
+            File.WriteAllText(file, Newtonsoft.Json.JsonConvert.SerializeObject(check) + "\n" + DateTime.Now);
+            try
+            {
+                ReceiptFiscalization.CheckForRoomCharge();
+
+                var row = Rows(Org + "10").Single();
+                Assert.Equal(("ROOM", true, 7.00m), (row.TABLE_NUMBER, row.SUBSEQUENT, row.AMOUNT));
+                Assert.NotNull(row.FIC);
+                Assert.True(File.Exists(file.Replace("_", "")));
+            }
+            finally
+            {
+                File.Delete(file);
+                File.Delete(file.Replace("_", ""));
+            }
+        }
     }
 }
