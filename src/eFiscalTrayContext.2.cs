@@ -43,6 +43,7 @@ namespace eFiscalTray
             GenerateIKOFItem = new System.Windows.Forms.ToolStripMenuItem();
             ManualRoomEntry = new System.Windows.Forms.ToolStripMenuItem();
             RegistracijaObrokaMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            UnsummarizedChecksMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.TrayIconContextMenu.SuspendLayout();
             System.Drawing.Font MainFont = new System.Drawing.Font("Serif", 19, System.Drawing.FontStyle.Bold);
             System.Drawing.Font sub1 = new System.Drawing.Font("Serif", 15, System.Drawing.FontStyle.Bold);
@@ -155,6 +156,9 @@ namespace eFiscalTray
             RegistracijaObrokaMenuItem.Text = "Registracija Obroka";
             RegistracijaObrokaMenuItem.Click += new System.EventHandler(this.RegisterMealsClick);
             RegistracijaObrokaMenuItem.Font = MainFont;
+            UnsummarizedChecksMenuItem.Text = "Nesumarizovani računi";
+            UnsummarizedChecksMenuItem.Click += new System.EventHandler(this.MenuItemNefiskalizovani);
+            UnsummarizedChecksMenuItem.Font = MainFont;
 
             // TrayIconContextMenu
             // 
@@ -374,7 +378,7 @@ namespace eFiscalTray
                                                 GenerateIKOFItem,
                                                 this.OperatorsMenuItem,
                                                 this.RegistracijaENUMenuItem,
-                                                this.NefiskalizovaniRacuniMenuItem, this.StanjeKaseMenuItem, this.AllReceiptsMenuItem, RegistracijaObrokaMenuItem,
+                                                this.NefiskalizovaniRacuniMenuItem, UnsummarizedChecksMenuItem, this.StanjeKaseMenuItem, this.AllReceiptsMenuItem, RegistracijaObrokaMenuItem,
                                                 this.SettingsMenuItem,
                                                 this.CloseMenuItem});
                                                 break;
@@ -386,7 +390,7 @@ namespace eFiscalTray
                                         GenerateIKOFItem,
                                         this.OperatorsMenuItem,
                                         this.RegistracijaENUMenuItem,
-                                        this.NefiskalizovaniRacuniMenuItem, this.StanjeKaseMenuItem, this.AllReceiptsMenuItem,
+                                        this.NefiskalizovaniRacuniMenuItem, UnsummarizedChecksMenuItem, this.StanjeKaseMenuItem, this.AllReceiptsMenuItem,
                                         this.SettingsMenuItem,
                                         this.CloseMenuItem});
                                         break;
@@ -443,7 +447,7 @@ namespace eFiscalTray
                                 this.TrayIconContextMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
                                 this.HeaderMenuItem,
                                 this.ItemsReportMenuItem,
-                                GenerateIKOFItem,
+                                GenerateIKOFItem, ManualInvoiceItem,
                                 this.OperatorsMenuItem,
                                 this.RegistracijaENUMenuItem,
                                 this.NefiskalizovaniRacuniMenuItem, this.StanjeKaseMenuItem, this.AllReceiptsMenuItem,
@@ -532,6 +536,7 @@ namespace eFiscalTray
                     {
                         if (!Shared.Models.App.admin)
                         {
+                            syncControl.CreateControl();
                             worker1.DoWork += new System.ComponentModel.DoWorkEventHandler(FileListener);
                             worker1.RunWorkerAsync();
                         }
@@ -743,12 +748,6 @@ namespace eFiscalTray
                     }
                 }
             }
-            new Thread(() =>
-            {
-                Thread.CurrentThread.IsBackground = true;
-                eFiscal.Sefova.PrebaciSefov();
-            }).Start();
-
             try
             {
                 using (Shared.Models.FiscalContext ctx = new Shared.Models.FiscalContext())

@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 using eFiscal.Shared;
 using eFiscalTray.Properties;
-using eFiscal.Shared.PosPrint;
-using eFiscal.Shared.PosPrint.Enums;
 
 namespace eFiscalTray
 {
@@ -14,15 +12,6 @@ namespace eFiscalTray
     internal partial class eFiscalTrayContext : ApplicationContext
     {
         #region Private methods
-
-        /// <summary>
-        /// Fires a card status check with a freshly created auth token on every call. The call's
-        /// result is never awaited or kept, so any outcome or exception from it is not seen here.
-        /// </summary>
-        private void B2BClientTest()
-        {
-            eFiscal.Shared.External.B2B.CardStatusAsync(eFiscal.Shared.External.B2B.CreateAuthToken());
-        }
 
         private void TrayIcon_Click(object sender, EventArgs e)
         {

@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using eFiscal.Shared;
 using System.Threading;
 using System.ComponentModel;
-using System.Data.SqlServerCe;
 
 namespace eFiscalTray
 {
@@ -151,7 +150,7 @@ namespace eFiscalTray
 
                     // req2 gets the request built by Micros.CreateInvoiceRequest, and that request
                     // is what gets printed. An empty or null result means success.
-                    string s = Fiskalizuj(request, out req2, "S", false);
+                    string s = Fiskalizuj(request, out req2, "S", false) ?? "";
                     if (s == "" || s == null)
                     {
                         if (appType == App.AppType.Spareceipts)

@@ -11,7 +11,8 @@ namespace eFiscalTray
   internal partial class eFiscalTrayContext : ApplicationContext
   {
 
-    public eFiscalTrayContext()
+    /// <summary>Start-up: links the orders of the last two months' summaries whose links are missing.</summary>
+    private void LinkSummaries()
     {
       using (var tmpDb = new FiscalContext())
       {
@@ -62,11 +63,10 @@ namespace eFiscalTray
       {
         return;
       }
-      // Expects at least two elements, with the second an integer id; a shorter array or a
-      // non-numeric value throws here, on the calling thread.
+      // Expects at least two elements, the second the room charges' "org,orgjed,rev" lines; a
+      // shorter array throws here, on the calling thread.
       var str = (string[])o;
       var txt2 = str[1];
-      var enu_id = int.Parse(txt2);
       new Thread(() =>
       {
         Thread.CurrentThread.IsBackground = true;
@@ -91,7 +91,7 @@ namespace eFiscalTray
           // Loops until the fiscalized amounts for this till, order and revenue centre sum to
           // zero, re-sending the order each pass; a null sum also ends the loop. There is no pause
           // between passes.
-          while (db.fiscRequests.Where(a => a.ORG == req.MICROS_ID && a.ORGJED == req.MICROS_NO && a.REV == req.RevID && a.FIC != null).Sum(a => a.AMOUNT) != 0)
+          while ((db.fiscRequests.Where(a => a.ORG == req.MICROS_ID && a.ORGJED == req.MICROS_NO && a.REV == req.RevID && a.FIC != null).Sum(a => a.AMOUNT) ?? 0) != 0)
           {
             // Items are emptied before the ENU settings are assigned and the order is
             // recalculated, so each pass starts from an empty item list.

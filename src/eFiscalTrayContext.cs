@@ -1,27 +1,18 @@
 using System;
 using System.Linq;
 using System.Windows.Forms.VisualStyles;
-using System.Data.SqlServerCe;
 using eFiscal.Shared.Models;
 using System.IO;
 using System.ComponentModel;
 using System.Windows.Forms;
 using CrystalDecisions.CrystalReports.Engine;
 using eFiscalTray.Printing;
-using eFiscalTray.Printing.LocalServices;
-using eFiscalTray.Forms;
 using System.Security.Policy;
-using eFiscalTray.Forms.Main;
-using eFiscalTray.Utils;
-using eFiscalTray.eFiscal;
 using System.Security.Cryptography.X509Certificates;
 using ESCPOS_NET;
 using ESCPOS_NET.Emitters;
 using ESCPOS_NET.Utilities;
 using System.Net.Sockets;
-using eFiscalTray.eFiscal.Http;
-using eFiscalTray.Printing.Utils;
-using eFiscalTray.Printing.Printers;
 
 namespace eFiscalTray
 {
@@ -59,8 +50,6 @@ namespace eFiscalTray
         private string enuCode;
 
         private PrintFiscal p;
-
-        static SqlCeConnection cnn;
 
         private BackgroundWorker worker = new BackgroundWorker();
         private BackgroundWorker worker1 = new BackgroundWorker();
@@ -103,6 +92,7 @@ namespace eFiscalTray
                     File.AppendAllText("DEBUG.txt", "InitInnerException: " + e.InnerException.Message + "\n");
                 }
             }
+            LinkSummaries();
             // The exit handler is hooked before InitializeComponent, so it is already registered
             // even if menu setup throws.
             Application.ApplicationExit += new EventHandler(this.OnApplicationExit);

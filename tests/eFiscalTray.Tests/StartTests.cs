@@ -1,0 +1,247 @@
+// The start: the tray context built as Program builds it, its menu, the POS listener, the file listener and
+// "Ugasi program". Rows: ENUs 11000-11098 (three per test run), their settings and requests.
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using eFiscal.Shared.FiscalService;
+using eFiscal.Shared.Models;
+using Xunit;
+
+namespace eFiscalTray.Tests
+{
+    // The tax service stand-in knowing this run's three TCR codes, and a throw-away signing certificate.
+    public sealed class StartFixture : IDisposable
+    {
+        public static readonly int First = 11000 + Process.GetCurrentProcess().Id % 33 * 3;
+        public static string Code(int enu) => "tt" + enu + "aa1";
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "t11-" + Guid.NewGuid().ToString("N"));
+        public readonly EfiStub Service = new EfiStub(Code(First), Code(First + 1), Code(First + 2));
+
+        public StartFixture()
+        {
+            Directory.CreateDirectory(Dir);
+            Openssl("req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=t11");
+            Openssl("pkcs12 -export -in c.pem -inkey k.pem -out c.pfx -passout pass:pw -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
+        }
+
+        void Openssl(string args)
+        {
+            using (var p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardError = true }))
+            {
+                p.StandardError.ReadToEnd();
+                p.WaitForExit();
+            }
+        }
+
+        public void Dispose()
+        {
+            Service.Dispose();
+            Directory.Delete(Dir, true);
+        }
+    }
+
+    public class StartTests : IClassFixture<StartFixture>, IDisposable
+    {
+        static readonly int first = StartFixture.First;
+        static string Code(int enu) => StartFixture.Code(enu);
+        static readonly string configFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+        readonly string configText = File.ReadAllText(configFile);
+        readonly string dir;
+        readonly EfiStub service;
+        readonly TcpListener printer = new TcpListener(IPAddress.Loopback, 0);
+        readonly Timer closer = new Timer { Interval = 50 };
+        string question;
+
+        public StartTests(StartFixture fixture)
+        {
+            dir = fixture.Dir;
+            service = fixture.Service;
+            Cleanup();
+            printer.Start();
+            // A message box waits for a click: the first one's text is kept, each is closed (so declined).
+            closer.Tick += (s, e) =>
+            {
+                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    question = question ?? (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+                    box.Close();
+                }
+            };
+            closer.Start();
+        }
+
+        public void Dispose()
+        {
+            closer.Dispose();
+            eFiscalTrayContext.listener.Stop();
+            printer.Stop();
+            File.WriteAllText(configFile, configText);
+            ConfigurationManager.RefreshSection("appSettings");
+            Cleanup();
+        }
+
+        static void Cleanup()
+        {
+            using (var db = new FiscalContext(false, false))
+            {
+                var ids = Enumerable.Range(first, 3).Select(a => (int?)a).ToList();
+                var iics = db.fiscRequests.Where(a => ids.Contains(a.ENU)).Select(a => a.IKOF).ToList();
+                db.fiscData.RemoveRange(db.fiscData.Where(a => iics.Contains(a.IKOF)));
+                db.fiscRequests.RemoveRange(db.fiscRequests.Where(a => ids.Contains(a.ENU)));
+                db.fiscSettings.RemoveRange(db.fiscSettings.Where(a => ids.Contains(a.ENU)));
+                db.SaveChanges();
+                db.Database.ExecuteSqlCommand($"delete from enus where id between {first} and {first + 2}");
+            }
+        }
+
+        /// <summary>A registered ENU of this machine with its settings, written into the exe's config as the first start does.</summary>
+        void Station(int enu, string appType, params (string type, string key, string value)[] more)
+        {
+            using (var db = new FiscalContext(false, false))
+            {
+                if (db.fiscENU.Find(enu) == null)
+                    db.Database.ExecuteSqlCommand($"insert into enus (id, code, descr) values ({enu}, '{Code(enu)}', 'Kasa T11')");
+                db.fiscENU.Find(enu).HOST = Environment.MachineName;
+                db.SaveChanges();
+            }
+            App.AddRows(enu);
+            var values = new[] { ("ENU", "AppType", appType), ("ENU", "IssuerTIN", "11000001"), ("ENU", "Company", "Firma T11"),
+                ("ENU", "BusinessUnitCode", "tt110bu001"), ("ENU", "OperatorCode", "tt110op001"), ("ENU", "SoftCode", "tt110sw001"),
+                ("ENU", "ServiceURL", service.Url), ("ENU", "CertificatePath", Path.Combine(dir, "c.pfx")), ("ENU", "CertificatePassword", "pw"),
+                ("Stampaci", "PrinterType", "Mrežni"), ("Stampaci", "IPAdress", "127.0.0.1"),
+                ("Stampaci", "TCPPort", ((IPEndPoint)printer.LocalEndpoint).Port.ToString()), ("Stampaci", "PaperWidth", "42") }.Concat(more);
+            using (var db = new FiscalContext(false, false))
+            {
+                foreach (var (type, key, value) in values)
+                {
+                    var row = db.fiscSettings.FirstOrDefault(a => a.ENU == enu && a.TYPE == type && a.KEY == key);
+                    if (row == null) db.fiscSettings.Add(new Setting { ENU = enu, TYPE = type, KEY = key, VALUE = value });
+                    else row.VALUE = value;
+                }
+                db.SaveChanges();
+            }
+            var cfg = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            cfg.AppSettings.Settings.Remove("ENU");
+            cfg.AppSettings.Settings.Add("ENU", enu.ToString());
+            cfg.AppSettings.Settings.Remove("env");
+            cfg.AppSettings.Settings.Add("env", "live");
+            cfg.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("appSettings");
+        }
+
+        static string[] Menu(eFiscalTrayContext tray) => tray.TrayIconContextMenu.Items.Cast<ToolStripItem>().Select(a => a.Text).ToArray();
+
+        // Pumps the tray's messages until the job is done; what the printer got, when it is asked.
+        T Wait<T>(Func<T> job, Func<T, bool> done)
+        {
+            var task = Task.Run(job);
+            for (int i = 0; i < 600 && !(task.IsCompleted && done(task.Result)); i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
+            }
+            Assert.True(task.IsCompleted && done(task.Result), "timed out");
+            return task.Result;
+        }
+
+        string Printed()
+        {
+            using (var c = printer.AcceptTcpClient())
+            using (var m = new MemoryStream())
+            {
+                c.GetStream().CopyTo(m);
+                return Encoding.ASCII.GetString(m.ToArray());
+            }
+        }
+
+        [Fact]
+        public void The_menu_is_the_one_of_the_ENUs_app_type()
+        {
+            Station(first, "unknown");
+            var tray = new eFiscalTrayContext();
+            Assert.Null(question);
+            Assert.Equal(new[] { "ENU: Kasa T11 (" + Code(first) + ")", "Izvještaji", "Generiši IKOF", "Ručni unos!", "Operatori", "Registracija ENU",
+                "Nefiskalizovani računi", "Stanje kase", "Fiskalizovani računi", "Podešavanja", "Ugasi program" }, Menu(tray));
+
+            Station(first, "winequipment");
+            tray = new eFiscalTrayContext();
+            Assert.Equal(new[] { "ENU: Kasa T11 (" + Code(first) + ")", "Izvještaji", "Operatori", "Registracija ENU",
+                "Nefiskalizovani računi", "Stanje kase", "Fiskalizovani računi", "Fiskalizuj račun", "Podešavanja", "Ugasi program" }, Menu(tray));
+        }
+
+        [Fact]
+        public void Ugasi_program_asks_first_and_declined_keeps_running()
+        {
+            Station(first, "unknown");
+            var tray = new eFiscalTrayContext();
+            tray.CloseMenuItem.PerformClick();
+            Assert.StartsWith("Da li ste sigurni da želite da zatvorite eFiscal aplikaciju?", question);
+        }
+
+        [Fact]
+        public void An_order_posted_to_the_listener_is_fiscalized_and_printed()
+        {
+            int enu = first + 1;
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            Station(enu, "unknown", ("ENU", "ListenerPort", port.ToString()));
+            new eFiscalTrayContext();
+
+            var item = new InvoiceItemType { N = "Espresso T11", C = "101", U = "kom", Q = 2, UPA = 1.50m, VR = 21 };
+            eFiscal.Shared.Fiscal.MutualMethods.CalculateItemValues(1, item);
+            var order = Micros.CreateEmptyInvoice(new[] { item }.ToList(), null);
+            order.MICROS_ID = "T11-" + enu;
+            order.MICROS_NO = 7;
+            order.RevID = "1";
+            order.Storno_ref = "ORDER";
+            var xml = new StringWriter();
+            App.serializer.Serialize(xml, order);
+
+            var answer = Wait(() =>
+            {
+                using (var http = new HttpClient())
+                    return http.PostAsync("http://127.0.0.1:" + port + "/OrderTest?finalOrder=true", new StringContent(xml.ToString())).Result.Content.ReadAsStringAsync().Result;
+            }, a => true);
+            Assert.Equal("OK", answer);
+            using (var db = new FiscalContext(false, false))
+                Assert.NotNull(db.fiscRequests.Single(a => a.ENU == enu && a.ORG == order.MICROS_ID).FIC);
+            Assert.Contains("Espresso T11", Wait(Printed, a => true));
+        }
+
+        [Fact]
+        public void A_CSV_dropped_into_the_watched_folder_is_fiscalized_and_printed()
+        {
+            int enu = first + 2;
+            var folder = Path.Combine(dir, "in" + enu);
+            Directory.CreateDirectory(folder);
+            Station(enu, "bookingmest", ("ENU", "FileFolder", folder), ("ENU", "AutoDeposit", "True"));
+            new eFiscalTrayContext();
+
+            File.WriteAllText(Path.Combine(folder, "racun.csv"),
+                "INV_ID;INV_NO;INV_DATE;ITEM_TYPE;ITEM_CODE;ITEM_NAME;UNIT;QUANTITY;PRICE;VAT_RATE;PAYMENT_TYPE;PAYMENT_AMOUNT\n" +
+                $"{enu};15;{DateTime.Now:yyyy-MM-dd HH:mm:ss};P;7;Nocenje T11;kom;2;40.00;7;BANKNOTE;80.00\n" +
+                $"{enu};15;{DateTime.Now:yyyy-MM-dd HH:mm:ss};P;8;Boravisna taksa T11;kom;2;1.00;0;BANKNOTE;2.00\n");
+
+            var printed = Wait(Printed, a => true);
+            Assert.Contains("Nocenje T11", printed);
+            using (var db = new FiscalContext(false, false))
+            {
+                var row = db.fiscRequests.Single(a => a.ENU == enu && a.REQUEST_TYPE == "RegisterInvoice");
+                Assert.Equal(82.00m, row.AMOUNT);
+                Assert.Equal(15, row.INVNO);
+                Assert.NotNull(row.FIC);
+            }
+        }
+    }
+}
