@@ -15,9 +15,9 @@ namespace eFiscalTray
 
         private void TrayIcon_Click(object sender, EventArgs e)
         {
-            // The cast assumes this handler is only wired to a mouse-raised Click; any other
-            // EventArgs would throw InvalidCastException.
-            if (((MouseEventArgs)e).Button == MouseButtons.Left)
+            // Only a mouse-raised Click carries the button; a Click with plain EventArgs (as Mono
+            // raises it) opens nothing here, and the right button still opens the menu.
+            if ((e as MouseEventArgs)?.Button == MouseButtons.Left)
             {
                 // Shown at the cursor so a left click opens the menu where the user clicked.
                 TrayIconContextMenu.Show(Cursor.Position.X, Cursor.Position.Y);
