@@ -149,7 +149,7 @@ namespace eFiscalTray.Tests
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(50);
             }
-            Assert.True(task.IsCompleted && done(task.Result), "timed out");
+            Assert.True(task.IsCompleted && done(task.Result), "timed out " + question);
             return task.Result;
         }
 
@@ -225,7 +225,7 @@ namespace eFiscalTray.Tests
             int enu = first + 2;
             var folder = Path.Combine(dir, "in" + enu);
             Directory.CreateDirectory(folder);
-            Station(enu, "bookingmest", ("ENU", "FileFolder", folder), ("ENU", "AutoDeposit", "True"));
+            Station(enu, "bookingmest", ("ENU", "FileFolder", folder), ("ENU", "AutoDeposit", "True"), ("ENU", "Logging", "True"));
             new eFiscalTrayContext();
 
             File.WriteAllText(Path.Combine(folder, "racun.csv"),
