@@ -140,16 +140,21 @@ namespace eFiscalTray.Tests
 
         static string[] Menu(eFiscalTrayContext tray) => tray.TrayIconContextMenu.Items.Cast<ToolStripItem>().Select(a => a.Text).ToArray();
 
-        // Pumps the tray's messages until the job is done; what the printer got, when it is asked.
-        T Wait<T>(Func<T> job, Func<T, bool> done)
+        // Pumps the tray's messages until the condition holds.
+        void Pump(Func<bool> done)
         {
-            var task = Task.Run(job);
-            for (int i = 0; i < 600 && !(task.IsCompleted && done(task.Result)); i++)
+            for (int i = 0; i < 600 && !done(); i++)
             {
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(50);
             }
-            Assert.True(task.IsCompleted && done(task.Result), "timed out " + question);
+            Assert.True(done(), "timed out " + question);
+        }
+
+        T Wait<T>(Func<T> job)
+        {
+            var task = Task.Run(job);
+            Pump(() => task.IsCompleted);
             return task.Result;
         }
 
@@ -212,11 +217,11 @@ namespace eFiscalTray.Tests
             {
                 using (var http = new HttpClient())
                     return http.PostAsync("http://127.0.0.1:" + port + "/OrderTest?finalOrder=true", new StringContent(xml.ToString())).Result.Content.ReadAsStringAsync().Result;
-            }, a => true);
+            });
             Assert.Equal("OK", answer);
             using (var db = new FiscalContext(false, false))
                 Assert.NotNull(db.fiscRequests.Single(a => a.ENU == enu && a.ORG == order.MICROS_ID).FIC);
-            Assert.Contains("Espresso T11", Wait(Printed, a => true));
+            Assert.Contains("Espresso T11", Wait(Printed));
         }
 
         [Fact]
@@ -225,15 +230,18 @@ namespace eFiscalTray.Tests
             int enu = first + 2;
             var folder = Path.Combine(dir, "in" + enu);
             Directory.CreateDirectory(folder);
-            Station(enu, "bookingmest", ("ENU", "FileFolder", folder), ("ENU", "AutoDeposit", "True"), ("ENU", "Logging", "True"));
+            Station(enu, "bookingmest", ("ENU", "FileFolder", folder), ("ENU", "AutoDeposit", "True"));
             new eFiscalTrayContext();
+            // The watcher comes up on the tray's background worker; the PMS's file comes once that is done.
+            var worker = (System.ComponentModel.BackgroundWorker)typeof(eFiscalTrayContext).GetField("worker1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(eFiscalTrayContext.appContext);
+            Pump(() => !worker.IsBusy);
 
             File.WriteAllText(Path.Combine(folder, "racun.csv"),
                 "INV_ID;INV_NO;INV_DATE;ITEM_TYPE;ITEM_CODE;ITEM_NAME;UNIT;QUANTITY;PRICE;VAT_RATE;PAYMENT_TYPE;PAYMENT_AMOUNT\n" +
                 $"{enu};15;{DateTime.Now:yyyy-MM-dd HH:mm:ss};P;7;Nocenje T11;kom;2;40.00;7;BANKNOTE;80.00\n" +
                 $"{enu};15;{DateTime.Now:yyyy-MM-dd HH:mm:ss};P;8;Boravisna taksa T11;kom;2;1.00;0;BANKNOTE;2.00\n");
 
-            var printed = Wait(Printed, a => true);
+            var printed = Wait(Printed);
             Assert.Contains("Nocenje T11", printed);
             using (var db = new FiscalContext(false, false))
             {
