@@ -21,25 +21,11 @@ namespace eFiscalTray.Tests
         public static readonly string Tcr = "tt8" + run + "tt001", Hotel = "T8H" + run, Name = "T8-" + run + "-";
         public static readonly int Bill = EnuId * 100 + 1;
         public readonly EfiStub Service = new EfiStub(Tcr);
-        readonly string dir = Path.Combine(Path.GetTempPath(), "t8-" + Guid.NewGuid().ToString("N"));
 
         public ExistingFormsFixture()
         {
-            Directory.CreateDirectory(dir);
-            foreach (var args in new[] { "req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=t8",
-                "pkcs12 -export -in c.pem -inkey k.pem -out c.pfx -passout pass:pw -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1" })
-                using (var p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
-                {
-                    p.StandardError.ReadToEnd();
-                    p.WaitForExit();
-                }
             Cleanup();
-            using (var db = new FiscalContext(false, false))
-            {
-                foreach (var s in new[] { ("IssuerTIN", "80010001"), ("CertificatePath", Path.Combine(dir, "c.pfx")), ("CertificatePassword", "pw"), ("ServiceURL", Service.Url) })
-                    db.fiscSettings.Add(new Setting { KEY = s.Item1, VALUE = s.Item2, TYPE = "ENU", ENU = EnuId });
-                db.SaveChanges();
-            }
+            Service.AddSettings(EnuId, ("IssuerTIN", "80010001"));
         }
 
         public static void CleanRequests()
@@ -74,14 +60,12 @@ namespace eFiscalTray.Tests
         {
             Cleanup();
             Service.Dispose();
-            Directory.Delete(dir, true);
         }
     }
 
     public class ExistingFormsTests : IClassFixture<ExistingFormsFixture>, IDisposable
     {
-        readonly List<string> messages = new List<string>();
-        readonly Timer closer = new Timer { Interval = 50 };
+        readonly MessageBoxCloser closer = new MessageBoxCloser();
         readonly (int, string, App.AppType, string, string, bool, decimal, string, string, string, string, bool, List<Setting>) app =
             (App.id, App.code, App.appType, App.hotelCode, App.mealPlan, App.autoDeposit, App.deposit, App.PIB, App.company, App.BUC, App.defaultOperator, App.inVAT, App.settings);
 
@@ -94,16 +78,6 @@ namespace eFiscalTray.Tests
             App.mealPlan = null;
             App.autoDeposit = false;
             ExistingFormsFixture.CleanRequests();
-            // A modal message box waits for a click: each one the code shows is read and closed.
-            closer.Tick += (s, e) =>
-            {
-                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                {
-                    messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box));
-                    box.Close();
-                }
-            };
-            closer.Start();
         }
 
         public void Dispose()
@@ -180,7 +154,7 @@ namespace eFiscalTray.Tests
                 CashReceipt(30m);
                 Enter(form, "btnPodizanje", "50");
 
-                Assert.Empty(messages);
+                Assert.Empty(closer.Texts);
                 Assert.Equal(Money(100), Get<TextBox>(form, "txtPocetnoStanje").Text);
                 Assert.Equal(Money(30), Get<TextBox>(form, "txtGotovina").Text);
                 Assert.Equal(Money(50), Get<TextBox>(form, "txtPodizanje").Text);
@@ -203,7 +177,7 @@ namespace eFiscalTray.Tests
                 Enter(form, "btnPodizanje", "31");
                 Enter(form, "btnUnesiDepozit", "100");
             }
-            Assert.Equal(new[] { "Nije moguće unijeti depozit za više od 2 dana unazad.", "Nema dovoljno novca u kasi.", "Depozit je već unesen." }, messages);
+            Assert.Equal(new[] { "Nije moguće unijeti depozit za više od 2 dana unazad.", "Nema dovoljno novca u kasi.", "Depozit je već unesen." }, closer.Texts);
             Assert.Empty(Deposits());
         }
 
@@ -224,7 +198,7 @@ namespace eFiscalTray.Tests
                     Get<TextBox>(d, "txtImeIPrezime").Text = N + "Ana";
                     Click(d, "btnSacuvaj");
                 });
-                Assert.Equal(new[] { "Šifra poreske uprave nije ispravna (npr. ab123cd456).", "Unesite ime i prezime operatora." }, messages);
+                Assert.Equal(new[] { "Šifra poreske uprave nije ispravna (npr. ab123cd456).", "Unesite ime i prezime operatora." }, closer.Texts);
                 var row = grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[4].Value == N + "Ana");
                 Assert.Equal(new object[] { "Opera", Code, "801" }, new[] { row.Cells[1].Value, row.Cells[2].Value, row.Cells[3].Value });
 

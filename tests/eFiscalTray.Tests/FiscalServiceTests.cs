@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using eFiscal.Shared;
 using eFiscal.Shared.Fiscal;
@@ -18,29 +17,11 @@ namespace eFiscalTray.Tests
         public static readonly int EnuId = 930000 + run;
         public static readonly string Tcr = "zz930zz" + run.ToString("000");
         public readonly EfiStub Service = new EfiStub(Tcr);
-        readonly string dir = Path.Combine(Path.GetTempPath(), "efi-" + Guid.NewGuid().ToString("N"));
 
         public FiscalServiceFixture()
         {
-            Directory.CreateDirectory(dir);
-            Openssl("req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=zz930");
-            Openssl("pkcs12 -export -in c.pem -inkey k.pem -out c.pfx -passout pass:pw -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
             Cleanup();
-            using (var db = new FiscalContext(false, false))
-            {
-                foreach (var s in new[] { ("IssuerTIN", "93010001"), ("CertificatePath", Path.Combine(dir, "c.pfx")), ("CertificatePassword", "pw"), ("ServiceURL", Service.Url) })
-                    db.fiscSettings.Add(new Setting { KEY = s.Item1, VALUE = s.Item2, TYPE = "ENU", ENU = EnuId });
-                db.SaveChanges();
-            }
-        }
-
-        void Openssl(string args)
-        {
-            using (var p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
-            {
-                p.StandardError.ReadToEnd();
-                p.WaitForExit();
-            }
+            Service.AddSettings(EnuId, ("IssuerTIN", "93010001"));
         }
 
         static void Cleanup()
@@ -60,7 +41,6 @@ namespace eFiscalTray.Tests
         {
             Cleanup();
             Service.Dispose();
-            Directory.Delete(dir, true);
         }
     }
 

@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Windows.Forms;
 using eFiscal.Shared.Fiscal;
 using eFiscal.Shared.FiscalService;
 using eFiscal.Shared.Models;
@@ -23,25 +22,11 @@ namespace eFiscalTray.Tests
         public static readonly string Tcr = "t5000aa0" + run.ToString("00");
         public static readonly string Org = "T5-" + run + "-";
         readonly EfiStub service = new EfiStub(Tcr);
-        readonly string dir = Path.Combine(Path.GetTempPath(), "t5-" + Guid.NewGuid().ToString("N"));
 
         public MicrosFixture()
         {
-            Directory.CreateDirectory(dir);
-            foreach (var args in new[] { "req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=t5",
-                "pkcs12 -export -in c.pem -inkey k.pem -out c.pfx -passout pass:pw -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1" })
-                using (var p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
-                {
-                    p.StandardError.ReadToEnd();
-                    p.WaitForExit();
-                }
             Cleanup();
-            using (var db = new FiscalContext(false, false))
-            {
-                foreach (var s in new[] { ("CertificatePath", Path.Combine(dir, "c.pfx")), ("CertificatePassword", "pw"), ("ServiceURL", service.Url), ("SoftCode", "t5001sw001") })
-                    db.fiscSettings.Add(new Setting { KEY = s.Item1, VALUE = s.Item2, TYPE = "ENU", ENU = EnuId });
-                db.SaveChanges();
-            }
+            service.AddSettings(EnuId, ("SoftCode", "t5001sw001"));
         }
 
         public static void Cleanup()
@@ -66,15 +51,13 @@ namespace eFiscalTray.Tests
         {
             Cleanup();
             service.Dispose();
-            Directory.Delete(dir, true);
         }
     }
 
     public class MicrosOrderTests : IClassFixture<MicrosFixture>, IDisposable
     {
         static readonly string Org = MicrosFixture.Org;
-        readonly List<string> messages = new List<string>();
-        readonly Timer closer = new Timer { Interval = 200 };
+        readonly MessageBoxCloser closer = new MessageBoxCloser(200);
         readonly (int, string, string, string, string, string, bool, List<Setting>) app = (App.id, App.code, App.PIB, App.BUC, App.defaultOperator, App.company, App.inVAT, App.settings);
 
         public MicrosOrderTests(MicrosFixture fixture)
@@ -88,16 +71,6 @@ namespace eFiscalTray.Tests
             App.inVAT = true;
             using (var db = new FiscalContext(false, false))
                 App.settings = db.fiscSettings.Where(a => a.ENU == MicrosFixture.EnuId).ToList();
-            // Each modal message box the code shows is read and closed.
-            closer.Tick += (s, e) =>
-            {
-                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                {
-                    messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box));
-                    box.Close();
-                }
-            };
-            closer.Start();
         }
 
         public void Dispose()
@@ -255,7 +228,7 @@ namespace eFiscalTray.Tests
             var orders = Rows(Org + "5").Where(a => a.INVTYPE == "ORDER").ToList();
             Assert.All(orders, o => Assert.Equal(Org + "S5", o.SUMMARY_REF));
             Assert.Equal(new bool?[] { true, null }, orders.Select(o => o.SUMMARIZED));
-            Assert.Contains("No more missions.", messages);
+            Assert.Contains("No more missions.", closer.Texts);
         }
 
         [Fact]

@@ -11,7 +11,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
-using System.Reflection;
 using System.Windows.Forms;
 using eFiscal.Shared.FiscalService;
 using eFiscal.Shared.Models;
@@ -27,14 +26,10 @@ namespace eFiscalTray.Tests
         public static readonly string Tag = "T10-" + run + "-";
         public readonly EfiStub Service = new EfiStub(Tcr);
         public readonly TcpListener Printer = new TcpListener(IPAddress.Loopback, 0);
-        readonly string dir = Path.Combine(Path.GetTempPath(), "t10-" + Guid.NewGuid().ToString("N"));
 
         public MissingFormsFixture()
         {
-            Directory.CreateDirectory(dir);
             Printer.Start();
-            Openssl("req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=t10");
-            Openssl("pkcs12 -export -in c.pem -inkey k.pem -out c.pfx -passout pass:pw -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
             Cleanup();
             using (var db = new FiscalContext(false, false))
                 db.Database.ExecuteSqlCommand("insert into enus (id, code, descr, host) values ({0}, {1}, 'Kasa T10', 'host T10')", EnuId, Tcr);
@@ -42,7 +37,7 @@ namespace eFiscalTray.Tests
             using (var db = new FiscalContext(false, false))
             {
                 foreach (var s in new[] { ("IssuerTIN", "10010001"), ("BusinessUnitCode", "t10bu00001"), ("OperatorCode", "t10op00001"), ("SoftCode", "t10sw00001"),
-                    ("CertificatePath", Path.Combine(dir, "c.pfx")), ("CertificatePassword", "pw"), ("ServiceURL", Service.Url), ("PrinterType", "Mrežni"),
+                    ("CertificatePath", Service.Certificate), ("CertificatePassword", "pw"), ("ServiceURL", Service.Url), ("PrinterType", "Mrežni"),
                     ("IPAdress", "127.0.0.1"), ("TCPPort", ((IPEndPoint)Printer.LocalEndpoint).Port.ToString()), ("PaperWidth", "42") })
                 {
                     var row = db.fiscSettings.FirstOrDefault(a => a.ENU == EnuId && a.KEY == s.Item1);
@@ -50,15 +45,6 @@ namespace eFiscalTray.Tests
                     else row.VALUE = s.Item2;
                 }
                 db.SaveChanges();
-            }
-        }
-
-        void Openssl(string args)
-        {
-            using (var p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
-            {
-                p.StandardError.ReadToEnd();
-                p.WaitForExit();
             }
         }
 
@@ -83,7 +69,6 @@ namespace eFiscalTray.Tests
             Cleanup();
             Printer.Stop();
             Service.Dispose();
-            Directory.Delete(dir, true);
         }
     }
 
@@ -91,8 +76,7 @@ namespace eFiscalTray.Tests
     {
         static readonly string configFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
         readonly string configText = File.ReadAllText(configFile);
-        readonly List<string> messages = new List<string>();
-        readonly Timer closer = new Timer { Interval = 50 };
+        readonly MessageBoxCloser closer = new MessageBoxCloser();
         readonly MissingFormsFixture fixture;
 
         public MissingFormsTests(MissingFormsFixture fixture)
@@ -101,16 +85,6 @@ namespace eFiscalTray.Tests
             ConfigEnu(MissingFormsFixture.EnuId);
             App.Set();
             PrinterSettings.Set();
-            // A modal message box waits for a click: each one the code shows is read and closed.
-            closer.Tick += (s, e) =>
-            {
-                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                {
-                    messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box));
-                    box.Close();
-                }
-            };
-            closer.Start();
         }
 
         public void Dispose()
@@ -215,7 +189,7 @@ namespace eFiscalTray.Tests
                 Assert.True(f.Visible);
             });
 
-            Assert.Equal(new[] { "Izaberite ENU." }, messages);
+            Assert.Equal(new[] { "Izaberite ENU." }, closer.Texts);
             Assert.Equal(-1, App.getENUId());
         }
 
@@ -304,7 +278,7 @@ namespace eFiscalTray.Tests
 
             Assert.Equal(receipt.Invoice.IIC, Find<TextBox>(form, "txtIKOF").Text);
             Assert.Equal(receipt.Invoice.IICSignature, Find<TextBox>(form, "txtPotpis").Text);
-            Assert.Empty(messages);
+            Assert.Empty(closer.Texts);
             form.Close();
         }
 
@@ -328,7 +302,7 @@ namespace eFiscalTray.Tests
                 printed = Printed(() => Click(f, "btnFiskalizuj"));
             });
 
-            Assert.Contains("Račun je fiskalizovan.", messages);
+            Assert.Contains("Račun je fiskalizovan.", closer.Texts);
             using (var db = new FiscalContext(false, false))
             {
                 var row = db.fiscRequests.Single(a => a.ENU == MissingFormsFixture.EnuId && a.IND == "S" && a.AMOUNT == 19.20m);

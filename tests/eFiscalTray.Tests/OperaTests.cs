@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -26,29 +25,15 @@ namespace eFiscalTray.Tests
         public static readonly string Resort = "OP" + Run.ToString("00");
         public static int Bill(int n) => 600000 + Run * 100 + n;
         public readonly EfiStub Service = new EfiStub(Tcr);
-        readonly string dir = Path.Combine(Path.GetTempPath(), "opera-" + Guid.NewGuid().ToString("N"));
 
         public OperaFixture()
         {
-            Directory.CreateDirectory(dir);
-            Openssl("req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=zz600");
-            Openssl("pkcs12 -export -in c.pem -inkey k.pem -out c.pfx -passout pass:pw -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
             Cleanup();
+            Service.AddSettings(EnuId, ("IssuerTIN", "60010001"));
             using (var db = new FiscalContext(false, false))
             {
-                foreach (var s in new[] { ("IssuerTIN", "60010001"), ("CertificatePath", Path.Combine(dir, "c.pfx")), ("CertificatePassword", "pw"), ("ServiceURL", Service.Url) })
-                    db.fiscSettings.Add(new Setting { KEY = s.Item1, VALUE = s.Item2, TYPE = "ENU", ENU = EnuId });
                 db.fiscSettings.Add(new Setting { KEY = "Menu", VALUE = "Fidelio", TYPE = "Menu", ENU = EnuId });
                 db.SaveChanges();
-            }
-        }
-
-        void Openssl(string args)
-        {
-            using (var p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
-            {
-                p.StandardError.ReadToEnd();
-                p.WaitForExit();
             }
         }
 
@@ -73,7 +58,6 @@ namespace eFiscalTray.Tests
         {
             Cleanup();
             Service.Dispose();
-            Directory.Delete(dir, true);
         }
     }
 
@@ -81,10 +65,9 @@ namespace eFiscalTray.Tests
     {
         static int Bill(int n) => OperaFixture.Bill(n);
         readonly OperaFixture fixture;
-        readonly List<string> messages = new List<string>();
         string password;
         readonly TcpListener printer = new TcpListener(IPAddress.Loopback, 0);
-        readonly System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 50 };
+        readonly MessageBoxCloser closer;
 
         public OperaTests(OperaFixture fixture)
         {
@@ -103,21 +86,15 @@ namespace eFiscalTray.Tests
             App.autoDeposit = true;
             App.deposit = 0;
             App.olderThan48 = false;
-            // A modal message box waits for a click: each one the code shows is read and closed.
-            closer.Tick += (s, e) =>
+            // Message boxes are read and closed; the administrator password dialog is filled in and accepted.
+            closer = new MessageBoxCloser(alsoOnTick: () =>
             {
-                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                {
-                    messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box));
-                    box.Close();
-                }
                 foreach (var dialog in Application.OpenForms.OfType<AdministratorskaLozinka>().ToList())
                 {
                     dialog.Controls["txtLozinka"].Text = password;
                     dialog.AcceptButton.PerformClick();
                 }
-            };
-            closer.Start();
+            });
             printer.Start();
             PrinterSettings.printerType = "Mrežni";
             PrinterSettings.printerAddress = "127.0.0.1";
@@ -183,7 +160,7 @@ namespace eFiscalTray.Tests
             Assert.NotNull(row.FIC);
             Assert.Equal(92m, row.AMOUNT);
             Assert.Equal("INVOICE", row.INVTYPE);
-            Assert.Contains("Uspješno fiskalizovan račun.", messages);
+            Assert.Contains("Uspješno fiskalizovan račun.", closer.Texts);
             Assert.True(printed.Wait(20000), "nothing reached the printer");
             Assert.Contains("JIKR: " + row.FIC, printed.Result);
         }
@@ -239,7 +216,7 @@ namespace eFiscalTray.Tests
             Fiscalize(Bill(4));
 
             Assert.Empty(Requests(Bill(4)));
-            Assert.Contains(messages, a => a.Contains("više od 2 dana"));
+            Assert.Contains(closer.Texts, a => a.Contains("više od 2 dana"));
         }
 
         [Fact]
@@ -255,7 +232,7 @@ namespace eFiscalTray.Tests
             Fiscalize(Bill(5));
 
             Assert.Empty(Requests(Bill(5)));
-            Assert.Contains("Postoji pokušaj fiskalizacije ovog računa na Recepcija 6002!", messages);
+            Assert.Contains("Postoji pokušaj fiskalizacije ovog računa na Recepcija 6002!", closer.Texts);
         }
 
         [Fact]

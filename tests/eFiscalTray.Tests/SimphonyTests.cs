@@ -20,25 +20,11 @@ namespace eFiscalTray.Tests
         public static readonly int EnuId = 7100 + run;
         public static readonly string Tcr = "t71" + run.ToString("00") + "aa001";
         readonly EfiStub service = new EfiStub(Tcr);
-        readonly string dir = Path.Combine(Path.GetTempPath(), "t7-" + Guid.NewGuid().ToString("N"));
 
         public SimphonyFixture()
         {
-            Directory.CreateDirectory(dir);
-            foreach (var args in new[] { "req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=t7",
-                "pkcs12 -export -in c.pem -inkey k.pem -out c.pfx -passout pass:pw -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1" })
-                using (var p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
-                {
-                    p.StandardError.ReadToEnd();
-                    p.WaitForExit();
-                }
             Cleanup();
-            using (var db = new FiscalContext(false, false))
-            {
-                foreach (var s in new[] { ("CertificatePath", Path.Combine(dir, "c.pfx")), ("CertificatePassword", "pw"), ("ServiceURL", service.Url), ("SoftCode", "t7100sw001") })
-                    db.fiscSettings.Add(new Setting { KEY = s.Item1, VALUE = s.Item2, TYPE = "ENU", ENU = EnuId });
-                db.SaveChanges();
-            }
+            service.AddSettings(EnuId, ("SoftCode", "t7100sw001"));
         }
 
         static void Cleanup()
@@ -60,7 +46,6 @@ namespace eFiscalTray.Tests
         {
             Cleanup();
             service.Dispose();
-            Directory.Delete(dir, true);
         }
     }
 

@@ -29,17 +29,6 @@ namespace eFiscalTray.Tests
         public StartFixture()
         {
             Directory.CreateDirectory(Dir);
-            Openssl("req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=t11");
-            Openssl("pkcs12 -export -in c.pem -inkey k.pem -out c.pfx -passout pass:pw -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
-        }
-
-        void Openssl(string args)
-        {
-            using (var p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardError = true }))
-            {
-                p.StandardError.ReadToEnd();
-                p.WaitForExit();
-            }
         }
 
         public void Dispose()
@@ -58,8 +47,9 @@ namespace eFiscalTray.Tests
         readonly string dir;
         readonly EfiStub service;
         readonly TcpListener printer = new TcpListener(IPAddress.Loopback, 0);
-        readonly Timer closer = new Timer { Interval = 50 };
-        string question;
+        // A message box waits for a click: each is closed (so declined); the first one's text is the question.
+        readonly MessageBoxCloser closer = new MessageBoxCloser();
+        string question => closer.Texts.FirstOrDefault();
 
         public StartTests(StartFixture fixture)
         {
@@ -67,16 +57,6 @@ namespace eFiscalTray.Tests
             service = fixture.Service;
             Cleanup();
             printer.Start();
-            // A message box waits for a click: the first one's text is kept, each is closed (so declined).
-            closer.Tick += (s, e) =>
-            {
-                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                {
-                    question = question ?? (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
-                    box.Close();
-                }
-            };
-            closer.Start();
         }
 
         public void Dispose()
@@ -116,7 +96,7 @@ namespace eFiscalTray.Tests
             App.AddRows(enu);
             var values = new[] { ("ENU", "AppType", appType), ("ENU", "IssuerTIN", "11000001"), ("ENU", "Company", "Firma T11"),
                 ("ENU", "BusinessUnitCode", "tt110bu001"), ("ENU", "OperatorCode", "tt110op001"), ("ENU", "SoftCode", "tt110sw001"),
-                ("ENU", "ServiceURL", service.Url), ("ENU", "CertificatePath", Path.Combine(dir, "c.pfx")), ("ENU", "CertificatePassword", "pw"),
+                ("ENU", "ServiceURL", service.Url), ("ENU", "CertificatePath", service.Certificate), ("ENU", "CertificatePassword", "pw"),
                 ("Stampaci", "PrinterType", "Mrežni"), ("Stampaci", "IPAdress", "127.0.0.1"),
                 ("Stampaci", "TCPPort", ((IPEndPoint)printer.LocalEndpoint).Port.ToString()), ("Stampaci", "PaperWidth", "42") }.Concat(more);
             using (var db = new FiscalContext(false, false))
