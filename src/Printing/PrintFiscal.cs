@@ -172,6 +172,16 @@ namespace eFiscalTray.Printing
             }
         }
 
+        /// <summary>A block of the receipt: its column heads, then its lines between dashed lines.</summary>
+        private byte[] Table(ICommandEmitter e, string heads, List<string> lines)
+        {
+            return ByteSplicer.Combine(
+                e.PrintLine(heads),
+                e.PrintLine(PrintDotLine()),
+                e.PrintLine(String.Join("\n", lines)),
+                e.PrintLine(PrintDotLine()));
+        }
+
         /// <summary>
         /// The whole fiscal receipt. buyer adds the buyer block, vat the tax groups and the VAT
         /// totals (otherwise the issuer is printed as outside VAT). qrP (a printer whose name holds
@@ -204,27 +214,18 @@ namespace eFiscalTray.Printing
             }
             b.Add(e.FeedLines(1));
 
-            b.Add(e.PrintLine(TwoColumns("Artikal", "Iznos")));
-            b.Add(e.PrintLine(PrintDotLine()));
-            b.Add(e.PrintLine(String.Join("\n", GetItems())));
-            b.Add(e.PrintLine(PrintDotLine()));
+            b.Add(Table(e, TwoColumns("Artikal", "Iznos"), GetItems()));
             b.Add(e.SetStyles(PrintStyle.Bold));
             b.Add(e.PrintLine(TwoColumns("UKUPNO", inv.TotPrice.ToString("F"))));
             b.Add(e.SetStyles(PrintStyle.None));
             b.Add(e.FeedLines(1));
 
-            b.Add(e.PrintLine(TwoColumns("Vrsta placanja", "Iznos")));
-            b.Add(e.PrintLine(PrintDotLine()));
-            b.Add(e.PrintLine(String.Join("\n", GetPayMethods())));
-            b.Add(e.PrintLine(PrintDotLine()));
+            b.Add(Table(e, TwoColumns("Vrsta placanja", "Iznos"), GetPayMethods()));
             b.Add(e.FeedLines(1));
 
             if (vat)
             {
-                b.Add(e.PrintLine(ThreeColumns("Stopa", "Osnovica", "PDV")));
-                b.Add(e.PrintLine(PrintDotLine()));
-                b.Add(e.PrintLine(String.Join("\n", GetTaxes())));
-                b.Add(e.PrintLine(PrintDotLine()));
+                b.Add(Table(e, ThreeColumns("Stopa", "Osnovica", "PDV"), GetTaxes()));
                 b.Add(e.PrintLine(TwoColumns("Ukupno bez PDV", inv.TotPriceWoVAT.ToString("F"))));
                 b.Add(e.PrintLine(TwoColumns("Ukupno PDV", inv.TotVATAmt.ToString("F"))));
             }
@@ -293,13 +294,19 @@ namespace eFiscalTray.Printing
             return ThreeColumns((r.ORGJED ?? r.INVNO).ToString(), r.DATUM_RACUNA.ToString("dd-MM-yy HH:mm"), (r.AMOUNT ?? 0).ToString("F"));
         }
 
+        /// <summary>The closing line of a request list: how many requests, and the sum of their amounts.</summary>
+        private string CountTotal(List<FiscalRequest> requests)
+        {
+            return TwoColumns("UKUPNO (" + requests.Count + ")", requests.Sum(a => a.AMOUNT ?? 0).ToString("F"));
+        }
+
         private byte[] RequestList(ICommandEmitter e, List<FiscalRequest> requests)
         {
             return ByteSplicer.Combine(
                 e.PrintLine(ThreeColumns("Racun", "Datum", "Iznos")),
                 e.PrintLine(String.Join("\n", requests.Select(RequestLine))),
                 e.PrintLine(PrintDotLine()),
-                e.PrintLine(TwoColumns("UKUPNO (" + requests.Count + ")", requests.Sum(a => a.AMOUNT ?? 0).ToString("F"))),
+                e.PrintLine(CountTotal(requests)),
                 e.FeedLines(1));
         }
 
@@ -369,7 +376,7 @@ namespace eFiscalTray.Printing
                 e.PrintLine("Od: " + from.ToString("dd-MM-yyyy HH:mm") + "  Do: " + to.ToString("dd-MM-yyyy HH:mm")),
                 e.PrintLine(PrintDotLine()),
                 e.PrintLine(String.Join("\n", lines)),
-                e.PrintLine(TwoColumns("UKUPNO (" + fRequests.Count + ")", fRequests.Sum(a => a.AMOUNT ?? 0).ToString("F"))));
+                e.PrintLine(CountTotal(fRequests)));
         }
 
         /// <summary>
@@ -381,7 +388,7 @@ namespace eFiscalTray.Printing
                 Title(e, "STORNIRANI RACUNI"),
                 e.PrintLine(String.Join("\n", fRequests.Select(a => RequestLine(a) + "\nIKOF: " + a.IKOF))),
                 e.PrintLine(PrintDotLine()),
-                e.PrintLine(TwoColumns("UKUPNO (" + fRequests.Count + ")", fRequests.Sum(a => a.AMOUNT ?? 0).ToString("F"))));
+                e.PrintLine(CountTotal(fRequests)));
         }
 
         /// <summary>
