@@ -1,9 +1,8 @@
 using System.Data;
 using System.Data.Entity;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using System.Xml.Serialization;
+using eFiscal.Shared.Fiscal;
 using eFiscal.Shared.FiscalService;
 using eFiscal.Shared.Models;
 using eFiscalTray.Reports;
@@ -35,11 +34,10 @@ namespace eFiscalTray
                 return;
             }
 
-            XmlSerializer deserializer = new XmlSerializer(typeof(RegisterInvoiceRequest));
             StornoRacuni report = new StornoRacuni();
             foreach (FiscalRequest fr in racuni)
             {
-                RegisterInvoiceRequest reg = (RegisterInvoiceRequest)deserializer.Deserialize(new StringReader(fr.REQUEST));
+                RegisterInvoiceRequest reg = MutualMethods.DeserializeRequest(fr);
                 foreach (InvoiceItemType i in reg.Invoice.Items)
                 {
                     DataRow row = report.Items.Rows.Add();
