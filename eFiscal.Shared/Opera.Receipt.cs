@@ -165,13 +165,7 @@ namespace eFiscal.Shared
             if (fr != null)
                 request.Invoice.IssueDateTime = Common.forXML(fr.DATUM_RACUNA);
             var invoice = request.Invoice;
-            var yearStart = new DateTime(invoice.IssueDateTime.Year, 1, 1);
-            var enu = invoice.TCRCode;
-            using (var db = new FiscalContext(false))
-            {
-                invoice.InvOrdNum = (db.fiscRequests.Where(a => a.REQUEST_TYPE == "RegisterInvoice" && a.ENUCODE == enu && a.DATUM_RACUNA >= yearStart).Max(a => a.INVNO) ?? 0) + 1;
-            }
-            invoice.InvNum = invoice.BusinUnitCode + "/" + invoice.InvOrdNum + "/" + invoice.IssueDateTime.Year + "/" + invoice.TCRCode;
+            FiscalMethods.NumberInvoice(invoice);
 
             var buyer = rows.FirstOrDefault(a => !string.IsNullOrWhiteSpace(a.PIB));
             if (buyer != null)

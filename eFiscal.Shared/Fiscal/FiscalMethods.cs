@@ -283,10 +283,7 @@ namespace eFiscal.Shared.Fiscal
                 inv.InvTypeSpecified = true;
                 inv.CorrectiveInv = new CorrectiveInvType { IICRef = original.IKOF, IssueDateTime = inv.IssueDateTime, Type = CorrectiveInvTypeSType.CORRECTIVE };
                 inv.IssueDateTime = Common.forXML(DateTime.Now);
-                var from = new DateTime(inv.IssueDateTime.Year, 1, 1);
-                var enu = inv.TCRCode;
-                inv.InvOrdNum = (db.fiscRequests.Where(a => a.REQUEST_TYPE == "RegisterInvoice" && a.ENUCODE == enu && a.DATUM_RACUNA >= from).Max(a => a.INVNO) ?? 0) + 1;
-                inv.InvNum = inv.BusinUnitCode + "/" + inv.InvOrdNum + "/" + inv.IssueDateTime.Year + "/" + inv.TCRCode;
+                NumberInvoice(inv);
                 inv.IIC = inv.IICSignature = null;
                 storno.FIC = storno.URL = null;
                 storno.Header.SubseqDelivTypeSpecified = false;
@@ -305,6 +302,16 @@ namespace eFiscal.Shared.Fiscal
                 request.VOIDED = true;
             }
             return response;
+        }
+
+        /// <summary>Gives the invoice the next ordinal of its ENU's invoices in its year, and the invoice number built from it.</summary>
+        public static void NumberInvoice(InvoiceType inv)
+        {
+            var from = new DateTime(inv.IssueDateTime.Year, 1, 1);
+            var enu = inv.TCRCode;
+            using (var db = new FiscalContext(false))
+                inv.InvOrdNum = (db.fiscRequests.Where(a => a.REQUEST_TYPE == "RegisterInvoice" && a.ENUCODE == enu && a.DATUM_RACUNA >= from).Max(a => a.INVNO) ?? 0) + 1;
+            inv.InvNum = inv.BusinUnitCode + "/" + inv.InvOrdNum + "/" + inv.IssueDateTime.Year + "/" + inv.TCRCode;
         }
 
         /// <summary>Sets the IIC and IIC signature of the invoice's fields as they are set when it is sent (with this ENU's certificate).</summary>

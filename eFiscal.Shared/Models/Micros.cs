@@ -207,16 +207,7 @@ namespace eFiscal.Shared.Models
             }
             var invoice = req.Invoice;
             if (invoice.InvOrdNum == 0)
-            {
-                // the next number of this ENU's invoices this year
-                using (var db = new FiscalContext(false))
-                {
-                    var from = new DateTime(invoice.IssueDateTime.Year, 1, 1);
-                    var enu = invoice.TCRCode;
-                    invoice.InvOrdNum = (db.fiscRequests.Where(a => a.REQUEST_TYPE == "RegisterInvoice" && a.ENUCODE == enu && a.DATUM_RACUNA >= from).Max(a => a.INVNO) ?? 0) + 1;
-                }
-                invoice.InvNum = invoice.BusinUnitCode + "/" + invoice.InvOrdNum + "/" + invoice.IssueDateTime.Year + "/" + invoice.TCRCode;
-            }
+                FiscalMethods.NumberInvoice(invoice);
             var row = FiscalMethods.CreateDbRequest(req, ind);
             if (row == null)
                 return "Iznos racuna ne odgovara stavkama. Molimo provjerite stavke.";
