@@ -145,12 +145,7 @@ namespace eFiscal.Shared
                     VR = taxExempt ? 0 : VatRate(line.PDV),
                     UPA = taxExempt && line.NETO != null && quantity != 0 ? Math.Abs(line.NETO.Value / quantity) : line.CIJENA_BRUTO ?? 0
                 };
-                MutualMethods.CalculateItemValues(1, item);
-                item.UPB = Micros.ParseDecimal(item.UPB.ToString(App.ci));
-                item.UPA = Micros.ParseDecimal(item.UPA.ToString(App.ci));
-                item.PB = Micros.ParseDecimal(item.PB.ToString(App.ci));
-                item.PA = Micros.ParseDecimal(item.PA.ToString(App.ci));
-                item.VA = Micros.ParseDecimal(item.VA.ToString(App.ci));
+                Micros.ItemValues(1, item);
                 items.Add(item);
             }
 

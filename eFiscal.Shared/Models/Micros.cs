@@ -25,6 +25,17 @@ namespace eFiscal.Shared.Models
             return Math.Round(decimal.Parse(value, App.ci), 2, MidpointRounding.AwayFromZero);
         }
 
+        /// <summary>A line's values worked out (<see cref="MutualMethods.CalculateItemValues"/>), its money rounded as <see cref="ParseDecimal"/> does.</summary>
+        internal static void ItemValues(int mode, InvoiceItemType item)
+        {
+            MutualMethods.CalculateItemValues(mode, item);
+            item.UPB = ParseDecimal(item.UPB.ToString(App.ci));
+            item.UPA = ParseDecimal(item.UPA.ToString(App.ci));
+            item.PB = ParseDecimal(item.PB.ToString(App.ci));
+            item.PA = ParseDecimal(item.PA.ToString(App.ci));
+            item.VA = ParseDecimal(item.VA.ToString(App.ci));
+        }
+
         public static string Reverse(string text)
         {
             var chars = text.ToCharArray();
@@ -160,12 +171,7 @@ namespace eFiscal.Shared.Models
             }
             foreach (var item in invoice.Items)
             {
-                MutualMethods.CalculateItemValues(discount ? 4 : 1, item);
-                item.UPB = ParseDecimal(item.UPB.ToString(App.ci));
-                item.UPA = ParseDecimal(item.UPA.ToString(App.ci));
-                item.PB = ParseDecimal(item.PB.ToString(App.ci));
-                item.PA = ParseDecimal(item.PA.ToString(App.ci));
-                item.VA = ParseDecimal(item.VA.ToString(App.ci));
+                ItemValues(discount ? 4 : 1, item);
                 item.RR = discount && item.R != 0;
                 item.RRSpecified = true;
                 item.RSpecified = true;
