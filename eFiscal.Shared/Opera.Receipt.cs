@@ -190,7 +190,7 @@ namespace eFiscal.Shared
                 }).ToList();
                 if (groupPayments)
                 {
-                    payments = payments.GroupBy(a => a.Type).Select(g => new PayMethodType { Type = g.Key, Amt = g.Sum(a => a.Amt) }).ToList();
+                    payments = MutualMethods.GroupPayments(payments);
                 }
                 if (payments.Sum(a => a.Amt) != request.Invoice.TotPrice)
                 {
