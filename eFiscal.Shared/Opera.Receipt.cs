@@ -269,7 +269,8 @@ namespace eFiscal.Shared
             return text;
         }
 
-        static readonly PaymentMethodTypeSType[] CashPayments =
+        /// <summary>The payment kinds that make an invoice a cash one.</summary>
+        internal static readonly PaymentMethodTypeSType[] CashPayments =
         {
             PaymentMethodTypeSType.BANKNOTE, PaymentMethodTypeSType.CARD, PaymentMethodTypeSType.ORDER, PaymentMethodTypeSType.OTHERCASH
         };

@@ -29,8 +29,6 @@ namespace eFiscal.Shared.Models
         public string PAYMENT_TYPE { get; set; }
         public decimal PAYMENT_AMOUNT { get; set; }
 
-        static readonly PaymentMethodTypeSType[] cash = { PaymentMethodTypeSType.BANKNOTE, PaymentMethodTypeSType.CARD, PaymentMethodTypeSType.ORDER, PaymentMethodTypeSType.OTHERCASH };
-
         public static List<SpasoftItem> readFile(string path)
         {
             var lines = File.ReadAllLines(path).Where(a => a.Trim() != "").ToList();
@@ -81,7 +79,7 @@ namespace eFiscal.Shared.Models
             request.MICROS_NO = first.INV_NO;
             request.Invoice.InvOrdNum = first.INV_NO;
             request.Invoice.IssueDateTime = Common.forXML(first.INV_DATE);
-            request.Invoice.TypeOfInv = pays.All(a => cash.Contains(a.Type)) ? InvoiceSType.CASH : InvoiceSType.NONCASH;
+            request.Invoice.TypeOfInv = pays.All(a => Opera.CashPayments.Contains(a.Type)) ? InvoiceSType.CASH : InvoiceSType.NONCASH;
             if (subsequent)
             {
                 request.Header.SubseqDelivType = (DateTime.Now - first.INV_DATE).TotalDays > 2 ? SubseqDelivTypeSType.BUSINESSNEEDS : SubseqDelivTypeSType.NOINTERNET;
