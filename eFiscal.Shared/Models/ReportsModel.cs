@@ -1,7 +1,6 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
+using eFiscal.Shared.Fiscal;
 using eFiscal.Shared.FiscalService;
 
 namespace eFiscal.Shared.Models
@@ -24,13 +23,12 @@ namespace eFiscal.Shared.Models
         public static ReportsModel Generate(List<FiscalRequest> requests, int mode)
         {
             var model = new ReportsModel();
-            var serializer = new XmlSerializer(typeof(RegisterInvoiceRequest));
             foreach (var request in requests.Where(a => a.REQUEST != null))
             {
                 RegisterInvoiceRequest invoice;
                 try
                 {
-                    invoice = (RegisterInvoiceRequest)serializer.Deserialize(new StringReader(request.REQUEST));
+                    invoice = MutualMethods.DeserializeRequest(request);
                 }
                 catch (System.InvalidOperationException)
                 {
