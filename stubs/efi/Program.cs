@@ -104,7 +104,7 @@ namespace Efi
                     var tcr = Child(root, "TCR");
                     Attr(tcr, "IssuerTIN"); Attr(tcr, "BusinUnitCode"); Attr(tcr, "TCRIntID");
                     name = "TCRCode"; value = NewTcrCode();
-                    lock (tcrs) tcrs.Add(value);
+                    tcrs.Add(value);
                     break;
                 default:
                     throw new Fault(0, "Unknown request " + root.LocalName);
@@ -166,7 +166,7 @@ namespace Efi
 
         static void KnownTcr(string code)
         {
-            lock (tcrs) if (!tcrs.Contains(code)) throw new Fault(48, "TCR unknown: " + code);
+            if (!tcrs.Contains(code)) throw new Fault(48, "TCR unknown: " + code);
         }
 
         static string NewTcrCode()
