@@ -16,7 +16,7 @@ namespace eFiscalTray.Reports
             AddSubreport("Placanja.rpt");
             AddSubreport("RacuniPresjek.rpt");
             AddSubreport("GotovinaKalkulacija.rpt");
-            RoomCharge = AddSection("RoomCharge", "PoreziRC.rpt");
+            RoomCharge = AddSection("PoreziRC.rpt");
         }
 
         /// <summary>The section with the room-charge taxes.</summary>

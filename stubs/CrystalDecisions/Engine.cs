@@ -49,9 +49,9 @@ namespace CrystalDecisions.CrystalReports.Engine
         }
 
         /// <summary>Declares a section holding the named subreports; a suppressed section hides them.</summary>
-        protected Section AddSection(string name, params string[] subreportNames)
+        protected Section AddSection(params string[] subreportNames)
         {
-            var section = new Section(name, subreportNames);
+            var section = new Section(subreportNames);
             sections.Add(section);
             return section;
         }
@@ -137,14 +137,12 @@ namespace CrystalDecisions.CrystalReports.Engine
 
     public class Section
     {
-        internal Section(string name, string[] subreportNames)
+        internal Section(string[] subreportNames)
         {
-            Name = name;
             SubreportNames = subreportNames;
             SectionFormat = new SectionFormat();
         }
 
-        public string Name { get; private set; }
         internal string[] SubreportNames { get; private set; }
         public SectionFormat SectionFormat { get; private set; }
     }
