@@ -240,7 +240,7 @@ namespace eFiscalTray.Tests
             Open();
             var path = Path.Combine(Path.GetTempPath(), "t9-racuni.xlsx");
             File.Delete(path);
-            using (var dialogs = new Dialogs(path))
+            using (var dialogs = new MessageBoxCloser(200, () => SaveAs(path)))
             {
                 Control<ComboBox>("cbxEnuSelector").SelectedItem = "T9 Kasa(tt900aa900)";
                 var text = Run("Fiskalizovani računi", Yesterday, Today);
@@ -258,42 +258,18 @@ namespace eFiscalTray.Tests
                 }
 
                 Run("Fiskalizovani računi", new DateTime(2001, 1, 1), new DateTime(2001, 1, 2));
-                Assert.Equal(new[] { "Nema fiskalizovanih računa za zadate kriterijume." }, dialogs.Messages);
+                Assert.Equal(new[] { "Nema fiskalizovanih računa za zadate kriterijume." }, dialogs.Texts);
             }
         }
 
-        // Closes the modal dialogs the form opens (under Mono, forms of this thread's message loop): keeps a
-        // message box's text; types the file name into a save dialog and saves.
-        sealed class Dialogs : IDisposable
+        // Types the file name into the save dialog the form opens (under Mono, a modal form of this thread's
+        // message loop) and saves.
+        static void SaveAs(string path)
         {
-            readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
-            readonly string saveAs;
-            public readonly List<string> Messages = new List<string>();
-
-            public Dialogs(string saveAs)
+            foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.GetType().Name != "MessageBoxForm").ToList())
             {
-                this.saveAs = saveAs;
-                timer.Tick += (s, e) =>
-                {
-                    foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
-                    {
-                        var text = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                        if (text != null)
-                        {
-                            Messages.Add((string)text.GetValue(dialog));
-                            dialog.Close();
-                            continue;
-                        }
-                        dialog.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle != ComboBoxStyle.DropDownList).Text = this.saveAs;
-                        dialog.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick();
-                    }
-                };
-                timer.Start();
-            }
-
-            public void Dispose()
-            {
-                timer.Dispose();
+                dialog.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle != ComboBoxStyle.DropDownList).Text = path;
+                dialog.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick();
             }
         }
     }
