@@ -28,7 +28,8 @@ namespace eFiscal.Shared.Fiscal
         /// <summary>
         /// Stores the invoice request as a new, unsent row. Null when its total does not match its items;
         /// an unsaved row whose STORNO_REF starts with "Greska! " when it is refused (its number is already
-        /// fiscalized on this ENU this year).
+        /// fiscalized on this ENU this year). An invoice without its invoice number (InvNum), and a corrective
+        /// that still carries the number of the invoice it corrects, take the ENU's next number.
         /// </summary>
         public static FiscalRequest CreateDbRequest(RegisterInvoiceRequest request, string ind, string user = "")
         {
@@ -36,14 +37,20 @@ namespace eFiscal.Shared.Fiscal
             if (Math.Round((inv.Items ?? new InvoiceItemType[0]).Sum(a => a.PA), 2) != Math.Round(inv.TotPrice, 2))
                 return null;
             var enu = inv.TCRCode ?? App.code;
-            var no = inv.InvOrdNum;
             var from = new DateTime(inv.IssueDateTime.Year, 1, 1);
             var to = from.AddYears(1);
             using (var db = new FiscalContext(false, false))
             {
-                if (no > 0 && db.fiscRequests.Any(a => a.REQUEST_TYPE == "RegisterInvoice" && a.ENUCODE == enu && a.INVNO == no
+                var corrected = inv.CorrectiveInv?.IICRef;
+                var own = inv.InvOrdNum;
+                if (corrected != null && db.fiscRequests.Any(a => a.IKOF == corrected && a.INVNO == own))
+                    inv.InvNum = null;
+                else if (own > 0 && db.fiscRequests.Any(a => a.REQUEST_TYPE == "RegisterInvoice" && a.ENUCODE == enu && a.INVNO == own
                     && a.FIC != null && a.DATUM_RACUNA >= from && a.DATUM_RACUNA < to))
                     return new FiscalRequest { IND = ind, STORNO_REF = "Greska! Racun je vec fiskalizovan!" };
+                if (string.IsNullOrEmpty(inv.InvNum))
+                    NumberInvoice(inv);
+                var no = inv.InvOrdNum;
 
                 var pays = inv.PayMethods ?? new PayMethodType[0];
                 decimal Paid(params PaymentMethodTypeSType[] types) => pays.Where(p => types.Contains(p.Type)).Sum(p => p.Amt);
@@ -283,7 +290,6 @@ namespace eFiscal.Shared.Fiscal
                 inv.InvTypeSpecified = true;
                 inv.CorrectiveInv = new CorrectiveInvType { IICRef = original.IKOF, IssueDateTime = inv.IssueDateTime, Type = CorrectiveInvTypeSType.CORRECTIVE };
                 inv.IssueDateTime = Common.forXML(DateTime.Now);
-                NumberInvoice(inv);
                 inv.IIC = inv.IICSignature = null;
                 storno.FIC = storno.URL = null;
                 storno.Header.SubseqDelivTypeSpecified = false;

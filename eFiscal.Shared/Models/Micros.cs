@@ -211,9 +211,6 @@ namespace eFiscal.Shared.Models
                         return "Order nije u potpunosti storniran. Molimo provjerite ordere.";
                 }
             }
-            var invoice = req.Invoice;
-            if (invoice.InvOrdNum == 0)
-                FiscalMethods.NumberInvoice(invoice);
             var row = FiscalMethods.CreateDbRequest(req, ind);
             if (row == null)
                 return "Iznos racuna ne odgovara stavkama. Molimo provjerite stavke.";

@@ -57,7 +57,7 @@ namespace eFiscal.Shared.Models
         }
 
         /// <summary>
-        /// The bill of the file's lines as an invoice of this ENU: number INV_NO, issued at INV_DATE, the
+        /// The bill of the file's lines as an invoice of this ENU (numbered when it is stored), issued at INV_DATE, the
         /// payments summed per type; MICROS_ID / MICROS_NO are INV_ID / INV_NO, as its request row stores them
         /// (ORG / ORGJED). A bill already fiscalized on this ENU that year comes back with Storno_ref
         /// "Greska! Racun je vec fiskalizovan!". <paramref name="subsequent"/>: the bill is sent after it was
@@ -77,7 +77,6 @@ namespace eFiscal.Shared.Models
             var request = Micros.CreateEmptyInvoice(items2, null, false, pays);
             request.MICROS_ID = first.INV_ID.ToString();
             request.MICROS_NO = first.INV_NO;
-            request.Invoice.InvOrdNum = first.INV_NO;
             request.Invoice.IssueDateTime = Common.forXML(first.INV_DATE);
             request.Invoice.TypeOfInv = pays.All(a => Opera.CashPayments.Contains(a.Type)) ? InvoiceSType.CASH : InvoiceSType.NONCASH;
             if (subsequent)

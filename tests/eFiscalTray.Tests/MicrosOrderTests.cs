@@ -185,6 +185,25 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
+        public void Booked_twice_repair_sends_a_corrective_under_the_next_number()
+        {
+            FirstOrder(Org + "11");
+            var original = Rows(Org + "11").Single();
+            using (var db = new FiscalContext(false, false))
+            {
+                db.fiscRequests.Add(new FiscalRequest { REQUEST_TYPE = "RegisterCashDepositInitial", ENUCODE = App.code, ENU = App.id, FCDC = "T5-FCDC", AMOUNT = 0,
+                    DATUM = DateTime.Now, DATUM_RACUNA = DateTime.Now, ORDERS = false, SUBSEQUENT = false });
+                db.SaveChanges();
+            }
+
+            Internal("DoubleValues", Org + "11," + original.INVNO + ",1");
+
+            var corrective = Rows(Org + "11").Last();
+            Assert.Equal((original.IKOF, original.INVNO + 1, -8.85m), (corrective.CORRECTIVE_REF, corrective.INVNO, corrective.AMOUNT));
+            Assert.NotNull(corrective.FIC);
+        }
+
+        [Fact]
         public void Summary_whose_orders_differ_writes_the_difference_file()
         {
             var file = @"C:\Intel\" + Org + "S4.txt";

@@ -172,36 +172,57 @@ namespace eFiscalTray.Tests
             Assert.StartsWith("Da li ste sigurni da želite da zatvorite eFiscal aplikaciju?", question);
         }
 
-        [Fact]
-        public void An_order_posted_to_the_listener_is_fiscalized_and_printed()
+        // The tray of a station of app type unknown with its POS listener; the POS posts the bill to the helper.
+        string Post(int enu, string helper, RegisterInvoiceRequest bill)
         {
-            int enu = first + 1;
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
             Station(enu, "unknown", ("ENU", "ListenerPort", port.ToString()));
             new eFiscalTrayContext();
-
-            var item = new InvoiceItemType { N = "Espresso T11", C = "101", U = "kom", Q = 2, UPA = 1.50m, VR = 21 };
-            eFiscal.Shared.Fiscal.MutualMethods.CalculateItemValues(1, item);
-            var order = Micros.CreateEmptyInvoice(new[] { item }.ToList(), null);
-            order.MICROS_ID = "T11-" + enu;
-            order.MICROS_NO = 7;
-            order.RevID = "1";
-            order.Storno_ref = "ORDER";
             var xml = new StringWriter();
-            App.serializer.Serialize(xml, order);
-
-            var answer = Wait(() =>
+            App.serializer.Serialize(xml, bill);
+            return Wait(() =>
             {
                 using (var http = new HttpClient())
-                    return http.PostAsync("http://127.0.0.1:" + port + "/OrderTest?finalOrder=true", new StringContent(xml.ToString())).Result.Content.ReadAsStringAsync().Result;
+                    return http.PostAsync("http://127.0.0.1:" + port + "/" + helper, new StringContent(xml.ToString())).Result.Content.ReadAsStringAsync().Result;
             });
-            Assert.Equal("OK", answer);
+        }
+
+        static RegisterInvoiceRequest Bill(int enu)
+        {
+            var item = new InvoiceItemType { N = "Espresso T11", C = "101", U = "kom", Q = 2, UPA = 1.50m, VR = 21 };
+            eFiscal.Shared.Fiscal.MutualMethods.CalculateItemValues(1, item);
+            var bill = Micros.CreateEmptyInvoice(new[] { item }.ToList(), null);
+            bill.MICROS_ID = "T11-" + enu;
+            bill.MICROS_NO = 7;
+            bill.RevID = "1";
+            return bill;
+        }
+
+        [Fact]
+        public void An_order_posted_to_the_listener_is_fiscalized_and_printed()
+        {
+            int enu = first + 1;
+            var order = Bill(enu);
+            order.Storno_ref = "ORDER";
+            Assert.Equal("OK", Post(enu, "OrderTest?finalOrder=true", order));
             using (var db = new FiscalContext(false, false))
                 Assert.NotNull(db.fiscRequests.Single(a => a.ENU == enu && a.ORG == order.MICROS_ID).FIC);
             Assert.Contains("Espresso T11", Wait(Printed));
+        }
+
+        [Fact]
+        public void A_bill_posted_without_its_number_takes_the_ENUs_next_one()
+        {
+            var bill = Bill(first);
+            Assert.Equal("OK", Post(first, "Fiskalizuj?ind=S&discount=false", bill));
+            using (var db = new FiscalContext(false, false))
+            {
+                var row = db.fiscRequests.Single(a => a.ENU == first);
+                Assert.Equal((1, "tt110bu001/1/" + DateTime.Now.Year + "/" + Code(first)), (row.INVNO, db.fiscData.Single(a => a.IKOF == row.IKOF).BROJ_RACUNA));
+            }
         }
 
         [Fact]
@@ -223,11 +244,12 @@ namespace eFiscalTray.Tests
 
             var printed = Wait(Printed);
             Assert.Contains("Nocenje T11", printed);
+            // the ENU's first invoice (the PMS's number 15 stays its bill's)
+            Assert.Contains("Broj racuna: tt110bu001/1/" + DateTime.Now.Year + "/" + Code(enu), printed);
             using (var db = new FiscalContext(false, false))
             {
                 var row = db.fiscRequests.Single(a => a.ENU == enu && a.REQUEST_TYPE == "RegisterInvoice");
-                Assert.Equal(82.00m, row.AMOUNT);
-                Assert.Equal(15, row.INVNO);
+                Assert.Equal((82.00m, 1, 15), (row.AMOUNT, row.INVNO, row.ORGJED));
                 Assert.NotNull(row.FIC);
             }
         }
