@@ -90,6 +90,8 @@ namespace eFiscal.Shared.Fiscal
                     TABLE_NUMBER = request.TableNo,
                     GROUP_CODE = request.Group,
                 };
+                // the repair fills the tax columns only on rows lacking INVTYPE or SUBSEQUENT, so a new row has its own
+                Micros.Taxes(row, inv);
                 db.fiscRequests.Add(row);
                 db.SaveChanges();
                 return row;

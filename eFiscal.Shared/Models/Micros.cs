@@ -263,6 +263,26 @@ namespace eFiscal.Shared.Models
             };
         }
         /// <summary>
+        /// The tax columns of a request row from its invoice: VAT and base per rate (A 21%, B 7%, C 0%,
+        /// D 15%); the total as exempt when the buyer has a tax number or the issuer is outside VAT,
+        /// and as non-VAT in the latter case.
+        /// </summary>
+        internal static void Taxes(FiscalRequest r, InvoiceType invoice)
+        {
+            var taxes = invoice.SameTaxes ?? new SameTaxType[0];
+            decimal Tax(decimal rate) => taxes.Where(a => a.VATRate == rate).Sum(a => a.VATAmt);
+            decimal Base(decimal rate) => taxes.Where(a => a.VATRate == rate).Sum(a => a.PriceBefVAT);
+            r.TAX_A = Tax(21); r.TAX_A_BASE = Base(21);
+            r.TAX_B = Tax(7); r.TAX_B_BASE = Base(7);
+            r.TAX_C = Tax(0); r.TAX_C_BASE = Base(0);
+            r.TAX_D = Tax(15); r.TAX_D_BASE = Base(15);
+            if ((invoice.Buyer != null && invoice.Buyer.IDNum != null) || !invoice.IsIssuerInVAT)
+                r.TAX_EXEMPT = invoice.TotPrice;
+            if (!invoice.IsIssuerInVAT)
+                r.TAX_NONVAT = invoice.TotPrice;
+        }
+
+        /// <summary>
         /// Fills the columns worked out from a stored request that these rows lack: the invoice
         /// type (ADVANCE, CORRECTIVE with its reference, SUMMARY, INVOICE), whether it is an order,
         /// a partial correction or a subsequent delivery, the tax amounts per rate and the payments.
@@ -315,17 +335,7 @@ namespace eFiscal.Shared.Models
                     r.INVTYPE = type;
                     if (r.VOIDED != true)
                         r.VOIDED = false;
-                    var taxes = invoice.SameTaxes ?? new SameTaxType[0];
-                    decimal Tax(decimal rate) => taxes.Where(a => a.VATRate == rate).Sum(a => a.VATAmt);
-                    decimal Base(decimal rate) => taxes.Where(a => a.VATRate == rate).Sum(a => a.PriceBefVAT);
-                    r.TAX_A = Tax(21); r.TAX_A_BASE = Base(21);
-                    r.TAX_B = Tax(7); r.TAX_B_BASE = Base(7);
-                    r.TAX_C = Tax(0); r.TAX_C_BASE = Base(0);
-                    r.TAX_D = Tax(15); r.TAX_D_BASE = Base(15);
-                    if ((invoice.Buyer != null && invoice.Buyer.IDNum != null) || !invoice.IsIssuerInVAT)
-                        r.TAX_EXEMPT = invoice.TotPrice;
-                    if (!invoice.IsIssuerInVAT)
-                        r.TAX_NONVAT = invoice.TotPrice;
+                    Taxes(r, invoice);
                     r.ORDERS = pays.Any(a => a.Type == PaymentMethodTypeSType.ORDER);
                     r.PAYMENT_CASH = Paid(PaymentMethodTypeSType.BANKNOTE);
                     r.PAYMENT_CC = Paid(PaymentMethodTypeSType.CARD);

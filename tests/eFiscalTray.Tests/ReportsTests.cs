@@ -12,6 +12,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Serialization;
@@ -126,6 +127,7 @@ namespace eFiscalTray.Tests
 
         void Cleanup()
         {
+            db.Database.ExecuteSqlCommand("DELETE FROM fiscaldata WHERE ikof IN (SELECT ikof FROM fiscalrequests WHERE org LIKE 'T9-%')");
             db.Database.ExecuteSqlCommand("DELETE FROM fiscalrequests WHERE org LIKE 'T9-%'");
             db.Database.ExecuteSqlCommand("DELETE FROM fiscalmisc WHERE roomno LIKE 'T9-%'");
             db.Database.ExecuteSqlCommand("DELETE FROM settings WHERE enu = 9000");
@@ -194,7 +196,17 @@ namespace eFiscalTray.Tests
                     Assert.DoesNotContain("T9IKOF5", text);
             }
 
-            // The end-of-day receipt, then the turnover of each operator, on a printer at 127.0.0.1.
+            var printed = Print(Yesterday);
+            Assert.Equal(2, printed.Count);
+            foreach (var line in new[] { "KRAJ DANA", "PORESKA STOPA = 21%", "2,42", "PORESKA STOPA = 7%", "10,70", "KARTICA" })
+                Assert.Contains(line, printed[0]);
+            Assert.Contains("T9 Ana", printed[1]);
+            Assert.Contains("T9 Marko", printed[1]);
+        }
+
+        // Prints the end-of-day receipt of the day, then the turnover of each operator, on a printer at 127.0.0.1.
+        List<string> Print(DateTime day)
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var printed = new List<string>();
@@ -218,7 +230,7 @@ namespace eFiscalTray.Tests
             PrinterSettings.printerAddress = "127.0.0.1";
             PrinterSettings.tcpPort = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
             PrinterSettings.paperWidth = "42";
-            Run("Kraj dana", Yesterday, Yesterday, "btnStampaj");
+            Run("Kraj dana", day, day, "btnStampaj");
             for (int i = 0; i < 50 && printed.Count < 2; i++) Thread.Sleep(100);
             listener.Stop();
             reader.Join();
@@ -226,11 +238,7 @@ namespace eFiscalTray.Tests
             PrinterSettings.printerAddress = saved[1];
             PrinterSettings.tcpPort = saved[2];
             PrinterSettings.paperWidth = saved[3];
-            Assert.Equal(2, printed.Count);
-            foreach (var line in new[] { "KRAJ DANA", "PORESKA STOPA = 21%", "2,42", "PORESKA STOPA = 7%", "10,70", "KARTICA" })
-                Assert.Contains(line, printed[0]);
-            Assert.Contains("T9 Ana", printed[1]);
-            Assert.Contains("T9 Marko", printed[1]);
+            return printed;
         }
 
         [Fact]
@@ -259,6 +267,48 @@ namespace eFiscalTray.Tests
 
                 Run("Fiskalizovani računi", new DateTime(2001, 1, 1), new DateTime(2001, 1, 2));
                 Assert.Equal(new[] { "Nema fiskalizovanih računa za zadate kriterijume." }, dialogs.Texts);
+            }
+        }
+
+        // A receipt of two rates as the POS sends it, stored and sent by the program: X and Z show each rate's
+        // base and tax, on screen and printed, and the export has them.
+        [Fact]
+        public void ReceiptSentByTheProgramShowsItsTaxesByRate()
+        {
+            (App.PIB, App.BUC, App.inVAT) = ("90010001", "tt900bu900", true);
+            using (var service = new EfiStub(Code))
+            {
+                service.AddSettings(Enu);
+                InvoiceItemType Item(string name, double q, decimal upa, decimal rate) => new InvoiceItemType { N = name, C = name, U = "kom", Q = q, UPA = upa, VR = rate };
+                var pos = new RegisterInvoiceRequest { MICROS_ID = "T9-6", MICROS_NO = 106, Invoice = new InvoiceType {
+                    Items = new[] { Item("T9 Vino", 2, 1.21m, 21), Item("T9 Pizza", 1, 10.70m, 7) }, PayMethods = new[] { new PayMethodType { Type = PaymentMethodTypeSType.BANKNOTE } } } };
+                Assert.Equal("", Micros.Fiskalizuj(Micros.CreateInvoiceRequest(pos, "M"), "M"));
+            }
+            Open();
+            foreach (var report in new[] { "Presjek stanja", "Kraj dana" })
+            {
+                var text = Run(report, Today, Today);
+                Assert.True(text.Contains("21% | 2.00 | 0.42") && text.Contains("7% | 12.00 | 0.84"), report + ":\n" + text);
+            }
+            var printed = Regex.Replace(Print(Today)[0], @"\s+", " ");
+            Assert.Contains("STOPA = 21% Osnovica: 2,00 Iznos poreza: 0,42", printed);
+            Assert.Contains("STOPA = 7% Osnovica: 12,00 Iznos poreza: 0,84", printed);
+            Thread.CurrentThread.CurrentCulture = culture;
+            form.Dispose();
+            App.admin = true;
+            Open();
+            var path = Path.Combine(Path.GetTempPath(), "t9-pdv.xlsx");
+            File.Delete(path);
+            using (new MessageBoxCloser(200, () => SaveAs(path)))
+            {
+                Control<ComboBox>("cbxEnuSelector").SelectedItem = "T9 Kasa(tt900aa900)";
+                Run("Fiskalizovani računi", Today, Today);
+                Record.Exception(() => Control<Button>("excelFile").PerformClick());
+            }
+            using (var wb = new XLWorkbook(path))
+            {
+                var row = wb.Worksheet("Fiskalizovani racuni").RowsUsed().Single(r => r.Cell(5).GetString() == "13.12");
+                Assert.Equal(new[] { 2.00m, 0.42m, 10.00m, 0.70m }, Enumerable.Range(14, 4).Select(c => row.Cell(c).GetValue<decimal>()));
             }
         }
 
