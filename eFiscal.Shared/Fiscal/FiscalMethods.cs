@@ -63,7 +63,9 @@ namespace eFiscal.Shared.Fiscal
                     ORGJEDCODE = inv.BusinUnitCode,
                     REV = request.RevID,
                     INVNO = no,
-                    INVTYPE = orders ? (request.Storno_ref == "ORDER S" ? "ORDER S" : "ORDER") : inv.InvTypeSpecified ? inv.InvType.ToString() : "INVOICE",
+                    // the type as the reports' repair works it out (ADVANCE when an advance pays it); orders keep theirs
+                    INVTYPE = orders ? (request.Storno_ref == "ORDER S" ? "ORDER S" : "ORDER") : pays.Any(p => p.Type == PaymentMethodTypeSType.ADVANCE) ? "ADVANCE"
+                        : inv.InvTypeSpecified ? inv.InvType.ToString() : "INVOICE",
                     REQUEST_TYPE = "RegisterInvoice",
                     ENUCODE = enu,
                     ENU = App.id,

@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using eFiscal.Shared.Fiscal;
+using eFiscal.Shared.FiscalService;
 using eFiscal.Shared.Models;
 using Xunit;
 
@@ -120,7 +121,7 @@ namespace eFiscalTray.Tests
 
         static void PlainBill(int bill, DateTime date, string storno = null)
         {
-            var sign = storno == null ? 1 : -1;
+            var sign = storno != null && storno.StartsWith("X#") ? -1 : 1;
             Line(bill, "101", "Nocenje dvokrevetna", sign * 2, 45m, "21", date);
             Line(bill, "205", "Boravisna taksa", sign * 2, 1m, "0", date);
             Line(bill, "G", "Gotovina", 1, sign * 92m, "P", date, "G", storno);
@@ -181,6 +182,23 @@ namespace eFiscalTray.Tests
             Assert.Equal("CORRECTIVE", storno.INVTYPE);
             Assert.Equal(original.IKOF, storno.CORRECTIVE_REF);
             Assert.Equal("STORNO" + DateTime.Now.Year + "#" + Bill(2), storno.STORNO_REF);
+        }
+
+        [Fact]
+        public void Final_bill_with_AVANS_pays_with_the_advance_bill()
+        {
+            Line(Bill(7), "901", "Avans", 1, 100m, "21", DateTime.Now);
+            Line(Bill(7), "A", "Avans", 1, 100m, "P", DateTime.Now, "A");
+            Fiscalize(Bill(7));
+            var advance = Assert.Single(Requests(Bill(7)));
+            PlainBill(Bill(8), DateTime.Now, "AVANS#" + Bill(7));
+
+            Fiscalize(Bill(8));
+
+            var final = Assert.Single(Requests(Bill(8)));
+            Assert.NotNull(final.FIC);
+            var payment = MutualMethods.DeserializeRequest(final).Invoice.PayMethods.Single();
+            Assert.Equal((PaymentMethodTypeSType.ADVANCE, advance.IKOF), (payment.Type, payment.AdvIIC));
         }
 
         [Fact]
