@@ -104,7 +104,7 @@ namespace eFiscal.Shared.Fiscal
         /// Computes the invoice's IIC and IIC signature, signs it and sends it for the stored row requestId.
         /// On success the row gets its FIC and the bill's codes go to fiscData (with a QR image when qrCode);
         /// a refusal leaves the service's error on the row; when the service can't be reached the row stays
-        /// unsent (IKOF set, FIC and ERROR empty) for a later resend and Error starts with "Offline Mode:".
+        /// unsent (IKOF set, FIC empty) for a later resend, its ERROR and Error starting with "Offline Mode:".
         /// </summary>
         public static Response RegisterInvoiceFiscalize(RegisterInvoiceRequest request, int requestId, string ind, bool qrCode = true)
         {
@@ -384,7 +384,7 @@ namespace eFiscal.Shared.Fiscal
         }
 
         // Signs the message and posts it. Returns the service's answer (kept on the row), or null with the
-        // response's error set: the service's fault (kept on the row) or "Offline Mode: ..." when it can't be
+        // response's and the row's error set: the service's fault or "Offline Mode: ..." when it can't be
         // reached (the row stays unsent).
         static XmlElement Send(FiscalContext db, FiscalRequest row, XmlDocument message, X509Certificate2 cert, string action, Response response)
         {
@@ -409,7 +409,7 @@ namespace eFiscal.Shared.Fiscal
             }
             catch (WebException e)
             {
-                response.Error = "Offline Mode: " + e.Message;
+                row.ERROR = response.Error = "Offline Mode: " + e.Message;
                 return null;
             }
             using (answer)

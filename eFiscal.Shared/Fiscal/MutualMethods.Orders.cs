@@ -93,8 +93,8 @@ namespace eFiscal.Shared.Fiscal
 
         /// <summary>
         /// Sends again this ENU's invoices that were stored but never reached the tax service
-        /// (IIC set, no FIC and no error), as subsequent deliveries; with <paramref name="notify"/>
-        /// a message tells how many went through.
+        /// (IIC set, no FIC, no error but "Offline Mode: ...", not fiscalized by a later request), as
+        /// subsequent deliveries; with <paramref name="notify"/> a message tells how many went through.
         /// </summary>
         public static Task ReSendAsync(bool notify)
         {
@@ -104,7 +104,7 @@ namespace eFiscal.Shared.Fiscal
                 using (var db = new FiscalContext(false))
                 {
                     var code = App.code;
-                    unsent = db.fiscRequests.Where(a => a.REQUEST_TYPE == "RegisterInvoice" && a.ENUCODE == code && a.IKOF != null && a.FIC == null && a.ERROR == null).OrderBy(a => a.ID).ToList();
+                    unsent = db.fiscRequests.Where(a => a.REQUEST_TYPE == "RegisterInvoice" && a.ENUCODE == code && a.IKOF != null && a.FIC == null && a.FISCALIZED != true && (a.ERROR == null || a.ERROR.StartsWith("Offline Mode:"))).OrderBy(a => a.ID).ToList();
                 }
                 var sent = 0;
                 foreach (var row in unsent)

@@ -276,10 +276,8 @@ namespace eFiscalTray.Tests
                 db.SaveChanges();
                 FiscalMethods.RegisterInvoiceFiscalize(invoice, row.ID, "S", false);
                 url.VALUE = service;
-                var stored = db.fiscRequests.Find(row.ID);
-                stored.ERROR = "Offline Mode";
                 db.SaveChanges();
-                return stored;
+                return db.fiscRequests.Find(row.ID);
             }
         }
 
@@ -313,6 +311,7 @@ namespace eFiscalTray.Tests
                 DataGridViewRow Row(int? orgjed) => grid.Rows.Cast<DataGridViewRow>().SingleOrDefault(r => (int?)r.Cells[0].Value == orgjed);
                 Assert.StartsWith("Nefiskalizovan: Iznos:12", (string)Row(bill).Cells[2].Value);
                 Assert.Equal(a.IKOF, Row(a.ORGJED).Cells[6].Value);
+                Assert.StartsWith("Offline Mode:", (string)Row(a.ORGJED).Cells[2].Value);
                 Assert.Equal(b.IKOF, Row(b.ORGJED).Cells[6].Value);
 
                 Row(bill).Cells[3].Value = true;

@@ -139,7 +139,7 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
-        public void With_the_service_down_the_row_stays_unsent()
+        public void With_the_service_down_the_row_keeps_the_offline_error_until_it_is_resent()
         {
             var invoice = Invoice((1, 5m, 21));
             var row = FiscalMethods.CreateDbRequest(invoice, "S", "");
@@ -157,7 +157,11 @@ namespace eFiscalTray.Tests
             row = Row(row.ID);
             Assert.Equal(invoice.Invoice.IIC, row.IKOF);
             Assert.Null(row.FIC);
-            Assert.Null(row.ERROR);
+            Assert.StartsWith("Offline Mode:", row.ERROR);
+
+            MutualMethods.ReSendAsync(false).Wait();
+            row = Row(row.ID);
+            Assert.Equal((true, null), (row.FIC != null, row.ERROR));
         }
     }
 }
