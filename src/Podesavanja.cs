@@ -37,9 +37,9 @@ namespace eFiscalTray
                     cbxENU.SelectedIndex = cbxENU.Items.Count - 1;
             }
 
-            string appType = Value("ENU", "AppType");
-            foreach (var rbt in AppTypes())
-                rbt.Checked = string.Equals(rbt.Text, appType, StringComparison.OrdinalIgnoreCase);
+            string menu = Value("ENU", "Menu");
+            foreach (var rbt in MenuButtons())
+                rbt.Checked = string.Equals(rbt.Text, menu, StringComparison.OrdinalIgnoreCase);
             menuSettings.cbxMaloprodaja.Checked = Value("ENU", "Maloprodaja") == "True";
             menuSettings.cbxVeleprodaja.Checked = Value("ENU", "Veleprodaja") == "True";
 
@@ -49,7 +49,7 @@ namespace eFiscalTray
             objectSettings.txtLogoObjekta.Text = Value("Objekat", "LogoO");
         }
 
-        private RadioButton[] AppTypes()
+        private RadioButton[] MenuButtons()
         {
             return new[] { menuSettings.rbtMicros, menuSettings.rbtOpera, menuSettings.rbtFidelio, menuSettings.rbteBar,
                 menuSettings.rbtSpasoft, menuSettings.rbtQUASANIX, menuSettings.rbtRudo };
@@ -97,13 +97,11 @@ namespace eFiscalTray
             int id = int.Parse(selected.Substring(0, selected.IndexOf(' ')));
             App.AddRows(id);
 
-            // The app type is stored under the enum's own spelling when the radio button names one.
-            var checkedType = AppTypes().FirstOrDefault(a => a.Checked);
-            if (checkedType != null)
-            {
-                App.AppType type;
-                Save(id, "ENU", "AppType", Enum.TryParse(checkedType.Text, true, out type) ? type.ToString() : checkedType.Text);
-            }
+            // The checked radio button is the "Menu" setting (with Fidelio an Opera/Fidelio bill's receipt is printed,
+            // ReceiptFiscalization); the app type is a row of its own that no form writes.
+            var checkedMenu = MenuButtons().FirstOrDefault(a => a.Checked);
+            if (checkedMenu != null)
+                Save(id, "ENU", "Menu", checkedMenu.Text);
             Save(id, "ENU", "Maloprodaja", menuSettings.cbxMaloprodaja.Checked.ToString());
             Save(id, "ENU", "Veleprodaja", menuSettings.cbxVeleprodaja.Checked.ToString());
 

@@ -160,7 +160,7 @@ namespace eFiscalTray.Tests
             App.hotelCode = null;
             ShowDialog(() => new Podesavanja(), f =>
             {
-                Find<RadioButton>(f, "rbtSpasoft").Checked = true;
+                Find<RadioButton>(f, "rbtFidelio").Checked = true;
                 Find<CheckBox>(f, "cbxMaloprodaja").Checked = true;
                 Type(f, "txtObjekat", "Restoran T10");
                 Type(f, "txtGradObjekta", "Budva");
@@ -168,9 +168,12 @@ namespace eFiscalTray.Tests
                 Click(f, "btnSacuvaj");
             });
 
+            ShowDialog(() => new Podesavanja(), f => Assert.True(Find<RadioButton>(f, "rbtFidelio").Checked));
             App.Set();
             Assert.Equal(MissingFormsFixture.EnuId, App.id);
-            Assert.Equal(App.AppType.spasoft, App.appType);
+            // The radio buttons are the "Menu" setting; the app type (the fixture's default row) stays.
+            Assert.Contains(App.settings, a => a.TYPE == "ENU" && a.KEY == "Menu" && a.VALUE == "Fidelio");
+            Assert.Contains(App.settings, a => a.KEY == "AppType" && a.VALUE == "unknown");
             Assert.Equal("Restoran T10", App.objectName);
             Assert.Equal("Budva", App.objectTown);
             Assert.Equal("8110", App.listenerPort);

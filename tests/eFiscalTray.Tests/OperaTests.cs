@@ -33,7 +33,7 @@ namespace eFiscalTray.Tests
             Service.AddSettings(EnuId, ("IssuerTIN", "60010001"));
             using (var db = new FiscalContext(false, false))
             {
-                db.fiscSettings.Add(new Setting { KEY = "Menu", VALUE = "Fidelio", TYPE = "Menu", ENU = EnuId });
+                db.fiscSettings.Add(new Setting { KEY = "Menu", VALUE = "Fidelio", TYPE = "ENU", ENU = EnuId });
                 db.SaveChanges();
             }
         }
