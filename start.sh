@@ -8,7 +8,8 @@ set -euo pipefail
 cd "$(dirname "$0")"
 EFI_PORT=${EFI_PORT:-8090}
 PRINTER_PORT=${PRINTER_PORT:-9100}
-mkdir -p run
+# The folders the tray writes into by a relative path and does not make: Meals/ (Registracija Obroka's guest lists).
+mkdir -p run/Meals
 
 if pg_lsclusters -h 2>/dev/null | grep -q '^15 *main'; then
   pg_ctlcluster 15 main start 2>/dev/null || true
