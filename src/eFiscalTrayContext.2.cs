@@ -223,7 +223,7 @@ namespace eFiscalTray
                             }
                         }
                     }
-                    else
+                    // The hotel code is taken on the start that adds its row too, so meals register from the first start.
                     {
                         if (appSettingMealCode.Value.Contains("*"))
                         {
