@@ -262,6 +262,7 @@ namespace eFiscal.Shared.Models
                 lines.Where(i => i.R == 100).Select(i => line(i, null)).ToList()
             };
         }
+
         /// <summary>
         /// The tax columns of a request row from its invoice: VAT and base per rate (A 21%, B 7%, C 0%,
         /// D 15%); the total as exempt when the buyer has a tax number or the issuer is outside VAT,
