@@ -24,7 +24,8 @@ namespace eFiscalTray
         /// The POS's requests on http://127.0.0.1:{port}/ (App.listenerPort), one at a time. The path names
         /// the helper; the body is the RegisterInvoiceRequest as App.serializer writes it (for RoomCharge the
         /// room charges' "org,orgjed,rev" lines); the query gives the helpers' other arguments (finalOrder,
-        /// ind, discount). The answer is the helper's result text, "OK" when it is empty.
+        /// ind, discount). The answer is the helper's result text, "OK" when it is empty; when OrderTest or Fiskalizuj
+        /// ends without one, the receipt it handed out, as App.serializer writes it (the POS prints it with its FIC).
         /// </summary>
         void Listener(object sender, DoWorkEventArgs e)
         {
@@ -43,7 +44,7 @@ namespace eFiscalTray
                         body = reader.ReadToEnd();
                     var query = context.Request.QueryString;
                     var helper = context.Request.Url.AbsolutePath.Trim('/');
-                    RegisterInvoiceRequest receipt;
+                    RegisterInvoiceRequest receipt = null;
                     switch (helper)
                     {
                         case "OrderTest": answer = OrderTest(Read(body), out receipt, query["finalOrder"] == "true"); break;
@@ -53,6 +54,12 @@ namespace eFiscalTray
                         case "PrintInThread": PrintInThread(Read(body)); answer = ""; break;
                         case "DiscountedPrintInThread": DiscountedPrintInThread(Read(body)); answer = ""; break;
                         default: context.Response.StatusCode = 404; answer = "Nepoznat zahtjev: " + helper; break;
+                    }
+                    if (string.IsNullOrEmpty(answer) && receipt != null)
+                    {
+                        var xml = new StringWriter();
+                        App.serializer.Serialize(xml, receipt);
+                        answer = xml.ToString();
                     }
                 }
                 catch (Exception ex)

@@ -207,21 +207,23 @@ namespace eFiscalTray.Tests
             int enu = first + 1;
             var order = Bill(enu);
             order.Storno_ref = "ORDER";
-            Assert.Equal("OK", Post(enu, "OrderTest?finalOrder=true", order));
+            Post(enu, "OrderTest?finalOrder=true", order);
             using (var db = new FiscalContext(false, false))
                 Assert.NotNull(db.fiscRequests.Single(a => a.ENU == enu && a.ORG == order.MICROS_ID).FIC);
             Assert.Contains("Espresso T11", Wait(Printed));
         }
 
         [Fact]
-        public void A_bill_posted_without_its_number_takes_the_ENUs_next_one()
+        public void A_bill_posted_without_its_number_takes_the_ENUs_next_one_and_comes_back_fiscalized()
         {
             var bill = Bill(first);
-            Assert.Equal("OK", Post(first, "Fiskalizuj?ind=S&discount=false", bill));
+            // the answer is the fiscalized receipt, which the POS prints
+            var receipt = (RegisterInvoiceRequest)App.serializer.Deserialize(new StringReader(Post(first, "Fiskalizuj?ind=S&discount=false", bill)));
             using (var db = new FiscalContext(false, false))
             {
                 var row = db.fiscRequests.Single(a => a.ENU == first);
                 Assert.Equal((1, "tt110bu001/1/" + DateTime.Now.Year + "/" + Code(first)), (row.INVNO, db.fiscData.Single(a => a.IKOF == row.IKOF).BROJ_RACUNA));
+                Assert.Equal((row.FIC, row.IKOF, "tt110bu001/1/" + DateTime.Now.Year + "/" + Code(first)), (receipt.FIC, receipt.Invoice.IIC, receipt.Invoice.InvNum));
             }
         }
 
