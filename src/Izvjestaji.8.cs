@@ -29,7 +29,7 @@ namespace eFiscalTray
             // Dates are compared with the time part truncated, so both the start and end days are
             // included in full. In the filter, && binds tighter than ||, so each
             // admin/org/non-admin branch is a separate alternative.
-            var zahtjevi = ReportsModel.Generate(lstFiscRequests.Where(x => x.AMOUNT != 0 && x.IKOF != null && (enuCode == "Svi ENU" ||
+            var zahtjevi = ReportsModel.Generate(lstFiscRequests.Where(x => x.AMOUNT != 0 && x.IKOF != null && x.SUBSEQUENT == false && (enuCode == "Svi ENU" ||
                                                                     adminEnu && x.ENUCODE == enuCode || adminOrg && x.ORGJEDCODE == enuCode &&
                                                                 !x.ENUCODE.Contains("+") || !admin && x.ENUCODE == enuCode) &&
                                                                 DbFunctions.TruncateTime(x.DATUM) >= dtpPocetniDatum.Value.Date &&

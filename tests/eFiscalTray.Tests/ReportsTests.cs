@@ -204,6 +204,20 @@ namespace eFiscalTray.Tests
             Assert.Contains("T9 Marko", printed[1]);
         }
 
+        [Fact]
+        public void TheVATTurnoverCountsABillResentFromTheListOnce()
+        {
+            // the pizza sent again from "Nefiskalizovani računi": a subsequent delivery of the same IIC
+            var resent = Add(6, Yesterday.AddHours(12), "T9 Marko", "T9 Pizza", 1, 10.70m, 7, PaymentMethodTypeSType.CARD);
+            resent.IKOF = "T9IKOF2";
+            resent.INVTYPE = "INVOICE";
+            resent.SUBSEQUENT = true;
+            db.SaveChanges();
+            Open();
+            Assert.Contains("7% | 12.00 | 0.84", Run("Periodični izvještaj", Yesterday, Today));
+            Assert.Contains("7% | 12.00 | 0.84", Run("PDV promet i vrste plaćanja", Yesterday, Today));
+        }
+
         // Prints the end-of-day receipt of the day, then the turnover of each operator, on a printer at 127.0.0.1.
         List<string> Print(DateTime day)
         {
