@@ -117,9 +117,9 @@ namespace eFiscal.Shared
         /// correction of a tax-exempt bill (TAXEX: lines at their net price, no VAT). Storno and
         /// correction amounts are negative. With <paramref name="groupPayments"/> payments of one
         /// kind are merged. <paramref name="fr"/>, when given, is the stored request the invoice
-        /// takes its issue time from. The invoice gets the next ordinal of this ENU's invoices this
-        /// year. Null, after telling the user, when the bill has no lines or its
-        /// payments don't add up to its total.
+        /// takes its issue time from. The invoice has no number yet: it takes this ENU's next one
+        /// when it is stored (FiscalMethods.CreateDbRequest). Null, after telling the user, when the
+        /// bill has no lines or its payments don't add up to its total.
         /// </summary>
         public static RegisterInvoiceRequest CreateNewOperaReceipt(List<Fiskalizacija> rows, int type, int billNo, FiscalRequest fr, string stornoRef, bool groupPayments)
         {
@@ -159,8 +159,6 @@ namespace eFiscal.Shared
             request.Storno_ref = stornoRef;
             if (fr != null)
                 request.Invoice.IssueDateTime = Common.forXML(fr.DATUM_RACUNA);
-            var invoice = request.Invoice;
-            FiscalMethods.NumberInvoice(invoice);
 
             var buyer = rows.FirstOrDefault(a => !string.IsNullOrWhiteSpace(a.PIB));
             if (buyer != null)

@@ -24,12 +24,15 @@ namespace eFiscal.Shared.Fiscal
     {
         const string Soap = "http://schemas.xmlsoap.org/soap/envelope/";
         const string VerifyUrl = "https://mapr.tax.gov.me/ic/#/verify";
+        // held from an invoice's numbering until its row is saved, so no two threads take one number
+        static readonly object Numbering = new object();
 
         /// <summary>
         /// Stores the invoice request as a new, unsent row. Null when its total does not match its items;
         /// an unsaved row whose STORNO_REF starts with "Greska! " when it is refused (its number is already
         /// fiscalized on this ENU this year). An invoice without its invoice number (InvNum), and a corrective
-        /// that still carries the number of the invoice it corrects, take the ENU's next number.
+        /// that still carries the number of the invoice it corrects, take the ENU's next number; numbering and
+        /// saving the row are one step for the whole program.
         /// </summary>
         public static FiscalRequest CreateDbRequest(RegisterInvoiceRequest request, string ind, string user = "")
         {
@@ -39,6 +42,7 @@ namespace eFiscal.Shared.Fiscal
             var enu = inv.TCRCode ?? App.code;
             var from = new DateTime(inv.IssueDateTime.Year, 1, 1);
             var to = from.AddYears(1);
+            lock (Numbering)
             using (var db = new FiscalContext(false, false))
             {
                 var corrected = inv.CorrectiveInv?.IICRef;

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using eFiscal.Shared;
 using eFiscal.Shared.Fiscal;
 using eFiscal.Shared.FiscalService;
@@ -114,6 +115,19 @@ namespace eFiscalTray.Tests
 
             Assert.True(response.Success, response.Error);
             Assert.True(Depozit.Unesen(day.Date, false));
+        }
+
+        [Fact]
+        public void Invoices_stored_at_the_same_time_from_several_threads_get_numbers_of_their_own()
+        {
+            var invoices = Enumerable.Range(0, 8).Select(i => Invoice((1, 5m, 21))).ToArray();
+            var rows = new FiscalRequest[invoices.Length];
+            var barrier = new Barrier(invoices.Length);
+            var threads = invoices.Select((invoice, i) => new Thread(() => { barrier.SignalAndWait(); rows[i] = FiscalMethods.CreateDbRequest(invoice, "S", ""); })).ToList();
+            threads.ForEach(a => a.Start());
+            threads.ForEach(a => a.Join());
+
+            Assert.Equal(invoices.Length, rows.Select(a => a.INVNO).Distinct().Count());
         }
 
         [Fact]
