@@ -94,7 +94,8 @@ namespace eFiscal.Shared.Fiscal
         /// <summary>
         /// Sends again this ENU's invoices that were stored but never reached the tax service
         /// (IIC set, no FIC, no error but "Offline Mode: ...", not fiscalized by a later request), as
-        /// subsequent deliveries; with <paramref name="notify"/> a message tells how many went through.
+        /// subsequent deliveries; a row whose IIC has got its FIC by its turn (another row of the bill went
+        /// through) is not sent. With <paramref name="notify"/> a message tells how many went through.
         /// </summary>
         public static Task ReSendAsync(bool notify)
         {
@@ -109,6 +110,9 @@ namespace eFiscal.Shared.Fiscal
                 var sent = 0;
                 foreach (var row in unsent)
                 {
+                    using (var db = new FiscalContext(false))
+                        if (db.fiscRequests.Any(a => a.IKOF == row.IKOF && a.FIC != null))
+                            continue;
                     var request = DeserializeRequest(row);
                     request.Header.SubseqDelivType = SubseqDelivTypeSType.NOINTERNET;
                     request.Header.SubseqDelivTypeSpecified = true;

@@ -153,17 +153,18 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
-        public void With_the_service_down_the_row_keeps_the_offline_error_until_it_is_resent()
+        public void With_the_service_down_the_rows_of_a_bill_keep_the_offline_error_until_one_resend_gives_it_one_FIC()
         {
             var invoice = Invoice((1, 5m, 21));
             var row = FiscalMethods.CreateDbRequest(invoice, "S", "");
+            var again = FiscalMethods.CreateDbRequest(invoice, "S", "");
             Response response;
             using (var db = new FiscalContext(false, false))
             {
                 var url = db.fiscSettings.Single(a => a.ENU == FiscalServiceFixture.EnuId && a.KEY == "ServiceURL");
                 url.VALUE = "http://127.0.0.1:1/";
                 db.SaveChanges();
-                try { response = FiscalMethods.RegisterInvoiceFiscalize(invoice, row.ID, "S", false); }
+                try { response = FiscalMethods.RegisterInvoiceFiscalize(invoice, row.ID, "S", false); FiscalMethods.RegisterInvoiceFiscalize(invoice, again.ID, "S", false); }
                 finally { url.VALUE = fixture.Service.Url; db.SaveChanges(); }
             }
 
@@ -176,6 +177,7 @@ namespace eFiscalTray.Tests
             MutualMethods.ReSendAsync(false).Wait();
             row = Row(row.ID);
             Assert.Equal((true, null), (row.FIC != null, row.ERROR));
+            using (var db = new FiscalContext(false, false)) Assert.Single(db.fiscRequests.Where(a => a.IKOF == row.IKOF && a.FIC != null));
         }
     }
 }
