@@ -53,7 +53,8 @@ namespace eFiscal.Shared.Fiscal
         }
 
         /// <summary>
-        /// Voids each fiscalized request with a corrective of all its lines, sent for the check of
+        /// Voids each fiscalized request with a corrective of what is left of it (its lines and payments
+        /// together with those of its fiscalized correctives), sent for the check of
         /// <paramref name="receipt"/> (of the request itself when null) by <paramref name="operatorName"/>;
         /// a voided request is marked VOIDED. Returns the errors, "" when every storno went through.
         /// </summary>
@@ -63,15 +64,20 @@ namespace eFiscal.Shared.Fiscal
             foreach (var request in requests)
             {
                 var original = DeserializeRequest(request);
-                var items = original.Invoice.Items.Select(a => DeepCopy(a)).ToList();
-                foreach (var item in items)
+                var parts = new List<RegisterInvoiceRequest> { original };
+                using (var db = new FiscalContext(false))
+                    parts.AddRange(db.fiscRequests.Where(a => a.CORRECTIVE_REF == request.IKOF && a.FIC != null).ToList().Select(a => DeserializeRequest(a)));
+                // identical lines (as the corrections merge them: code, unit price, VAT, rebate) summed, what is left negated
+                var items = parts.SelectMany(a => a.Invoice.Items).GroupBy(a => new { a.C, a.UPA, a.VR, a.R }).Select(g =>
                 {
-                    item.Q = -item.Q;
-                    item.PA = -item.PA;
-                    item.PB = -item.PB;
-                    item.VA = -item.VA;
-                }
-                var payments = original.Invoice.PayMethods.Select(a => new PayMethodType { Type = a.Type, Amt = -a.Amt }).ToArray();
+                    var line = DeepCopy(g.First());
+                    line.Q = -g.Sum(a => a.Q);
+                    line.PA = -g.Sum(a => a.PA);
+                    line.PB = -g.Sum(a => a.PB);
+                    line.VA = -g.Sum(a => a.VA);
+                    return line;
+                }).Where(a => a.Q != 0).ToList();
+                var payments = GroupPayments(parts.SelectMany(a => a.Invoice.PayMethods).ToList()).Where(a => a.Amt != 0).Select(a => new PayMethodType { Type = a.Type, Amt = -a.Amt }).ToArray();
                 var storno = Micros.CreateEmptyInvoice(items, receipt ?? original, false, payments);
                 storno.Operator = operatorName;
                 storno.Invoice.InvType = InvoiceTSType.CORRECTIVE;

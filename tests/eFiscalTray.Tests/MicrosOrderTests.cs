@@ -169,6 +169,22 @@ namespace eFiscalTray.Tests
             Assert.Equal(("C", -1d), (line.C, line.Q));
         }
 
+        [Fact]
+        public void Storno_of_an_order_with_a_corrective_takes_off_what_is_left()
+        {
+            FirstOrder(Org + "12");
+            Reconcile(Check(Org + "12", Item("A", 1, 3.50m), Item("B", 1, 10.70m, 7)));
+
+            MutualMethods.StornoOrders(Org + "12,1,5");
+
+            var rows = Rows(Org + "12");
+            var storno = MutualMethods.DeserializeRequest(rows.Last()).Invoice;
+            Assert.Equal((3, 0m, true), (rows.Count, rows.Sum(a => a.AMOUNT), rows[0].VOIDED));
+            Assert.NotNull(rows.Last().FIC);
+            Assert.Equal(new[] { ("A", -1d), ("B", -1d) }, storno.Items.Select(a => (a.C, a.Q)));
+            Assert.Equal(-14.20m, storno.PayMethods.Single().Amt);
+        }
+
         // A stored request (ORG, IIC, items) that the tax service answered, as the program leaves it.
         static FiscalRequest Stored(FiscalContext db, string org, string iic, string type, params InvoiceItemType[] items)
         {
