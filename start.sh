@@ -8,8 +8,9 @@ set -euo pipefail
 cd "$(dirname "$0")"
 EFI_PORT=${EFI_PORT:-8090}
 PRINTER_PORT=${PRINTER_PORT:-9100}
-# The folders the tray writes into by a relative path and does not make: Meals/ (Registracija Obroka's guest lists).
-mkdir -p run/Meals
+# The folders the tray writes into by a relative path and does not make: Meals/ (Registracija Obroka's guest lists);
+# and the POS's backup folder C:\Intel\, as a station has it: start-up resends the unsent invoices only when it is there.
+mkdir -p run/Meals 'run/C:\Intel\'
 
 if pg_lsclusters -h 2>/dev/null | grep -q '^15 *main'; then
   pg_ctlcluster 15 main start 2>/dev/null || true
