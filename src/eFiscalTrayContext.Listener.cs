@@ -56,11 +56,7 @@ namespace eFiscalTray
                         default: context.Response.StatusCode = 404; answer = "Nepoznat zahtjev: " + helper; break;
                     }
                     if (string.IsNullOrEmpty(answer) && receipt != null)
-                    {
-                        var xml = new StringWriter();
-                        App.serializer.Serialize(xml, receipt);
-                        answer = xml.ToString();
-                    }
+                        answer = eFiscal.Shared.Fiscal.FiscalMethods.Stored(receipt);
                 }
                 catch (Exception ex)
                 {

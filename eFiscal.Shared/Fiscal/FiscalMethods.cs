@@ -473,8 +473,8 @@ namespace eFiscal.Shared.Fiscal
             return doc;
         }
 
-        // The request as the REQUEST column keeps it (with the program's own members).
-        static string Stored(RegisterInvoiceRequest request)
+        /// <summary>The request as the REQUEST column keeps it (with the program's own members), as App.serializer writes it.</summary>
+        public static string Stored(RegisterInvoiceRequest request)
         {
             using (var writer = new StringWriter())
             {
