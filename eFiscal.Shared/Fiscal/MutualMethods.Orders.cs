@@ -78,15 +78,19 @@ namespace eFiscal.Shared.Fiscal
                     return line;
                 }).Where(a => a.Q != 0).ToList();
                 var payments = GroupPayments(parts.SelectMany(a => a.Invoice.PayMethods).ToList()).Where(a => a.Amt != 0).Select(a => new PayMethodType { Type = a.Type, Amt = -a.Amt }).ToArray();
-                var storno = Micros.CreateEmptyInvoice(items, receipt ?? original, false, payments);
-                storno.Operator = operatorName;
-                storno.Invoice.InvType = InvoiceTSType.CORRECTIVE;
-                storno.Invoice.CorrectiveInv = new CorrectiveInvType { IICRef = request.IKOF, IssueDateTime = Common.forXML(request.DATUM_RACUNA), Type = CorrectiveInvTypeSType.CORRECTIVE };
-                var error = Micros.Fiskalizuj(storno, request.IND);
-                if (error != "")
+                // nothing left (its correctives took it all off): nothing is sent, the request is only marked VOIDED
+                if (items.Count > 0)
                 {
-                    errors.Add(request.IKOF + ": " + error);
-                    continue;
+                    var storno = Micros.CreateEmptyInvoice(items, receipt ?? original, false, payments);
+                    storno.Operator = operatorName;
+                    storno.Invoice.InvType = InvoiceTSType.CORRECTIVE;
+                    storno.Invoice.CorrectiveInv = new CorrectiveInvType { IICRef = request.IKOF, IssueDateTime = Common.forXML(request.DATUM_RACUNA), Type = CorrectiveInvTypeSType.CORRECTIVE };
+                    var error = Micros.Fiskalizuj(storno, request.IND);
+                    if (error != "")
+                    {
+                        errors.Add(request.IKOF + ": " + error);
+                        continue;
+                    }
                 }
                 using (var db = new FiscalContext(false))
                 {

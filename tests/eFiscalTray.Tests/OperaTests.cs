@@ -34,6 +34,7 @@ namespace eFiscalTray.Tests
             using (var db = new FiscalContext(false, false))
             {
                 db.fiscSettings.Add(new Setting { KEY = "Menu", VALUE = "Fidelio", TYPE = "ENU", ENU = EnuId });
+                db.fiscSettings.Add(new Setting { KEY = "Fiscalization", TYPE = "OperaVoid", VALUE = "lozinka6", ENU = EnuId });
                 db.SaveChanges();
             }
         }
@@ -206,11 +207,6 @@ namespace eFiscalTray.Tests
         {
             PlainBill(Bill(6), DateTime.Now);
             Fiscalize(Bill(6));
-            using (var db = new FiscalContext(false, false))
-            {
-                db.fiscSettings.Add(new Setting { KEY = "Fiscalization", TYPE = "OperaVoid", VALUE = "lozinka6", ENU = OperaFixture.EnuId });
-                db.SaveChanges();
-            }
 
             password = "pogresna";
             Fiscalize("S" + Bill(6));
@@ -224,6 +220,22 @@ namespace eFiscalTray.Tests
             Assert.Equal(-92m, rows[1].AMOUNT);
             Assert.Equal(rows[0].IKOF, rows[1].CORRECTIVE_REF);
             Assert.NotNull(rows[1].FIC);
+        }
+
+        [Fact]
+        public void Bill_stornoed_by_an_X_bill_is_only_marked_VOIDED_by_S()
+        {
+            PlainBill(Bill(13), DateTime.Now);
+            Fiscalize(Bill(13));
+            PlainBill(Bill(14), DateTime.Now, "X#" + Bill(13));
+            Fiscalize(Bill(14));
+
+            password = "lozinka6";
+            Fiscalize("S" + Bill(13));
+
+            Assert.True(Assert.Single(Requests(Bill(13))).VOIDED);
+            Assert.Single(Requests(Bill(14)));
+            Assert.Contains("Račun je uspješno storniran.", closer.Texts);
         }
 
         [Fact]
