@@ -33,10 +33,10 @@ namespace eFiscal.Shared.Fiscal
             item.PB = item.PA - item.VA;
         }
 
-        /// <summary>Identical lines (code, name, unit, prices, VAT, rebate) merged into one, their quantities and amounts summed.</summary>
+        /// <summary>Identical lines (code, unit price with VAT, VAT rate, rebate) merged into one, their quantities and amounts summed.</summary>
         public static List<InvoiceItemType> GroupItems(List<InvoiceItemType> items)
         {
-            return items.GroupBy(a => new { a.C, a.N, a.U, a.UPB, a.UPA, a.VR, a.R }).Select(g =>
+            return items.GroupBy(a => new { a.C, a.UPA, a.VR, a.R }).Select(g =>
             {
                 var line = DeepCopy(g.First());
                 line.Q = g.Sum(a => a.Q);

@@ -185,6 +185,26 @@ namespace eFiscalTray.Tests
             Assert.Equal(-14.20m, storno.PayMethods.Single().Amt);
         }
 
+        [Fact]
+        public void Room_charge_of_a_check_after_a_reconciliation_that_took_an_item_off_brings_it_to_0()
+        {
+            FirstOrder(Org + "13");
+            Reconcile(Check(Org + "13", Item("A", 1, 3.50m), Item("B", 1, 10.70m, 7)));
+            using (var db = new FiscalContext(false, false))
+            {
+                db.fiscRequests.Add(new FiscalRequest { REQUEST_TYPE = "RegisterCashDepositInitial", ENUCODE = App.code, ENU = App.id, FCDC = "T5-FCDC", AMOUNT = 0,
+                    DATUM = DateTime.Now, DATUM_RACUNA = DateTime.Now, ORDERS = false, SUBSEQUENT = false });
+                db.Database.ExecuteSqlCommand("update fiscalrequests set datum_racuna = datum_racuna - interval '1 day' where org = {0}", Org + "13");
+                db.SaveChanges();
+            }
+
+            Internal("CheckForStorno", Org + "13,1,5");
+
+            var rows = Rows(Org + "13");
+            Assert.All(rows, a => Assert.NotNull(a.FIC));
+            Assert.Equal(0m, rows.Sum(a => a.AMOUNT));
+        }
+
         // A stored request (ORG, IIC, items) that the tax service answered, as the program leaves it.
         static FiscalRequest Stored(FiscalContext db, string org, string iic, string type, params InvoiceItemType[] items)
         {
