@@ -43,17 +43,21 @@ namespace eFiscal.Shared.Models
             return new string(chars);
         }
 
-        /// <summary>The invoice's VAT groups: one per rate, with the base and VAT of its items.</summary>
+        /// <summary>The invoice's VAT groups: one per rate, with the VAT of its items and, as base, their rounded total less that VAT.</summary>
         public static IEnumerable<SameTaxType> SameTax(RegisterInvoiceRequest request)
         {
-            return request.Invoice.Items.GroupBy(a => a.VR).OrderBy(g => g.Key).Select(g => new SameTaxType
+            return request.Invoice.Items.GroupBy(a => a.VR).OrderBy(g => g.Key).Select(g =>
             {
-                NumOfItems = g.Count(),
-                PriceBefVAT = ParseDecimalTotal(g.Sum(a => a.PB).ToString(App.ci)),
-                VATRate = g.Key,
-                VATRateSpecified = true,
-                VATAmt = ParseDecimalTotal(g.Sum(a => a.VA).ToString(App.ci)),
-                VATAmtSpecified = true
+                var vat = ParseDecimalTotal(g.Sum(a => a.VA).ToString(App.ci));
+                return new SameTaxType
+                {
+                    NumOfItems = g.Count(),
+                    PriceBefVAT = ParseDecimalTotal(g.Sum(a => a.PA).ToString(App.ci)) - vat,
+                    VATRate = g.Key,
+                    VATRateSpecified = true,
+                    VATAmt = vat,
+                    VATAmtSpecified = true
+                };
             });
         }
 

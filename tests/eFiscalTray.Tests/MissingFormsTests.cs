@@ -291,7 +291,7 @@ namespace eFiscalTray.Tests
             string printed = null;
             ShowDialog(() => new ManuelniUnos(), f =>
             {
-                foreach (var (name, q, price, vat) in new[] { ("Pica T10", "2", "8.50", "21"), ("Sok T10", "1", "2,20", "7") })
+                foreach (var (name, q, price, vat) in new[] { ("Konferencija T10", "1", "150.00", "21"), ("Voda T10", "6", "2,00", "7") })
                 {
                     Type(f, "txtArtikal", name);
                     Type(f, "txtKolicina", q);
@@ -308,12 +308,14 @@ namespace eFiscalTray.Tests
             Assert.Contains("Račun je fiskalizovan.", closer.Texts);
             using (var db = new FiscalContext(false, false))
             {
-                var row = db.fiscRequests.Single(a => a.ENU == MissingFormsFixture.EnuId && a.IND == "S" && a.AMOUNT == 19.20m);
+                var row = db.fiscRequests.Single(a => a.ENU == MissingFormsFixture.EnuId && a.IND == "S" && a.AMOUNT == 162.00m);
                 Assert.NotNull(row.FIC);
-                Assert.Equal(19.20m, row.PAYMENT_CC);
+                Assert.Equal(162.00m, row.PAYMENT_CC);
                 Assert.Contains("JIKR: " + row.FIC, printed);
+                var group = eFiscal.Shared.Fiscal.MutualMethods.DeserializeRequest(row).Invoice.SameTaxes.Single(a => a.VATRate == 7);
+                Assert.Equal((11.21m, 0.79m), (group.PriceBefVAT, group.VATAmt));
             }
-            Assert.Contains("Sok T10", printed);
+            Assert.Contains("Voda T10", printed);
             Assert.Contains("Kupac T10", printed);
         }
 
