@@ -460,10 +460,10 @@ namespace eFiscalTray
                 newTax.SetField(dsPlacanjePDV.Porezi.IznosColumn, porezA);
                 // Every rate row carries the same grand totals. For example, a base of 100.00 at
                 // 21% with tax 21.00 and no other rates gives a total tax of 21.00, base plus tax
-                // of 121.00 and net of 79.00.
+                // of 121.00 and net of 100.00.
                 newTax.SetField(dsPlacanjePDV.Porezi.UkupnoColumn, porezA + taxB + taxC + taxD);
                 newTax.SetField(dsPlacanjePDV.Porezi.OsnovicaUkupnoColumn, taxABase + taxBBase + taxCBase + taxDBase + porezA + taxB + taxC + taxD + izuzeci);
-                newTax.SetField(dsPlacanjePDV.Porezi.NetoColumn, taxABase + taxBBase + taxCBase + taxDBase - (porezA + taxB + taxC + taxD));
+                newTax.SetField(dsPlacanjePDV.Porezi.NetoColumn, taxABase + taxBBase + taxCBase + taxDBase);
             }
             if (taxDBase != 0)
             {
@@ -473,7 +473,7 @@ namespace eFiscalTray
                 newTax.SetField(dsPlacanjePDV.Porezi.IznosColumn, taxD);
                 newTax.SetField(dsPlacanjePDV.Porezi.UkupnoColumn, porezA + taxB + taxC + taxD);
                 newTax.SetField(dsPlacanjePDV.Porezi.OsnovicaUkupnoColumn, taxABase + taxBBase + taxCBase + taxDBase + porezA + taxB + taxC + taxD + izuzeci);
-                newTax.SetField(dsPlacanjePDV.Porezi.NetoColumn, taxABase + taxBBase + taxCBase + taxDBase - (porezA + taxB + taxC + taxD));
+                newTax.SetField(dsPlacanjePDV.Porezi.NetoColumn, taxABase + taxBBase + taxCBase + taxDBase);
             }
             if (taxBBase != 0)
             {
@@ -483,7 +483,7 @@ namespace eFiscalTray
                 newTax.SetField(dsPlacanjePDV.Porezi.IznosColumn, taxB);
                 newTax.SetField(dsPlacanjePDV.Porezi.UkupnoColumn, porezA + taxB + taxC + taxD);
                 newTax.SetField(dsPlacanjePDV.Porezi.OsnovicaUkupnoColumn, taxABase + taxBBase + taxCBase + taxDBase + porezA + taxB + taxC + taxD + izuzeci);
-                newTax.SetField(dsPlacanjePDV.Porezi.NetoColumn, taxABase + taxBBase + taxCBase + taxDBase - (porezA + taxB + taxC + taxD));
+                newTax.SetField(dsPlacanjePDV.Porezi.NetoColumn, taxABase + taxBBase + taxCBase + taxDBase);
             }
             if (taxCBase != 0)
             {
@@ -493,7 +493,7 @@ namespace eFiscalTray
                 newTax.SetField(dsPlacanjePDV.Porezi.IznosColumn, taxC);
                 newTax.SetField(dsPlacanjePDV.Porezi.UkupnoColumn, porezA + taxB + taxC + taxD);
                 newTax.SetField(dsPlacanjePDV.Porezi.OsnovicaUkupnoColumn, taxABase + taxBBase + taxCBase + taxDBase + porezA + taxB + taxC + taxD + izuzeci);
-                newTax.SetField(dsPlacanjePDV.Porezi.NetoColumn, taxABase + taxBBase + taxCBase + taxDBase - (porezA + taxB + taxC + taxD));
+                newTax.SetField(dsPlacanjePDV.Porezi.NetoColumn, taxABase + taxBBase + taxCBase + taxDBase);
             }
 
             decimal paymentCA = reportData.paymentCA;

@@ -173,7 +173,7 @@ namespace eFiscalTray.Tests
         {
             var expected = new Dictionary<string, string[]>
             {
-                { "Presjek stanja", new[] { "7% | 2.00 | 0.14", "VIRMAN | 2.14", "Računi sa korekcijom | 1 | -1.21 | -0.21", "Računi u offline režimu rada | 1 | 2.14 | 0.14" } },
+                { "Presjek stanja", new[] { "7% | 2.00 | 0.14 | 0.14 | 2.14 | 2.00", "VIRMAN | 2.14", "Računi sa korekcijom | 1 | -1.21 | -0.21", "Računi u offline režimu rada | 1 | 2.14 | 0.14" } },
                 { "Kraj dana", new[] { "21% | 2.00 | 0.42", "7% | 10.00 | 0.70", "GOTOVINA | 2.42", "KARTICA | 10.70" } },
                 { "Periodični izvještaj", new[] { "21% | 2.00 | 0.42", "7% | 12.00 | 0.84", "GOTOVINA | 2.42", "KARTICA | 10.70", "VIRMAN | 2.14" } },
                 { "Prodati artikli", new[] { "T9 Kafa (21%) | 2 | 0 | 2.42", "T9 Pizza (7%) | 1 | 0 | 10.70", "T9 Sok (7%) | 1 | 0 | 2.14" } },
