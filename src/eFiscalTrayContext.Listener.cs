@@ -25,7 +25,7 @@ namespace eFiscalTray
         /// the helper; the body is the RegisterInvoiceRequest as App.serializer writes it (for RoomCharge the
         /// room charges' "org,orgjed,rev" lines); the query gives the helpers' other arguments (finalOrder,
         /// ind, discount). The answer is the helper's result text, "OK" when it is empty; when OrderTest or Fiskalizuj
-        /// ends without one, the receipt it handed out, as App.serializer writes it (the POS prints it with its FIC).
+        /// ends without one, the receipt it handed out, as App.serializer writes it (with its FIC when it was fiscalized whole).
         /// </summary>
         void Listener(object sender, DoWorkEventArgs e)
         {
