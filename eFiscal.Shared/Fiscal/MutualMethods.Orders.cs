@@ -55,8 +55,8 @@ namespace eFiscal.Shared.Fiscal
         /// <summary>
         /// Voids each fiscalized request with a corrective of what is left of it (its lines and payments
         /// together with those of its fiscalized correctives), sent for the check of
-        /// <paramref name="receipt"/> (of the request itself when null) by <paramref name="operatorName"/>;
-        /// a voided request is marked VOIDED. Returns the errors, "" when every storno went through.
+        /// <paramref name="receipt"/> (of the request itself when null) by <paramref name="operatorName"/>, none when
+        /// nothing is left; a voided request is marked VOIDED. Returns the errors, "" when every storno went through.
         /// </summary>
         public static string StornoRequests(List<FiscalRequest> requests, string operatorName, RegisterInvoiceRequest receipt)
         {
