@@ -67,16 +67,15 @@ namespace eFiscal.Shared.Fiscal
                 var parts = new List<RegisterInvoiceRequest> { original };
                 using (var db = new FiscalContext(false))
                     parts.AddRange(db.fiscRequests.Where(a => a.CORRECTIVE_REF == request.IKOF && a.FIC != null).ToList().Select(a => DeserializeRequest(a)));
-                // identical lines (as the corrections merge them: code, unit price, VAT, rebate) summed, what is left negated
-                var items = parts.SelectMany(a => a.Invoice.Items).GroupBy(a => new { a.C, a.UPA, a.VR, a.R }).Select(g =>
+                // identical lines summed (GroupItems), what is left negated
+                var items = GroupItems(parts.SelectMany(a => a.Invoice.Items).ToList()).Where(a => a.Q != 0).ToList();
+                foreach (var item in items)
                 {
-                    var line = DeepCopy(g.First());
-                    line.Q = -g.Sum(a => a.Q);
-                    line.PA = -g.Sum(a => a.PA);
-                    line.PB = -g.Sum(a => a.PB);
-                    line.VA = -g.Sum(a => a.VA);
-                    return line;
-                }).Where(a => a.Q != 0).ToList();
+                    item.Q = -item.Q;
+                    item.PA = -item.PA;
+                    item.PB = -item.PB;
+                    item.VA = -item.VA;
+                }
                 var payments = GroupPayments(parts.SelectMany(a => a.Invoice.PayMethods).ToList()).Where(a => a.Amt != 0).Select(a => new PayMethodType { Type = a.Type, Amt = -a.Amt }).ToArray();
                 // nothing left (its correctives took it all off): nothing is sent, the request is only marked VOIDED
                 if (items.Count > 0)
