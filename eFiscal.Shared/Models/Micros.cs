@@ -43,16 +43,17 @@ namespace eFiscal.Shared.Models
             return new string(chars);
         }
 
-        /// <summary>The invoice's VAT groups: one per rate, with the VAT of its items and, as base, their rounded total less that VAT.</summary>
+        /// <summary>The invoice's VAT groups: one per rate, with as VAT the rate's share of its items' rounded total, rounded once, and as base that total less the VAT.</summary>
         public static IEnumerable<SameTaxType> SameTax(RegisterInvoiceRequest request)
         {
             return request.Invoice.Items.GroupBy(a => a.VR).OrderBy(g => g.Key).Select(g =>
             {
-                var vat = ParseDecimalTotal(g.Sum(a => a.VA).ToString(App.ci));
+                var total = ParseDecimalTotal(g.Sum(a => a.PA).ToString(App.ci));
+                var vat = ParseDecimalTotal((total * g.Key / (100 + g.Key)).ToString(App.ci));
                 return new SameTaxType
                 {
                     NumOfItems = g.Count(),
-                    PriceBefVAT = ParseDecimalTotal(g.Sum(a => a.PA).ToString(App.ci)) - vat,
+                    PriceBefVAT = total - vat,
                     VATRate = g.Key,
                     VATRateSpecified = true,
                     VATAmt = vat,
@@ -142,8 +143,8 @@ namespace eFiscal.Shared.Models
             var invoice = request.Invoice;
             invoice.SameTaxes = invoice.IsIssuerInVAT ? SameTax(request).ToArray() : null;
             invoice.TotPrice = ParseDecimalTotal(invoice.Items.Sum(a => a.PA).ToString(App.ci));
-            invoice.TotPriceWoVAT = ParseDecimalTotal(invoice.Items.Sum(a => a.PB).ToString(App.ci));
-            invoice.TotVATAmt = ParseDecimalTotal(invoice.Items.Sum(a => a.VA).ToString(App.ci));
+            invoice.TotPriceWoVAT = invoice.SameTaxes != null ? invoice.SameTaxes.Sum(a => a.PriceBefVAT) : ParseDecimalTotal(invoice.Items.Sum(a => a.PB).ToString(App.ci));
+            invoice.TotVATAmt = invoice.SameTaxes != null ? invoice.SameTaxes.Sum(a => a.VATAmt) : ParseDecimalTotal(invoice.Items.Sum(a => a.VA).ToString(App.ci));
             invoice.TotVATAmtSpecified = invoice.IsIssuerInVAT;
         }
 

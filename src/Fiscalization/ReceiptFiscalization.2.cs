@@ -315,7 +315,7 @@ namespace eFiscalTray.Fiscalization
                     inreq.Invoice.SameTaxes = Micros.SameTax(inreq).ToArray();
 
                     inreq.Invoice.TotPrice = Micros.ParseDecimalTotal(inreq.Invoice.Items.Select(a => a.PA).Sum().ToString(App.ci));
-                    inreq.Invoice.TotPriceWoVAT = Micros.ParseDecimalTotal(inreq.Invoice.Items.Select(a => a.PB).Sum().ToString(App.ci));
+                    inreq.Invoice.TotPriceWoVAT = Micros.ParseDecimalTotal(inreq.Invoice.SameTaxes.Select(a => a.PriceBefVAT).Sum().ToString(App.ci));
                     inreq.Invoice.TotVATAmt = Micros.ParseDecimalTotal(inreq.Invoice.SameTaxes.Select(a => a.VATAmt).Sum().ToString(App.ci));
                     inreq.Invoice.TotVATAmtSpecified = true;
 

@@ -770,15 +770,15 @@ namespace eFiscalTray.Fiscalization
                         }
 
                         // Every item reaching this point matched an original, because a mismatch
-                        // returns. The totals are then rebuilt from the items, so the receipt's
-                        // own totals are not used.
+                        // returns. The totals are then rebuilt from the items and their VAT groups,
+                        // so the receipt's own totals are not used.
                         corrective.Invoice.Items = listaArtikalaYDE.ToArray();
                         corrective.Invoice.SameTaxes = Micros.SameTax(corrective).ToArray();
                         corrective.Invoice.TotPrice = Micros
                             .ParseDecimalTotal(corrective.Invoice.Items.Select(a => a.PA).Sum()
                                 .ToString(App.ci));
                         corrective.Invoice.TotPriceWoVAT = Micros
-                            .ParseDecimalTotal(corrective.Invoice.Items.Select(a => a.PB).Sum()
+                            .ParseDecimalTotal(corrective.Invoice.SameTaxes.Select(a => a.PriceBefVAT).Sum()
                                 .ToString(App.ci));
                         corrective.Invoice.TotVATAmt = Micros
                             .ParseDecimalTotal(corrective.Invoice.SameTaxes.Select(a => a.VATAmt).Sum()

@@ -291,7 +291,7 @@ namespace eFiscalTray.Tests
             string printed = null;
             ShowDialog(() => new ManuelniUnos(), f =>
             {
-                foreach (var (name, q, price, vat) in new[] { ("Konferencija T10", "1", "150.00", "21"), ("Voda T10", "6", "2,00", "7") })
+                foreach (var (name, q, price, vat) in new[] { ("Sok T10", "3", "1.50", "7"), ("Caj T10", "2", "2,45", "7"), ("Pivo T10", "2", "2.70", "21") })
                 {
                     Type(f, "txtArtikal", name);
                     Type(f, "txtKolicina", q);
@@ -299,7 +299,7 @@ namespace eFiscalTray.Tests
                     Find<ComboBox>(f, "cbxPDV").Text = vat;
                     Click(f, "btnDodaj");
                 }
-                Find<ComboBox>(f, "cbxNacinPlacanja").SelectedIndex = 1;
+                Find<ComboBox>(f, "cbxNacinPlacanja").SelectedIndex = 0;
                 Type(f, "txtKupac", "Kupac T10");
                 Type(f, "txtPIBKupca", "10029999");
                 printed = Printed(() => Click(f, "btnFiskalizuj"));
@@ -308,14 +308,17 @@ namespace eFiscalTray.Tests
             Assert.Contains("Račun je fiskalizovan.", closer.Texts);
             using (var db = new FiscalContext(false, false))
             {
-                var row = db.fiscRequests.Single(a => a.ENU == MissingFormsFixture.EnuId && a.IND == "S" && a.AMOUNT == 162.00m);
+                var row = db.fiscRequests.Single(a => a.ENU == MissingFormsFixture.EnuId && a.IND == "S" && a.AMOUNT == 14.80m);
                 Assert.NotNull(row.FIC);
-                Assert.Equal(162.00m, row.PAYMENT_CC);
+                Assert.Equal(14.80m, row.PAYMENT_CASH);
                 Assert.Contains("JIKR: " + row.FIC, printed);
-                var group = eFiscal.Shared.Fiscal.MutualMethods.DeserializeRequest(row).Invoice.SameTaxes.Single(a => a.VATRate == 7);
-                Assert.Equal((11.21m, 0.79m), (group.PriceBefVAT, group.VATAmt));
+                var invoice = eFiscal.Shared.Fiscal.MutualMethods.DeserializeRequest(row).Invoice;
+                Assert.Equal(new[] { (7m, 8.79m, 0.61m), (21m, 4.46m, 0.94m) }, invoice.SameTaxes.Select(a => (a.VATRate, a.PriceBefVAT, a.VATAmt)));
+                Assert.Equal((13.25m, 1.55m, 14.80m), (invoice.TotPriceWoVAT, invoice.TotVATAmt, invoice.TotPrice));
             }
-            Assert.Contains("Voda T10", printed);
+            Assert.Matches(@"Ukupno bez PDV +13\.25", printed);
+            Assert.Matches(@"Ukupno PDV +1\.55", printed);
+            Assert.Contains("Pivo T10", printed);
             Assert.Contains("Kupac T10", printed);
         }
 
