@@ -315,28 +315,27 @@ namespace eFiscalTray
                 Setting voidPassword = db.fiscSettings.FirstOrDefault(a => a.KEY == "Fiscalization" && a.TYPE == "OperaVoid");
                 if (voidPassword != null && voidPassword.VALUE != null && voidPassword.VALUE != "")
                 {
-                    AdministratorskaLozinka overrideMenu = new AdministratorskaLozinka()
+                    using (AdministratorskaLozinka overrideMenu = new AdministratorskaLozinka() { password = voidPassword.VALUE })
                     {
-                        password = voidPassword.VALUE
-                    };
-                    overrideMenu.ShowDialog();
-                    if (overrideMenu.success == true)
-                    {
+                        overrideMenu.ShowDialog();
+                        if (overrideMenu.success == true)
+                        {
 
-                        StornoModel reverse = new StornoModel();
-                        reverse.toBeVoided = txtReceiptNumber.Text.Replace("S", "").Replace("s", "");
-                        reverse.checkNo = -1;
-                        string result = MutualMethods.StornoChecks(new List<StornoModel> { reverse }, "", true);
-                        if (result == "OK")
-                        {
-                            MessageBox.Show("Račun je uspješno storniran.", "Storniranje računa", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                            Close();
-                        }
-                        else
-                        {
-                            if (result != null && result != "")
+                            StornoModel reverse = new StornoModel();
+                            reverse.toBeVoided = txtReceiptNumber.Text.Replace("S", "").Replace("s", "");
+                            reverse.checkNo = -1;
+                            string result = MutualMethods.StornoChecks(new List<StornoModel> { reverse }, "", true);
+                            if (result == "OK")
                             {
-                                MessageBox.Show(result, "Greška", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                MessageBox.Show("Račun je uspješno storniran.", "Storniranje računa", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                                Close();
+                            }
+                            else
+                            {
+                                if (result != null && result != "")
+                                {
+                                    MessageBox.Show(result, "Greška", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                }
                             }
                         }
                     }

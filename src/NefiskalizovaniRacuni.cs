@@ -274,13 +274,15 @@ namespace eFiscalTray
                         // and buyer from the last dialog shown win.
                         foreach (PayMethodType type in request.Invoice.PayMethods)
                         {
-                            var form = new QUASANIXPayment(type.Amt);
-                            form.StartPosition = FormStartPosition.CenterScreen;
-                            form.BringToFront();
-                            form.ShowDialog();
-                            type.Type = form.paymentMethodType;
-                            request.Invoice.TypeOfInv = form.InvoiceSType;
-                            request.Invoice.Buyer = form.buyer;
+                            using (var form = new QUASANIXPayment(type.Amt))
+                            {
+                                form.StartPosition = FormStartPosition.CenterScreen;
+                                form.BringToFront();
+                                form.ShowDialog();
+                                type.Type = form.paymentMethodType;
+                                request.Invoice.TypeOfInv = form.InvoiceSType;
+                                request.Invoice.Buyer = form.buyer;
+                            }
                         }
                     }
 

@@ -298,14 +298,16 @@ namespace eFiscalTray
                     {
                         foreach (var dkvs in invRequest.Invoice.PayMethods)
                         {
-                            var quasanixForm = new QUASANIXPayment(dkvs.Amt);
-                            quasanixForm.StartPosition = FormStartPosition.CenterScreen;
-                            quasanixForm.BringToFront();
-                            quasanixForm.ShowDialog();
+                            using (var quasanixForm = new QUASANIXPayment(dkvs.Amt))
+                            {
+                                quasanixForm.StartPosition = FormStartPosition.CenterScreen;
+                                quasanixForm.BringToFront();
+                                quasanixForm.ShowDialog();
 
-                            dkvs.Type = quasanixForm.paymentMethodType;
-                            invRequest.Invoice.TypeOfInv = quasanixForm.InvoiceSType;
-                            invRequest.Invoice.Buyer = quasanixForm.buyer;
+                                dkvs.Type = quasanixForm.paymentMethodType;
+                                invRequest.Invoice.TypeOfInv = quasanixForm.InvoiceSType;
+                                invRequest.Invoice.Buyer = quasanixForm.buyer;
+                            }
                         }
                     }
                     // A corrective invoice must have the same buyer as the fiscalized original.

@@ -41,8 +41,8 @@ namespace eFiscalTray
                 {
                     if (e.ColumnIndex == this.dataGridView1.Columns["Izmjena"].Index)
                     {
-                        DodajIzmijeniOperatora forma = new DodajIzmijeniOperatora(this, op.ID);
-                        forma.ShowDialog();
+                        using (DodajIzmijeniOperatora forma = new DodajIzmijeniOperatora(this, op.ID))
+                            forma.ShowDialog();
                     }
                     else if (e.ColumnIndex == this.dataGridView1.Columns["Brisanje"].Index)
                     {
@@ -64,8 +64,8 @@ namespace eFiscalTray
         private void btnNoviOperator_Click(object sender, EventArgs e)
         {
             // Id 0 opens the form for a new operator rather than an existing one.
-            DodajIzmijeniOperatora forma = new DodajIzmijeniOperatora(this, 0);
-            forma.ShowDialog();
+            using (DodajIzmijeniOperatora forma = new DodajIzmijeniOperatora(this, 0))
+                forma.ShowDialog();
 
         }
 

@@ -128,14 +128,14 @@ namespace eFiscalTray
         private void btnUnesiDepozit_Click(object sender, EventArgs e)
         {
             // The entry dialog gets this form so it can refresh the totals after saving.
-            UnosDepozita unos = new UnosDepozita(CashDepositOperationSType.INITIAL, this);
-            unos.ShowDialog();
+            using (UnosDepozita unos = new UnosDepozita(CashDepositOperationSType.INITIAL, this))
+                unos.ShowDialog();
         }
 
         private void btnPodizanje_Click(object sender, EventArgs e)
         {
-            UnosDepozita unos = new UnosDepozita(CashDepositOperationSType.WITHDRAW, this);
-            unos.ShowDialog();
+            using (UnosDepozita unos = new UnosDepozita(CashDepositOperationSType.WITHDRAW, this))
+                unos.ShowDialog();
         }
 
         protected override void Dispose(bool disposing)

@@ -184,15 +184,17 @@ namespace eFiscalTray
                         string descr = data.DESCR == null ? "" : data.DESCR;
                         if (MessageBox.Show($"Enu je automatski dodijeljen. Da li su ovi podaci ispravni?{Environment.NewLine}{Environment.NewLine}Id: {data.ID}{Environment.NewLine}Kod: {code}{Environment.NewLine}Ime: {descr}", "Automatska dodjela ENU.", MessageBoxButtons.YesNo) == DialogResult.Yes)
                         {
-                            AdministratorskaLozinka pass = new AdministratorskaLozinka();
-                            pass.password = "<ADMIN_PASSWORD>";
-                            pass.ShowDialog();
-                            if (pass.success)
+                            using (AdministratorskaLozinka pass = new AdministratorskaLozinka())
                             {
-                                configuration.AppSettings.Settings.Add("ENU", data.ID.ToString());
-                                configuration.Save(System.Configuration.ConfigurationSaveMode.Modified);
-                                System.Configuration.ConfigurationManager.RefreshSection(configuration.AppSettings.SectionInformation.Name);
-                                enu_id = ctx.fiscENU.FirstOrDefault(a => a.HOST == localPC).ID;
+                                pass.password = "<ADMIN_PASSWORD>";
+                                pass.ShowDialog();
+                                if (pass.success)
+                                {
+                                    configuration.AppSettings.Settings.Add("ENU", data.ID.ToString());
+                                    configuration.Save(System.Configuration.ConfigurationSaveMode.Modified);
+                                    System.Configuration.ConfigurationManager.RefreshSection(configuration.AppSettings.SectionInformation.Name);
+                                    enu_id = ctx.fiscENU.FirstOrDefault(a => a.HOST == localPC).ID;
+                                }
                             }
                         }
                     }
@@ -261,7 +263,8 @@ namespace eFiscalTray
                 this.SettingsMenuItem,
                 this.CloseMenuItem});
 
-                new Podesavanja().ShowDialog();
+                using (Podesavanja form = new Podesavanja())
+                    form.ShowDialog();
             }
             else
             {
@@ -308,14 +311,16 @@ namespace eFiscalTray
                 if (localPC != "devstation.example" && appSettingMealCode == null && Shared.Models.App.host != null && localPC != Shared.Models.App.host && !Shared.Models.App.admin && localPC != "EKONOMIJA" && Shared.Models.App.host != "EKONOMIJA")
                 {
                     System.Windows.Forms.MessageBox.Show("Ovaj ENU je registrovan na drugoj stanici.");
-                    AdministratorskaLozinka pass = new AdministratorskaLozinka();
-                    pass.password = "<ADMIN_PASSWORD>";
-                    pass.ShowDialog();
-                    if (!pass.success)
+                    using (AdministratorskaLozinka pass = new AdministratorskaLozinka())
                     {
-                        TrayIcon.Visible = false;
-                        System.Environment.Exit(1);
-                        return;
+                        pass.password = "<ADMIN_PASSWORD>";
+                        pass.ShowDialog();
+                        if (!pass.success)
+                        {
+                            TrayIcon.Visible = false;
+                            System.Environment.Exit(1);
+                            return;
+                        }
                     }
                     Shared.Models.FiscalContext ctx = new Shared.Models.FiscalContext();
                     ctx.fiscENU.Where(a => a.ID == enu_id).FirstOrDefault().HOST = localPC;
@@ -549,13 +554,15 @@ namespace eFiscalTray
                 using (Shared.Models.BackupContext ctx = new Shared.Models.BackupContext())
                 {
                     ctx.fiscENU.Count();
-                    AdministratorskaLozinka pass = new AdministratorskaLozinka();
-                    pass.password = "<BACKUP_PASSWORD>";
-                    pass.ShowDialog();
-                    if (pass.success)
+                    using (AdministratorskaLozinka pass = new AdministratorskaLozinka())
                     {
-                        Shared.Models.FiscalContext f = new Shared.Models.FiscalContext();
-                        ctx.Backup(f);
+                        pass.password = "<BACKUP_PASSWORD>";
+                        pass.ShowDialog();
+                        if (pass.success)
+                        {
+                            Shared.Models.FiscalContext f = new Shared.Models.FiscalContext();
+                            ctx.Backup(f);
+                        }
                     }
                 }
             }

@@ -49,13 +49,14 @@ namespace eFiscalTray
         /// </summary>
         private void ManualInvoiceItem_Click(object sender, EventArgs e)
         {
-            var form = new ManuelniUnos();
-            form.ShowDialog();
+            using (var form = new ManuelniUnos())
+                form.ShowDialog();
         }
 
         private void MenuItemPodesavanja(object sender, EventArgs e)
         {
-            new Podesavanja().ShowDialog();
+            using (var form = new Podesavanja())
+                form.ShowDialog();
         }
     }
 }

@@ -115,13 +115,15 @@ namespace eFiscalTray
                     {
                         foreach (var r in request.Invoice.PayMethods)
                         {
-                            QUASANIXPayment paym = new QUASANIXPayment(r.Amt);
-                            paym.StartPosition = FormStartPosition.CenterScreen;
-                            paym.BringToFront();
-                            paym.ShowDialog();
-                            r.Type = paym.paymentMethodType;
-                            request.Invoice.TypeOfInv = paym.InvoiceSType;
-                            request.Invoice.Buyer = paym.buyer;
+                            using (QUASANIXPayment paym = new QUASANIXPayment(r.Amt))
+                            {
+                                paym.StartPosition = FormStartPosition.CenterScreen;
+                                paym.BringToFront();
+                                paym.ShowDialog();
+                                r.Type = paym.paymentMethodType;
+                                request.Invoice.TypeOfInv = paym.InvoiceSType;
+                                request.Invoice.Buyer = paym.buyer;
+                            }
                         }
                     }
 
@@ -300,8 +302,8 @@ namespace eFiscalTray
         {
             if(App.registered)
             {
-                Fiskalizuj f = new Fiskalizuj();
-                f.ShowDialog();
+                using (Fiskalizuj f = new Fiskalizuj())
+                    f.ShowDialog();
             }
             else
             {
@@ -313,8 +315,8 @@ namespace eFiscalTray
         {
             if(App.registered)
             {
-                StanjeKase f = new StanjeKase();
-                f.ShowDialog();
+                using (StanjeKase f = new StanjeKase())
+                    f.ShowDialog();
             }
             else
             {
@@ -329,13 +331,13 @@ namespace eFiscalTray
                 // Both branches open the same form.
                 if(App.appType == App.AppType.Std || App.appType == App.AppType.Spareceipts || App.appType == App.AppType.Autograf)
                 {
-                    NefiskalizovaniRacuni2 f = new NefiskalizovaniRacuni2();
-                    f.ShowDialog();
+                    using (NefiskalizovaniRacuni2 f = new NefiskalizovaniRacuni2())
+                        f.ShowDialog();
                 }
                 else
                 {
-                    NefiskalizovaniRacuni2 f = new NefiskalizovaniRacuni2();
-                    f.ShowDialog();
+                    using (NefiskalizovaniRacuni2 f = new NefiskalizovaniRacuni2())
+                        f.ShowDialog();
                 }
             }
             else
@@ -359,27 +361,27 @@ namespace eFiscalTray
                         return;
                     }
                 }
-                Izvjestaji f = new Izvjestaji();
-                f.ShowDialog();
+                using (Izvjestaji f = new Izvjestaji())
+                    f.ShowDialog();
             }
         }
 
         void MenuItemOperatori(object sender, EventArgs e)
         {
-            Operatori f = new Operatori();
-            f.ShowDialog();
+            using (Operatori f = new Operatori())
+                f.ShowDialog();
         }
 
         void MenuItemRegistrujENU(object sender, EventArgs e)
         {
-            RegistracijaENU f = new RegistracijaENU();
-            f.ShowDialog();
+            using (RegistracijaENU f = new RegistracijaENU())
+                f.ShowDialog();
         }
 
         void MenuItemNefiskalizovani(object sender, EventArgs e)
         {
-            NesumarizovaniRacuni f = new NesumarizovaniRacuni();
-            f.ShowDialog();
+            using (NesumarizovaniRacuni f = new NesumarizovaniRacuni())
+                f.ShowDialog();
         }
 
         void MenuItemFiskalizovani(object sender, EventArgs e)
@@ -390,17 +392,19 @@ namespace eFiscalTray
                 // before the list opens. The password is taken from the PIB itself.
                 if(App.PIB == "02326175" && App.appType == App.AppType.Std)
                 {
-                    AdministratorskaLozinka al = new AdministratorskaLozinka();
-                    al.password = App.PIB.Substring(4, 4);
-                    al.ShowDialog();
-                    bool z = al.success;
-                    if (!z)
+                    using (AdministratorskaLozinka al = new AdministratorskaLozinka())
                     {
-                        return;
+                        al.password = App.PIB.Substring(4, 4);
+                        al.ShowDialog();
+                        bool z = al.success;
+                        if (!z)
+                        {
+                            return;
+                        }
                     }
                 }
-                SviRacuni f = new SviRacuni();
-                f.ShowDialog();
+                using (SviRacuni f = new SviRacuni())
+                    f.ShowDialog();
             }
             else
             {
