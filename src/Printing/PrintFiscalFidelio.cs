@@ -42,9 +42,8 @@ namespace eFiscalTray.Printing
             foreach (InvoiceItemType item in _requestInvoice.Invoice.Items)
             {
                 string name = item.N.Length > _paperWidth / 2 ? item.N.Substring(0, _paperWidth / 2) : item.N;
-                // The quantity is cast to int before multiplying, so any fractional part is
-                // dropped: Q 2.5 at UPA 4.00 prints 8.00, not 10.00.
-                string total = ((int)item.Q * item.UPA).ToString("F");
+                // The quantity keeps its fractional part: Q 2.5 at UPA 4.00 prints 10.00.
+                string total = ((decimal)item.Q * item.UPA).ToString("F");
                 string line = name.ToString().PadRight(_paperWidth / 2) + total.ToString().PadLeft((_paperWidth / 2 + _paperWidth % 2));
                 items.Add(line);
             }
@@ -64,9 +63,8 @@ namespace eFiscalTray.Printing
                 string taxClass = tax.ToString() + "%";
                 // The base column sums PB over every item with this rate.
                 string Vrednost = _requestInvoice.Invoice.Items.Where(x => decimal.Equals(tax, x.VR)).Select(x => x.PB).Sum().ToString();
-                // The amount column takes VA from the first item with this rate only; it is not
-                // summed.
-                string Porez = _requestInvoice.Invoice.Items.Where(x => decimal.Equals(tax, x.VR)).Select(x => x.VA).First().ToString();
+                // The amount column sums VA over every item with this rate.
+                string Porez = _requestInvoice.Invoice.Items.Where(x => decimal.Equals(tax, x.VR)).Select(x => x.VA).Sum().ToString();
 
                 string taxClassStr = taxClass.PadRight(_paperWidth / 3);
                 string vrednostStr = Vrednost.PadLeft(_paperWidth / 3);
@@ -117,12 +115,11 @@ namespace eFiscalTray.Printing
         }
 
         /// <summary>
-        /// Sums the same truncated Q * UPA as the item lines, so total and item lines agree with
-        /// each other.
+        /// Sums the same Q * UPA as the item lines, so total and item lines agree with each other.
         /// </summary>
         private string GetTotal()
         {
-            return "UKUPNO".PadRight(_paperWidth / 2) + _requestInvoice.Invoice.Items.Sum(x => (int)x.Q * x.UPA).ToString("F").PadLeft(_paperWidth / 2 + _paperWidth % 2);
+            return "UKUPNO".PadRight(_paperWidth / 2) + _requestInvoice.Invoice.Items.Sum(x => (decimal)x.Q * x.UPA).ToString("F").PadLeft(_paperWidth / 2 + _paperWidth % 2);
         }
 
 

@@ -63,7 +63,7 @@ namespace eFiscalTray.Tests
         }
 
         /// <summary>A registered invoice: its request row with IKOF and FIC, the request stored as XML.</summary>
-        static FiscalRequest Registered(bool buyer, string storno_ref = null)
+        static FiscalRequest Registered(bool buyer, string storno_ref = null, params InvoiceItemType[] more)
         {
             string iic = Guid.NewGuid().ToString("N").ToUpper();
             var r = new RegisterInvoiceRequest
@@ -75,7 +75,7 @@ namespace eFiscalTray.Tests
                     Buyer = buyer ? new BuyerType { IDNum = "03111111", Name = "Kupac Test d.o.o.", Address = "Bulevar 2", Town = "Budva" } : null,
                     Items = new[] {
                         new InvoiceItemType { N = "Espresso", C = "101", Q = 2, UPA = 1.50m, PB = 2.48m, VR = 21, VRSpecified = true, VA = 0.52m, VASpecified = true, PA = 3.00m },
-                        new InvoiceItemType { N = "Supa dana", C = "205", Q = 1, UPA = 4.00m, PB = 3.74m, VR = 7, VRSpecified = true, VA = 0.26m, VASpecified = true, PA = 4.00m } },
+                        new InvoiceItemType { N = "Supa dana", C = "205", Q = 1, UPA = 4.00m, PB = 3.74m, VR = 7, VRSpecified = true, VA = 0.26m, VASpecified = true, PA = 4.00m } }.Concat(more).ToArray(),
                     SameTaxes = new[] {
                         new SameTaxType { NumOfItems = 1, VATRate = 21, VATRateSpecified = true, PriceBefVAT = 2.48m, VATAmt = 0.52m, VATAmtSpecified = true },
                         new SameTaxType { NumOfItems = 1, VATRate = 7, VATRateSpecified = true, PriceBefVAT = 3.74m, VATAmt = 0.26m, VATAmtSpecified = true } },
@@ -207,6 +207,18 @@ namespace eFiscalTray.Tests
 
             Assert.True(new FileInfo("PRINTERDEBUG.txt").Length > before);
             Assert.False(Printed(row));
+        }
+
+        [Fact]
+        public void FidelioReceipt_FractionalQuantityLineAndTotal_VatSummedPerRate()
+        {
+            Station(7001, Port, true);
+            var row = Registered(false, null, new InvoiceItemType { N = "Sir", C = "301", Q = 0.5, UPA = 4.00m, PB = 1.87m, VR = 7, VRSpecified = true, VA = 0.13m, VASpecified = true, PA = 2.00m });
+            string text = Encoding.ASCII.GetString(Received(() => eFiscalTray.Fiscalization.PrintingReceiptFidelio.Print(row.IKOF)));
+
+            Assert.Matches(@"Sir\s+" + Regex.Escape(F(2.00m)), text);
+            Assert.Matches(@"UKUPNO\s+" + Regex.Escape(F(9.00m)), text);
+            Assert.Matches(@"7%\s+" + Regex.Escape(F(5.61m)) + @"\s+" + Regex.Escape(F(0.39m)), text);
         }
 
         [Fact]
