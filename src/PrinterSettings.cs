@@ -117,7 +117,8 @@ namespace eFiscalTray
                         // PrintReceipt marks the row with this IKOF as printed in its own context.
                         // Setting PRINTED here as well keeps this context's tracked entity from
                         // saving a stale false value.
-                        PrintReceipt(laZ, false, "", false);
+                        if (!PrintReceipt(laZ, false, "", false))
+                            return;
                         order.PRINTED = true;
                         // Saving after each print means a failure partway through leaves the
                         // orders already printed marked as printed.
@@ -137,7 +138,8 @@ namespace eFiscalTray
                                 laZ.FIC = order.FIC;
                                 laZ.MICROS_NO = order.ORGJED.Value;
                                 laZ.User = order.USER_NAME;
-                                PrintReceipt(laZ, false, "", false);
+                                if (!PrintReceipt(laZ, false, "", false))
+                                    return;
                                 order.PRINTED = true;
                                 db.SaveChanges();
                             }
@@ -160,7 +162,8 @@ namespace eFiscalTray
                     laZ.FIC = order.FIC;
                     laZ.MICROS_NO = order.ORGJED.Value;
                     laZ.User = order.USER_NAME;
-                    PrintReceipt(laZ, false, "", false);
+                    if (!PrintReceipt(laZ, false, "", false))
+                        return;
                     order.PRINTED = true;
                     db.SaveChanges();
                 }
@@ -613,9 +616,10 @@ namespace eFiscalTray
         }
         /// <summary>
         /// Prints a fiscal receipt or copy and then marks the request with the matching IKOF as
-        /// PRINTED. A storno reference containing "RABAT" is never printed.
+        /// PRINTED. A storno reference containing "RABAT" is never printed. Returns false when the
+        /// printing failed.
         /// </summary>
-        public static void PrintReceipt(eFiscal.Shared.FiscalService.RegisterInvoiceRequest receipt, bool copy = false, string infoCheck = "", bool onRequest = false)
+        public static bool PrintReceipt(eFiscal.Shared.FiscalService.RegisterInvoiceRequest receipt, bool copy = false, string infoCheck = "", bool onRequest = false)
         {
             App.Log("Printing...", "Printer", false);
             using (FiscalContext db = new FiscalContext())
@@ -624,7 +628,7 @@ namespace eFiscalTray
                 {
                     if (receipt.Storno_ref.Contains("RABAT"))
                     {
-                        return;
+                        return true;
                     }
                 }
                 bool inVAT = App.inVAT;
@@ -717,18 +721,20 @@ namespace eFiscalTray
                                     {
                                         // A serial failure retries the same receipt once, guarded
                                         // by the static retryingReceipt flag so the retry cannot
-                                        // recurse. The retry passes onRequest false, so with
-                                        // App.simphonyChecks on it prints nothing.
+                                        // recurse; a failed retry fails this call too.
                                         if (!retryingReceipt)
                                         {
                                             retryingReceipt = true;
                                             try
                                             {
-                                                PrintReceipt(receipt, copy, "", false);
+                                                if (!PrintReceipt(receipt, copy, "", onRequest))
+                                                    return false;
                                             }
                                             catch (Exception r) { }
                                             finally { retryingReceipt = false; }
                                         }
+                                        else
+                                            throw;
                                     }
 
                                 }
@@ -860,8 +866,10 @@ namespace eFiscalTray
                     {
                         MessageBox.Show("Greska kod stampe.");
                     }
+                    return false;
                 }
             }
+            return true;
         }
         /// <summary>
         /// Prints all requests whose ORG equals id as an orders-so-far slip. The context is closed

@@ -44,14 +44,15 @@ namespace eFiscalTray.Tests
             }
         }
 
-        /// <summary>Settings rows of an ENU whose network printer is 127.0.0.1:port, then App and printer set as at start-up.</summary>
-        static void Station(int enu, int port, bool inVAT)
+        /// <summary>Settings rows of an ENU whose network printer is 127.0.0.1:port (with a comPort, its serial printer
+        /// there and no IP address), then App and printer set as at start-up.</summary>
+        static void Station(int enu, int port, bool inVAT, string comPort = "")
         {
             using (var db = new FiscalContext())
             {
                 foreach (var s in new[] {
-                    new[] { "Stampaci", "PrinterType", "Mrežni" }, new[] { "Stampaci", "IPAdress", "127.0.0.1" },
-                    new[] { "Stampaci", "TCPPort", port.ToString() }, new[] { "Stampaci", "ComPort", "" },
+                    new[] { "Stampaci", "PrinterType", comPort == "" ? "Mrežni" : "Serijski" }, new[] { "Stampaci", "IPAdress", comPort == "" ? "127.0.0.1" : "" },
+                    new[] { "Stampaci", "TCPPort", port.ToString() }, new[] { "Stampaci", "ComPort", comPort }, new[] { "Stampaci", "BaudRate", "" },
                     new[] { "Stampaci", "PaperWidth", "42" }, new[] { "Stampaci", "Name", "" },
                     new[] { "ENU", "InVAT", inVAT.ToString() }, new[] { "Objekat", "NameO", "Restoran Test" } })
                     db.fiscSettings.Add(new Setting { TYPE = s[0], KEY = s[1], VALUE = s[2], ENU = enu });
@@ -206,6 +207,14 @@ namespace eFiscalTray.Tests
             Print(row, false);
 
             Assert.True(new FileInfo("PRINTERDEBUG.txt").Length > before);
+            Assert.False(Printed(row));
+
+            var order = Registered(false, "ORDER");
+            PrinterSettings.PrintRecentOrders(EnuCode);
+            Assert.False(Printed(order));
+
+            Station(7002, port, true, "/nonexistent/ttyS0");
+            Print(row, false);
             Assert.False(Printed(row));
         }
 
