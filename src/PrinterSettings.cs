@@ -516,8 +516,7 @@ namespace eFiscalTray
             return new IPEndPoint(ip, port);
         }
         /// <summary>
-        /// Prints a barcode slip. It always returns true, because every exception is swallowed
-        /// here.
+        /// Prints a barcode slip. Returns false when the printing failed.
         /// </summary>
         public static bool PrintBarcode(string barcode, string room)
         {
@@ -580,17 +579,21 @@ namespace eFiscalTray
                             {
                                 // A serial failure retries the whole barcode print once. The
                                 // static flag stops the retry from recursing, and finally clears
-                                // it so the next call can retry again.
+                                // it so the next call can retry again; a failed retry fails this
+                                // call too.
                                 if (!retryingBarcode)
                                 {
                                     retryingBarcode = true;
                                     try
                                     {
-                                        PrintBarcode(barcode, room);
+                                        if (!PrintBarcode(barcode, room))
+                                            return false;
                                     }
                                     catch (Exception r) { }
                                     finally { retryingBarcode = false; }
                                 }
+                                else
+                                    throw;
                             }
                         }
                         else if (printerType == "USB" && printerName != null)
@@ -609,6 +612,7 @@ namespace eFiscalTray
                 }
                 catch (Exception r)
                 {
+                    return false;
                 }
 
                 return true;

@@ -212,10 +212,12 @@ namespace eFiscalTray.Tests
             var order = Registered(false, "ORDER");
             PrinterSettings.PrintRecentOrders(EnuCode);
             Assert.False(Printed(order));
+            Assert.False(PrinterSettings.PrintBarcode("4001234", "101"));
 
             Station(7002, port, true, "/nonexistent/ttyS0");
             Print(row, false);
             Assert.False(Printed(row));
+            Assert.False(PrinterSettings.PrintBarcode("4001234", "101"));
         }
 
         [Fact]
