@@ -168,7 +168,7 @@ namespace eFiscalTray.Fiscalization
             List<InvoiceItemType> checkSoFar = Micros.GetCheckFromOrders(orderRequests);
             foreach (var item in checkSoFar.Where(s => s.U == "kg"))
             {
-                var checkSoFarVoidedKg = checkSoFar.FirstOrDefault(s => s.N == item.N);
+                var checkSoFarVoidedKg = checkSoFar.FirstOrDefault(s => s.N == item.N && s.Q == -item.Q);
                 if (checkSoFarVoidedKg != null)
                 {
                     checkSoFarVoidedKg.Q = 0;
@@ -176,7 +176,7 @@ namespace eFiscalTray.Fiscalization
                 }
                 else
                 {
-                    var stornoKg = checkSoFar.FirstOrDefault(s => s.N == item.N);
+                    var stornoKg = checkSoFar.FirstOrDefault(s => s.N == item.N && s.Q * item.Q < 0);
                     if (stornoKg != null)
                     {
                         stornoKg.Q = stornoKg.Q + item.Q;
@@ -200,7 +200,7 @@ namespace eFiscalTray.Fiscalization
                     }
                     else
                     {
-                        var rabatTarget = checkSoFar.FirstOrDefault(s => s.N == rabatItem.N && rabatItem.UPA == s.UPA);
+                        var rabatTarget = checkSoFar.FirstOrDefault(s => s.N == rabatItem.N);
                         if (rabatTarget != null)
                         {
                             // Rewrites the earlier line to the complement of the discount and the
@@ -318,7 +318,7 @@ namespace eFiscalTray.Fiscalization
                             var remakin = receipt.Invoice.Items.ToList();
                             // The matched current item is removed from the check, so it is not
                             // fiscalized again as a new order.
-                            remakin.Remove(mozdaGriska);
+                            remakin.Remove(remakin.FirstOrDefault(s => s.N != c.N));
                             receipt.Invoice.Items = remakin.ToArray();
                             c.R = 100 - erD.R;
                             MutualMethods.CalculateItemValues(4, c);
@@ -410,9 +410,9 @@ namespace eFiscalTray.Fiscalization
                     }
                 }
             }
-            // Second pass, from the current check's side: a price change at the same quantity goes
-            // to the returns. Higher quantity, a different discount or a new article goes to the
-            // new orders.
+            // Second pass, from the current check's side: a price change at the same quantity
+            // returns the old line and orders the line at its new price. Higher quantity, a
+            // different discount or a new article goes to the new orders.
             foreach (var item in receipt.Invoice.Items)
             {
                 var c2c = checkSoFar.Where(s => s.N == item.N).ToList();
@@ -426,7 +426,7 @@ namespace eFiscalTray.Fiscalization
                     remainder.R = diff.R;
                     remainder.U = diff.U;
                     remainder.VR = diff.VR;
-                    remainder.Q = (item.Q - diff.Q);
+                    remainder.Q = diff.Q * -1;
                     remainder.UPA = diff.UPA;
                     remainder.UPB = remainder.UPA / ((1m + ((remainder.VR == 0) ? 0 : (remainder.VR / 100m))) * (1 - ((remainder.R == 0) ? 0 : (remainder.R / 100m))));
                     remainder.PA = remainder.UPA * Micros.ParseDecimalTotal(remainder.Q.ToString(App.ci));
@@ -439,6 +439,8 @@ namespace eFiscalTray.Fiscalization
                     remainder.RSpecified = true;
 
                     stornoOrders.Add(remainder);
+                    anyOrder = true;
+                    newOrders.Add(item);
                 }
                 else if (checkSoFar.Any(s => s.N == item.N && s.Q < item.Q) || !checkSoFar.Any(s => s.N == item.N))
                 {
