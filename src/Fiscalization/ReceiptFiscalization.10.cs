@@ -40,14 +40,14 @@ namespace eFiscalTray.Fiscalization
                 .ToList();
 
             // Follow-up candidates: unvoided, non-follow-up records with a positive amount, or
-            // corrections whose target is not voided. FirstOrDefault throws when no record has the
-            // referenced IKOF, which leaves that record out of the list.
+            // corrections whose target is not voided. A correction whose referenced IKOF is not in
+            // the batch is left out of the list.
             var subsequentInvs = orderRequests
                 .Where(a => a.VOIDED == false
                     && a.SUBSEQUENT == false
                     && (a.AMOUNT > 0
                         || (a.CORRECTIVE_REF != null
-                            && orderRequests.Where(b => b.IKOF == a.CORRECTIVE_REF).FirstOrDefault().VOIDED == false)))
+                            && orderRequests.Where(b => b.IKOF == a.CORRECTIVE_REF).FirstOrDefault()?.VOIDED == false)))
                 .ToList();
 
             // Every stored request is deserialised once, up front. One malformed REQUEST throws
@@ -125,7 +125,7 @@ namespace eFiscalTray.Fiscalization
             // from OicInv. Every field copied from the source record is found with First, which
             // throws when no record carries that key.
             orderRequests.AddRange(subInvs
-                .Where(a => ordersSoFar.Any(b => (a.Invoice.CorrectiveInv == null ? Misc.Get_IICOic(a.Invoice.Head.OicInv) : a.Invoice.CorrectiveInv.IICRef) == b.IKOF == false))
+                .Where(a => ordersSoFar.Any(b => (a.Invoice.CorrectiveInv == null ? Misc.Get_IICOic(a.Invoice.Head.OicInv) : a.Invoice.CorrectiveInv.IICRef) == b.IKOF) == false)
                 .Select(a => new FiscalRequest
                 {
                     AMOUNT = a.Invoice.Head.B_VAT + a.Invoice.Head.PDV,
@@ -187,9 +187,9 @@ namespace eFiscalTray.Fiscalization
                     if ((origInvs.Count + correctiveInvs.Count + subInvs.Count) == 0)
                     { break; }
 
-                    // A failure on one record is swallowed so the remaining records are still
-                    // printed and saved. The outer try stops the loop silently if enumerating the
-                    // list itself fails.
+                    // A failure on one record is reported with no receipt response, and the
+                    // remaining records are still printed and saved. The outer try stops the loop
+                    // silently if enumerating the list itself fails.
                     try
                     {
                         if (item.INVNO != null)
@@ -226,10 +226,9 @@ namespace eFiscalTray.Fiscalization
 
                             var isSum = false;
 
-                            // The print call is repeated until it returns a receipt response.
-                            // After the first failed attempt, isSum is switched to true, so every
-                            // later attempt uses the other mode. The loop has no attempt limit and
-                            // no exit on an exception thrown inside it.
+                            // The print call is tried once more, with isSum switched to true, when
+                            // the first attempt returns no receipt response. After that attempt the
+                            // loop ends with whatever came back.
                             while (true)
                             {
                                 htmlReqRes = SendeSlip.sendAndPrintToPrinter(request, item.INVNO, true, true, SharedSettings.Instance.ePOSPrinterIP,
@@ -239,7 +238,7 @@ namespace eFiscalTray.Fiscalization
                                 true,
                                 registerInvoiceResponse.Body.RegisterInvoice.InvoiceResult.SdcInvNum.ToString(), isSum);
 
-                                if (htmlReqRes.ReceiptResponse != null)
+                                if (htmlReqRes.ReceiptResponse != null || isSum)
                                 {
                                     break;
                                 }
@@ -352,8 +351,8 @@ namespace eFiscalTray.Fiscalization
 
                             HTMLReqRespM htmlReqRes;
 
-                            // The same retry rule applies as in the numbered branch: the loop
-                            // repeats with isSum set to true until a receipt response comes back.
+                            // The same retry rule applies as in the numbered branch: one more
+                            // attempt with isSum set to true when no receipt response comes back.
                             while (true)
                             {
                                 htmlReqRes = SendeSlip.sendAndPrintToPrinter(invoice, item.INVNO, true, true, SharedSettings.Instance.ePOSPrinterIP,
@@ -363,7 +362,7 @@ namespace eFiscalTray.Fiscalization
                                 true,
                                 registerInvoiceResponse.Body.RegisterInvoice.InvoiceResult.SdcInvNum.ToString(), isSum);
 
-                                if (htmlReqRes.ReceiptResponse != null)
+                                if (htmlReqRes.ReceiptResponse != null || isSum)
                                 {
                                     break;
                                 }
@@ -473,7 +472,14 @@ namespace eFiscalTray.Fiscalization
                         }
                         : null);
                     }
-                    catch { }
+                    catch
+                    {
+                        reports.Add(new DiagnosticsRaport<RegisterInvoiceRequest>
+                        {
+                            Request = (RegisterInvoiceRequest)new XmlSerializer(typeof(RegisterInvoiceRequest)).Deserialize(new StringReader(item.REQUEST)),
+                            ReceiptResponse = null
+                        });
+                    }
                 }
             }
             catch { }
@@ -618,8 +624,8 @@ namespace eFiscalTray.Fiscalization
                             }
                         });
 
-                        // The helper is repeated until it reports that nothing changed. It never
-                        // terminates if it keeps returning true.
+                        // The helper is repeated until it reports that nothing changed. It reports
+                        // a change only when it removed a line, so the list shrinks on every pass.
                         while (manageInvoiceItemTypes(listItems, aggSoFar, orderRequests)) { }
 
                         // Aggregated rows that belong to this receipt, either through its own
@@ -807,7 +813,7 @@ namespace eFiscalTray.Fiscalization
                                 .Where(b => b.VR == receipt.Invoice.InvoiceItems.FirstOrDefault(c => c.R != decimal.Zero).VR && b.R != decimal.Zero).Sum(b => b.PA)),
                                 NonTaxableAmount = 0,
                                 Turnover = eFiscal.Shared.FiscalService.Turnover.RegularTurnoverDomesticIncomplete,
-                                ChargeAmount = Math.Round(receipt.Invoice.InvoiceItems.Where(b => b.VR == receipt.Invoice.InvoiceItems.FirstOrDefault().VR && b.R != decimal.Zero).Sum(b => b.PA) * (receipt.Invoice.InvoiceItems.FirstOrDefault(b => b.VR == receipt.Invoice.InvoiceItems.FirstOrDefault(c => c.R != decimal.Zero).VR).VR / 100), 2),
+                                ChargeAmount = Math.Round(receipt.Invoice.InvoiceItems.Where(b => b.VR == receipt.Invoice.InvoiceItems.FirstOrDefault(c => c.R != decimal.Zero).VR && b.R != decimal.Zero).Sum(b => b.PA) * (receipt.Invoice.InvoiceItems.FirstOrDefault(b => b.VR == receipt.Invoice.InvoiceItems.FirstOrDefault(c => c.R != decimal.Zero).VR).VR / 100), 2),
                                 VATRate = Math.Abs(receipt.Invoice.InvoiceItems.First(b => b.R != decimal.Zero).VR)
                                 },
                             new eFiscal.Shared.FiscalService.SameTaxType
@@ -831,7 +837,7 @@ namespace eFiscalTray.Fiscalization
                                 .Where(b => b.VR == receipt.Invoice.InvoiceItems.FirstOrDefault(c => c.VR != decimal.Zero).VR).Sum(b => b.PA)),
                                             NonTaxableAmount = 0,
                                 Turnover = eFiscal.Shared.FiscalService.Turnover.RegularTurnoverDomesticIncomplete,
-                                ChargeAmount = Math.Abs(receipt.Invoice.InvoiceItems.Where(b => b.VR == receipt.Invoice.InvoiceItems.FirstOrDefault().VR && b.R != decimal.Zero).Sum(b => b.PA) * (receipt.Invoice.InvoiceItems.FirstOrDefault(b => b.VR == receipt.Invoice.InvoiceItems.FirstOrDefault(c => c.VR != decimal.Zero).VR).VR / 100)),
+                                ChargeAmount = Math.Abs(receipt.Invoice.InvoiceItems.Where(b => b.VR == receipt.Invoice.InvoiceItems.FirstOrDefault(c => c.VR != decimal.Zero).VR).Sum(b => b.PA) * (receipt.Invoice.InvoiceItems.FirstOrDefault(b => b.VR == receipt.Invoice.InvoiceItems.FirstOrDefault(c => c.VR != decimal.Zero).VR).VR / 100)),
                                 VATRate = Math.Abs(receipt.Invoice.InvoiceItems.First().VR)
                             }
                                     };
@@ -911,18 +917,20 @@ namespace eFiscalTray.Fiscalization
                             }
 
                             // This local function picks the tax group whose rate equals the first
-                            // matching item's rate. It then recomputes that group's charge as the
-                            // sum of PA times the rate, rounded to 2 places. For example, PA 100
-                            // at VR 25 gives 25.00.
+                            // matching item's rate: items with R for key "R", items without R
+                            // otherwise; when both groups share a rate, "R" takes the first group
+                            // and the other key the last. It then recomputes that group's charge as
+                            // the sum of its items' PA times the rate, rounded to 2 places. For
+                            // example, PA 100 at VR 25 gives 25.00.
                             SameTaxType aggregatedSameTax(string key)
                             {
-                                return sameTaxTypes.Where(c => c.VATRate == receipt.Invoice.InvoiceItems.Where(b => key == "R" ? b.R != decimal.Zero : true).FirstOrDefault().VR)
+                                return (key == "R" ? sameTaxTypes : sameTaxTypes.Reverse()).Where(c => c.VATRate == receipt.Invoice.InvoiceItems.Where(b => key == "R" ? b.R != decimal.Zero : b.R == decimal.Zero).FirstOrDefault().VR)
                                             .Select(s =>
                                              {
                                                  s.ChargeAmount = Math.Round(receipt.Invoice.InvoiceItems
-                                                     .Where(d => d.VR == s.VATRate && (key == "R" ? d.R != decimal.Zero : true))
+                                                     .Where(d => d.VR == s.VATRate && (key == "R" ? d.R != decimal.Zero : d.R == decimal.Zero))
                                                      .Sum(b => b.PA)
-                                                     * (receipt.Invoice.InvoiceItems.FirstOrDefault(d => d.VR == s.VATRate && (key == "R" ? d.R != decimal.Zero : true)).VR / 100), 2);
+                                                     * (receipt.Invoice.InvoiceItems.FirstOrDefault(d => d.VR == s.VATRate && (key == "R" ? d.R != decimal.Zero : d.R == decimal.Zero)).VR / 100), 2);
 
                                                  return s;
                                              })
@@ -1046,7 +1054,7 @@ namespace eFiscalTray.Fiscalization
 
         /// <summary>
         /// This method removes list lines that pair off against aggregated rows by code, quantity,
-        /// price and rate, and trims partial quantities. It returns true when it changed anything.
+        /// price and rate, and trims partial quantities. It returns true when it removed a line.
         /// aggSoFar is filtered only in the local copy, so the caller's sequence is unchanged.
         /// </summary>
         private static bool manageInvoiceItemTypes(List<InvoiceItemType> listItems, IEnumerable<dynamic> aggSoFar, List<FiscalRequest> orderRequests)
@@ -1165,13 +1173,17 @@ namespace eFiscalTray.Fiscalization
 
                                                     left = 0;
 
+                                                    keepGoing = true;
+
                                                     break;
                                                 }
                                                 else { break; }
                                             }
-
-                                            keepGoing = true;
                                         }
+
+                                        // Another pass would find the same lines and rows, so the
+                                        // search ends here whether or not a line was removed.
+                                        break;
                                     }
                                     else { break; }
                                 }
