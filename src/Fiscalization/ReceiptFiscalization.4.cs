@@ -68,6 +68,7 @@ namespace eFiscalTray.Fiscalization
                 string toBeVoidedErr = MutualMethods.StornoRequests(toBeVoided, receipt.Operator, null);
 
                 if (App.logging) App.Log("CalculateOrder() toBeVoidedErr:" + toBeVoidedErr, receipt.MICROS_ID);
+                if (toBeVoidedErr != "") return toBeVoidedErr;
                 // The orders just voided are taken out so the item comparison below does not count
                 // them again.
                 ooo = ooo.Where(a => a.IKOF == null || (a.STORNO_REF != "ORDER S" && a.REFDOC == null) || (amountFix && a.TABLE_NUMBER == receipt.TableNo)).ToList();

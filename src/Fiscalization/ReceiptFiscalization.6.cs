@@ -113,6 +113,10 @@ namespace eFiscalTray.Fiscalization
                 {
                     App.Log("CalculateOrder() toBeVoidedErr:" + toBeVoidedErr, receipt.MICROS_ID);
                 }
+                if (toBeVoidedErr != "")
+                {
+                    return toBeVoidedErr;
+                }
                 // Discount rows are dropped after voiding, so the steps below work only on the
                 // ordinary orders.
                 ooo = ooo.Where(s => s.STORNO_REF != "REQUEST").ToList();
