@@ -41,11 +41,10 @@ namespace eFiscalTray.Controls
                 this.lblKodHotela.Visible = false;
             }
 
-            // This lookup assumes a HOTELCODE row matches App.hotelCode; when none does,
-            // FirstOrDefault returns null and reading PLACEHOLDER2 throws.
+            // When no HOTELCODE row matches App.hotelCode, no hotel is shown.
             if(App.hotelCode != null && App.hotelCode != "")
             {
-                this.cbxHotelCode.Text = db.fiscMisc.FirstOrDefault(a => a.TYPE == "HOTELCODE" && a.PLACEHOLDER1 == App.hotelCode).PLACEHOLDER2;
+                this.cbxHotelCode.Text = db.fiscMisc.FirstOrDefault(a => a.TYPE == "HOTELCODE" && a.PLACEHOLDER1 == App.hotelCode)?.PLACEHOLDER2;
             }
         }
 
@@ -65,9 +64,11 @@ namespace eFiscalTray.Controls
 
                 txtLogoObjekta.Text = openFileDialog.FileName;
 
-                // The file path is written right away, not on a later save, and this needs an
-                // existing LogoO row for this ENU.
-                db.fiscSettings.Where(x => x.TYPE == "Objekat" && x.KEY == "LogoO" && x.ENU == enuId).FirstOrDefault().VALUE = txtLogoObjekta.Text;
+                // The file path is written right away to this ENU's LogoO row; with no such row it
+                // stays in the box, and the settings' save writes it.
+                var logo = db.fiscSettings.Where(x => x.TYPE == "Objekat" && x.KEY == "LogoO" && x.ENU == enuId).FirstOrDefault();
+                if (logo != null)
+                    logo.VALUE = txtLogoObjekta.Text;
 
                 db.SaveChanges();
             }

@@ -152,6 +152,7 @@ namespace eFiscalTray.Tests
         [Fact]
         public void ObjectSettingsHidesTheHotelCodeWhenThereIsNone()
         {
+            App.hotelCode = "DL92" + run + "X";
             var control = new ObjectSettings();
             Assert.False(control.Controls.Find("cbxHotelCode", true).Single().Visible);
             Assert.False(control.Controls.Find("lblKodHotela", true).Single().Visible);
@@ -161,7 +162,6 @@ namespace eFiscalTray.Tests
         public void ObjectSettingsWritesThePickedLogoToItsSettingsRow()
         {
             var enu = NewEnu(3, "dl920aa003");
-            App.AddRows(enu.ID);
             App.id = enu.ID;
             string logo = Path.Combine(Path.GetTempPath(), "dl92logo.png");
             File.WriteAllBytes(logo, new byte[] { 0x89, 0x50, 0x4E, 0x47 });
@@ -171,17 +171,25 @@ namespace eFiscalTray.Tests
             form.Controls.Add(control);
             form.Show();
             // Answers the file dialog as a user would: types the path and presses Open.
-            var timer = new Timer { Interval = 300 };
-            timer.Tick += (s, e) =>
+            void Pick()
             {
-                var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Open");
-                if (dialog == null) return;
-                timer.Stop();
-                dialog.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = logo;
-                dialog.Controls.OfType<Button>().First(b => b.Text == "Open").PerformClick();
-            };
-            timer.Start();
-            ((Button)control.Controls.Find("btnSelectFolder", true).Single()).PerformClick();
+                var timer = new Timer { Interval = 300 };
+                timer.Tick += (s, e) =>
+                {
+                    var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Open");
+                    if (dialog == null) return;
+                    timer.Stop();
+                    dialog.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = logo;
+                    dialog.Controls.OfType<Button>().First(b => b.Text == "Open").PerformClick();
+                };
+                timer.Start();
+                ((Button)control.Controls.Find("btnSelectFolder", true).Single()).PerformClick();
+            }
+            // With no LogoO row yet the path stays in its box for the settings' save.
+            Pick();
+            Assert.Equal(logo, control.Controls.Find("txtLogoObjekta", true).Single().Text);
+            App.AddRows(enu.ID);
+            Pick();
             form.Close();
 
             using (var check = new FiscalContext())
