@@ -42,7 +42,7 @@ namespace eFiscalTray
                 return;
             }
 
-            decimal x = decimal.Parse(txtIznos.Text);
+            decimal x = decimal.Parse(txtIznos.Text, App.ci);
             decimal stanjeKase = _stanjeKase.UkupnoStanje();
 
             // The same request object is sent by both the withdrawal branch and the deposit
@@ -113,12 +113,13 @@ namespace eFiscalTray
 
         private void txtIznos_KeyPress(object sender, KeyPressEventArgs e)
         {
+            // Digits, backspace and one decimal point after a digit; no minus sign.
             if (e.KeyChar == '-')
-                return;
+                e.Handled = true;
 
             if (!Char.IsDigit(e.KeyChar)
-                || e.KeyChar == (char)Keys.Back
-                || (!string.IsNullOrWhiteSpace(txtIznos.Text) && !txtIznos.Text.Contains('.') && e.KeyChar == '.'))
+                && e.KeyChar != (char)Keys.Back
+                && !(!string.IsNullOrWhiteSpace(txtIznos.Text) && !txtIznos.Text.Contains('.') && e.KeyChar == '.'))
                 e.Handled = true;
         }
 

@@ -114,12 +114,23 @@ namespace eFiscalTray.Tests
         static void Click(Control form, string name) => Get<Button>(form, name).PerformClick();
         static string Money(decimal x) => string.Format("{0:0.00}", x);
 
+        // Types the text key by key into the box, as its KeyPress handler lets through.
+        static void Type(TextBox box, string text)
+        {
+            foreach (char c in text)
+            {
+                var key = new KeyPressEventArgs(c);
+                typeof(Control).GetMethod("OnKeyPress", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { key });
+                if (!key.Handled) box.AppendText(c.ToString());
+            }
+        }
+
         static void Enter(Form owner, string button, string amount, DateTime? date = null)
         {
             Modal<UnosDepozita>(() => Click(owner, button), d =>
             {
                 if (date != null) Get<DateTimePicker>(d, "depositDate").Value = date.Value;
-                Get<TextBox>(d, "txtIznos").Text = amount;
+                Type(Get<TextBox>(d, "txtIznos"), amount);
                 Click(d, "btnPotvrdi");
             });
         }
@@ -150,19 +161,19 @@ namespace eFiscalTray.Tests
             using (var form = new StanjeKase())
             {
                 form.Show();
-                Enter(form, "btnUnesiDepozit", "100");
+                Enter(form, "btnUnesiDepozit", "100.50");
                 CashReceipt(30m);
                 Enter(form, "btnPodizanje", "50");
 
                 Assert.Empty(closer.Texts);
-                Assert.Equal(Money(100), Get<TextBox>(form, "txtPocetnoStanje").Text);
+                Assert.Equal(Money(100.50m), Get<TextBox>(form, "txtPocetnoStanje").Text);
                 Assert.Equal(Money(30), Get<TextBox>(form, "txtGotovina").Text);
                 Assert.Equal(Money(50), Get<TextBox>(form, "txtPodizanje").Text);
-                Assert.Equal(Money(80), Get<TextBox>(form, "txtStanje").Text);
+                Assert.Equal(Money(80.50m), Get<TextBox>(form, "txtStanje").Text);
             }
             var deposits = Deposits();
             Assert.Equal(new[] { "RegisterCashDepositInitial", "RegisterCashDepositWithdraw" }, deposits.Select(a => a.REQUEST_TYPE));
-            Assert.Equal(new decimal?[] { 100m, 50m }, deposits.Select(a => a.AMOUNT));
+            Assert.Equal(new decimal?[] { 100.50m, 50m }, deposits.Select(a => a.AMOUNT));
             Assert.All(deposits, a => Assert.NotNull(a.FCDC));
         }
 
@@ -175,9 +186,10 @@ namespace eFiscalTray.Tests
                 form.Show();
                 Enter(form, "btnUnesiDepozit", "100", DateTime.Now.AddDays(-3));
                 Enter(form, "btnPodizanje", "31");
+                Enter(form, "btnPodizanje", "-3-1");
                 Enter(form, "btnUnesiDepozit", "100");
             }
-            Assert.Equal(new[] { "Nije moguće unijeti depozit za više od 2 dana unazad.", "Nema dovoljno novca u kasi.", "Depozit je već unesen." }, closer.Texts);
+            Assert.Equal(new[] { "Nije moguće unijeti depozit za više od 2 dana unazad.", "Nema dovoljno novca u kasi.", "Nema dovoljno novca u kasi.", "Depozit je već unesen." }, closer.Texts);
             Assert.Empty(Deposits());
         }
 
