@@ -55,11 +55,9 @@ namespace eFiscalTray
             }
             catch (Exception ex)
             {
-                // On any failure the error is shown, the UI thread waits two seconds and the whole
-                // refresh is retried; this repeats until a query succeeds.
+                // On any failure the error is shown once and the figures stay as they were; the
+                // cashier tries again by reopening the form.
                 MessageBox.Show("Loša veza sa bazom, pokušajte ponovo." + Environment.NewLine + ex.Message + Environment.NewLine + ex.InnerException?.Message);
-                System.Threading.Thread.Sleep(2000);
-                RefreshData();
             }
 
         }

@@ -194,6 +194,26 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
+        public void Cash_state_reports_a_failing_database_once()
+        {
+            using (var db = new FiscalContext(false, false))
+            {
+                // The table comes back after 3 s, or at the end.
+                void Back() => db.Database.ExecuteSqlCommand("alter table if exists fiscalrequests_t8 rename to fiscalrequests");
+                db.Database.ExecuteSqlCommand("alter table fiscalrequests rename to fiscalrequests_t8");
+                using (var back = new Timer { Interval = 3000 })
+                    try
+                    {
+                        back.Tick += (s, e) => { back.Stop(); Back(); };
+                        back.Start();
+                        using (new StanjeKase()) { }
+                    }
+                    finally { Back(); }
+            }
+            Assert.StartsWith("Loša veza sa bazom, pokušajte ponovo.", Assert.Single(closer.Texts));
+        }
+
+        [Fact]
         public void Operator_is_added_and_edited_and_a_wrong_code_or_empty_name_is_refused()
         {
             using (var form = new Operatori())
