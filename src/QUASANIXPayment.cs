@@ -58,7 +58,8 @@ namespace eFiscalTray
             }
 
             // A buyer is attached only when both the name and the ID are filled. Either one alone
-            // gives a payment with no buyer.
+            // gives a payment with no buyer, whatever an earlier, unconfirmed attempt set.
+            buyer = null;
             if(txt_buyerName.Text.Trim() != "" && txt_PIB.Text != "")
             {
                 buyer = new BuyerType();
@@ -103,6 +104,7 @@ namespace eFiscalTray
                 return;
             }
 
+            buyer = null;
             if (txt_buyerName.Text.Trim() != "" && txt_PIB.Text != "")
             {
                 buyer = new BuyerType();
@@ -180,7 +182,8 @@ namespace eFiscalTray
 
         private void txt_PIB_TextChanged(object sender, EventArgs e)
         {
-            if (txt_PIB.Text.Trim() == "" && !isCompany && txt_buyerName.Text.Trim() != "")
+            // While the cashier is in the box it stays empty; leaving it empty refills the zeros.
+            if (txt_PIB.Text.Trim() == "" && !isCompany && txt_buyerName.Text.Trim() != "" && ActiveControl != txt_PIB)
                 txt_PIB.Text = "00000000";
         }
 

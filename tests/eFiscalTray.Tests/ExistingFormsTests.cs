@@ -214,6 +214,23 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
+        public void Payment_dialog_leaves_the_ID_box_to_the_cashier()
+        {
+            using (var form = new QUASANIXPayment(10m))
+            {
+                form.Show();
+                Get<TextBox>(form, "txt_buyerName").Text = "Ana";
+                Get<CheckBox>(form, "cbx_person").Checked = true;
+                var id = Get<TextBox>(form, "txt_PIB");
+                Assert.Equal("00000000", id.Text);
+                id.Focus();
+                Assert.Equal("", id.Text);
+                Type(id, "12345678");
+                Assert.Equal("12345678", id.Text);
+            }
+        }
+
+        [Fact]
         public void Operator_is_added_and_edited_and_a_wrong_code_or_empty_name_is_refused()
         {
             using (var form = new Operatori())
