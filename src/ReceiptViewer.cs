@@ -20,6 +20,7 @@ namespace eFiscalTray
 
         public ReceiptViewer()
         {
+            InitializeComponent();
             RunReport();
         }
 
@@ -28,6 +29,7 @@ namespace eFiscalTray
         private void RunReport()
         {
             var rpt = new RacunA4();
+            CRReceiptViewer.ReportSource = rpt;
         }
 
         #endregion

@@ -231,6 +231,13 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
+        public void Receipt_viewer_shows_its_report()
+        {
+            using (var viewer = new ReceiptViewer())
+                Assert.StartsWith("RacunA4", Get<Control>(viewer, "CRReceiptViewer").Controls[0].Text);
+        }
+
+        [Fact]
         public void Operator_is_added_and_edited_and_a_wrong_code_or_empty_name_is_refused()
         {
             using (var form = new Operatori())
