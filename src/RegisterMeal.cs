@@ -681,10 +681,10 @@ namespace eFiscalTray
         /// </summary>
         void dgvGuestsInRoom_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
         {
-            var celltime = (DateTime)dgvGuestsInRoom.Rows[e.RowIndex].Cells["DEPARTURE"].Value;
             if (e.RowIndex >= 0)
             {
-                if (((DateTime)dgvGuestsInRoom.Rows[e.RowIndex].Cells["DEPARTURE"].Value).Hour != 0 || ((DateTime)dgvGuestsInRoom.Rows[e.RowIndex].Cells["DEPARTURE"].Value).Minute != 0)
+                var celltime = (DateTime)dgvGuestsInRoom.Rows[e.RowIndex].Cells["DEPARTURE"].Value;
+                if (celltime.Hour != 0 || celltime.Minute != 0)
                     e.CellStyle.BackColor = Color.PaleVioletRed;
             }
         }
