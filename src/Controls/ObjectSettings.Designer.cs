@@ -10,6 +10,8 @@ namespace eFiscalTray.Controls
             {
                 components.Dispose();
             }
+            if (disposing)
+                db.Dispose();
             base.Dispose(disposing);
         }
 
