@@ -107,9 +107,10 @@ namespace eFiscalTray
             {
                 requests = requests.Where(a => a.IKOF != ikofToBeRemoved);
                 return;
-            }else{
+            }else if (App.appType != App.AppType.PRINTANDBASIC && App.appType != App.AppType.PRINTANDBASICINVOICEONLY){
                 // A full refresh lists at most the 100 newest database requests that have an IKOF
-                // but no FIC, have a non-zero amount and are not marked fiscalized.
+                // but no FIC, have a non-zero amount and are not marked fiscalized; the two
+                // print-and-basic app types keep the list the constructor built for them.
                 this.requests = from a in db.fiscRequests
                                 where
                                 a.AMOUNT != 0 &&
@@ -163,8 +164,8 @@ namespace eFiscalTray
                         continue;
                     }
 
-                    // Files that contain any ORDER payment line are not listed.
-                    if (all.Any(a => a.PAYMENT_TYPE == "ORDER")) { continue; }
+                    // Files without bill lines, or that contain any ORDER payment line, are not listed.
+                    if (all.Count == 0 || all.Any(a => a.PAYMENT_TYPE == "ORDER")) { continue; }
 
                     SpasoftItem first = all.FirstOrDefault();
                     var invID = first.INV_ID.ToString();
@@ -204,13 +205,13 @@ namespace eFiscalTray
                     var fileName = item.FullName;
                     if(fileName.Contains("_"))
                     {
-                        string contents = File.ReadAllText(fileName);
-                        // The JSON body is cut from the first '{' to the last '}' in the file, so
-                        // text before or after the object is dropped.
-                        int idxTmp = Micros.Reverse(contents).IndexOf('}');
-                        contents = contents.Substring(contents.IndexOf('{'), contents.Length - (idxTmp) - contents.IndexOf('{'));
-
                         try{
+                            string contents = File.ReadAllText(fileName);
+                            // The JSON body is cut from the first '{' to the last '}' in the file, so
+                            // text before or after the object is dropped.
+                            int idxTmp = Micros.Reverse(contents).IndexOf('}');
+                            contents = contents.Substring(contents.IndexOf('{'), contents.Length - (idxTmp) - contents.IndexOf('{'));
+
                             var inv = JsonConvert.DeserializeObject<RegisterInvoiceRequest>(contents);
                             var invID = inv.MICROS_ID;
                             var invNo = inv.MICROS_NO;
@@ -242,7 +243,7 @@ namespace eFiscalTray
             // Rows built from an exported receipt file or an ERP text file carry this exact
             // message in the error column; it is the only marker that separates them from database
             // rows, so it must match the text used when those rows are built.
-            if (this.dataGridView1.Rows[rowIndex].Cells["Greska"].Value.ToString() == "Nema registrovanog pokušaja fiskalizacije.")
+            if (this.dataGridView1.Rows[rowIndex].Cells["Greska"].Value?.ToString() == "Nema registrovanog pokušaja fiskalizacije.")
             {
                 try
                 {
@@ -569,6 +570,7 @@ namespace eFiscalTray
                 }
             }catch(Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
 

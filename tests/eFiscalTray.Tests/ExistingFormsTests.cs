@@ -385,5 +385,53 @@ namespace eFiscalTray.Tests
                 Assert.Empty(db.fiscRequests.Where(r => r.IKOF == b.IKOF && r.FIC != null));
             }
         }
+
+        // Runs test with the PMS's export folder and the working folder (where C:\Intel\ lies under Mono) in a folder of its own.
+        static void InFolder(Action<string> test)
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "t8-" + Guid.NewGuid().ToString("N"))).FullName;
+            var (cwd, folder) = (Environment.CurrentDirectory, App.fileFolder);
+            (Environment.CurrentDirectory, App.fileFolder) = (dir, dir);
+            try { test(dir); }
+            finally { (Environment.CurrentDirectory, App.fileFolder) = (cwd, folder); Directory.Delete(dir, true); }
+        }
+
+        const string CsvHeader = "INV_ID;INV_NO;INV_DATE;ITEM_TYPE;ITEM_CODE;ITEM_NAME;UNIT;QUANTITY;PRICE;VAT_RATE;PAYMENT_TYPE;PAYMENT_AMOUNT\n";
+
+        [Fact]
+        public void Old_unfiscalized_list_opens_past_a_bare_CSV_or_ERP_file_keeps_the_print_types_list_and_resends_an_unfinished_request()
+        {
+            var a = Unsent(ExistingFormsFixture.Bill + 20, 3m);
+            var b = Unsent(ExistingFormsFixture.Bill + 21, 4m);
+            App.company = "T8";
+            using (var db = new FiscalContext(false, false))
+            {
+                db.fiscRequests.Find(a.ID).ERROR = null; // its send never ended
+                db.fiscRequests.Find(b.ID).FISCALIZED = null;
+                db.SaveChanges();
+            }
+            InFolder(dir =>
+            {
+                File.WriteAllText(Path.Combine(dir, "racun.csv"), CsvHeader);
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory("C:\\Intel\\").FullName, "ROOM_1.txt"), "prekinut izvoz");
+                foreach (var (type, listed) in new[] { (App.AppType.FILE, new[] { a.IKOF }), (App.AppType.ERP, new[] { a.IKOF }), (App.AppType.PRINTANDBASIC, new[] { a.IKOF, b.IKOF }) })
+                {
+                    App.appType = type;
+                    using (var form = new NefiskalizovaniRacuni())
+                        Assert.Equal(listed.OrderBy(x => x), Get<DataGridView>(form, "dataGridView1").Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["IKOF"].Value).OrderBy(x => x));
+                }
+                using (var form = new NefiskalizovaniRacuni())
+                {
+                    var grid = Get<DataGridView>(form, "dataGridView1");
+                    var row = grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["IKOF"].Value == a.IKOF);
+                    typeof(NefiskalizovaniRacuni).GetMethod("dataGridView1_CellClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Invoke(form, new object[] { grid, new DataGridViewCellEventArgs(grid.Columns["Fiskalizacija"].Index, row.Index) });
+                }
+            });
+            Assert.Empty(closer.Texts);
+            using (var db = new FiscalContext(false, false))
+                Assert.Single(db.fiscRequests.Where(r => r.IKOF == a.IKOF && r.FIC != null));
+        }
+
     }
 }
