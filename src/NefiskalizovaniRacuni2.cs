@@ -353,12 +353,12 @@ namespace eFiscalTray
                     // A GDI+ error is treated as success, along with an empty result.
                     if (fiscalizationError == null || fiscalizationError == "" || fiscalizationError == "A generic error occurred in GDI+.")
                     {
-                        if (fiscalizationError != "Greska! Racun je vec fiskalizovan!"
+                        if (fiscalizationError == null || (fiscalizationError != "Greska! Racun je vec fiskalizovan!"
                             && !fiscalizationError.Contains("The TIN")
                             && !fiscalizationError.Contains("XML validation against")
                             && fiscalizationError != "Iznos racuna ne odgovara stavkama. Molimo provjerite stavke."
                             && !fiscalizationError.ToUpper().StartsWith("GRESKA!")
-                            && fiscalizationError != "Order nije u potpunosti storniran. Molimo provjerite ordere.")
+                            && fiscalizationError != "Order nije u potpunosti storniran. Molimo provjerite ordere."))
                         {
                             if (App.appType == App.AppType.spasoft)
                             {
@@ -442,8 +442,8 @@ namespace eFiscalTray
                 }
                 else if (error.StartsWith("Nefiskalizovan: "))
                 {
-                    // orgjed is parsed with App.ci. A non-numeric value throws and is swallowed by
-                    // the catch below.
+                    // orgjed is parsed with App.ci. A non-numeric value throws, and the catch below
+                    // shows its message.
                     eFiscalTray.Fiscalization.ReceiptFiscalization.ProcessOperaReceipt(int.Parse(orgjed, App.ci));
                 }
                 else
@@ -584,7 +584,7 @@ namespace eFiscalTray
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message);
             }
         }
 

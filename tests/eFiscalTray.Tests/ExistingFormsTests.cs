@@ -433,5 +433,24 @@ namespace eFiscalTray.Tests
                 Assert.Single(db.fiscRequests.Where(r => r.IKOF == a.IKOF && r.FIC != null));
         }
 
+        [Fact]
+        public void Unfiscalized_list_shows_why_a_checked_export_file_was_not_sent()
+        {
+            App.appType = App.AppType.postec;
+            InFolder(dir =>
+            {
+                var file = Path.Combine(dir, "racun.csv");
+                File.WriteAllText(file, CsvHeader + $"{ExistingFormsFixture.Bill};7;{DateTime.Now:yyyy-MM-dd HH:mm:ss};P;1;Kafa;kom;1;2.00;21;BANKNOTE;0\n");
+                using (var form = new NefiskalizovaniRacuni2())
+                {
+                    form.Show();
+                    var row = Get<DataGridView>(form, "unfiscalizedChecksDGV").Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[10].Value == file);
+                    row.Cells[3].Value = true;
+                    File.Delete(file);
+                    Click(form, "FiscalizeRows");
+                }
+                Assert.Contains(closer.Texts, t => t.Contains("racun.csv"));
+            });
+        }
     }
 }
