@@ -304,7 +304,7 @@ namespace eFiscalTray
             }
 
             // Input is either "number" or "number/reservation". The first form leaves zwin at -1,
-            // which later means "any reservation". int.Parse throws on anything else.
+            // which later means "any reservation". Anything else is refused with a message.
             int broj = -1; // broj racuna - npr 27 ako je "27/3"
             int zwin = -1; // broj rezervacije - npr 3 ako je "27/3"
             // A leading or trailing "S" (either case) marks a void request. Every S is stripped
@@ -348,12 +348,16 @@ namespace eFiscalTray
             }
             else if (txtReceiptNumber.Text.Contains("/"))
             {
-                broj = int.Parse(txtReceiptNumber.Text.Substring(0, txtReceiptNumber.Text.IndexOf('/')));
-                zwin = int.Parse(txtReceiptNumber.Text.Substring(txtReceiptNumber.Text.IndexOf('/') + 1));
+                if (!int.TryParse(txtReceiptNumber.Text.Substring(0, txtReceiptNumber.Text.IndexOf('/')), out broj) || !int.TryParse(txtReceiptNumber.Text.Substring(txtReceiptNumber.Text.IndexOf('/') + 1), out zwin))
+                {
+                    MessageBox.Show("Broj računa nije ispravan!", "Greška", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
             }
-            else
+            else if (!int.TryParse(txtReceiptNumber.Text, out broj))
             {
-                broj = int.Parse(txtReceiptNumber.Text);
+                MessageBox.Show("Broj računa nije ispravan!", "Greška", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
             }
             var ci = App.ci;
             var zwinString = zwin.ToString(ci);
@@ -380,7 +384,7 @@ namespace eFiscalTray
             string query = "";
             var parameters = new List<object>();
             // When hotelCode is set, the query filters by hotel and ignores zwin. The number is
-            // interpolated directly because int.Parse has already forced it to an integer.
+            // interpolated directly because int.TryParse has already forced it to an integer.
             if (App.hotelCode != null && App.hotelCode != "")
             {
                 query = $"select trxno, zwin_id, id, id1, racun_br, ind, kod_operator, kupac, pib, adresa, grad, drzava, sifra_usluge, opis_usluge, grupa_usluge, vrsta_placanja, kolicina, cijena_bruto, bruto, neto, pdv, manuelno, datum_izdavanja, datum, storno from fiskalizacija where racun_br = {broj} and HOTELCODE = :hotelCode";

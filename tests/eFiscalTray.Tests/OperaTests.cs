@@ -239,6 +239,15 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
+        public void Bill_number_that_is_not_a_number_is_refused_with_a_message()
+        {
+            Fiscalize("12a");
+            Fiscalize("12/x");
+
+            Assert.Equal(new[] { "Broj računa nije ispravan!", "Broj računa nije ispravan!" }, closer.Texts);
+        }
+
+        [Fact]
         public void Bill_older_than_two_days_is_refused()
         {
             PlainBill(Bill(4), DateTime.Now.AddDays(-3));
