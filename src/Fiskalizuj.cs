@@ -572,7 +572,7 @@ namespace eFiscalTray
             // On a non-negative-payment receipt, each negative line is netted against a line with
             // the same service code and PDV. An exact opposite removes both lines. A larger
             // positive line is merged with it by GroupFiskalizacijaRows. Otherwise all lines with
-            // that code are grouped, and zero-price results are dropped.
+            // that code and PDV are grouped, and zero-price results are dropped.
             if (rows.Any(a => a.BRUTO < 0 && a.VRSTA_PLACANJA == "R") && !(avans < 0))
             {
                 now = DateTime.Now;
@@ -605,9 +605,7 @@ namespace eFiscalTray
                     {
                         List<Fiskalizacija> l = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.PDV == item.PDV).ToList();
                         l = Opera.GroupFiskalizacijaRows(l);
-                        // This removes every row with that service code regardless of PDV, not
-                        // only the grouped ones.
-                        rows = rows.Where(a => a.SIFRA_USLUGE != item.SIFRA_USLUGE).ToList();
+                        rows = rows.Where(a => !(a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.PDV == item.PDV)).ToList();
                         rows.AddRange(l.Where(a => a.CIJENA_BRUTO != 0));
                     }
                 }
@@ -624,9 +622,9 @@ namespace eFiscalTray
                         rows.Remove(row1);
                         rows.Remove(item);
                     }
-                    else if (rows.Any(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO >= (item.BRUTO * -1) && a.PDV == item.PDV))
+                    else if (rows.Any(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO <= (item.BRUTO * -1) && a.PDV == item.PDV))
                     {
-                        Fiskalizacija row1 = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO > (item.BRUTO * -1) && a.PDV == item.PDV).FirstOrDefault();
+                        Fiskalizacija row1 = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO < (item.BRUTO * -1) && a.PDV == item.PDV).FirstOrDefault();
                         rows.Remove(row1);
                         rows.Remove(item);
                         List<Fiskalizacija> l = new List<Fiskalizacija>
@@ -641,7 +639,7 @@ namespace eFiscalTray
                     {
                         List<Fiskalizacija> l = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.PDV == item.PDV).ToList();
                         l = Opera.GroupFiskalizacijaRows(l);
-                        rows = rows.Where(a => a.SIFRA_USLUGE != item.SIFRA_USLUGE).ToList();
+                        rows = rows.Where(a => !(a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.PDV == item.PDV)).ToList();
                         rows.AddRange(l);
                     }
                 }

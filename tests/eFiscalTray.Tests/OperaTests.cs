@@ -248,6 +248,31 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
+        public void Netted_lines_keep_the_lines_of_their_code_at_another_VAT_rate()
+        {
+            // A discount larger than each night (bill 20), a refund with a correction line (bill 21); breakfast
+            // has the nights' code at 7%.
+            Line(Bill(20), "101", "Nocenje", 1, 30m, "21", DateTime.Now);
+            Line(Bill(20), "101", "Nocenje", 1, 30m, "21", DateTime.Now);
+            Line(Bill(20), "101", "Popust", -1, 50m, "21", DateTime.Now);
+            Line(Bill(20), "101", "Dorucak", 2, 10m, "7", DateTime.Now);
+            Line(Bill(20), "G", "Gotovina", 1, 30m, "P", DateTime.Now, "G");
+            Line(Bill(21), "101", "Korekcija", 1, 10m, "21", DateTime.Now);
+            Line(Bill(21), "101", "Nocenje", -1, 8m, "21", DateTime.Now);
+            Line(Bill(21), "101", "Dorucak", -2, 10m, "7", DateTime.Now);
+            Line(Bill(21), "300", "Povrat", -1, 60m, "21", DateTime.Now);
+            Line(Bill(21), "G", "Gotovina", 1, -78m, "P", DateTime.Now, "G");
+
+            foreach (var (bill, amount) in new[] { (Bill(20), 30m), (Bill(21), -78m) })
+            {
+                Fiscalize(bill);
+                var row = Assert.Single(Requests(bill));
+                Assert.Equal(amount, row.AMOUNT);
+                Assert.Contains(MutualMethods.DeserializeRequest(row).Invoice.Items, a => a.VR == 7);
+            }
+        }
+
+        [Fact]
         public void Bill_older_than_two_days_is_refused()
         {
             PlainBill(Bill(4), DateTime.Now.AddDays(-3));
