@@ -762,9 +762,12 @@ namespace eFiscalTray
                             if (db.fiscData.Any(a => a.IKOF == fisc.IKOF))
                             {
                                 var obj = db.fiscRequests.Where(x => (x.IND == "O" || x.IND == "F") && ((x.ORGJED == null && x.INVNO == broj) || (x.ORGJED != null && x.ORGJED == broj)) && (x.DATUM_RACUNA.Year == godinaIzdavanja || x.DATUM_RACUNA.Year == DateTime.Now.Year) && x.ORG == id && x.FIC != null && x.ERROR != null && x.ORDERS == false && (hotelCode == null || hotelCode == "" || x.HOTELCODE == hotelCode)).FirstOrDefault();
-                                obj.TABLE_NUMBER = obj.ERROR;
-                                obj.ERROR = null;
-                                db.SaveChanges();
+                                if (obj != null)
+                                {
+                                    obj.TABLE_NUMBER = obj.ERROR;
+                                    obj.ERROR = null;
+                                    db.SaveChanges();
+                                }
                             }
                             else
                             {
@@ -848,9 +851,12 @@ namespace eFiscalTray
                                 // GROUP_CODE and ERROR is cleared. This is the same pattern as
                                 // above, but in a different column.
                                 var obj = db.fiscRequests.Where(x => (x.IND == "O" || x.IND == "F") && ((x.ORGJED == null && x.INVNO == broj) || (x.ORGJED != null && x.ORGJED == broj)) && (x.DATUM_RACUNA.Year == godinaIzdavanja || x.DATUM_RACUNA.Year == DateTime.Now.Year) && x.ORG == id && x.FIC != null && x.ERROR != null && x.ORDERS == false && (hotelCode == null || hotelCode == "" || x.HOTELCODE == hotelCode)).FirstOrDefault();
-                                obj.GROUP_CODE = obj.ERROR;
-                                obj.ERROR = null;
-                                db.SaveChanges();
+                                if (obj != null)
+                                {
+                                    obj.GROUP_CODE = obj.ERROR;
+                                    obj.ERROR = null;
+                                    db.SaveChanges();
+                                }
                             }
                         }
                     }

@@ -273,6 +273,28 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
+        public void Request_with_a_FIC_and_an_error_is_cleared_beside_another_request_of_its_number()
+        {
+            PlainBill(Bill(22), DateTime.Now);
+            using (var db = new FiscalContext(false, false))
+            {
+                foreach (var (iic, error, date) in new[] { ("a", "Greska", DateTime.Now), ("b", null, DateTime.Now.AddYears(-1)) })
+                {
+                    var ikof = "IIC" + Bill(22) + iic;
+                    db.fiscRequests.Add(new FiscalRequest { ENU = OperaFixture.EnuId, ENUCODE = OperaFixture.Tcr, IND = "O", ORG = "1", ORGJED = Bill(22), INVNO = 1,
+                        REQUEST_TYPE = "RegisterInvoice", IKOF = ikof, FIC = "FIC" + iic, ERROR = error, ORDERS = false, DATUM = date, DATUM_RACUNA = date });
+                    db.fiscData.Add(new FiscalData { IKOF = ikof, JIKR = "FIC" + iic, IND = "O", DATUM_RACUNA = date });
+                }
+                db.SaveChanges();
+            }
+
+            Fiscalize(Bill(22));
+
+            var row = Requests(Bill(22)).Single(a => a.IKOF.EndsWith("a"));
+            Assert.Equal(("Greska", null), (row.TABLE_NUMBER, row.ERROR));
+        }
+
+        [Fact]
         public void Bill_older_than_two_days_is_refused()
         {
             PlainBill(Bill(4), DateTime.Now.AddDays(-3));
