@@ -684,9 +684,10 @@ namespace eFiscalTray
             }
             string txt = "";
             string txt1 = "";
+            string stornoTxt = "";
             try
             {
-                txt = System.IO.File.ReadAllText("C:\\Obnora\\storno.txt");
+                stornoTxt = System.IO.File.ReadAllText("C:\\Obnora\\storno.txt");
             }
             catch (Exception) { }
             txt = "";
@@ -730,7 +731,7 @@ namespace eFiscalTray
             }
 
 
-            if (txt != "")
+            if (stornoTxt != "")
             {
                 Shared.Fiscal.MutualMethods.StornoChecks(System.IO.File.ReadAllLines("C:\\Obnora\\storno.txt").Select(a => Shared.Models.StornoModel.ReadLines(a)).ToList(), txt1, false);
             }

@@ -228,6 +228,30 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
+        public void A_bill_listed_in_the_storno_file_is_voided_at_the_start()
+        {
+            int enu = first + 1;
+            Station(enu, "unknown");
+            var tray = new eFiscalTrayContext();
+            var bill = Bill(enu);
+            typeof(eFiscalTrayContext).GetMethod("Fiskalizuj", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tray, new object[] { bill, null, "S", false });
+            File.WriteAllText("C:\\Obnora\\storno.txt", bill.MICROS_ID + "," + bill.MICROS_NO);
+            try
+            {
+                new eFiscalTrayContext();
+            }
+            finally
+            {
+                File.Delete("C:\\Obnora\\storno.txt");
+            }
+            using (var db = new FiscalContext(false, false))
+            {
+                var rows = db.fiscRequests.Where(a => a.ENU == enu && a.ORG == bill.MICROS_ID).OrderBy(a => a.ID).ToList();
+                Assert.Equal((true, rows[0].IKOF), (rows[0].VOIDED, rows.Last().CORRECTIVE_REF));
+            }
+        }
+
+        [Fact]
         public void A_CSV_dropped_into_the_watched_folder_is_fiscalized_and_printed()
         {
             int enu = first + 2;
