@@ -606,7 +606,7 @@ namespace eFiscalTray
                 return x.C == y.C && Math.Abs(x.Q) == Math.Abs(y.Q) && Math.Abs(x.UPA) == Math.Abs(y.UPA) && x.VR == y.VR;
             }
 
-            public int GetHashCode(InvoiceItemType obj) => obj.GetHashCode();
+            public int GetHashCode(InvoiceItemType obj) => (obj.C, Math.Abs(obj.Q), Math.Abs(obj.UPA), obj.VR).GetHashCode();
         }
     }
 }

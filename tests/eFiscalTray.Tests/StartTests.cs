@@ -252,6 +252,14 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
+        public void The_item_comparer_takes_a_storno_line_for_its_original()
+        {
+            var line = new InvoiceItemType { C = "101", Q = 2, UPA = 1.50m, VR = 21 };
+            var storno = new InvoiceItemType { C = "101", Q = -2, UPA = 1.50m, VR = 21 };
+            Assert.Single(new[] { line, storno }.Distinct(new eFiscalTrayContext.Comparer()));
+        }
+
+        [Fact]
         public void A_CSV_dropped_into_the_watched_folder_is_fiscalized_and_printed()
         {
             int enu = first + 2;
