@@ -29,7 +29,7 @@ namespace eFiscalTray
         public RegisterInvoiceRequest discount;
         /// <summary>
         /// 98000 ms is about 98 seconds. After that, dismiss sets status to "Timeout!" and closes
-        /// the form.
+        /// the form. It runs while the form is shown.
         /// </summary>
         System.Timers.Timer timer = new System.Timers.Timer(98000);
         public bool correction;
@@ -65,13 +65,16 @@ namespace eFiscalTray
             this.TopMost = true;
         }
         /// <summary>
-        /// Runs on the timer's elapsed event.
+        /// Runs on the timer's elapsed event, on a pool thread; the form is closed on its own thread.
         /// </summary>
         public void dismiss(System.Object sender,
                        System.Timers.ElapsedEventArgs e)
         {
-            status = "Timeout!";
-            Close();
+            BeginInvoke(new Action(() =>
+            {
+                status = "Timeout!";
+                Close();
+            }));
         }
         private void button1_Click(object sender, EventArgs e)
         {
@@ -397,12 +400,21 @@ namespace eFiscalTray
 
         private void MicrosStorno_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Every close goes through here. Any status other than the three success values gets
-            // the failure suffix, so a caller reading status only has to check for "OK", "SUMMARY"
-            // or "GROUP VOIDED".
+            // Every close goes through here. The timer stops until the form is shown again. Any
+            // status other than the three success values gets the failure suffix, so a caller
+            // reading status only has to check for "OK", "SUMMARY" or "GROUP VOIDED".
+            timer.Stop();
             if (status != "OK" && status != "SUMMARY" && status != "GROUP VOIDED")
             {
                 status += " Neuspjesno storniranje racuna!";
+            }
+        }
+
+        private void MicrosStorno_VisibleChanged(object sender, EventArgs e)
+        {
+            if (Visible)
+            {
+                timer.Start();
             }
         }
 
@@ -437,6 +449,10 @@ namespace eFiscalTray
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                timer.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -554,6 +570,7 @@ namespace eFiscalTray
             this.Text = "Storno";
             this.TopMost = true;
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MicrosStorno_FormClosing);
+            this.VisibleChanged += new System.EventHandler(this.MicrosStorno_VisibleChanged);
             this.ResumeLayout(false);
             this.PerformLayout();
         }

@@ -382,5 +382,30 @@ namespace eFiscalTray.Tests
                 File.Delete(file.Replace("_", ""));
             }
         }
+
+        // The storno form closes itself on its timer (here shortened), on its own thread; once closed, the timer is off.
+        [Fact]
+        public void Storno_form_closes_itself_at_its_timeout_and_keeps_its_status_once_closed()
+        {
+            var timer = typeof(MicrosStorno).GetField("timer", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (var closed in new[] { false, true })
+            {
+                var form = new MicrosStorno();
+                form.Show();
+                ((System.Timers.Timer)timer.GetValue(form)).Interval = 200;
+                if (closed)
+                {
+                    form.status = "OK";
+                    form.Close();
+                }
+                for (int i = 0; i < 40 && (closed || form.Visible); i++)
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                    System.Threading.Thread.Sleep(50);
+                }
+                Assert.Equal(closed ? "OK" : "Timeout! Neuspjesno storniranje racuna!", form.status);
+                form.Dispose();
+            }
+        }
     }
 }
