@@ -326,35 +326,43 @@ namespace eFiscalTray
                     System.Windows.MessageBox.Show(status);
                     return;
                 }
+                // Each VAT rate on the storno is checked: its (negative) VAT must cancel the orders' VAT
+                // of that rate, like the payments above.
                 if (stornoReceipt.Invoice.SameTaxes.FirstOrDefault(a => a.VATRate == 21) != null)
                 {
                     var tax_a = orders.Sum(a => a.TAX_A);
                     var tax_vat = stornoReceipt.Invoice.SameTaxes.FirstOrDefault(a => a.VATRate == 21).VATAmt;
-                    var txavs = tax_a - tax_vat;
+                    var txavs = tax_a + tax_vat;
                     // Tax totals per VAT rate may differ by up to 0.01 to allow for rounding.
-                    if (Math.Abs(txavs.Value) <= 0.01m)
+                    if (Math.Abs(txavs.Value) > 0.01m)
                     {
-                        if (stornoReceipt.Invoice.SameTaxes.FirstOrDefault(a => a.VATRate == 7) != null)
-                        {
-                            var tax_b = orders.Sum(a => a.TAX_B);
-                            var tax_vatb = stornoReceipt.Invoice.SameTaxes.FirstOrDefault(a => a.VATRate == 7).VATAmt;
-                            var txbvs = tax_b - tax_vatb;
-                            if (Math.Abs(txbvs.Value) <= 0.01m)
-                            {
-                                if (stornoReceipt.Invoice.SameTaxes.FirstOrDefault(a => a.VATRate == 15) != null)
-                                {
-                                    var tax_d = orders.Sum(a => a.TAX_D);
-                                    var tax_vatd = stornoReceipt.Invoice.SameTaxes.FirstOrDefault(a => a.VATRate == 15).VATAmt;
-                                    var txdvs = tax_d - tax_vatd;
-                                    if (Math.Abs(txdvs.Value) <= 0.01m)
-                                    {
-                                        status = "Porezi na računima nisu isti!";
-                                        System.Windows.MessageBox.Show(status);
-                                        return;
-                                    }
-                                }
-                            }
-                        }
+                        status = "Porezi na računima nisu isti!";
+                        System.Windows.MessageBox.Show(status);
+                        return;
+                    }
+                }
+                if (stornoReceipt.Invoice.SameTaxes.FirstOrDefault(a => a.VATRate == 7) != null)
+                {
+                    var tax_b = orders.Sum(a => a.TAX_B);
+                    var tax_vatb = stornoReceipt.Invoice.SameTaxes.FirstOrDefault(a => a.VATRate == 7).VATAmt;
+                    var txbvs = tax_b + tax_vatb;
+                    if (Math.Abs(txbvs.Value) > 0.01m)
+                    {
+                        status = "Porezi na računima nisu isti!";
+                        System.Windows.MessageBox.Show(status);
+                        return;
+                    }
+                }
+                if (stornoReceipt.Invoice.SameTaxes.FirstOrDefault(a => a.VATRate == 15) != null)
+                {
+                    var tax_d = orders.Sum(a => a.TAX_D);
+                    var tax_vatd = stornoReceipt.Invoice.SameTaxes.FirstOrDefault(a => a.VATRate == 15).VATAmt;
+                    var txdvs = tax_d + tax_vatd;
+                    if (Math.Abs(txdvs.Value) > 0.01m)
+                    {
+                        status = "Porezi na računima nisu isti!";
+                        System.Windows.MessageBox.Show(status);
+                        return;
                     }
                 }
                 // Orders are marked "GROUP VOIDED" and saved before the storno is built, so the
