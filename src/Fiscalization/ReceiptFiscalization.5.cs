@@ -128,15 +128,15 @@ namespace eFiscalTray.Fiscalization
             if (App.logging)
                 App.Log("CalculateOrder() dataG", receipt.MICROS_ID);
             var neworder = Micros.GetCheckFromOrders(orderRequests);
-            // R == 100 lines are voids. A void cancels one matching sold line that has a larger
-            // quantity (both set to 0), or else it is netted into the first line with the same
-            // code. Example: sold 1.5 and void -0.5 with no larger line gives 1.0.
+            // R == 100 lines are voids. A void is netted into one matching sold line that has a
+            // larger quantity, or else into the first line with the same code, and set to 0.
+            // Example: sold 2 and void -1 gives 1.
             foreach (var voidedKg in neworder.Where(o => o.R == 100))
             {
                 var itemWithKg = neworder.FirstOrDefault(p => p.C == voidedKg.C && p.Q > Math.Abs(voidedKg.Q));
                 if (itemWithKg != null)
                 {
-                    itemWithKg.Q = 0;
+                    itemWithKg.Q += voidedKg.Q;
                     voidedKg.Q = 0;
                 }
                 else
@@ -223,14 +223,14 @@ namespace eFiscalTray.Fiscalization
             // The split copies join data only after the loop, because data cannot be changed while
             // it is being enumerated.
             data.AddRange(splitItems);
-            // A voided line and a fiscalized line with the same code cancel each other, whatever
-            // their quantities.
+            // A voided line is netted into the first fiscalized line with the same code. Example:
+            // fiscalized 3 and voided -1 leave 2 open on that invoice.
             foreach (var voidedData in data.Where(o => o.INVNO == null))
             {
                 var fiscalAmount = data.FirstOrDefault(o => o.C == voidedData.C && o.INVNO != null);
                 if (fiscalAmount != null)
                 {
-                    fiscalAmount.Q = 0;
+                    fiscalAmount.Q += voidedData.Q;
                     voidedData.Q = 0;
                 }
             }

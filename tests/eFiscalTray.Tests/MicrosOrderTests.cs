@@ -170,6 +170,25 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
+        public void Partial_void_of_an_item_leaves_the_rest_open_on_its_order()
+        {
+            Assert.Equal("", Micros.Fiskalizuj(Check(Org + "15", Item("A", 3, 3.50m)), "M", ""));
+            var order = Rows(Org + "15").Single();
+            var voided = Item("A", -1, 3.50m);
+            voided.R = 100;
+            MutualMethods.CalculateItemValues(4, voided);
+            using (var db = new FiscalContext(false, false))
+                Stored(db, Org + "15", Org + "V15", "CORRECTIVE", voided);
+
+            Assert.Equal("", Reconcile(Check(Org + "15", Item("A", 2, 3.50m))));
+            Assert.Equal(2, Rows(Org + "15").Count);
+
+            Assert.Equal("", Reconcile(Check(Org + "15", Item("A", 1, 3.50m))));
+            var corrective = Rows(Org + "15").Last();
+            Assert.Equal((order.IKOF, -3.50m), (corrective.CORRECTIVE_REF, corrective.AMOUNT));
+        }
+
+        [Fact]
         public void Storno_of_an_order_with_a_corrective_takes_off_what_is_left()
         {
             FirstOrder(Org + "12");
