@@ -51,13 +51,13 @@ namespace eFiscalTray.Fiscalization
                 summaryItems.AddRange(credit.ToList());
 
                 // Items group by code, unit price with VAT and VAT rate; lines with unit "kg"
-                // group by the item instance itself, so weighed lines are never merged with each
-                // other.
+                // group by their weight too, so weighed lines of other weights are never merged
+                // with each other, while a summary line and its order line of one weight cancel.
                 summaryItems = summaryItems.GroupBy(l => new {
                     l.C,
                     l.UPA,
                     l.VR,
-                    Item = l.U == "kg" ? l : null
+                    Item = l.U == "kg" ? (double?)Math.Abs(l.Q) : null
                 }).Select(cl =>
                 {
                     return new InvoiceItemType

@@ -41,9 +41,9 @@ namespace eFiscalTray.Fiscalization
                             {
                                 check.AddRange(correction.Invoice.Items.ToList());
                                 // Line keys on the source quantity and tax rate; for "kg" items
-                                // the line object itself joins the key, so each weighed line stays
-                                // its own group and never merges with another.
-                                check = check.GroupBy(l => new { l.C, l.UPB, l.VR, KgItem = l.U == "kg" ? l : null }).Select(cl => new InvoiceItemType
+                                // the weight joins the key, so weighed lines of other weights never
+                                // merge, while a correction line nets against its ordered line.
+                                check = check.GroupBy(l => new { l.C, l.UPB, l.VR, KgItem = l.U == "kg" ? (double?)System.Math.Abs(l.Q) : null }).Select(cl => new InvoiceItemType
                                 {
                                     N = cl.Select(x => x.N).First(),
                                     C = cl.Select(x => x.C).First(),

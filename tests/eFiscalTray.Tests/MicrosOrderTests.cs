@@ -189,6 +189,33 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
+        public void Summary_storno_of_a_weighed_item_nets_against_its_order()
+        {
+            var kg = Item("K", 0.35, 12m);
+            kg.U = "kg";
+            using (var db = new FiscalContext(false, false))
+            {
+                Stored(db, Org + "14", Org + "S14", "SUMMARY", Item("A", 2, 3.50m), kg);
+                Stored(db, Org + "14", Org + "O14", "ORDER", Item("A", 2, 3.50m), kg).SUMMARY_REF = Org + "S14";
+                db.SaveChanges();
+            }
+            var back = Item("K", -0.35, 12m);
+            back.U = "kg";
+            var appType = App.appType;
+            App.appType = App.AppType.Opera5;
+            try
+            {
+                var r = ReceiptFiscalization.SummaryStorno(Check(Org + "14", back), Org + "S14");
+                Assert.Equal((true, ""), (r.Success, r.Error));
+            }
+            finally
+            {
+                App.appType = appType;
+            }
+            Assert.Equal(-4.20m, Rows(Org + "14").Last().AMOUNT);
+        }
+
+        [Fact]
         public void Storno_of_an_order_with_a_corrective_takes_off_what_is_left()
         {
             FirstOrder(Org + "12");
@@ -262,10 +289,12 @@ namespace eFiscalTray.Tests
         public void Summary_whose_orders_differ_writes_the_difference_file()
         {
             var file = @"C:\Intel\" + Org + "S4.txt";
+            var kg = Item("K", 0.35, 12m);
+            kg.U = "kg";
             using (var db = new FiscalContext(false, false))
             {
-                Stored(db, Org + "4", Org + "S4", "SUMMARY", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7));
-                Stored(db, Org + "4", Org + "O4a", "ORDER", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7)).SUMMARY_REF = Org + "S4";
+                Stored(db, Org + "4", Org + "S4", "SUMMARY", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7), kg);
+                Stored(db, Org + "4", Org + "O4a", "ORDER", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7), kg).SUMMARY_REF = Org + "S4";
                 Stored(db, Org + "4", Org + "O4b", "ORDER", Item("C", 1, 2.50m)).SUMMARY_REF = Org + "S4";
                 db.SaveChanges();
             }
