@@ -30,9 +30,10 @@ namespace eFiscalTray.Fiscalization
                 var ikof = split[0];
 
                 var summaryInvoice = db.fiscRequests.Where(a => a.IKOF == ikof && a.FIC != null && a.INVTYPE == "SUMMARY").FirstOrDefault();
-                // summaryInvoice is null when no fiscalized SUMMARY row has this IKOF, and then
-                // this line throws; there is no catch in this loop, so one unmatched line stops
-                // the remaining lines.
+                // A line with no fiscalized SUMMARY row of this IKOF (an empty last line too) is
+                // skipped, so the remaining lines are still checked.
+                if (summaryInvoice == null)
+                    continue;
                 var summaryIn = (RegisterInvoiceRequest)formatter.Deserialize(new StringReader(summaryInvoice.REQUEST));
                 var credit = db.fiscRequests.Where(a => a.SUMMARY_REF == ikof && a.FIC != null).ToList().GetCheckFromOrders();
                 var summaryItems = summaryIn.Invoice.Items.ToList();
@@ -140,8 +141,10 @@ namespace eFiscalTray.Fiscalization
             foreach (var line in lines)
             {
                 // Each line is expected as "org,orgjed,rev"; the middle field is the numeric org
-                // unit, and fewer than three fields throws outside any try block.
+                // unit. A line with fewer than three fields (an empty last line too) is skipped.
                 var split = line.Split(new[] { "," }, StringSplitOptions.None);
+                if (split.Length < 3)
+                    continue;
                 var org = split[0].Trim();
                 var rev = split[2].Trim();
                 var orgjed = int.Parse(split[1], App.ci);
@@ -273,8 +276,11 @@ namespace eFiscalTray.Fiscalization
             foreach (var line in lines)
             {
                 var split = line.Split(new[] { "," }, StringSplitOptions.None);
+                if (split.Length < 3)
+                    continue;
                 // Each line is expected as "org,invno,orgjed"; only non-voided invoices of the
-                // current ENU code are matched.
+                // current ENU code are matched. A line with fewer fields (an empty last line) is
+                // skipped.
                 var org = split[0];
                 var invno = int.Parse(split[1], App.ci);
                 var orgjed = int.Parse(split[2], App.ci);
@@ -328,9 +334,11 @@ namespace eFiscalTray.Fiscalization
                     inreq.Invoice.IssueDateTime = Common.forXML(DateTime.Now);
                     inreq.Header.SendDateTime = Common.forXML(inreq.Invoice.IssueDateTime);
 
-                    // The reversal total is written to the first payment method only; any other
-                    // payment methods keep their original amounts.
-                    inreq.Invoice.PayMethods.FirstOrDefault().Amt = inreq.Invoice.TotPrice;
+                    // Each payment method after the first takes back half of its amount, as the
+                    // items do; the first takes the rest of the reversal total.
+                    foreach (var pay in inreq.Invoice.PayMethods.Skip(1))
+                        pay.Amt = Micros.ParseDecimalTotal((pay.Amt / -2).ToString(App.ci));
+                    inreq.Invoice.PayMethods.FirstOrDefault().Amt = inreq.Invoice.TotPrice - inreq.Invoice.PayMethods.Skip(1).Sum(a => a.Amt);
 
                     var dbRequest = FiscalMethods.CreateDbRequest(inreq, ind);
 

@@ -269,7 +269,9 @@ namespace eFiscalTray.Tests
         [Fact]
         public void Booked_twice_repair_sends_a_corrective_under_the_next_number()
         {
-            FirstOrder(Org + "11");
+            var check = Check(Org + "11", Item("A", 2, 3.50m), Item("B", 1, 10.70m, 7));
+            check.Invoice.PayMethods = new[] { new PayMethodType { Type = PaymentMethodTypeSType.BANKNOTE, Amt = 10m }, new PayMethodType { Type = PaymentMethodTypeSType.CARD, Amt = 7.70m } };
+            Assert.Equal("", Micros.Fiskalizuj(check, "M", ""));
             var original = Rows(Org + "11").Single();
             using (var db = new FiscalContext(false, false))
             {
@@ -278,11 +280,12 @@ namespace eFiscalTray.Tests
                 db.SaveChanges();
             }
 
-            Internal("DoubleValues", Org + "11," + original.INVNO + ",1");
+            Internal("DoubleValues", Org + "11," + original.INVNO + ",1" + Environment.NewLine);
 
             var corrective = Rows(Org + "11").Last();
             Assert.Equal((original.IKOF, original.INVNO + 1, -8.85m), (corrective.CORRECTIVE_REF, corrective.INVNO, corrective.AMOUNT));
             Assert.NotNull(corrective.FIC);
+            Assert.Equal(new[] { -5.00m, -3.85m }, MutualMethods.DeserializeRequest(corrective).Invoice.PayMethods.Select(a => a.Amt));
         }
 
         [Fact]
@@ -300,7 +303,7 @@ namespace eFiscalTray.Tests
             }
             try
             {
-                Internal("CheckSummary", Org + "S4");
+                Internal("CheckSummary", Org + "S0" + Environment.NewLine + Org + "S4" + Environment.NewLine);
 
                 var json = File.ReadAllText(file);
                 var diff = Newtonsoft.Json.JsonConvert.DeserializeObject<RegisterInvoiceRequest>(json.Substring(0, json.LastIndexOf('\n')));
@@ -326,7 +329,7 @@ namespace eFiscalTray.Tests
                 db.SaveChanges();
             }
 
-            Internal("CheckForStorno", Org + "5,1,5");
+            Internal("CheckForStorno", Org + "5,1,5" + Environment.NewLine);
 
             var orders = Rows(Org + "5").Where(a => a.INVTYPE == "ORDER").ToList();
             Assert.All(orders, o => Assert.Equal(Org + "S5", o.SUMMARY_REF));
