@@ -590,7 +590,7 @@ namespace eFiscalTray.Fiscalization
                                     MessageBoxButtons.OK,
                                     MessageBoxIcon.Asterisk);
 
-                                var currentForm = Application.OpenForms[0];
+                                var currentForm = Application.OpenForms[Application.OpenForms.Count - 1];
                                 if (currentForm.Name == "Fiskalizacija" || currentForm.Name == "Fiskalizuj")
                                 {
                                     currentForm.Close();
@@ -939,7 +939,7 @@ namespace eFiscalTray.Fiscalization
                         casha.AdvIIC = avans.IKOF;
                     }
 
-                    if (avans.PAYMENT_CC != 0 && transfer.Invoice.PayMethods.All(a =>
+                    if (avans.PAYMENT_CC != 0 && transfer.Invoice.PayMethods.Any(a =>
                             a.Type == PaymentMethodTypeSType.CARD &&
                             a.Amt > avans.PAYMENT_CC))
                     {

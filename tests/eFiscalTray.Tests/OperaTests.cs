@@ -203,6 +203,24 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
+        public void Final_bill_paying_more_by_card_than_the_advance_card_payment_is_refused()
+        {
+            Line(Bill(32), "901", "Avans", 1, 100m, "21", DateTime.Now);
+            Line(Bill(32), "A", "Avans", 1, 50m, "P", DateTime.Now, "A");
+            Line(Bill(32), "K", "Kartica", 1, 50m, "P", DateTime.Now, "K");
+            Fiscalize(Bill(32));
+            Line(Bill(33), "101", "Nocenje dvokrevetna", 2, 45m, "21", DateTime.Now);
+            Line(Bill(33), "205", "Boravisna taksa", 2, 1m, "0", DateTime.Now);
+            Line(Bill(33), "G", "Gotovina", 1, 22m, "P", DateTime.Now, "G", "AVANS#" + Bill(32));
+            Line(Bill(33), "K", "Kartica", 1, 70m, "P", DateTime.Now, "K");
+
+            Fiscalize(Bill(33));
+
+            Assert.Contains("Avansno kartično plaćanje ima manji iznos od kartičnog plaćanja konačnog računa.", closer.Texts);
+            Assert.Empty(Requests(Bill(33)));
+        }
+
+        [Fact]
         public void Bill_number_with_S_is_voided_after_the_admin_password()
         {
             PlainBill(Bill(6), DateTime.Now);
