@@ -19,8 +19,9 @@ namespace eFiscalTray.Fiscalization
     public static partial class ReceiptFiscalization
     {
         /// <summary>
-        /// Equality for invoice lines used by Except: two lines match only when C, N, VR and PA are
-        /// all equal, so a line whose quantity alone changed still counts as unchanged.
+        /// Equality for invoice lines used to find the lines missing from the other invoice: two
+        /// lines match only when C, N, VR and PA are all equal, so a line whose quantity alone
+        /// changed still counts as unchanged.
         /// </summary>
         public class MyObjectComparer : IEqualityComparer<InvoiceItemType>
         {
@@ -82,11 +83,11 @@ namespace eFiscalTray.Fiscalization
                                 return;
                             }
                             // Every line being a payment ("P") means there is no taxable content
-                            // to correct.
+                            // to correct; the run goes on with the next invoice.
                             if (items.All(a => a.PDV == "P" && a.PDV != null))
                             {
                                 MessageBox.Show($"Račun sadrži samo plaćanja i ne treba da se fiskalizuje.", $"Račun {invoice}");
-                                return;
+                                continue;
                             }
                             if (items.Count == 0)
                             {
@@ -109,7 +110,7 @@ namespace eFiscalTray.Fiscalization
                             {
                                 return;
                             }
-                            var origReq = ctx.fiscRequests.Where(a => a.ORGJED != null && a.IND == "O" && a.FIC != null && a.DATUM_RACUNA.Year == 2024 && a.ORGJED == (int)invoice).FirstOrDefault();
+                            var origReq = ctx.fiscRequests.Where(a => a.ENUCODE == App.code && a.AMOUNT != (int)(0) && a.ORGJED != null && a.IND == "O" && a.FIC != null && a.DATUM_RACUNA.Year == 2024 && (a.TABLE_NUMBER == null || a.TABLE_NUMBER != "CORRECTED") && a.ORGJED == (int)invoice).FirstOrDefault();
 
                             // Deserialized from the stored request XML, so the comparison below
                             // uses the totals exactly as they were registered.
@@ -121,16 +122,16 @@ namespace eFiscalTray.Fiscalization
                             if (origInvoice.Invoice.TotVATAmt != 0 && origInvoice.Invoice.TotVATAmt != newInvoice.Invoice.TotVATAmt)
                             {
                                 // Original lines with no matching recalculated line are reversed
-                                // by negating Q. For example, a line registered with Q 2 and no
-                                // longer present goes in with Q -2. Their values are then
-                                // recomputed to follow the new sign.
-                                var items1 = origInvoice.Invoice.Items.ToList().Except(newInvoice.Invoice.Items.ToList(), new MyObjectComparer()).ToList().Select(obj => { obj.Q *= -1; return obj; }).ToList();
+                                // by negating Q, each of them, identical lines too. For example, a
+                                // line registered with Q 2 and no longer present goes in with Q -2.
+                                // Their values are then recomputed to follow the new sign.
+                                var items1 = origInvoice.Invoice.Items.Where(o => !newInvoice.Invoice.Items.Contains(o, new MyObjectComparer())).ToList().Select(obj => { obj.Q *= -1; return obj; }).ToList();
 
                                 items1.ForEach(obj => MutualMethods.CalculateItemValues(1, obj));
                                 // Recalculated lines with no match in the original are added with
                                 // their quantities as they are, so the correction holds only what
                                 // changed.
-                                var items2 = newInvoice.Invoice.Items.ToList().Except(origInvoice.Invoice.Items.ToList(), new MyObjectComparer()).ToList();
+                                var items2 = newInvoice.Invoice.Items.Where(n => !origInvoice.Invoice.Items.Contains(n, new MyObjectComparer())).ToList();
 
                                 items1.AddRange(items2);
 

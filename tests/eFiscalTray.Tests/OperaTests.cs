@@ -221,6 +221,53 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
+        public void Fidelio_repair_corrects_the_2024_bills_of_this_ENU_whose_VAT_changed()
+        {
+            var year2024 = new DateTime(2024, 6, 1);
+            var xml = new StringWriter();
+            App.serializer.Serialize(xml, new RegisterInvoiceRequest { Invoice = new InvoiceType() });
+            using (var db = new FiscalContext(false, false))
+            {
+                // Another device's 2024 bill of the same number, and a bill of this ENU with payments only.
+                db.fiscRequests.Add(new FiscalRequest { IND = "O", ORGJED = Bill(35), ENUCODE = "zz699zz999", ENU = OperaFixture.EnuId, IKOF = "I" + Bill(35), FIC = "F" + Bill(35), AMOUNT = 92,
+                    REQUEST_TYPE = "RegisterInvoice", ORDERS = false, SUBSEQUENT = false, DATUM = year2024, DATUM_RACUNA = year2024, REQUEST = xml.ToString() });
+                db.fiscRequests.Add(new FiscalRequest { IND = "O", ORGJED = Bill(34), ENUCODE = OperaFixture.Tcr, ENU = OperaFixture.EnuId, IKOF = "I" + Bill(34), FIC = "F" + Bill(34), AMOUNT = 50,
+                    REQUEST_TYPE = "RegisterInvoice", ORDERS = false, SUBSEQUENT = false, DATUM = year2024, DATUM_RACUNA = year2024, REQUEST = xml.ToString() });
+                db.SaveChanges();
+            }
+            Line(Bill(34), "G", "Gotovina", 1, 50m, "P", year2024, "G");
+            // Two nights on two lines at 21 %, which the PMS now has at 7 %: both lines are taken back and both given anew.
+            Line(Bill(35), "101", "Nocenje", 1, 45m, "21", DateTime.Now);
+            Line(Bill(35), "101", "Nocenje", 1, 45m, "21", DateTime.Now);
+            Line(Bill(35), "205", "Boravisna taksa", 2, 1m, "0", DateTime.Now);
+            Line(Bill(35), "G", "Gotovina", 1, 92m, "P", DateTime.Now, "G");
+            Fiscalize(Bill(35));
+            var original = Requests(Bill(35)).Last();
+            using (var db = new FiscalContext(false, false))
+            {
+                db.Database.ExecuteSqlCommand("update fiscalrequests set datum_racuna = {0} where id = {1}", year2024, original.ID);
+                db.Database.ExecuteSqlCommand("update fiskalizacija set pdv = '7' where racun_br = {0} and sifra_usluge = '101'", Bill(35));
+            }
+            var (pib, host) = (App.PIB, App.host);
+            (App.PIB, App.host) = ("02335433", "workstation.example");
+            try
+            {
+                eFiscalTray.Fiscalization.ReceiptFiscalization.FixFidelioChecks();
+            }
+            finally
+            {
+                (App.PIB, App.host) = (pib, host);
+            }
+
+            var rows = Requests(Bill(35));
+            Assert.Equal("CORRECTED", rows.Single(a => a.ID == original.ID).TABLE_NUMBER);
+            var correction = MutualMethods.DeserializeRequest(rows.Last()).Invoice;
+            Assert.Equal((original.IKOF, 0m), (correction.CorrectiveInv?.IICRef, correction.TotPrice));
+            Assert.Equal(new[] { -1d, -1d, 1d, 1d }, correction.Items.Select(a => a.Q));
+            Assert.NotNull(rows.Last().FIC);
+        }
+
+        [Fact]
         public void Bill_number_with_S_is_voided_after_the_admin_password()
         {
             PlainBill(Bill(6), DateTime.Now);
