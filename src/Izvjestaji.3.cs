@@ -214,10 +214,13 @@ namespace eFiscalTray
                                     foreach (var iic in ric.Invoice.IICRefs.Select(a => a.IIC))
                                     {
                                         // Each referenced invoice gets the IIC of this summary as
-                                        // its SUMMARY_REF. FirstOrDefault returns null when a
-                                        // referenced IIC has no fiscalized request, and the
-                                        // property access then throws.
-                                        db2.fiscRequests.Where(a => a.IKOF == iic && a.FIC != null).FirstOrDefault().SUMMARY_REF = ric.Invoice.IIC;
+                                        // its SUMMARY_REF; a referenced IIC with no fiscalized
+                                        // request has nothing to tag.
+                                        var summed = db2.fiscRequests.Where(a => a.IKOF == iic && a.FIC != null).FirstOrDefault();
+                                        if (summed != null)
+                                        {
+                                            summed.SUMMARY_REF = ric.Invoice.IIC;
+                                        }
                                     }
                                 }
                             }

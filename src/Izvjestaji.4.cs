@@ -222,8 +222,13 @@ namespace eFiscalTray
                                             foreach (var iic in ri.Invoice.IICRefs.Select(a => a.IIC))
                                             {
                                                 // Each invoice included in the summary is tagged
-                                                // with the summary's own IIC.
-                                                db.fiscRequests.Where(a => a.IKOF == iic && a.FIC != null).FirstOrDefault().SUMMARY_REF = ri.Invoice.IIC;
+                                                // with the summary's own IIC; one with no fiscalised
+                                                // request here has nothing to tag.
+                                                var summed = db.fiscRequests.Where(a => a.IKOF == iic && a.FIC != null).FirstOrDefault();
+                                                if (summed != null)
+                                                {
+                                                    summed.SUMMARY_REF = ri.Invoice.IIC;
+                                                }
                                             }
                                         }
                                     }

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Data.Entity;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -218,8 +219,9 @@ namespace eFiscalTray.Tests
             Assert.Contains("7% | 12.00 | 0.84", Run("PDV promet i vrste plaćanja", Yesterday, Today));
         }
 
-        // Prints the end-of-day receipt of the day, then the turnover of each operator, on a printer at 127.0.0.1.
-        List<string> Print(DateTime day)
+        // Prints the end-of-day receipt of the day, then the turnover of each operator, on a printer at 127.0.0.1;
+        // or what print prints, a receipt first.
+        List<string> Print(DateTime day, Action print = null)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -244,8 +246,8 @@ namespace eFiscalTray.Tests
             PrinterSettings.printerAddress = "127.0.0.1";
             PrinterSettings.tcpPort = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
             PrinterSettings.paperWidth = "42";
-            Run("Kraj dana", day, day, "btnStampaj");
-            for (int i = 0; i < 50 && printed.Count < 2; i++) Thread.Sleep(100);
+            (print ?? (() => Run("Kraj dana", day, day, "btnStampaj")))();
+            for (int i = 0; i < 50 && printed.Count < (print == null ? 2 : 1); i++) Thread.Sleep(100);
             listener.Stop();
             reader.Join();
             PrinterSettings.printerType = saved[0];
@@ -253,6 +255,37 @@ namespace eFiscalTray.Tests
             PrinterSettings.tcpPort = saved[2];
             PrinterSettings.paperWidth = saved[3];
             return printed;
+        }
+
+        // Gives the request the invoice that edit makes of its own.
+        static void Edit(FiscalRequest request, Action<InvoiceType> edit)
+        {
+            var serializer = new XmlSerializer(typeof(RegisterInvoiceRequest));
+            var invoice = (RegisterInvoiceRequest)serializer.Deserialize(new StringReader(request.REQUEST));
+            edit(invoice.Invoice);
+            var xml = new StringWriter();
+            serializer.Serialize(xml, invoice);
+            request.REQUEST = xml.ToString();
+        }
+
+        // A summary invoice of the coffee and of a bill not fiscalized here: both thermal reports classify it
+        // and print its payment.
+        [Fact]
+        public void ASummaryOfABillNotFiscalizedHereIsClassifiedAndPrinted()
+        {
+            var summary = Add(6, Today.AddHours(12), "T9 Ana", "T9 Sok", 1, 2.14m, 7, PaymentMethodTypeSType.ACCOUNT);
+            summary.SUBSEQUENT = false;
+            Edit(summary, a => a.IICRefs = new[] { new IICRefType { IIC = "T9IKOF3" }, new IICRefType { IIC = "T9IKOF99" } });
+            db.SaveChanges();
+            Open();
+            Control<DateTimePicker>("dtpDatumKrajDana").Value = Today;
+            foreach (var report in new Action<string>[] { form.ThermalReportsReportDataFE, form.ThermalReportsReportData })
+            {
+                db.Database.ExecuteSqlCommand("UPDATE fiscalrequests SET invtype = NULL, summary_ref = NULL WHERE org IN ('T9-3', 'T9-6')");
+                var printed = Regex.Replace(Print(Today, () => report("Kraj dana"))[0], @"\s+", " ");
+                Assert.Contains("VIRMAN 4,28", printed);
+                Assert.Equal("T9IKOF6", db.fiscRequests.AsNoTracking().Single(a => a.ORG == "T9-3").SUMMARY_REF);
+            }
         }
 
         [Fact]
