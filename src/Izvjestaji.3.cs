@@ -192,7 +192,9 @@ namespace eFiscalTray
                                     upd.DISCOUNT = true;
                                 }
 
-                                var sumCorrective = db2.fiscRequests.Where(a => a.CORRECTIVE_REF == upd.CORRECTIVE_REF && a.FIC != null).Select(a => a.AMOUNT).Sum();
+                                // This correction is counted from the row, as its reference is
+                                // not saved yet.
+                                var sumCorrective = (db2.fiscRequests.Where(a => a.CORRECTIVE_REF == upd.CORRECTIVE_REF && a.FIC != null && a.ID != upd.ID).Select(a => a.AMOUNT).Sum() ?? 0) + (upd.FIC != null ? upd.AMOUNT ?? 0 : 0);
                                 // days is always -1 here. The check below therefore marks the
                                 // original as voided only when the fiscalized corrections add up
                                 // to the exact negative of its amount. For example, an original of
@@ -520,12 +522,13 @@ namespace eFiscalTray
 
             #region fiscalDay
             // The opening deposit is the latest fiscalized initial deposit on the report date.
-            // Withdrawals on that date are summed. Both give 0 when there are none.
+            // Withdrawals on that date, or over the period's days, are summed. Both give 0 when
+            // there are none.
             var cashin = db1.fiscRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositInitial" && x.ENUCODE == enuCode && DbFunctions.TruncateTime(x.DATUM) == data1.datum && x.FCDC != null).OrderByDescending(a => a.DATUM).Select(a => a.AMOUNT ?? 0).DefaultIfEmpty(0).FirstOrDefault();
             // The fiscal day number is one more than the count of earlier distinct dates that had
             // a fiscalized initial deposit. For example, deposits on 3 earlier days give day 4.
             var fdCount1 = (db1.fiscRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositInitial" && x.ENUCODE == enuCode && DbFunctions.TruncateTime(x.DATUM) < data1.datum && x.FCDC != null).Select(x => DbFunctions.TruncateTime(x.DATUM)).Distinct().Count()) + 1;
-            var cashout = db1.fiscRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositWithdraw" && x.ENUCODE == enuCode && DbFunctions.TruncateTime(x.DATUM) == data1.datum && x.FCDC != null).Select(a => a.AMOUNT ?? 0).DefaultIfEmpty(0).Sum();
+            var cashout = db1.fiscRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositWithdraw" && x.ENUCODE == enuCode && ((selected != "Periodični izvještaj" && DbFunctions.TruncateTime(x.DATUM) == data1.datum) || (selected == "Periodični izvještaj" && DbFunctions.TruncateTime(x.DATUM) >= smkFilter && DbFunctions.TruncateTime(x.DATUM) <= ekaFilter)) && x.FCDC != null).Select(a => a.AMOUNT ?? 0).DefaultIfEmpty(0).Sum();
 
             #endregion
 

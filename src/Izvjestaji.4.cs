@@ -111,27 +111,26 @@ namespace eFiscalTray
                 return;
             }
 
-            // Reclassification runs only when the end-of-day picker's date has a fiscalised,
-            // non-subsequent invoice for this device that is still missing INVTYPE or SUBSEQUENT.
-            // The check uses that picker's date for every report type, not only for end of day.
+            // Reclassification runs only when the report's days have a fiscalised, non-subsequent
+            // invoice for this device that is still missing INVTYPE or SUBSEQUENT.
             if (db.fiscRequests.Where(x => !errors.Contains(x.ORG) 
                                             && x.SUBSEQUENT == false
                                             && x.IKOF != null 
                                             && ((adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode) || (!admin && x.ENUCODE == enuCode)) 
-                                            && DbFunctions.TruncateTime(x.DATUM_RACUNA) == dtpDatumKrajDana.Value.Date
+                                            && DbFunctions.TruncateTime(x.DATUM_RACUNA) >= od.Date && DbFunctions.TruncateTime(x.DATUM_RACUNA) <= doDate.Date
                                             && (x.INVTYPE == null || x.SUBSEQUENT == null)).Any())
             {
                 // A fresh context, so the scan below starts without entities tracked by the
                 // existence query.
                 db = new FiscalContext(false, false);
 
-                // The lowest ID of that day's fiscalised invoices becomes the start of the scan,
+                // The lowest ID of those days' fiscalised invoices becomes the start of the scan,
                 // so later rows from any date that are still unclassified are processed too.
                 var minId = db.fiscRequests.Where(x => !errors.Contains(x.ORG)
                                              && x.SUBSEQUENT == false
                                              && x.IKOF != null
                                              && ((adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode) || (!admin && x.ENUCODE == enuCode))
-                                             && DbFunctions.TruncateTime(x.DATUM_RACUNA) == dtpDatumKrajDana.Value.Date).Min(a => a.ID);
+                                             && DbFunctions.TruncateTime(x.DATUM_RACUNA) >= od.Date && DbFunctions.TruncateTime(x.DATUM_RACUNA) <= doDate.Date).Min(a => a.ID);
 
                 if (db.fiscRequests.Any(a => a.ID >= minId && a.IKOF != null
                 && (a.INVTYPE == null || a.SUBSEQUENT == null) && a.AMOUNT != 0 && a.ENUCODE == enuCode))
@@ -201,9 +200,10 @@ namespace eFiscalTray
                                     }
 
                                     // Sums the amounts of all fiscalised corrections that point at
-                                    // the same original. If they exactly cancel it, for example
-                                    // -50 and -50 against 100, the original is marked voided.
-                                    amt = db.fiscRequests.Where(a => a.CORRECTIVE_REF == r.CORRECTIVE_REF && a.FIC != null).Select(a => a.AMOUNT).Sum();
+                                    // the same original, this one taken from the row, as its
+                                    // reference is not saved yet. If they exactly cancel it, for
+                                    // example -50 and -50 against 100, the original is marked voided.
+                                    amt = (db.fiscRequests.Where(a => a.CORRECTIVE_REF == r.CORRECTIVE_REF && a.FIC != null && a.ID != r.ID).Select(a => a.AMOUNT).Sum() ?? 0) + (r.FIC != null ? r.AMOUNT ?? 0 : 0);
 
                                     var laAmt = db.fiscRequests.Where(a => a.IKOF == r.CORRECTIVE_REF && a.FIC != null).FirstOrDefault().AMOUNT;
 
@@ -527,9 +527,10 @@ namespace eFiscalTray
                                                     && x.ENUCODE == enuCode
                                                     && DbFunctions.TruncateTime(x.DATUM) < datum && x.FCDC != null).Select(x => DbFunctions.TruncateTime(x.DATUM)).Distinct().Count() + 1;
 
+            // Withdrawals are summed over the report's days.
             var withd = db.fiscRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositWithdraw"
                                                     && x.ENUCODE == enuCode
-                                                    && DbFunctions.TruncateTime(x.DATUM) == datum && x.FCDC != null)
+                                                    && DbFunctions.TruncateTime(x.DATUM) >= od.Date && DbFunctions.TruncateTime(x.DATUM) <= doDate.Date && x.FCDC != null)
                                                     .Select(a => a.AMOUNT ?? 0).DefaultIfEmpty(0).Sum();
 
             // Regrouping merges any duplicate rate, payment or invoice-type lines into one total

@@ -268,6 +268,27 @@ namespace eFiscalTray.Tests
             request.REQUEST = xml.ToString();
         }
 
+        // The bills of a printed period, none on its first day (the end-of-day picker's), are classified by both
+        // thermal reports: their taxes count, the reversed coffee is voided; a withdrawal of the day before counts.
+        [Fact]
+        public void APrintedPeriodClassifiesItsBillsAndSumsItsWithdrawals()
+        {
+            db.fiscRequests.Add(new FiscalRequest { ORG = "T9-W", ENU = Enu, ENUCODE = Code, REQUEST_TYPE = "RegisterCashDepositWithdraw", DATUM = Yesterday.AddHours(15), AMOUNT = 5, FCDC = "T9-FCDC" });
+            db.SaveChanges();
+            Open();
+            Control<DateTimePicker>("dtpPocetniDatum").Value = Control<DateTimePicker>("dtpDatumKrajDana").Value = Yesterday.AddDays(-1);
+            Control<DateTimePicker>("dtpKrajnjiDatum").Value = Today;
+            foreach (var report in new Action<string>[] { form.ThermalReportsReportDataFE, form.ThermalReportsReportData })
+            {
+                db.Database.ExecuteSqlCommand("UPDATE fiscalrequests SET subsequent = false, invtype = NULL, corrective_ref = NULL, voided = NULL WHERE org IN ('T9-1', 'T9-2', 'T9-3', 'T9-4')");
+                var printed = Regex.Replace(Print(Today, () => report("Periodični izvještaj"))[0], @"\s+", " ");
+                Assert.Contains("STOPA = 21% Osnovica: 2,00 Iznos poreza: 0,42", printed);
+                Assert.Contains("STOPA = 7% Osnovica: 12,00 Iznos poreza: 0,84", printed);
+                Assert.Contains("Podignuto gotovine: 5,00", printed);
+                Assert.True(db.fiscRequests.AsNoTracking().Single(a => a.ORG == "T9-3").VOIDED);
+            }
+        }
+
         // A summary invoice of the coffee and of a bill not fiscalized here: both thermal reports classify it
         // and print its payment.
         [Fact]
