@@ -77,8 +77,9 @@ namespace eFiscalTray
                 row.SetField(ds.DataTable1.KolicinaColumn, stavka.K);
                 row.SetField(ds.DataTable1.RabatColumn, stavka.R);
 
-                // A null UPA gives a null amount. For example, K 3 at UPA 2.50 gives 7.50.
-                row.SetField(ds.DataTable1.IznosSaRabatomColumn, (decimal)stavka.K * stavka.UPA);
+                // The amount takes off the discount R (a percentage), and a null UPA gives a null
+                // amount. For example, K 3 at UPA 2.50 and R 10 gives 6.75.
+                row.SetField(ds.DataTable1.IznosSaRabatomColumn, (decimal)stavka.K * stavka.UPA * (1 - stavka.R / 100));
                 row.SetField(ds.DataTable1.DatumOdColumn, this.dtpPocetniDatum.Value.Date);
                 row.SetField(ds.DataTable1.DatumDoColumn, this.dtpKrajnjiDatum.Value.Date);
             }

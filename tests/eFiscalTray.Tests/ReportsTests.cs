@@ -309,6 +309,18 @@ namespace eFiscalTray.Tests
             }
         }
 
+        // A tea sold at 10% off: its amount is its price less the discount.
+        [Fact]
+        public void SoldItemsShowTheirAmountLessTheDiscount()
+        {
+            var tea = Add(6, Yesterday.AddHours(12), "T9 Ana", "T9 Caj", 2, 2.50m, 21, PaymentMethodTypeSType.BANKNOTE);
+            (tea.SUBSEQUENT, tea.INVTYPE) = (false, "INVOICE");
+            Edit(tea, a => { a.Items[0].R = 10; a.Items[0].RSpecified = true; });
+            db.SaveChanges();
+            Open();
+            Assert.Contains("T9 Caj (21%) | 2 | 10 | 4.500", Run("Prodati artikli", Yesterday, Today));
+        }
+
         [Fact]
         public void AdminExportsTheFiscalizedInvoicesAndAnEmptyPeriodShowsTheMessage()
         {
