@@ -23,19 +23,21 @@ namespace eFiscalTray
                 // belongs to SQL Server strings, so this picks the Oracle connection.
                 if (css.Name == "FiscalDbContext" && !css.ConnectionString.Contains("Initial Catalog"))
                 {
-                    OracleConnection con = new OracleConnection(css.ConnectionString);
-                    con.Open();
-                    string str = "";
-                    OracleCommand command = con.CreateCommand();
-                    // Binding by name lets :datum and :hotelCode each appear twice in the SQL
-                    // while being added once, in any order.
-                    command.BindByName = true;
-                    if (App.hotelCode != null && App.hotelCode != "")
+                    using (OracleConnection con = new OracleConnection(css.ConnectionString))
                     {
-                        // An invoice counts as reported when fiscalrequests has a row for it with
-                        // ind 'O', a fic and the same receipt day; POS and QUASANIX customers are
-                        // excluded.
-                        str = @"select distinct(racun)
+                        con.Open();
+                        string str = "";
+                        using (OracleCommand command = con.CreateCommand())
+                        {
+                            // Binding by name lets :datum and :hotelCode each appear twice in the SQL
+                            // while being added once, in any order.
+                            command.BindByName = true;
+                            if (App.hotelCode != null && App.hotelCode != "")
+                            {
+                                // An invoice counts as reported when fiscalrequests has a row for it with
+                                // ind 'O', a fic and the same receipt day; POS and QUASANIX customers are
+                                // excluded.
+                                str = @"select distinct(racun)
                             from fiskalizacija
                             where to_char(datum, 'DDMMYYYY') = :datum
                             and hotelcode = :hotelCode
@@ -48,11 +50,11 @@ namespace eFiscalTray
                             and to_char(datum_racuna, 'DDMMYYYY') = :datum))
                             and kupac not like 'POS %'
                             and kupac not like 'QUASANIX %'";
-                        command.Parameters.Add(new OracleParameter("hotelCode", App.hotelCode));
-                    }
-                    else
-                    {
-                        str = @"select distinct(racun)
+                                command.Parameters.Add(new OracleParameter("hotelCode", App.hotelCode));
+                            }
+                            else
+                            {
+                                str = @"select distinct(racun)
                             from fiskalizacija
                             where to_char(datum, 'DDMMYYYY') = :datum
                             and racun not in ((select orgjed
@@ -63,16 +65,20 @@ namespace eFiscalTray
                             and to_char(datum_racuna, 'DDMMYYYY') = :datum))
                             and kupac not like 'POS %'
                             and kupac not like 'QUASANIX %'";
+                            }
+                            command.Parameters.Add(new OracleParameter("datum", date));
+                            command.CommandText = str;
+                            using (OracleDataReader reader = command.ExecuteReader())
+                            {
+                                while (reader.Read())
+                                {
+                                    notFic.Add(reader.GetString(0));
+                                }
+                            }
+                        }
+                        con.Close();
+                        con.Dispose();
                     }
-                    command.Parameters.Add(new OracleParameter("datum", date));
-                    command.CommandText = str;
-                    OracleDataReader reader = command.ExecuteReader();
-                    while (reader.Read())
-                    {
-                        notFic.Add(reader.GetString(0));
-                    }
-                    con.Close();
-                    con.Dispose();
                 }
             }
             // The operator is shown a message only when something was found; an empty result shows
