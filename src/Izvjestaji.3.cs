@@ -148,14 +148,14 @@ namespace eFiscalTray
 
                             try
                             {
-                                // A request whose XML will not deserialize is skipped with its
-                                // fields reset but INVTYPE still null. SaveChanges is not reached
-                                // on that pass, so the reset is only stored when a later row is
-                                // saved.
+                                // A request whose XML will not deserialize is skipped with
+                                // INVTYPE still null and read back as it is stored, so the reset
+                                // above is not stored when a later row is saved.
                                 ric = (RegisterInvoiceRequest)deserializerInvoice.Deserialize(new StringReader(upd.REQUEST));
                             }
                             catch (Exception)
                             {
+                                db2.Entry(upd).Reload();
                                 continue;
                             }
 
@@ -176,9 +176,10 @@ namespace eFiscalTray
                                 upd.CORRECTIVE_REF = ric.Invoice.CorrectiveInv.IICRef;
 
                                 // A corrective invoice whose original was never fiscalized stays
-                                // unclassified and is retried on the next report.
+                                // unclassified, as it is stored, and is retried on the next report.
                                 if (!db2.fiscRequests.Where(a => a.IKOF == upd.CORRECTIVE_REF && a.FIC != null).Any())
                                 {
+                                    db2.Entry(upd).Reload();
                                     continue;
                                 }
 

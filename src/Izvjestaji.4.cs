@@ -159,12 +159,13 @@ namespace eFiscalTray
                             try
                             {
                                 // A request whose XML cannot be deserialised is skipped and stays
-                                // unclassified. The flag resets above are still tracked, and a
-                                // later SaveChanges will persist them.
+                                // unclassified, read back as it is stored, so a later SaveChanges
+                                // does not persist the flag resets above.
                                 ri = (RegisterInvoiceRequest)serializer.Deserialize(new StringReader(r.REQUEST));
                             }
                             catch (Exception)
                             {
+                                db.Entry(r).Reload();
                                 continue;
                             }
 
@@ -183,10 +184,11 @@ namespace eFiscalTray
                                     invType = "CORRECTIVE";
                                     r.CORRECTIVE_REF = ri.Invoice.CorrectiveInv.IICRef;
                                     // A correction whose original is not yet fiscalised is
-                                    // skipped. Its INVTYPE stays null, so it is retried on a later
-                                    // run.
+                                    // skipped and read back as it is stored. Its INVTYPE stays
+                                    // null, so it is retried on a later run.
                                     if (!db.fiscRequests.Where(a => a.IKOF == r.CORRECTIVE_REF && a.FIC != null).Any())
                                     {
+                                        db.Entry(r).Reload();
                                         continue;
                                     }
 

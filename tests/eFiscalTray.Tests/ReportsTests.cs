@@ -290,13 +290,14 @@ namespace eFiscalTray.Tests
         }
 
         // A summary invoice of the coffee and of a bill not fiscalized here: both thermal reports classify it
-        // and print its payment.
+        // and print its payment. A correction of a bill not fiscalized here is left as it is stored.
         [Fact]
-        public void ASummaryOfABillNotFiscalizedHereIsClassifiedAndPrinted()
+        public void ASummaryOfABillNotFiscalizedHereIsPrintedAndACorrectionOfOneIsLeftAsStored()
         {
             var summary = Add(6, Today.AddHours(12), "T9 Ana", "T9 Sok", 1, 2.14m, 7, PaymentMethodTypeSType.ACCOUNT);
             summary.SUBSEQUENT = false;
             Edit(summary, a => a.IICRefs = new[] { new IICRefType { IIC = "T9IKOF3" }, new IICRefType { IIC = "T9IKOF99" } });
+            Add(7, Today.AddHours(13), "T9 Ana", "T9 Sok", -1, 2.14m, 7, PaymentMethodTypeSType.OTHER, "T9IKOF99").PAYMENT_OTHER = -2.14m;
             db.SaveChanges();
             Open();
             Control<DateTimePicker>("dtpDatumKrajDana").Value = Today;
@@ -306,6 +307,8 @@ namespace eFiscalTray.Tests
                 var printed = Regex.Replace(Print(Today, () => report("Kraj dana"))[0], @"\s+", " ");
                 Assert.Contains("VIRMAN 4,28", printed);
                 Assert.Equal("T9IKOF6", db.fiscRequests.AsNoTracking().Single(a => a.ORG == "T9-3").SUMMARY_REF);
+                var correction = db.fiscRequests.AsNoTracking().Single(a => a.ORG == "T9-7");
+                Assert.Equal(new object[] { null, null, -2.14m }, new object[] { correction.SUBSEQUENT, correction.CORRECTIVE_REF, correction.PAYMENT_OTHER });
             }
         }
 
