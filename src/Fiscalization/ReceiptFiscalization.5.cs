@@ -17,7 +17,8 @@ namespace eFiscalTray.Fiscalization
         /// Compares the already fiscalized requests of a check with the current receipt items and
         /// fiscalizes the difference: corrective invoices for removed or discounted items, one new
         /// invoice for added items. Returns "" when nothing was sent or nothing failed, otherwise
-        /// the last message returned by Micros.Fiskalizuj.
+        /// the errors of voiding a cancelled check's invoices, or the last message returned by
+        /// Micros.Fiskalizuj.
         /// </summary>
         public static string CalculateOrder(RegisterInvoiceRequest receipt, bool finalOrder, bool noSummary = false, bool roomStorno = false, bool avoidPrint = false, bool amountFix = false, bool includeSummarized = false)
         {
@@ -97,6 +98,8 @@ namespace eFiscalTray.Fiscalization
                 var toBeVoidedErr = MutualMethods.StornoRequests(tobeVoided, receipt.Operator, receipt);
                 if (App.logging)
                     App.Log("CalculateOrder() toBeVoidedErr:" + toBeVoidedErr, receipt.MICROS_ID);
+                if (toBeVoidedErr != "")
+                    return toBeVoidedErr;
 
                 requests = requests.Where(a => a.Status == eFiscal.Shared.Models.Status.Paid || (a.Status == eFiscal.Shared.Models.Status.Nofiscal && a.PAYTYPE == 3)).ToList();
             }

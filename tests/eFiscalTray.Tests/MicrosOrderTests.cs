@@ -189,6 +189,25 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
+        public void Cancelled_check_whose_invoice_cannot_be_voided_returns_the_error()
+        {
+            string result;
+            using (var db = new FiscalContext(false, false))
+            {
+                Stored(db, Org + "16", Org + "I16", "INVOICE", Item("A", 2, 3.50m)).Status = Status.Voided;
+                var url = db.fiscSettings.Single(a => a.ENU == MicrosFixture.EnuId && a.KEY == "ServiceURL");
+                var service = url.VALUE;
+                url.VALUE = "http://127.0.0.1:1/";
+                db.SaveChanges();
+                try { result = Reconcile(Check(Org + "16")); }
+                finally { url.VALUE = service; db.SaveChanges(); }
+            }
+
+            Assert.StartsWith(Org + "I16: Offline Mode:", result);
+            Assert.NotEqual(true, Rows(Org + "16").First().VOIDED);
+        }
+
+        [Fact]
         public void Summary_storno_of_a_weighed_item_nets_against_its_order()
         {
             var kg = Item("K", 0.35, 12m);
