@@ -915,8 +915,8 @@ namespace eFiscalTray.Fiscalization
 
                     // Each payment kind of the final bill may not exceed the same kind on the
                     // advance. The first fitting payment is relabelled as an advance payment that
-                    // references the advance's IIC. Example: cash advance 200 and final cash 150
-                    // makes the 150 an advance payment.
+                    // references the advance's IIC; with no fitting payment of a kind, none is.
+                    // Example: cash advance 200 and final cash 150 makes the 150 an advance payment.
                     if (avans.PAYMENT_CASH != 0 && transfer.Invoice.PayMethods.Any(a =>
                             a.Type == PaymentMethodTypeSType.BANKNOTE && a.Amt >
                             avans.PAYMENT_CASH))
@@ -934,9 +934,11 @@ namespace eFiscalTray.Fiscalization
                             a.Type == PaymentMethodTypeSType.BANKNOTE &&
                             a.Amt <=
                             avans.PAYMENT_CASH).FirstOrDefault();
-                        // Throws if no payment of this kind fits the advance amount.
-                        casha.Type = PaymentMethodTypeSType.ADVANCE;
-                        casha.AdvIIC = avans.IKOF;
+                        if (casha != null)
+                        {
+                            casha.Type = PaymentMethodTypeSType.ADVANCE;
+                            casha.AdvIIC = avans.IKOF;
+                        }
                     }
 
                     if (avans.PAYMENT_CC != 0 && transfer.Invoice.PayMethods.Any(a =>
@@ -958,16 +960,22 @@ namespace eFiscalTray.Fiscalization
                             var casha = transfer.Invoice.PayMethods.Where(a =>
                                 a.Type == PaymentMethodTypeSType.CARD &&
                                 a.Amt == avans.PAYMENT_CC).FirstOrDefault();
-                            casha.Type = PaymentMethodTypeSType.ADVANCE;
-                            casha.AdvIIC = avans.IKOF;
+                            if (casha != null)
+                            {
+                                casha.Type = PaymentMethodTypeSType.ADVANCE;
+                                casha.AdvIIC = avans.IKOF;
+                            }
                         }
                         else
                         {
                             var casha = transfer.Invoice.PayMethods.Where(a =>
                                 a.Type == PaymentMethodTypeSType.CARD &&
                                 a.Amt <= avans.PAYMENT_CC).FirstOrDefault();
-                            casha.Type = PaymentMethodTypeSType.ADVANCE;
-                            casha.AdvIIC = avans.IKOF;
+                            if (casha != null)
+                            {
+                                casha.Type = PaymentMethodTypeSType.ADVANCE;
+                                casha.AdvIIC = avans.IKOF;
+                            }
                         }
                     }
 
@@ -988,8 +996,11 @@ namespace eFiscalTray.Fiscalization
                             a.Type == PaymentMethodTypeSType.ACCOUNT &&
                             a.Amt <=
                             avans.PAYMENT_VIRMAN).FirstOrDefault();
-                        casha.Type = PaymentMethodTypeSType.ADVANCE;
-                        casha.AdvIIC = avans.IKOF;
+                        if (casha != null)
+                        {
+                            casha.Type = PaymentMethodTypeSType.ADVANCE;
+                            casha.AdvIIC = avans.IKOF;
+                        }
                     }
 
 

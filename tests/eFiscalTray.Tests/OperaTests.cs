@@ -268,6 +268,25 @@ namespace eFiscalTray.Tests
         }
 
         [Fact]
+        public void Final_bill_without_a_card_payment_uses_an_advance_paid_partly_by_card()
+        {
+            Line(Bill(52), "901", "Avans", 1, 100m, "21", DateTime.Now);
+            Line(Bill(52), "A", "Avans", 1, 50m, "P", DateTime.Now, "A");
+            Line(Bill(52), "K", "Kartica", 1, 50m, "P", DateTime.Now, "K");
+            Fiscalize(Bill(52));
+            var advance = Assert.Single(Requests(Bill(52)));
+            Line(Bill(53), "101", "Nocenje dvokrevetna", 1, 40m, "21", DateTime.Now);
+            Line(Bill(53), "G", "Gotovina", 1, 40m, "P", DateTime.Now, "G", "AVANS#" + Bill(52));
+
+            Fiscalize(Bill(53));
+
+            var final = Assert.Single(Requests(Bill(53)));
+            Assert.NotNull(final.FIC);
+            var payment = MutualMethods.DeserializeRequest(final).Invoice.PayMethods.Single();
+            Assert.Equal((PaymentMethodTypeSType.ADVANCE, 40m, advance.IKOF), (payment.Type, payment.Amt, payment.AdvIIC));
+        }
+
+        [Fact]
         public void Bill_number_with_S_is_voided_after_the_admin_password()
         {
             PlainBill(Bill(6), DateTime.Now);
