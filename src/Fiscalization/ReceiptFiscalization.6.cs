@@ -256,14 +256,14 @@ namespace eFiscalTray.Fiscalization
             // The copies are added only after the loop, because obicniOrderi is a lazy query over
             // finalData and adding to finalData during the loop would throw.
             finalData.AddRange(dataCloneBeforeForeach);
-            // Each voided (negative) row cancels one positive row with the same name, invoice and
-            // price, so matched pairs drop out below.
+            // Each voided (negative) row is netted into one positive row with the same name,
+            // invoice and price (sold 3 and voided 1 leave 2), and rows left at zero drop out below.
             foreach (var voidedData in finalData.Where(s => s.Q < 0)) //storno
             {
                 var firstQ = finalData.FirstOrDefault(s => s.N == voidedData.N && s.Q > 0 && s.INVNO == voidedData.INVNO && s.UPA == voidedData.UPA);
                 if (firstQ != null)
                 {
-                    firstQ.Q = 0;
+                    firstQ.Q = firstQ.Q + voidedData.Q;
                     voidedData.Q = 0;
 
                 }
