@@ -191,15 +191,16 @@ namespace eFiscalTray.Fiscalization
             }
             var splitItems = new List<buff>();
 
-            // Rebates on voided closed checks are moved onto data, so the fiscalized quantities
-            // used to pick invoices reflect the discounted price.
+            // Rebates on voided closed checks are moved onto the article's line of an earlier
+            // invoice in data, so the fiscalized quantities used to pick invoices reflect the
+            // discounted price.
             if (requests.Any(o => o.RABAT && o.GROUP_CODE.Contains("VOID CLOSED CHECK")))
             {
                 foreach (var rabatRequest in requests.Where(o => o.RABAT && o.GROUP_CODE.Contains("VOID CLOSED CHECK")))
                 {
                     foreach (var rabatData in data.Where(o => o.INVNO == rabatRequest.INVNO))
                     {
-                        var fiscalAmount = data.FirstOrDefault(o => o.C == rabatData.C && o.INVNO == rabatData.INVNO);
+                        var fiscalAmount = data.FirstOrDefault(o => o.C == rabatData.C && o.INVNO != null && o.INVNO != rabatData.INVNO);
                         var voidedAmount = data.FirstOrDefault(o => o.C == rabatData.C && o.INVNO == null);
                         if (fiscalAmount != null)
                         {
