@@ -39,9 +39,10 @@ namespace eFiscalTray
             #region Get Enu info
             // enuCode is trimmed before any lookup, because the comparisons below are exact string
             // matches against the ENU list and ENUCODE.
-            enuCode = enuCode.Trim();
+            enuCode = enuCode?.Trim();
 
-            if (admin)
+            // With no ENU chosen there is nothing to look up; the message below says so.
+            if (admin && !string.IsNullOrEmpty(enuCode))
             {
                 if (adminOrg)
                 {
@@ -230,9 +231,9 @@ namespace eFiscalTray
                             }
                             catch (Exception)
                             {
-                                // A stored request that does not deserialize is skipped. Its flags
-                                // above were already reset in memory but are saved only if a later
-                                // iteration calls SaveChanges.
+                                // A stored request that does not deserialize is skipped and left as
+                                // stored: the resets above are undone.
+                                db.Entry(r).Reload();
                                 continue;
                             }
 
@@ -251,8 +252,9 @@ namespace eFiscalTray
                                 if (!correctiveExists)
                                 {
                                     // A correction whose referenced invoice was never fiscalized
-                                    // is left untouched, so it keeps its null INVTYPE and is
-                                    // picked up again by the next report.
+                                    // is left as stored (the resets above are undone), so it keeps
+                                    // its null INVTYPE and is picked up again by the next report.
+                                    db.Entry(r).Reload();
                                     continue;
                                 }
 
@@ -267,7 +269,8 @@ namespace eFiscalTray
                                 }
 
 
-                                decimal? alreadyCorrected = db.fiscRequests.Where(a => a.CORRECTIVE_REF == r.CORRECTIVE_REF && a.FIC != null).Sum(a => a.AMOUNT);
+                                // This correction counts as itself, its CORRECTIVE_REF may be unsaved.
+                                decimal? alreadyCorrected = (db.fiscRequests.Where(a => a.CORRECTIVE_REF == r.CORRECTIVE_REF && a.FIC != null && a.ID != r.ID).Sum(a => a.AMOUNT) ?? 0) + (r.FIC != null ? r.AMOUNT : 0);
                                 // emuType stays -1 in this method, so the target is the original
                                 // amount negated: an original of 50.00 gives -50.00, and negative
                                 // corrections summing to -50.00 mark the original as fully
@@ -288,10 +291,12 @@ namespace eFiscalTray
                                 {
                                     // Every invoice listed in the summary is pointed back to the
                                     // summary through its SUMMARY_REF. The lookup requires a
-                                    // fiscalized row with that IKOF.
+                                    // fiscalized row with that IKOF; one not stored here is skipped.
                                     foreach (string iic in request.Invoice.IICRefs.Select(a => a.IIC))
                                     {
-                                        db.fiscRequests.Where(a => a.IKOF == iic && a.FIC != null).FirstOrDefault().SUMMARY_REF = request.Invoice.IIC;
+                                        FiscalRequest listed = db.fiscRequests.Where(a => a.IKOF == iic && a.FIC != null).FirstOrDefault();
+                                        if (listed != null)
+                                            listed.SUMMARY_REF = request.Invoice.IIC;
                                     }
                                 }
                             }
@@ -658,8 +663,8 @@ namespace eFiscalTray
             {
                 if (db.fiscRequests.Any(a => a.ENUCODE == enuCode && a.FCDC != null && a.REQUEST_TYPE == "RegisterCashDepositWithdraw" && DbFunctions.TruncateTime(a.DATUM_RACUNA) == from.Date))
                 {
-                    // Only one withdrawal for the day is read, not the sum of all withdrawals.
-                    prometIzplata = db.fiscRequests.Where(a => a.ENUCODE == enuCode && a.FCDC != null && DbFunctions.TruncateTime(a.DATUM_RACUNA) == from.Date && a.REQUEST_TYPE == "RegisterCashDepositWithdraw").FirstOrDefault().AMOUNT.Value;
+                    // Every withdrawal of the day is taken off: their amounts are summed.
+                    prometIzplata = db.fiscRequests.Where(a => a.ENUCODE == enuCode && a.FCDC != null && DbFunctions.TruncateTime(a.DATUM_RACUNA) == from.Date && a.REQUEST_TYPE == "RegisterCashDepositWithdraw").Sum(a => a.AMOUNT).Value;
                 }
             }
             Dictionary<string, decimal> kalkulacija = new Dictionary<string, decimal>();

@@ -219,6 +219,44 @@ namespace eFiscalTray.Tests
             Assert.Contains("7% | 12.00 | 0.84", Run("PDV promet i vrste plaćanja", Yesterday, Today));
         }
 
+        // A cash deposit (RegisterCashDepositInitial) or withdrawal (RegisterCashDepositWithdraw) of today, registered.
+        void Cash(int no, string type, decimal amount)
+        {
+            db.fiscRequests.Add(new FiscalRequest { ORG = "T9-" + no, ENUCODE = Code, ENU = Enu, FCDC = "T9-FCDC-" + no, REQUEST_TYPE = "RegisterCashDeposit" + type, AMOUNT = amount, DATUM = Today.AddHours(8), DATUM_RACUNA = Today.AddHours(8) });
+        }
+
+        // The X report classifies the day's bills: a corrective of a bill that was never fiscalized waits as it
+        // is stored, a summary lists a bill stored elsewhere beside one stored here, the full corrective voids
+        // its bill; the cash takes off both of the day's withdrawals.
+        [Fact]
+        public void TheXReportClassifiesTheDaysBillsAndTakesOffEachWithdrawal()
+        {
+            Add(7, Today.AddHours(12), "T9 Ana", "T9 Kafa", -1, 1.21m, 21, PaymentMethodTypeSType.BANKNOTE, "T9IKOF99");
+            var summary = Add(8, Today.AddHours(11), "T9 Ana", "T9 Kafa", 1, 1.21m, 21, PaymentMethodTypeSType.BANKNOTE);
+            var xml = new XmlSerializer(typeof(RegisterInvoiceRequest));
+            var invoice = (RegisterInvoiceRequest)xml.Deserialize(new StringReader(summary.REQUEST));
+            invoice.Invoice.IICRefs = new[] { new IICRefType { IIC = "T9IKOF99" }, new IICRefType { IIC = "T9IKOF3" } };
+            var text = new StringWriter();
+            xml.Serialize(text, invoice);
+            summary.REQUEST = text.ToString();
+            Cash(9, "Initial", 100.00m);
+            Cash(10, "Withdraw", 20.00m);
+            Cash(11, "Withdraw", 30.00m);
+            db.SaveChanges();
+            Open();
+            // the report itself (a fault in it would hand the job to the other report)
+            typeof(Izvjestaji).GetMethod("IzvjestajXYZReportDataFE", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { "Presjek stanja" });
+            Assert.Contains("Isplata gotovine: | 50.00", Control<Control>("crystalReportViewer1").Controls[0].Text);
+            using (var fresh = new FiscalContext(false, false))
+            {
+                var listed = fresh.fiscRequests.Single(a => a.ORG == "T9-3");
+                Assert.Equal("T9IKOF8", listed.SUMMARY_REF);
+                Assert.True(listed.VOIDED);
+                var waiting = fresh.fiscRequests.Single(a => a.ORG == "T9-7");
+                Assert.True(waiting.SUBSEQUENT == null && waiting.CORRECTIVE_REF == null && waiting.INVTYPE == null);
+            }
+        }
+
         // Prints the end-of-day receipt of the day, then the turnover of each operator, on a printer at 127.0.0.1;
         // or what print prints, a receipt first.
         List<string> Print(DateTime day, Action print = null)
