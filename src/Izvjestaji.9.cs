@@ -57,7 +57,8 @@ namespace eFiscalTray
             }
             App.Log("start", "repots");
 
-            if (admin)
+            // With no ENU chosen there is nothing to look up; the message below says so.
+            if (admin && !string.IsNullOrEmpty(enuCode))
             {
                 App.Log("start", "repots");
 
@@ -351,7 +352,7 @@ namespace eFiscalTray
 
                     newRow.SetField(ds._StanjaPresjek.OdColumn, dtpPocetniDatum.Value.ToString("dd.MM.yyyy"));
                     newRow.SetField(ds._StanjaPresjek.DoColumn, dtpKrajnjiDatum.Value.ToString("dd.MM.yyyy."));
-                    // Min and Max throw on an empty list, so a period with no invoices fails here.
+                    // INVNO is nullable: a period with no invoices gets no invoice numbers.
                     newRow.SetField(ds._StanjaPresjek.RacunOdColumn, dcg.Min(x => x.INVNO).ToString());
                     newRow.SetField(ds._StanjaPresjek.RacunDoColumn, dcg.Max(x => x.INVNO).ToString());
 
@@ -436,7 +437,7 @@ namespace eFiscalTray
 
                     newRow.SetField(ds._StanjaPresjek.OdColumn, dtpPocetniDatum.Value.ToString("dd.MM.yyyy"));
                     newRow.SetField(ds._StanjaPresjek.DoColumn, dtpKrajnjiDatum.Value.ToString("dd.MM.yyyy."));
-                    // dcg must hold at least one request, otherwise Min and Max throw.
+                    // INVNO is nullable: a period with no invoices gets no invoice numbers.
                     newRow.SetField(ds._StanjaPresjek.RacunOdColumn, dcg.Min(x => x.INVNO).ToString());
                     newRow.SetField(ds._StanjaPresjek.RacunDoColumn, dcg.Max(x => x.INVNO).ToString());
                 }
@@ -487,11 +488,11 @@ namespace eFiscalTray
                 if (type == "Presjek stanja")
                 {
                     // The re-read needs SUBSEQUENT to be false, since null should now be filled,
-                    // and it has no "Svi ENU" case, so choosing all devices returns nothing here.
+                    // and takes the devices and the times (dateFrom, dateTo) of the first read.
                     dcg = fisContext.fiscRequests
                         .Where(x => (x.ORG == null || !errors.Contains(x.ORG)) && x.SUBSEQUENT == false && x.IKOF != null
-                        && (adminEnu && x.ENUCODE == enuCode || (adminOrg && x.ORGJEDCODE == enuCode && !x.ENUCODE.Contains("+")) || (!admin && x.ENUCODE == enuCode)) &&
-                        DbFunctions.TruncateTime(x.DATUM_RACUNA) == DbFunctions.TruncateTime(DateTime.Now)
+                        && (enuCode == "Svi ENU" && !x.ENUCODE.Contains("+") || adminEnu && x.ENUCODE == enuCode || (adminOrg && x.ORGJEDCODE == enuCode && !x.ENUCODE.Contains("+")) || (!admin && x.ENUCODE == enuCode)) &&
+                        x.DATUM_RACUNA > dateFrom && x.DATUM_RACUNA <= dateTo
                         )
                         .ToList();
 
@@ -504,10 +505,9 @@ namespace eFiscalTray
                     dcg = fisContext.fiscRequests
                         .Where(x => (x.ORG == null || !errors.Contains(x.ORG)) && x.SUBSEQUENT == false && x.IKOF != null
                          && ((cbxMicrosSales.Checked && x.IND == "M") || (!cbxMicrosSales.Checked && true))
-                        && (adminEnu && x.ENUCODE == enuCode || (adminOrg && x.ORGJEDCODE == enuCode && !x.ENUCODE.Contains("+")) || (!admin && x.ENUCODE == enuCode))
+                        && (enuCode == "Svi ENU" && !x.ENUCODE.Contains("+") || adminEnu && x.ENUCODE == enuCode || (adminOrg && x.ORGJEDCODE == enuCode && !x.ENUCODE.Contains("+")) || (!admin && x.ENUCODE == enuCode))
                          &&
-                        DbFunctions.TruncateTime(x.DATUM_RACUNA) >= dtpPocetniDatum.Value.Date &&
-                        DbFunctions.TruncateTime(x.DATUM_RACUNA) <= dtpKrajnjiDatum.Value.Date
+                        x.DATUM_RACUNA > dateFrom && x.DATUM_RACUNA <= dateTo
                         )
                         .ToList();
 
@@ -522,9 +522,9 @@ namespace eFiscalTray
                     dcg = fisContext.fiscRequests
                         .Where(x => (x.ORG == null || !errors.Contains(x.ORG)) && x.SUBSEQUENT == false && x.IKOF != null
                          && ((cbxMicrosSales.Checked && x.IND == "M") || (!cbxMicrosSales.Checked && true))
-                        && (adminEnu && x.ENUCODE == enuCode || (adminOrg && x.ORGJEDCODE == enuCode && !x.ENUCODE.Contains("+")) || (!admin && x.ENUCODE == enuCode))
+                        && (enuCode == "Svi ENU" && !x.ENUCODE.Contains("+") || adminEnu && x.ENUCODE == enuCode || (adminOrg && x.ORGJEDCODE == enuCode && !x.ENUCODE.Contains("+")) || (!admin && x.ENUCODE == enuCode))
 
-                         && DbFunctions.TruncateTime(x.DATUM_RACUNA) == dtpDatumKrajDana.Value.Date
+                         && x.DATUM_RACUNA > dateFrom && x.DATUM_RACUNA <= dateTo
                         )
                         .ToList();
 
@@ -805,9 +805,9 @@ namespace eFiscalTray
 
             var gotovina = new KalkulacijaGotovine();
 
-            // Cash-register requests are matched on App.code, not on the chosen enuCode, so
-            // deposits and withdrawals always come from the app's own device.
-            var enu = App.code;
+            // Cash-register requests are matched on the chosen enuCode, so deposits and
+            // withdrawals come from the device the report is for.
+            var enu = enuCode;
             var reportsValues = dcg.Select(a => a.PAYMENT_CASH + a.PAYMENT_CC).DefaultIfEmpty(0).Sum();
             // cashSum is nullable; if any CASH is null the sum skips it, and .Value below requires
             // the result to be non-null.

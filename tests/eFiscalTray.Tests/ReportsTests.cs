@@ -257,6 +257,28 @@ namespace eFiscalTray.Tests
             }
         }
 
+        // An administrator (whose own device is another one) reports on a chosen device with the POS's business
+        // day (04:00 to 04:00), then on every device, while the bills still wait to be classified.
+        [Fact]
+        public void AdminReportsOnTheChosenDeviceOrOnEveryDevice()
+        {
+            Add(6, Today.AddHours(2), "T9 Marko", "T9 Sok", 1, 2.14m, 7, PaymentMethodTypeSType.CARD);
+            Cash(9, "Initial", 100.00m);
+            db.SaveChanges();
+            App.admin = true;
+            Open();
+            App.code = "tt901aa901";
+            Control<ComboBox>("cbxEnuSelector").SelectedItem = "T9 Kasa(tt900aa900)";
+            Control<CheckBox>("cbxMicrosTimes").Checked = true;
+            Assert.Contains("7% | 12.00 | 0.84", Run("Kraj dana", Yesterday, Yesterday));
+            Assert.Contains("Inicijalni gotovinski depozit: | 100.00", Run("Presjek stanja", Today, Today));
+            db.Database.ExecuteSqlCommand("UPDATE fiscalrequests SET invtype = NULL WHERE org LIKE 'T9-%'");
+            Control<ComboBox>("cbxEnuSelector").SelectedItem = "Svi ENU";
+            Control<CheckBox>("cbxMicrosTimes").Checked = false;
+            var all = Run("Kraj dana", Yesterday, Yesterday);
+            Assert.True(all.Contains("21% | 2.00 | 0.42") && all.Contains("7% | 10.00 | 0.70"), all);
+        }
+
         // Prints the end-of-day receipt of the day, then the turnover of each operator, on a printer at 127.0.0.1;
         // or what print prints, a receipt first.
         List<string> Print(DateTime day, Action print = null)
