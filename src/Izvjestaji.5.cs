@@ -72,12 +72,12 @@ namespace eFiscalTray
 
             int enuId = App.id;
 
-            // FirstOrDefault().VALUE throws when no OperatorsSummary setting exists for this ENU.
-            // Only the exact string "True" enables the summary.
+            // An ENU with no OperatorsSummary setting prints no summary. Only the exact string
+            // "True" enables the summary.
             if (context
                 .fiscSettings
                 .Where(a => a.KEY == "Reports" && a.TYPE == "OperatorsSummary" && a.ENU == enuId)
-                .FirstOrDefault().VALUE == "True")
+                .FirstOrDefault()?.VALUE == "True")
             {
                 Thread.Sleep(2000);
 

@@ -279,6 +279,15 @@ namespace eFiscalTray.Tests
             Assert.True(all.Contains("21% | 2.00 | 0.42") && all.Contains("7% | 10.00 | 0.70"), all);
         }
 
+        [Fact]
+        public void ThePrintOfADeviceWithoutTheOperatorsSummarySettingIsTheReport()
+        {
+            db.Database.ExecuteSqlCommand("DELETE FROM settings WHERE enu = 9000 AND type = 'OperatorsSummary'");
+            App.Set();
+            Open();
+            Assert.Single(Print(Yesterday));
+        }
+
         // Prints the end-of-day receipt of the day, then the turnover of each operator, on a printer at 127.0.0.1;
         // or what print prints, a receipt first.
         List<string> Print(DateTime day, Action print = null)
