@@ -130,7 +130,7 @@ namespace eFiscalTray
         /// <summary>
         /// Fills SUMMARY_DATE only for requests whose BROJ_UR starts with four digits, a dash and
         /// one to three digits, for example "2024-7". The date is copied from the stored request
-        /// whose IKOF equals that request's SUMMARY_REF.
+        /// whose IKOF equals that request's SUMMARY_REF; with no such request the date stays as it is.
         /// </summary>
         public void UpdateSummaryDate(List<FiscalRequest> requests)
         {
@@ -141,8 +141,9 @@ namespace eFiscalTray
                 {
                     foreach (var order in requests.Where(a => a.BROJ_UR != null && Regex.IsMatch(a.BROJ_UR, @"^\d{4}\-\d{1,3}")))
                     {
-                        FiscalRequest otherRequest = fc.fiscRequests.FirstOrDefault(a => a.IKOF == order.SUMMARY_REF);
-                        order.SUMMARY_DATE = otherRequest.DATUM_RACUNA;
+                        FiscalRequest otherRequest = fc.fiscRequests.FirstOrDefault(a => a.IKOF != null && a.IKOF == order.SUMMARY_REF);
+                        if (otherRequest != null)
+                            order.SUMMARY_DATE = otherRequest.DATUM_RACUNA;
 						fc.SaveChanges();
                     }
                 }

@@ -288,6 +288,17 @@ namespace eFiscalTray.Tests
             Assert.Single(Print(Yesterday));
         }
 
+        [Fact]
+        public void AnOrderTakesTheDateOfTheSummaryItNamesAndNoneWhenItIsNotStored()
+        {
+            Open();
+            var named = new FiscalRequest { BROJ_UR = "2024-7", SUMMARY_REF = "T9IKOF2" };
+            var unknown = new FiscalRequest { BROJ_UR = "2024-8", SUMMARY_REF = "T9IKOF99" };
+            form.UpdateSummaryDate(new List<FiscalRequest> { unknown, named });
+            Assert.Equal(Yesterday.AddHours(10), named.SUMMARY_DATE);
+            Assert.Null(unknown.SUMMARY_DATE);
+        }
+
         // Prints the end-of-day receipt of the day, then the turnover of each operator, on a printer at 127.0.0.1;
         // or what print prints, a receipt first.
         List<string> Print(DateTime day, Action print = null)
