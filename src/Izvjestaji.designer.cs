@@ -188,6 +188,7 @@ namespace eFiscalTray
                  ( type == "*" || (type != "*" && a.PLACEHOLDER3 != null && a.PLACEHOLDER3 == type) ) &&
                  a.PLACEHOLDER2 != null && a.PLACEHOLDER2 == eFiscal.Shared.Models.App.hotelCode && a.TYPE == "U"
             ).ToList();
+            context.Dispose();
 
             List<Printing.FiscalMiscReportDaily> l8 = new List<Printing.FiscalMiscReportDaily>();
             foreach (var item1 in ReportData4.Select(a => a.DATUM.Date).Distinct())
