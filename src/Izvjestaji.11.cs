@@ -30,10 +30,10 @@ namespace eFiscalTray
         {
             FiscalContext context = new FiscalContext(false, false);
             var enuId = App.id;
-            // FirstOrDefault returns null when no OperatorsSummary row exists for this ENU, so
-            // that row must already be present before the value is assigned.
+            // An ENU with no OperatorsSummary row has nothing to store.
             var opSummarySetting = context.fiscSettings.Where(a => a.KEY == "Reports" && a.TYPE == "OperatorsSummary" && a.ENU == enuId).FirstOrDefault();
-            opSummarySetting.VALUE = operatorsSummary.Checked.ToString();
+            if (opSummarySetting != null)
+                opSummarySetting.VALUE = operatorsSummary.Checked.ToString();
 
             try
             {

@@ -285,6 +285,7 @@ namespace eFiscalTray.Tests
             db.Database.ExecuteSqlCommand("DELETE FROM settings WHERE enu = 9000 AND type = 'OperatorsSummary'");
             App.Set();
             Open();
+            Control<CheckBox>("operatorsSummary").Checked = true;
             Assert.Single(Print(Yesterday));
         }
 
