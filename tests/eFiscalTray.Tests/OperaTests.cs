@@ -202,13 +202,19 @@ namespace eFiscalTray.Tests
             Assert.Equal((PaymentMethodTypeSType.ADVANCE, advance.IKOF), (payment.Type, payment.AdvIIC));
         }
 
+        // An advance bill of 100.00, paid 50.00 as an advance and 50.00 by card, fiscalized.
+        void AdvancePaidPartlyByCard(int bill)
+        {
+            Line(bill, "901", "Avans", 1, 100m, "21", DateTime.Now);
+            Line(bill, "A", "Avans", 1, 50m, "P", DateTime.Now, "A");
+            Line(bill, "K", "Kartica", 1, 50m, "P", DateTime.Now, "K");
+            Fiscalize(bill);
+        }
+
         [Fact]
         public void Final_bill_paying_more_by_card_than_the_advance_card_payment_is_refused()
         {
-            Line(Bill(32), "901", "Avans", 1, 100m, "21", DateTime.Now);
-            Line(Bill(32), "A", "Avans", 1, 50m, "P", DateTime.Now, "A");
-            Line(Bill(32), "K", "Kartica", 1, 50m, "P", DateTime.Now, "K");
-            Fiscalize(Bill(32));
+            AdvancePaidPartlyByCard(Bill(32));
             Line(Bill(33), "101", "Nocenje dvokrevetna", 2, 45m, "21", DateTime.Now);
             Line(Bill(33), "205", "Boravisna taksa", 2, 1m, "0", DateTime.Now);
             Line(Bill(33), "G", "Gotovina", 1, 22m, "P", DateTime.Now, "G", "AVANS#" + Bill(32));
@@ -270,10 +276,7 @@ namespace eFiscalTray.Tests
         [Fact]
         public void Final_bill_without_a_card_payment_uses_an_advance_paid_partly_by_card()
         {
-            Line(Bill(52), "901", "Avans", 1, 100m, "21", DateTime.Now);
-            Line(Bill(52), "A", "Avans", 1, 50m, "P", DateTime.Now, "A");
-            Line(Bill(52), "K", "Kartica", 1, 50m, "P", DateTime.Now, "K");
-            Fiscalize(Bill(52));
+            AdvancePaidPartlyByCard(Bill(52));
             var advance = Assert.Single(Requests(Bill(52)));
             Line(Bill(53), "101", "Nocenje dvokrevetna", 1, 40m, "21", DateTime.Now);
             Line(Bill(53), "G", "Gotovina", 1, 40m, "P", DateTime.Now, "G", "AVANS#" + Bill(52));
