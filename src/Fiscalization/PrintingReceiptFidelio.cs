@@ -39,11 +39,11 @@ namespace eFiscalTray.Fiscalization
                 string IpAdress = fc.fiscSettings.Where(x => x.KEY == "IPAdress" && x.ENU == enu_id).FirstOrDefault()?.VALUE;
                 string TCPPort = fc.fiscSettings.Where(x => x.KEY == "TCPPort" && x.ENU == enu_id).FirstOrDefault()?.VALUE;
                 string ComPort = fc.fiscSettings.Where(x => x.KEY == "ComPort" && x.ENU == enu_id).FirstOrDefault()?.VALUE;
-                int baudRatio = -1;
+                int baudRate = -1;
                 if (PrinterType == "Serijski")
                 {
                     // A missing baud rate falls back to 38400.
-                    baudRatio = int.Parse(fc.fiscSettings.Where(x => x.KEY == "BaudRate" && x.ENU == enu_id).FirstOrDefault()?.VALUE ?? "38400");
+                    baudRate = int.Parse(fc.fiscSettings.Where(x => x.KEY == "BaudRate" && x.ENU == enu_id).FirstOrDefault()?.VALUE ?? "38400");
                 }
 
                 var cp = System.Text.CodePagesEncodingProvider.Instance;
@@ -69,7 +69,7 @@ namespace eFiscalTray.Fiscalization
                 else if (PrinterType == "Serijski" && ComPort != null)
                 {
                     EPSON e = new EPSON();
-                    var serialPrinter = new SerialPrinter(ComPort, baudRatio);
+                    var serialPrinter = new SerialPrinter(ComPort, baudRate);
                     PrintFiscalFidelio printF = new PrintFiscalFidelio(int.Parse(paperWidth), ri);
                     byte[] receipt = printF.PrintReciept(e, false);
                     serialPrinter.Write(receipt);

@@ -24,7 +24,7 @@ namespace eFiscalTray.Fiscalization
         {
             // Percent base: a discount R of 100 marks a fully voided line, and rebated lines store
             // 100 minus the rebate percent.
-            var dce = 100;
+            var fullPercent = 100;
             var ci = App.ci;
             var context = new FiscalContext(false);
             // Holds the result of the last corrective fiscalization; an added-items invoice only
@@ -130,31 +130,31 @@ namespace eFiscalTray.Fiscalization
 
             if (App.logging)
                 App.Log("CalculateOrder() dataG", receipt.MICROS_ID);
-            var neworder = Micros.GetCheckFromOrders(orderRequests);
+            var fiscalizedCheck = Micros.GetCheckFromOrders(orderRequests);
             // R == 100 lines are voids. A void is netted into one matching sold line that has a
             // larger quantity, or else into the first line with the same code, and set to 0.
             // Example: sold 2 and void -1 gives 1.
-            foreach (var voidedKg in neworder.Where(o => o.R == 100))
+            foreach (var voidedLine in fiscalizedCheck.Where(o => o.R == 100))
             {
-                var itemWithKg = neworder.FirstOrDefault(p => p.C == voidedKg.C && p.Q > Math.Abs(voidedKg.Q));
-                if (itemWithKg != null)
+                var soldLine = fiscalizedCheck.FirstOrDefault(p => p.C == voidedLine.C && p.Q > Math.Abs(voidedLine.Q));
+                if (soldLine != null)
                 {
-                    itemWithKg.Q += voidedKg.Q;
-                    voidedKg.Q = 0;
+                    soldLine.Q += voidedLine.Q;
+                    voidedLine.Q = 0;
                 }
                 else
                 {
-                    var itemWithKgVoided = neworder.FirstOrDefault(p => p.C == voidedKg.C);
-                    if (itemWithKgVoided != null)
+                    var sameCodeLine = fiscalizedCheck.FirstOrDefault(p => p.C == voidedLine.C);
+                    if (sameCodeLine != null)
                     {
-                        itemWithKgVoided.Q += voidedKg.Q;
-                        voidedKg.Q = 0;
+                        sameCodeLine.Q += voidedLine.Q;
+                        voidedLine.Q = 0;
                     }
                 }
             }
             // Lines netted to zero are dropped before the rebate pass so they are not matched
             // again.
-            neworder = neworder.Where(o => o.Q != 0).ToList();
+            fiscalizedCheck = fiscalizedCheck.Where(o => o.Q != 0).ToList();
             if (rabatRequests.Any())
             {
                 foreach (var rabatItem in Micros.GetCheckFromOrders(rabatRequests))
@@ -163,15 +163,15 @@ namespace eFiscalTray.Fiscalization
                     // code is zeroed, or else its quantity is added to an existing rebate line.
                     if (rabatItem.R == 0)
                     {
-                        if (neworder.Any(o => o.C == rabatItem.C))
+                        if (fiscalizedCheck.Any(o => o.C == rabatItem.C))
                         {
-                            neworder.OrderBy(s => s.PA).FirstOrDefault(o => o.C == rabatItem.C).Q = 0;
+                            fiscalizedCheck.OrderBy(s => s.PA).FirstOrDefault(o => o.C == rabatItem.C).Q = 0;
                         }
-                        else if (neworder.Any(kaj => kaj.RABAT))
+                        else if (fiscalizedCheck.Any(o => o.RABAT))
                         {
-                            var itemFromDic = neworder.FirstOrDefault(o => o.RABAT);
-                            itemFromDic.Q += rabatItem.Q;
-                            MutualMethods.CalculateItemValues(4, itemFromDic);
+                            var rabatLine = fiscalizedCheck.FirstOrDefault(o => o.RABAT);
+                            rabatLine.Q += rabatItem.Q;
+                            MutualMethods.CalculateItemValues(4, rabatLine);
                         }
                     }
                     else
@@ -179,12 +179,12 @@ namespace eFiscalTray.Fiscalization
                         // A rebate with R > 0 is applied to an undiscounted line of the same code.
                         // R is stored as 100 minus the rebate, and the rebate's UPA is subtracted.
                         // Example: rebate R 80, UPA 2 on a line with UPA 10 gives R 20, UPA 8.
-                        var rabatedFoodItem = neworder.FirstOrDefault(p => p.C == rabatItem.C && p.R == 0);
-                        if (rabatedFoodItem != null)
+                        var undiscountedLine = fiscalizedCheck.FirstOrDefault(p => p.C == rabatItem.C && p.R == 0);
+                        if (undiscountedLine != null)
                         {
-                            rabatedFoodItem.R = 100 - rabatItem.R;
-                            rabatedFoodItem.UPA -= rabatItem.UPA;
-                            MutualMethods.CalculateItemValues(1, rabatedFoodItem);
+                            undiscountedLine.R = 100 - rabatItem.R;
+                            undiscountedLine.UPA -= rabatItem.UPA;
+                            MutualMethods.CalculateItemValues(1, undiscountedLine);
                         }
                     }
                 }
@@ -204,7 +204,7 @@ namespace eFiscalTray.Fiscalization
                         var voidedAmount = data.FirstOrDefault(o => o.C == rabatData.C && o.INVNO == null);
                         if (fiscalAmount != null)
                         {
-                            fiscalAmount.R = dce - rabatData.R;
+                            fiscalAmount.R = fullPercent - rabatData.R;
                             fiscalAmount.UPA = fiscalAmount.UPA - rabatData.UPA;
                             rabatData.vrsta = "RABAT";
                         }
@@ -216,7 +216,7 @@ namespace eFiscalTray.Fiscalization
                             var minus = MutualMethods.DeepCopy(voidedAmount);
                             minus.Q = Math.Abs((Double)rabatData.Q);
                             voidedAmount.Q -= minus.Q;
-                            minus.R = dce - rabatData.R;
+                            minus.R = fullPercent - rabatData.R;
                             minus.UPA = minus.UPA - rabatData.UPA;
                             rabatData.vrsta = "RABAT";
                             splitItems.Add(minus);
@@ -240,15 +240,15 @@ namespace eFiscalTray.Fiscalization
             }
             data = data.Where(p => p.Q != 0).ToList();
             // Zero-price lines are not compared with the receipt.
-            neworder = MutualMethods.GroupItems(neworder.Where(o => o.PA != 0).ToList());
+            fiscalizedCheck = MutualMethods.GroupItems(fiscalizedCheck.Where(o => o.PA != 0).ToList());
 
             var newListOFOrders = new List<InvoiceItemType>();
             var stornoOrders = new List<InvoiceItemType>();
             if (App.logging)
                 App.Log("CalculateOrder() dataG else", receipt.MICROS_ID);
-            // neworder is what was fiscalized and the receipt items are what should be. The result
+            // fiscalizedCheck is what was fiscalized and the receipt items are what should be. The result
             // lists added, removed and rebate-changed items.
-            var differenceInChecks = CalculateOrderClass.CheckCalculator.CalculateChanges(neworder, receipt.Invoice.Items.ToList());
+            var differenceInChecks = CalculateOrderClass.CheckCalculator.CalculateChanges(fiscalizedCheck, receipt.Invoice.Items.ToList());
 
             if (differenceInChecks.AddedItems.Count == 0 && differenceInChecks.RemovedItems.Count == 0 && differenceInChecks.ChangedRebateItems.Count == 0)
             {
@@ -378,7 +378,7 @@ namespace eFiscalTray.Fiscalization
                 // Fiscalized lines minus their voids per code give the quantity still open on each
                 // invoice. Only lines with something left can take a storno.
                 var fiscalData = data.Where(a => a.INVNO != null).ToList();
-                var voidedk = data.Where(p => p.INVNO == null).ToList();
+                var voidedLines = data.Where(p => p.INVNO == null).ToList();
                 var fiscalItems = new List<InvoiceItemType>();
                 foreach (var p in fiscalData)
                 {
@@ -386,7 +386,7 @@ namespace eFiscalTray.Fiscalization
                     fiscalItem.C = p.C;
                     fiscalItem.UPA = p.UPA.Value;
                     fiscalItem.UPB = p.UPB.Value;
-                    fiscalItem.Q = (p.Q + voidedk.Where(o => o.C == p.C).Sum(o => o.Q)).Value;
+                    fiscalItem.Q = (p.Q + voidedLines.Where(o => o.C == p.C).Sum(o => o.Q)).Value;
                     if (fiscalItem.Q != 0)
                     {
                         fiscalItem.VR = p.VR.Value;
@@ -423,21 +423,21 @@ namespace eFiscalTray.Fiscalization
                     }
                     if (invNo != -1)
                     {
-                        var correctiveInv = orderRequests.Where(o => o.INVNO == invNo).FirstOrDefault();
-                        var txOut = Micros.CreateEmptyInvoice(stornoOrders, receipt);
-                        txOut.Invoice.InvType = InvoiceTSType.CORRECTIVE;
-                        txOut.Invoice.CorrectiveInv = new CorrectiveInvType();
+                        var correctedRequest = orderRequests.Where(o => o.INVNO == invNo).FirstOrDefault();
+                        var correctiveInvoice = Micros.CreateEmptyInvoice(stornoOrders, receipt);
+                        correctiveInvoice.Invoice.InvType = InvoiceTSType.CORRECTIVE;
+                        correctiveInvoice.Invoice.CorrectiveInv = new CorrectiveInvType();
                         // A corrective invoice must refer to the IKOF and the issue time of the
                         // invoice it corrects.
-                        txOut.Invoice.CorrectiveInv.IICRef = correctiveInv.IKOF;
-                        txOut.Invoice.CorrectiveInv.IssueDateTime = Common.forXML(correctiveInv.DATUM_RACUNA);
+                        correctiveInvoice.Invoice.CorrectiveInv.IICRef = correctedRequest.IKOF;
+                        correctiveInvoice.Invoice.CorrectiveInv.IssueDateTime = Common.forXML(correctedRequest.DATUM_RACUNA);
                         if (noSummary)
-                            txOut.NoSummary = true;
-                        reg = Micros.Fiskalizuj(txOut, "M");
+                            correctiveInvoice.NoSummary = true;
+                        reg = Micros.Fiskalizuj(correctiveInvoice, "M");
 
                         if (finalOrder && !avoidPrint)
                         {
-                            PrinterSettings.PrintReceipt(txOut, false, "yes");
+                            PrinterSettings.PrintReceipt(correctiveInvoice, false, "yes");
                             PrinterSettings.PrintRecentOrders(code);
                         }
                     }
@@ -446,7 +446,7 @@ namespace eFiscalTray.Fiscalization
                         // Ascending order puts the most negative lines first, so the largest
                         // stornos claim invoices first.
                         stornoOrders = stornoOrders.OrderBy(o => o.Q).ToList();
-                        var myu = new List<Vote>();
+                        var votes = new List<Vote>();
                         var counter = 0;
                         foreach (var s in stornoOrders)
                         {
@@ -494,10 +494,10 @@ namespace eFiscalTray.Fiscalization
                                             v.item = currentStorno;
                                             v.inv = candidate.INVNO;
                                             v.count = 1.0M;
-                                            if (!myu.Any(p => p.inv == candidate.INVNO && p.item.C == currentStorno.C) && currentStorno.Q * -1 <= amountLeft)
+                                            if (!votes.Any(p => p.inv == candidate.INVNO && p.item.C == currentStorno.C) && currentStorno.Q * -1 <= amountLeft)
                                             {
                                                 amountLeft = amountLeft + currentStorno.Q;
-                                                myu.Add(v);
+                                                votes.Add(v);
                                                 invoiceNumbers.Add(candidate.INVNO);
                                             }
                                         }
@@ -514,34 +514,34 @@ namespace eFiscalTray.Fiscalization
                         // Invoices are processed in descending order of their largest vote, one
                         // corrective invoice per invoice number, until the refunded total reaches
                         // the storno total.
-                        var orderedVotes = myu.GroupBy(o => o.id).Select(o => o.FirstOrDefault()).OrderByDescending(o => o.item.PA).ToList().Select(o => o.inv).Distinct().ToList();
+                        var orderedVotes = votes.GroupBy(o => o.id).Select(o => o.FirstOrDefault()).OrderByDescending(o => o.item.PA).ToList().Select(o => o.inv).Distinct().ToList();
                         var totalRefund = 0M;
                         foreach (var i in orderedVotes)
                         {
                             // Invoices whose votes are all CbAutoRb are skipped.
-                            if (!myu.Where(o => o.inv == i).All(o => o.item.CbAutoRb == true))
+                            if (!votes.Where(o => o.inv == i).All(o => o.item.CbAutoRb == true))
                             {
                                 if (stornoOrders.Sum(o => o.PA) != totalRefund)
                                 {
-                                    var receiptToProcess = myu.Where(o => o.inv == i).Select(o2 => o2.item).ToList();
-                                    var orderItem = orderRequests.Where(o => o.INVNO == i).FirstOrDefault();
-                                    var txOut = Micros.CreateEmptyInvoice(receiptToProcess, receipt);
-                                    txOut.Invoice.InvType = InvoiceTSType.CORRECTIVE;
-                                    txOut.Invoice.CorrectiveInv = new CorrectiveInvType();
-                                    txOut.Invoice.CorrectiveInv.IICRef = orderItem.IKOF;
-                                    txOut.Invoice.CorrectiveInv.IssueDateTime = Common.forXML(orderItem.DATUM_RACUNA);
+                                    var receiptToProcess = votes.Where(o => o.inv == i).Select(o => o.item).ToList();
+                                    var correctedRequest = orderRequests.Where(o => o.INVNO == i).FirstOrDefault();
+                                    var correctiveInvoice = Micros.CreateEmptyInvoice(receiptToProcess, receipt);
+                                    correctiveInvoice.Invoice.InvType = InvoiceTSType.CORRECTIVE;
+                                    correctiveInvoice.Invoice.CorrectiveInv = new CorrectiveInvType();
+                                    correctiveInvoice.Invoice.CorrectiveInv.IICRef = correctedRequest.IKOF;
+                                    correctiveInvoice.Invoice.CorrectiveInv.IssueDateTime = Common.forXML(correctedRequest.DATUM_RACUNA);
                                     if (noSummary)
-                                        txOut.NoSummary = true;
+                                        correctiveInvoice.NoSummary = true;
                                     if (App.logging)
                                         App.Log("CalculateOrder() else corrective", receipt.MICROS_ID);
-                                    reg = Micros.Fiskalizuj(txOut, "M");
+                                    reg = Micros.Fiskalizuj(correctiveInvoice, "M");
                                     if (App.logging)
                                         App.Log("CalculateOrder() else corrective1", receipt.MICROS_ID);
                                     if (reg == "" && receipt.Storno_ref == "ORDER S" && !avoidPrint)
                                     {
-                                        PrinterSettings.PrintReceipt(txOut, false, "yes");
+                                        PrinterSettings.PrintReceipt(correctiveInvoice, false, "yes");
                                     }
-                                    totalRefund = totalRefund + txOut.Invoice.TotPrice;
+                                    totalRefund = totalRefund + correctiveInvoice.Invoice.TotPrice;
                                 }
                             }
                         }
@@ -552,7 +552,7 @@ namespace eFiscalTray.Fiscalization
                     if (App.logging)
                         App.Log("CalculateOrder() dataG else anystorno else", receipt.MICROS_ID);
                     stornoOrders = stornoOrders.OrderBy(o => o.Q).ToList();
-                    var myu = new List<Vote>();
+                    var votes = new List<Vote>();
                     var counter = 0;
                     foreach (var s in stornoOrders)
                     {
@@ -600,10 +600,10 @@ namespace eFiscalTray.Fiscalization
                                             v.item = currentStorno;
                                             v.inv = candidate.INVNO;
                                             v.count = 1.0M;
-                                            if (!myu.Any(p => p.inv == candidate.INVNO && p.item.C == currentStorno.C) && currentStorno.Q * -1 <= amountLeft)
+                                            if (!votes.Any(p => p.inv == candidate.INVNO && p.item.C == currentStorno.C) && currentStorno.Q * -1 <= amountLeft)
                                             {
                                                 amountLeft = amountLeft + currentStorno.Q;
-                                                myu.Add(v);
+                                                votes.Add(v);
                                                 invoiceNumbers.Add(candidate.INVNO);
                                                 candidate.Q += currentStorno.Q;
                                             }
@@ -646,7 +646,7 @@ namespace eFiscalTray.Fiscalization
                                         v.item = item;
                                         v.inv = item.INVNO;
                                         v.count = 1.0M;
-                                        myu.Add(v);
+                                        votes.Add(v);
                                         invoiceNumbers.Add(item.INVNO);
                                     }
                                     continue;
@@ -676,7 +676,7 @@ namespace eFiscalTray.Fiscalization
                                         v.item = item;
                                         v.inv = item.INVNO;
                                         v.count = 1.0M;
-                                        myu.Add(v);
+                                        votes.Add(v);
                                         invoiceNumbers.Add(item.INVNO);
                                     }
                                 }
@@ -685,44 +685,44 @@ namespace eFiscalTray.Fiscalization
                     }
                     // A mismatch is only logged; the corrective invoices are still sent.
                     var stornoTotal = stornoOrders.Sum(o => o.PA);
-                    var votesTotal = myu.Sum(o => o.item.PA);
+                    var votesTotal = votes.Sum(o => o.item.PA);
                     if (stornoTotal != votesTotal)
                     {
                         App.Log("suma koja se voiduje nije tacna", "CalculateOrder+", true);
                     }
 
-                    var orderedVotes = myu.GroupBy(o => o.id).Select(o => o.FirstOrDefault()).OrderByDescending(o => o.item.PA).ToList().Select(o => o.inv).Distinct().ToList();
+                    var orderedVotes = votes.GroupBy(o => o.id).Select(o => o.FirstOrDefault()).OrderByDescending(o => o.item.PA).ToList().Select(o => o.inv).Distinct().ToList();
                     var totalRefund = 0M;
                     foreach (var i in orderedVotes)
                     {
-                        if (!myu.Where(o => o.inv == i).All(o => o.item.CbAutoRb == true))
+                        if (!votes.Where(o => o.inv == i).All(o => o.item.CbAutoRb == true))
                         {
                             if (stornoOrders.Sum(o => o.PA) != totalRefund)
                             {
-                                var receiptToProcess = myu.Where(o => o.inv == i).Select(o2 => o2.item).ToList();
-                                var orderItem = orderRequests.Where(o => o.INVNO == i).FirstOrDefault();
-                                var txOut = Micros.CreateEmptyInvoice(receiptToProcess, receipt);
-                                txOut.Invoice.InvType = InvoiceTSType.CORRECTIVE;
-                                txOut.Invoice.CorrectiveInv = new CorrectiveInvType();
-                                txOut.Invoice.CorrectiveInv.IICRef = orderItem.IKOF;
-                                txOut.Invoice.CorrectiveInv.IssueDateTime = Common.forXML(orderItem.DATUM_RACUNA);
+                                var receiptToProcess = votes.Where(o => o.inv == i).Select(o => o.item).ToList();
+                                var correctedRequest = orderRequests.Where(o => o.INVNO == i).FirstOrDefault();
+                                var correctiveInvoice = Micros.CreateEmptyInvoice(receiptToProcess, receipt);
+                                correctiveInvoice.Invoice.InvType = InvoiceTSType.CORRECTIVE;
+                                correctiveInvoice.Invoice.CorrectiveInv = new CorrectiveInvType();
+                                correctiveInvoice.Invoice.CorrectiveInv.IICRef = correctedRequest.IKOF;
+                                correctiveInvoice.Invoice.CorrectiveInv.IssueDateTime = Common.forXML(correctedRequest.DATUM_RACUNA);
                                 // Corrective invoices that carry rebate lines are tagged RABAT.
-                                if (txOut.Invoice.Items.Any(o => o.RABAT == true))
+                                if (correctiveInvoice.Invoice.Items.Any(o => o.RABAT == true))
                                 {
-                                    txOut.Storno_ref = ("RABAT");
+                                    correctiveInvoice.Storno_ref = ("RABAT");
                                 }
                                 if (noSummary)
-                                    txOut.NoSummary = true;
+                                    correctiveInvoice.NoSummary = true;
                                 if (App.logging)
                                     App.Log("CalculateOrder() else corrective", receipt.MICROS_ID);
-                                reg = Micros.Fiskalizuj(txOut, "M");
+                                reg = Micros.Fiskalizuj(correctiveInvoice, "M");
                                 if (App.logging)
                                     App.Log("CalculateOrder() else corrective1", receipt.MICROS_ID);
                                 if (reg == "" && receipt.Storno_ref == "ORDER S" && !avoidPrint)
                                 {
-                                    PrinterSettings.PrintReceipt(txOut, false, "yes");
+                                    PrinterSettings.PrintReceipt(correctiveInvoice, false, "yes");
                                 }
-                                totalRefund = totalRefund + txOut.Invoice.TotPrice;
+                                totalRefund = totalRefund + correctiveInvoice.Invoice.TotPrice;
                             }
                         }
                     }
@@ -738,13 +738,13 @@ namespace eFiscalTray.Fiscalization
             // Added items go on one new invoice after the corrective invoices.
             if (newListOFOrders.Count != 0)
             {
-                var fff = Micros.CreateEmptyInvoice(newListOFOrders, receipt);
-                fff.Storno_ref = receipt.Storno_ref;
+                var addedItemsInvoice = Micros.CreateEmptyInvoice(newListOFOrders, receipt);
+                addedItemsInvoice.Storno_ref = receipt.Storno_ref;
                 if (noSummary)
-                    fff.NoSummary = true;
+                    addedItemsInvoice.NoSummary = true;
                 if (App.logging)
                     App.Log("CalculateOrder() anyOrder", receipt.MICROS_ID);
-                Micros.Fiskalizuj(fff, "M");
+                Micros.Fiskalizuj(addedItemsInvoice, "M");
                 if (App.logging)
                     App.Log("CalculateOrder() anyOrder", receipt.MICROS_ID);
                 // The added items were sent even though the storno failed, and the returned
@@ -752,11 +752,11 @@ namespace eFiscalTray.Fiscalization
                 if (reg == "Order nije u potpunosti storniran. Molimo provjerite ordere.")
                     reg = "Storno order nije ispravan, dok je obicni order fiskalizovan.";
                 // Prints only on the final order with a PIB set, or for ORDER S stornos.
-                if ((finalOrder && App.PIB != "") || fff.Storno_ref == "ORDER S")
+                if ((finalOrder && App.PIB != "") || addedItemsInvoice.Storno_ref == "ORDER S")
                 {
                     if (!avoidPrint)
                     {
-                        PrinterSettings.PrintReceipt(fff, false, "yes");
+                        PrinterSettings.PrintReceipt(addedItemsInvoice, false, "yes");
                     }
                 }
             }

@@ -160,7 +160,7 @@ namespace eFiscalTray.Fiscalization
             {
                 if (request.SUMMARY_REF == null)
                 {
-                    var ss = context.fiscRequests.Where(a => a.ORG == request.ORG && a.REV == request.REV && a.ORGJED == request.ORGJED && a.IKOF != null && a.SUBSEQUENT == false).ToList();
+                    var checkRequests = context.fiscRequests.Where(a => a.ORG == request.ORG && a.REV == request.REV && a.ORGJED == request.ORGJED && a.IKOF != null && a.SUBSEQUENT == false).ToList();
                     RegisterInvoiceRequest order = (RegisterInvoiceRequest)App.serializer.Deserialize(new System.IO.StringReader(request.REQUEST));
                     // An ENU of 0 drops every item, so the recalculation runs on an empty order.
                     if (request.ENU == 0)
@@ -177,12 +177,12 @@ namespace eFiscalTray.Fiscalization
                     // The rows are queried again after CalculateOrder so the sum reflects whatever
                     // that call registered; the list from before the call is not used for the
                     // comparison.
-                    ss = context.fiscRequests.Where(a => a.ORG == request.ORG && a.REV == request.REV && a.ORGJED == request.ORGJED && a.IKOF != null && a.SUBSEQUENT == false).ToList();
-                    var sum = ss.Sum(a => a.AMOUNT);
+                    checkRequests = context.fiscRequests.Where(a => a.ORG == request.ORG && a.REV == request.REV && a.ORGJED == request.ORGJED && a.IKOF != null && a.SUBSEQUENT == false).ToList();
+                    var sum = checkRequests.Sum(a => a.AMOUNT);
                     // && binds tighter than ||, so this reads (sum matches and ENU is null) or
                     // (ENU is 0 and the orders sum to zero). For example, ENU 0 with orders
                     // summing to 0 clears the flag whatever the receipt's own AMOUNT is.
-                    if(sum == request.AMOUNT && (request.ENU == null)|| (request.ENU == 0 && ss.Sum(a => a.AMOUNT) == 0))
+                    if(sum == request.AMOUNT && (request.ENU == null)|| (request.ENU == 0 && checkRequests.Sum(a => a.AMOUNT) == 0))
                     {
                         request.STATUS = "";
                         request.ENU = null;

@@ -125,17 +125,17 @@ namespace eFiscalTray.Fiscalization
                                 // by negating Q, each of them, identical lines too. For example, a
                                 // line registered with Q 2 and no longer present goes in with Q -2.
                                 // Their values are then recomputed to follow the new sign.
-                                var items1 = origInvoice.Invoice.Items.Where(o => !newInvoice.Invoice.Items.Contains(o, new MyObjectComparer())).ToList().Select(obj => { obj.Q *= -1; return obj; }).ToList();
+                                var reversedItems = origInvoice.Invoice.Items.Where(o => !newInvoice.Invoice.Items.Contains(o, new MyObjectComparer())).ToList().Select(obj => { obj.Q *= -1; return obj; }).ToList();
 
-                                items1.ForEach(obj => MutualMethods.CalculateItemValues(1, obj));
+                                reversedItems.ForEach(obj => MutualMethods.CalculateItemValues(1, obj));
                                 // Recalculated lines with no match in the original are added with
                                 // their quantities as they are, so the correction holds only what
                                 // changed.
-                                var items2 = newInvoice.Invoice.Items.Where(n => !origInvoice.Invoice.Items.Contains(n, new MyObjectComparer())).ToList();
+                                var addedItems = newInvoice.Invoice.Items.Where(n => !origInvoice.Invoice.Items.Contains(n, new MyObjectComparer())).ToList();
 
-                                items1.AddRange(items2);
+                                reversedItems.AddRange(addedItems);
 
-                                var kombiniraniRacun = CreateEmptyInvoice(items1, null);
+                                var kombiniraniRacun = CreateEmptyInvoice(reversedItems, null);
                                 kombiniraniRacun = AssignENUSettings(kombiniraniRacun);
                                 // The correction takes the type of the original's first payment
                                 // method with a nonzero amount.
@@ -151,8 +151,8 @@ namespace eFiscalTray.Fiscalization
                                 kombiniraniRacun.MICROS_ID = origReq.ORG;
                                 kombiniraniRacun.MICROS_NO = origReq.ORGJED.Value;
                                 
-                                var newReceipt = FiscalMethods.CreateDbRequest(kombiniraniRacun, "F");
-                                if (newReceipt is null)
+                                var correctionRequest = FiscalMethods.CreateDbRequest(kombiniraniRacun, "F");
+                                if (correctionRequest is null)
                                 {
                                     return;
                                 }
@@ -164,7 +164,7 @@ namespace eFiscalTray.Fiscalization
                                     if (MessageBox.Show($"Račun {invoice} nije 0!", "Confirmation",
                                         MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                                     {
-                                        bool response = FiscalMethods.RegisterInvoiceFiscalize(kombiniraniRacun, newReceipt.ID, "O", false).Success;
+                                        bool response = FiscalMethods.RegisterInvoiceFiscalize(kombiniraniRacun, correctionRequest.ID, "O", false).Success;
                                         if (response)
                                         {
                                             // The original is marked only after registration
@@ -177,7 +177,7 @@ namespace eFiscalTray.Fiscalization
                                 }
                                 else
                                 {
-                                    bool response = FiscalMethods.RegisterInvoiceFiscalize(kombiniraniRacun, newReceipt.ID, "O", false).Success;
+                                    bool response = FiscalMethods.RegisterInvoiceFiscalize(kombiniraniRacun, correctionRequest.ID, "O", false).Success;
                                     if (response)
                                     {
                                         origReq.TABLE_NUMBER = "CORRECTED";

@@ -58,7 +58,7 @@ namespace eFiscalTray.Fiscalization
                     l.C,
                     l.UPA,
                     l.VR,
-                    Item = l.U == "kg" ? (double?)Math.Abs(l.Q) : null
+                    Weight = l.U == "kg" ? (double?)Math.Abs(l.Q) : null
                 }).Select(cl =>
                 {
                     return new InvoiceItemType
@@ -114,8 +114,8 @@ namespace eFiscalTray.Fiscalization
             // The file is deleted first so that the append below produces only the latest JSON
             // plus a timestamp, not an accumulation of earlier runs.
             File.Delete(@"C:\Intel\" + inv.Invoice.IIC + ".txt");
-            string path_ = JsonConvert.SerializeObject(inv);
-            File.AppendAllText(@"C:\Intel\" + inv.Invoice.IIC + ".txt", path_ + "\n" + DateTime.Now.ToString());
+            string json = JsonConvert.SerializeObject(inv);
+            File.AppendAllText(@"C:\Intel\" + inv.Invoice.IIC + ".txt", json + "\n" + DateTime.Now.ToString());
         }
 
         internal static void CheckForStorno(string txt)
@@ -212,8 +212,8 @@ namespace eFiscalTray.Fiscalization
                         // context.
                         db = new FiscalContext(forTray: false);
                         // Success means the fiscalized orders for this bill now net to zero.
-                        var sumX = db.fiscRequests.Where(a => a.ORG == org && a.REV == rev && a.ORGJED == orgjed && a.ORDERS == true && a.FIC != null).Sum(a => a.AMOUNT);
-                        if (sumX != 0)
+                        var fiscalizedSum = db.fiscRequests.Where(a => a.ORG == org && a.REV == rev && a.ORGJED == orgjed && a.ORDERS == true && a.FIC != null).Sum(a => a.AMOUNT);
+                        if (fiscalizedSum != 0)
                         {
                             App.Log($"{org}-{rev}-{orgjed} neuspjesno storniran.", "CheckForStorno");
                         }

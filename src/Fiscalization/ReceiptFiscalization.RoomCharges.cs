@@ -51,15 +51,15 @@ namespace eFiscalTray.Fiscalization
 
             // Backups older than two days are ignored, or older than thirty days for the two
             // PIB/code pairs below.
-            DateTime twoDaysAgo = DateTime.Now.AddDays(-2);
+            DateTime oldestBackupDate = DateTime.Now.AddDays(-2);
             if (App.PIB == "00000001" && App.code == "xx000xx001")
             {
-                twoDaysAgo = DateTime.Now.AddDays(-30);
+                oldestBackupDate = DateTime.Now.AddDays(-30);
             }
             else
             if ((App.code == "xx000xx002" && App.PIB == "00000002"))
             {
-                twoDaysAgo = DateTime.Now.AddDays(-30);
+                oldestBackupDate = DateTime.Now.AddDays(-30);
             }
 
             // Only backups named ROOM… or PM… with an underscore are picked up. The underscore
@@ -68,7 +68,7 @@ namespace eFiscalTray.Fiscalization
             foreach (var file in from a in Files
                                  where a.Name.StartsWith("ROOM") || a.Name.StartsWith("PM")
                                  where a.Name.Contains("_")
-                                 where a.LastWriteTime > twoDaysAgo
+                                 where a.LastWriteTime > oldestBackupDate
                                  select a)
             {
                 try
@@ -80,9 +80,9 @@ namespace eFiscalTray.Fiscalization
                         continue;
                     }
 
-                    var xmlTxt = File.ReadAllText(backupFile);
+                    var backupText = File.ReadAllText(backupFile);
 
-                    if (xmlTxt.Contains("Molimo dodajte sve ordere pa zatim napravite sumarni sa popustom."))
+                    if (backupText.Contains("Molimo dodajte sve ordere pa zatim napravite sumarni sa popustom."))
                     {
                         continue;
                     }
@@ -90,7 +90,7 @@ namespace eFiscalTray.Fiscalization
 
                     // The offline flag is reset for every file, so one offline backup does not
                     // carry over to the next.
-                    if (xmlTxt.Contains("Offline Mode:"))
+                    if (backupText.Contains("Offline Mode:"))
                     {
                         offline = true;
                     }
@@ -99,17 +99,17 @@ namespace eFiscalTray.Fiscalization
                         offline = false;
                     }
 
-                    var reverseIndex = Micros.Reverse(xmlTxt).IndexOf('}');
+                    var reverseIndex = Micros.Reverse(backupText).IndexOf('}');
 
                     // Cuts out the JSON from the first '{' to the last '}' inclusive. For example,
                     // with a text of length 20, '{' at index 5 and the last '}' at index 17,
                     // reverseIndex is 2, so the length is 20-2-5=13, covering indices 5 to 17.
-                    string xmlJsonContent = xmlTxt.Substring(xmlTxt.IndexOf('{'), xmlTxt.Length - reverseIndex - xmlTxt.IndexOf('{'));
+                    string json = backupText.Substring(backupText.IndexOf('{'), backupText.Length - reverseIndex - backupText.IndexOf('{'));
 
                     RegisterInvoiceRequest inv = null;
                     try
                     {
-                        inv = JsonConvert.DeserializeObject<RegisterInvoiceRequest>(xmlJsonContent);
+                        inv = JsonConvert.DeserializeObject<RegisterInvoiceRequest>(json);
                     }
                     catch (Exception)
                     {
@@ -129,7 +129,7 @@ namespace eFiscalTray.Fiscalization
                         continue;
                     }
 
-                    if (xmlTxt.Contains("Stavke racuna nisu u redu, molimo provjerite."))
+                    if (backupText.Contains("Stavke racuna nisu u redu, molimo provjerite."))
                     {
                         if (!(App.roomCharge == App.Fiscalization.YES && inv.TableNo == "ROOM" || App.PM == App.Fiscalization.YES && inv.TableNo == "PM"))
                         {
@@ -167,7 +167,7 @@ namespace eFiscalTray.Fiscalization
 
                     // A backup with no payment methods whose text starts with "backup" has nothing
                     // to fiscalize and is removed.
-                    if (inv.Invoice.PayMethods == null && xmlTxt.StartsWith("backup"))
+                    if (inv.Invoice.PayMethods == null && backupText.StartsWith("backup"))
                     {
                         File.Delete(backupFile);
                         continue;
@@ -230,8 +230,8 @@ namespace eFiscalTray.Fiscalization
                             {
                                 // An order whose stored rows include a "VOID CLOSED CHECK" group
                                 // code is not recalculated here.
-                                var sumprint = fc.fiscRequests.Any(a => a.ORG == invID && a.ORGJED == invNo && a.REV == revID && a.IKOF != null && a.ENUCODE != null && a.GROUP_CODE != null && a.GROUP_CODE.Contains("VOID CLOSED CHECK"));
-                                if (!sumprint)
+                                var hasVoidClosedCheck = fc.fiscRequests.Any(a => a.ORG == invID && a.ORGJED == invNo && a.REV == revID && a.IKOF != null && a.ENUCODE != null && a.GROUP_CODE != null && a.GROUP_CODE.Contains("VOID CLOSED CHECK"));
+                                if (!hasVoidClosedCheck)
                                 {
 
                                     Micros.AssignENUSettings(inv);
@@ -278,7 +278,7 @@ namespace eFiscalTray.Fiscalization
 
                     try
                     {
-                        if (xmlTxt.Contains("BackupCheck"))
+                        if (backupText.Contains("BackupCheck"))
                         {
                             File.Delete(backupFile);
                         }
@@ -315,20 +315,20 @@ namespace eFiscalTray.Fiscalization
             var todayOrg = today.ToString("yyMMdd") ?? "";
 
             //Izbacio samo ROOM jer je kada nema dnevnog promet izbacivao da je ordered deleted
-            var newlist = fc.fiscRequests.Where(a => a.ORDERS == true && a.FIC != null && a.IND == "M" && a.ENUCODE != null && (a.TABLE_NUMBER == null || (a.TABLE_NUMBER != "ROOM" && a.TABLE_NUMBER != "PM")) && a.ORG != null && !a.ORG.StartsWith(todayOrg) && (a.SUMMARY_REF == null || a.SUMMARY_REF == "NONE")).GroupBy(a => new { a.ORG, a.ORGJED, a.REV }).Select(no => new { ORG = no.FirstOrDefault().ORG, ORGJED = no.FirstOrDefault().ORGJED, REV = no.FirstOrDefault().REV, AMOUNT = no.Sum(x => x.AMOUNT) }).Where(y=> y.AMOUNT != default(int)).ToList().Select(b => new FiscalRequest() { ORG = b.ORG, ORGJED = b.ORGJED, REV = b.REV, AMOUNT = b.AMOUNT }).ToList();
+            var openOrders = fc.fiscRequests.Where(a => a.ORDERS == true && a.FIC != null && a.IND == "M" && a.ENUCODE != null && (a.TABLE_NUMBER == null || (a.TABLE_NUMBER != "ROOM" && a.TABLE_NUMBER != "PM")) && a.ORG != null && !a.ORG.StartsWith(todayOrg) && (a.SUMMARY_REF == null || a.SUMMARY_REF == "NONE")).GroupBy(a => new { a.ORG, a.ORGJED, a.REV }).Select(g => new { ORG = g.FirstOrDefault().ORG, ORGJED = g.FirstOrDefault().ORGJED, REV = g.FirstOrDefault().REV, AMOUNT = g.Sum(x => x.AMOUNT) }).Where(y=> y.AMOUNT != default(int)).ToList().Select(b => new FiscalRequest() { ORG = b.ORG, ORGJED = b.ORGJED, REV = b.REV, AMOUNT = b.AMOUNT }).ToList();
 
-            foreach (var tmp in newlist)
+            foreach (var order in openOrders)
             {
                 #region Start code from Shared.FiscalizeRoomCharge
                 // If any fiscalized row of the order already carries ROOM or PM, that marker is
                 // copied to all its fiscalized rows.
-                if (fc.fiscRequests.Any(a => a.ORG == tmp.ORG && a.ORGJED == tmp.ORGJED && a.REV == tmp.REV && a.IKOF != null && a.TABLE_NUMBER != null && (a.TABLE_NUMBER == "ROOM" || a.TABLE_NUMBER == "PM")))//Ako je napravljen racun na sobu vec u invoice registeru onda ucitavamo table number ovdje
+                if (fc.fiscRequests.Any(a => a.ORG == order.ORG && a.ORGJED == order.ORGJED && a.REV == order.REV && a.IKOF != null && a.TABLE_NUMBER != null && (a.TABLE_NUMBER == "ROOM" || a.TABLE_NUMBER == "PM")))//Ako je napravljen racun na sobu vec u invoice registeru onda ucitavamo table number ovdje
                 {
-                    foreach (var dr in fc.fiscRequests.Where(a => a.ORG == tmp.ORG && a.ORGJED == tmp.ORGJED && a.REV == tmp.REV && a.IKOF != null))
+                    foreach (var request in fc.fiscRequests.Where(a => a.ORG == order.ORG && a.ORGJED == order.ORGJED && a.REV == order.REV && a.IKOF != null))
                     {
                         // FirstOrDefault cannot come back empty here, because the Any check above
                         // matched the same filter.
-                        dr.TABLE_NUMBER = fc.fiscRequests.Where(a => a.ORG == tmp.ORG && a.ORGJED == tmp.ORGJED && a.REV == tmp.REV && a.IKOF != null && a.TABLE_NUMBER != null && (a.TABLE_NUMBER == "ROOM" || a.TABLE_NUMBER == "PM")).FirstOrDefault().TABLE_NUMBER;
+                        request.TABLE_NUMBER = fc.fiscRequests.Where(a => a.ORG == order.ORG && a.ORGJED == order.ORGJED && a.REV == order.REV && a.IKOF != null && a.TABLE_NUMBER != null && (a.TABLE_NUMBER == "ROOM" || a.TABLE_NUMBER == "PM")).FirstOrDefault().TABLE_NUMBER;
                     }
                     // Changes are saved once per order, so orders updated earlier stay saved if a
                     // later one fails.

@@ -25,7 +25,7 @@ namespace eFiscalTray.Fiscalization
             // negative and the original is positive, so the original is flipped before comparing.
             // Example: original 100, earlier corrections -30, new one -50 gives -80, which is not
             // below -100, so it passes. A new one of -80 gives -110 and is rejected.
-            var dam = -1;
+            var sign = -1;
             var context = new FiscalContext(false, false);
             var menu =
                 context.fiscSettings.Where(x => x.KEY == "Menu").FirstOrDefault();
@@ -120,33 +120,33 @@ namespace eFiscalTray.Fiscalization
                 // An order already fiscalized for this bill (IND O or F, with FIC and an "ORDER"
                 // reference) means only the summary bill is still missing, so it goes straight to
                 // type 3.
-                var fic = context.fiscRequests.Any(a =>
+                var orderFiscalized = context.fiscRequests.Any(a =>
                     (a.IND == "O" || a.IND == "F") && a.ORGJED != null && a.ORGJED == broj && a.FIC != null && a.STORNO_REF != null &&
                                                   a.STORNO_REF.Contains("ORDER") &&
                                                   (a.HOTELCODE == hotelCode || hotelCode == "" || hotelCode == null));
 
-                if (!fic)
+                if (!orderFiscalized)
                 {
                     var ficRac = OperaReceipt.ToList().Where(a =>
                         a.MANUELNO == "N" && a.RACUN_BR == broj).ToList();
                     // Manually entered items ('Y') of this bill are fiscalized first as their own
                     // order. The summary bill then follows through type 3.
-                    var ficFis = OperaReceipt.ToList().Where(a => (a.MANUELNO == "Y" && a.RACUN_BR == broj)).ToList();
+                    var manualItems = OperaReceipt.ToList().Where(a => (a.MANUELNO == "Y" && a.RACUN_BR == broj)).ToList();
                     App.Log("Micros & Opera items:" + type, broj.ToString(), false);
-                    if (ficFis.Count() > 0)
+                    if (manualItems.Count() > 0)
                     {
                         App.Log("Fiscalize opera " + type, broj.ToString(), false);
-                        var excir = Opera.CreateNewOperaReceipt(ficFis.ToList(), 1, broj, fr, "", true);
-                        if (excir == null)
+                        var manualOrder = Opera.CreateNewOperaReceipt(manualItems.ToList(), 1, broj, fr, "", true);
+                        if (manualOrder == null)
                             return;
-                        excir.Storno_ref = "ORDER";
+                        manualOrder.Storno_ref = "ORDER";
                         App.Log("Fiscalize opera pre create " + type, broj.ToString(), false);
-                        var requestfici = FiscalMethods.CreateDbRequest(excir, ind);
+                        var orderRequest = FiscalMethods.CreateDbRequest(manualOrder, ind);
                         App.Log("Fiscalize opera created " + type, broj.ToString(), false);
-                        if (requestfici == null)
+                        if (orderRequest == null)
                             return;
-                        var resultfici = FiscalMethods.RegisterInvoiceFiscalize(excir, requestfici.ID, ind, false);
-                        if (resultfici.Success && resultfici.Error.Equals(""))
+                        var orderResult = FiscalMethods.RegisterInvoiceFiscalize(manualOrder, orderRequest.ID, ind, false);
+                        if (orderResult.Success && orderResult.Error.Equals(""))
                         {
                             App.Log("Fiscalize opera created order fiscalized" + type, broj.ToString(), false);
                             MessageBox.Show("Fiskalizacija ordera uspješna.", "Info",
@@ -160,7 +160,7 @@ namespace eFiscalTray.Fiscalization
                             }
                             if (menu != null && menu.VALUE == "Fidelio")
                             {
-                                PrinterSettings.PrintReceipt(excir, false, "", false);
+                                PrinterSettings.PrintReceipt(manualOrder, false, "", false);
                             }
 
                             // The summary runs only after the order succeeds. A failed order shows
@@ -169,7 +169,7 @@ namespace eFiscalTray.Fiscalization
                         }
                         else
                         {
-                            MessageBox.Show(Opera.TranslateError(resultfici.Error.Trim(), excir), "Greška",
+                            MessageBox.Show(Opera.TranslateError(orderResult.Error.Trim(), manualOrder), "Greška",
                                 MessageBoxButtons.OK,
                                 MessageBoxIcon.Error);
                         }
@@ -247,13 +247,13 @@ namespace eFiscalTray.Fiscalization
                     startingReceipt);
                 if (iicovi != null)
                 {
-                    var rx = OperaReceipt.Where(x => x.PDV == "P").FirstOrDefault();
+                    var paymentRow = OperaReceipt.Where(x => x.PDV == "P").FirstOrDefault();
                     string operaIkof = "";
                     // A summary that contains manual items or an "EFIXX" reference must include
                     // the IIC of the bill holding them. "ERROR" from the check aborts.
                     if (OperaReceipt.Any(a => a.MANUELNO == "Y" || (a.STORNO != null && a.STORNO.Contains("EFIXX"))))
                     {
-                        operaIkof = Opera.CheckOperaFiscalized(rx, broj);
+                        operaIkof = Opera.CheckOperaFiscalized(paymentRow, broj);
                     }
 
                     if (operaIkof == "ERROR")
@@ -267,14 +267,14 @@ namespace eFiscalTray.Fiscalization
 
                     // Its issue time comes from the newest request with that IIC, and its amount
                     // from the first one. A missing AMOUNT counts as 0.
-                    var oResponse = new IICRefType()
+                    var operaIicRef = new IICRefType()
                     {
                         IIC = operaIkof,
                         IssueDateTime = eFiscal.Shared.FiscalService.Common.forXML(DateTime.Parse(context.fiscRequests.Where(x => x.IKOF == operaIkof)
                             .OrderByDescending(x => x.DATUM).Select(x => x.DATUM_RACUNA).FirstOrDefault().ToString())),
                         Amount = Micros.ParseDecimalTotal((context.fiscRequests.Where(a => a.IKOF == operaIkof).FirstOrDefault().AMOUNT ?? 0).ToString(App.ci))
                     };
-                    iicovi.Add(oResponse);
+                    iicovi.Add(operaIicRef);
                     rir.Invoice.IICRefs = iicovi.ToArray();
                     if (rir.Invoice.TotPrice != iicovi.Sum(a => a.Amount))
                     {
@@ -379,9 +379,9 @@ namespace eFiscalTray.Fiscalization
                 // Otherwise the user is sent back to that location.
                 if (ox != null && razliciti == null)
                 {
-                    var xs2 = new XmlSerializer(typeof(RegisterInvoiceRequest));
-                    var deseface = (RegisterInvoiceRequest) xs2.Deserialize(new StringReader(ox.REQUEST));
-                    if (deseface != null)
+                    var serializer = new XmlSerializer(typeof(RegisterInvoiceRequest));
+                    var originalRequest = (RegisterInvoiceRequest) serializer.Deserialize(new StringReader(ox.REQUEST));
+                    if (originalRequest != null)
                     {
                         var anyEnu =
                             context.fiscENU.FirstOrDefault(a => a.CODE == ox.ENUCODE);
@@ -390,17 +390,17 @@ namespace eFiscalTray.Fiscalization
                         var pibSettings = context.fiscSettings
                             .Where(a => a.ENU == anyEnu.ID && a.KEY == "IssuerTIN" && a.TYPE == "ENU")
                             .FirstOrDefault().VALUE;
-                        if (deseface.Invoice.Seller.IDNum != pibSettings)
+                        if (originalRequest.Invoice.Seller.IDNum != pibSettings)
                         {
-                            var masa = "";
-                            masa = (context.fiscENU
+                            var location = "";
+                            location = (context.fiscENU
                                        .Where(a => a.CODE == ox.ENUCODE).FirstOrDefault().DESCR != null
                                 ? context
                                     .fiscENU
                                     .Where(a => a.CODE == ox.ENUCODE).FirstOrDefault().DESCR
                                 : "");
 
-                            MessageBox.Show("Račun koji pokušavate stornirati je fiskalizovan sa lokacije " + masa +
+                            MessageBox.Show("Račun koji pokušavate stornirati je fiskalizovan sa lokacije " + location +
                                             " ENU kod (" + ox.ENUCODE +
                                             ") i razlikuje se PIB prodavca. \nMolimo fiskalizujte storno računa sa iste.",
                                 "Greška", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -414,15 +414,15 @@ namespace eFiscalTray.Fiscalization
                     }
                     else
                     {
-                        var masa = "";
-                        masa = (context.fiscENU
+                        var location = "";
+                        location = (context.fiscENU
                                    .Where(a => a.CODE == ox.ENUCODE).FirstOrDefault().DESCR != null
                             ? context
                                 .fiscENU
                                 .Where(a => a.CODE == ox.ENUCODE).FirstOrDefault().DESCR
                             : "");
                         MessageBox.Show(
-                            "Račun koji pokušavate stornirati je fiskalizovan sa lokacije " + masa + " ENU kod (" +
+                            "Račun koji pokušavate stornirati je fiskalizovan sa lokacije " + location + " ENU kod (" +
                             ox.ENUCODE +
                             "). \nMolimo fiskalizujte storno računa sa iste.",
                             "Greška", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -464,8 +464,8 @@ namespace eFiscalTray.Fiscalization
                         // bill was already cancelled, so a second cancellation is refused.
                         storno.Storno_ref = string.Format("STORNO{0}#{1}", ox.DATUM_RACUNA.Year, no);
                         App.Log("Storno 2", broj.ToString(), false);
-                        var storid = context.fiscRequests.Any(a => a.FIC != null && a.STORNO_REF == storno.Storno_ref && (a.HOTELCODE == hotelCode || hotelCode == "" || hotelCode == null));
-                        if (storid)
+                        var alreadyCancelled = context.fiscRequests.Any(a => a.FIC != null && a.STORNO_REF == storno.Storno_ref && (a.HOTELCODE == hotelCode || hotelCode == "" || hotelCode == null));
+                        if (alreadyCancelled)
                         {
                             MessageBox.Show("Račun iz opere je već storniran." + storno.Storno_ref, "Greška",
                                 MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -651,11 +651,11 @@ namespace eFiscalTray.Fiscalization
                         currStrno = sFic[1].Substring(0);
                     }
                 }
-                int intTmp = -1;
+                int originalNo = -1;
                 // A non-numeric reference tells the user to check the comment instead of failing.
                 try
                 {
-                    intTmp = int.Parse(currStrno);
+                    originalNo = int.Parse(currStrno);
                 }
                 catch (Exception)
                 {
@@ -665,18 +665,18 @@ namespace eFiscalTray.Fiscalization
 
                     return;
                 }
-                var fic = context.fiscRequests.Any(a =>
+                var originalFiscalized = context.fiscRequests.Any(a =>
                   (a.IND == "O" || a.IND == "F") &&
                   a.FIC != null && (a.HOTELCODE == hotelCode || hotelCode == "" || hotelCode == null) &&
-                  (a.INVNO == intTmp && a.ORGJED == null || (a.ORGJED != null && a.ORGJED == intTmp)));
-                if (fic)
+                  (a.INVNO == originalNo && a.ORGJED == null || (a.ORGJED != null && a.ORGJED == originalNo)));
+                if (originalFiscalized)
                 {
                     var ox = context.fiscRequests.Where(
                             a =>
                                 (a.IND == "O" || a.IND == "F")
                                 && a.FIC != null
                                 && a.ORDERS == false && (a.HOTELCODE == hotelCode || hotelCode == "" || hotelCode == null) 
-                                && (a.INVNO == intTmp && a.ORGJED == null || (a.ORGJED != null && a.ORGJED == intTmp)))
+                                && (a.INVNO == originalNo && a.ORGJED == null || (a.ORGJED != null && a.ORGJED == originalNo)))
                         .FirstOrDefault();
                     RegisterInvoiceRequest corrective = null;
                     {
@@ -698,15 +698,15 @@ namespace eFiscalTray.Fiscalization
                         // All partial corrections of one original share the key
                         // DISCOUNT{year}#{number}. That shared key lets their fiscalized amounts
                         // be summed against the original.
-                        corrective.Storno_ref = string.Format("DISCOUNT{0}#{1}", ox.DATUM_RACUNA.Year, intTmp);
+                        corrective.Storno_ref = string.Format("DISCOUNT{0}#{1}", ox.DATUM_RACUNA.Year, originalNo);
 
-                        var storid = context.fiscRequests.Any(a => a.FIC != null && a.STORNO_REF == corrective.Storno_ref);
-                        if (storid)
+                        var alreadyCorrected = context.fiscRequests.Any(a => a.FIC != null && a.STORNO_REF == corrective.Storno_ref);
+                        if (alreadyCorrected)
                         {
                             // Sum of already fiscalized corrections plus this one. It must not
-                            // fall below the negated original amount (see dam).
+                            // fall below the negated original amount (see sign).
                             decimal? totalDisc = context.fiscRequests.Where(a => a.FIC != null && a.STORNO_REF == corrective.Storno_ref).Sum(a => a.AMOUNT) + corrective.Invoice.TotPrice;
-                            if (totalDisc < ox.AMOUNT * dam)
+                            if (totalDisc < ox.AMOUNT * sign)
                             {
                                 MessageBox.Show("Suma korektivnih računa je veća od originalnog.", "Greška",
                               MessageBoxButtons.OK,
@@ -867,7 +867,7 @@ namespace eFiscalTray.Fiscalization
                 RegisterInvoiceRequest transfer =
                     Opera.CreateNewOperaReceipt(sentRequest, 2, broj, fr, "", false);
 
-                var fisak = OperaReceipt.FirstOrDefault(a =>
+                var advanceItem = OperaReceipt.FirstOrDefault(a =>
                     a.STORNO != null && a.STORNO.ToUpper().Contains("AVANS#"));
                 var enu = App.code;
                 var hotelCode = App.hotelCode;
@@ -879,7 +879,7 @@ namespace eFiscalTray.Fiscalization
                 // payments. Throws if no item has that comment.
                 if (!transfer.Invoice.PayMethods.Any(a => a.Type == PaymentMethodTypeSType.ADVANCE))
                 {
-                    string[] ficSplit = fisak.STORNO.Split(new string[] { "#" },
+                    string[] ficSplit = advanceItem.STORNO.Split(new string[] { "#" },
                       StringSplitOptions.RemoveEmptyEntries);
 
                     no = int.Parse(ficSplit[1]);
@@ -930,14 +930,14 @@ namespace eFiscalTray.Fiscalization
 
                     if (avans.PAYMENT_CASH != 0)
                     {
-                        var casha = transfer.Invoice.PayMethods.Where(a =>
+                        var payment = transfer.Invoice.PayMethods.Where(a =>
                             a.Type == PaymentMethodTypeSType.BANKNOTE &&
                             a.Amt <=
                             avans.PAYMENT_CASH).FirstOrDefault();
-                        if (casha != null)
+                        if (payment != null)
                         {
-                            casha.Type = PaymentMethodTypeSType.ADVANCE;
-                            casha.AdvIIC = avans.IKOF;
+                            payment.Type = PaymentMethodTypeSType.ADVANCE;
+                            payment.AdvIIC = avans.IKOF;
                         }
                     }
 
@@ -957,24 +957,24 @@ namespace eFiscalTray.Fiscalization
                         // exactly. With a single card payment, any amount up to it is accepted.
                         if (transfer.Invoice.PayMethods.Count(a => a.Type == PaymentMethodTypeSType.CARD) != 1)
                         {
-                            var casha = transfer.Invoice.PayMethods.Where(a =>
+                            var payment = transfer.Invoice.PayMethods.Where(a =>
                                 a.Type == PaymentMethodTypeSType.CARD &&
                                 a.Amt == avans.PAYMENT_CC).FirstOrDefault();
-                            if (casha != null)
+                            if (payment != null)
                             {
-                                casha.Type = PaymentMethodTypeSType.ADVANCE;
-                                casha.AdvIIC = avans.IKOF;
+                                payment.Type = PaymentMethodTypeSType.ADVANCE;
+                                payment.AdvIIC = avans.IKOF;
                             }
                         }
                         else
                         {
-                            var casha = transfer.Invoice.PayMethods.Where(a =>
+                            var payment = transfer.Invoice.PayMethods.Where(a =>
                                 a.Type == PaymentMethodTypeSType.CARD &&
                                 a.Amt <= avans.PAYMENT_CC).FirstOrDefault();
-                            if (casha != null)
+                            if (payment != null)
                             {
-                                casha.Type = PaymentMethodTypeSType.ADVANCE;
-                                casha.AdvIIC = avans.IKOF;
+                                payment.Type = PaymentMethodTypeSType.ADVANCE;
+                                payment.AdvIIC = avans.IKOF;
                             }
                         }
                     }
@@ -992,14 +992,14 @@ namespace eFiscalTray.Fiscalization
 
                     if (avans.PAYMENT_VIRMAN != 0)
                     {
-                        var casha = transfer.Invoice.PayMethods.Where(a =>
+                        var payment = transfer.Invoice.PayMethods.Where(a =>
                             a.Type == PaymentMethodTypeSType.ACCOUNT &&
                             a.Amt <=
                             avans.PAYMENT_VIRMAN).FirstOrDefault();
-                        if (casha != null)
+                        if (payment != null)
                         {
-                            casha.Type = PaymentMethodTypeSType.ADVANCE;
-                            casha.AdvIIC = avans.IKOF;
+                            payment.Type = PaymentMethodTypeSType.ADVANCE;
+                            payment.AdvIIC = avans.IKOF;
                         }
                     }
 
@@ -1018,11 +1018,11 @@ namespace eFiscalTray.Fiscalization
                     // an advance payment. The total must not exceed it.
                     if (avans.PAYMENT_ADVANCE != 0)
                     {
-                        var casha = transfer.Invoice.PayMethods.Where(a =>
+                        var payment = transfer.Invoice.PayMethods.Where(a =>
                             a.Amt <=
                             avans.PAYMENT_ADVANCE).FirstOrDefault();
-                        casha.Type = PaymentMethodTypeSType.ADVANCE;
-                        casha.AdvIIC = avans.IKOF;
+                        payment.Type = PaymentMethodTypeSType.ADVANCE;
+                        payment.AdvIIC = avans.IKOF;
                     }
                 }
                 else if (App.PIB == "02005328")
