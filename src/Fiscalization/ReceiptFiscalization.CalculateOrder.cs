@@ -285,7 +285,7 @@ namespace eFiscalTray.Fiscalization
                         R = addedItem.R,
                         U = addedItem.U,
                         VR = addedItem.VR,
-                        Q = (Double)addedItem.Q * -1,
+                        Q = addedItem.Q * -1,
                         UPA = addedItem.UPA,
                     };
                     MutualMethods.CalculateItemValues(1, stornoItem);
@@ -471,9 +471,9 @@ namespace eFiscalTray.Fiscalization
                                     currentStorno.UPA = s.UPA;
                                     // Net unit price with VAT and the discount removed. Example:
                                     // UPA 12, VR 20, R 0 gives UPB 10.
-                                    currentStorno.UPB = (currentStorno.UPA / ((1 + (currentStorno.VR == 0 ? 0 : ((decimal)currentStorno.VR / 100))) * (1 - (currentStorno.R == 0 ? 0 : ((decimal)currentStorno.R / 100)))));
-                                    currentStorno.PA = (decimal)currentStorno.UPA * Micros.ParseDecimalTotal(currentStorno.Q.ToString(App.ci));
-                                    currentStorno.VA = currentStorno.PA * (1 - (1 / (1 + (currentStorno.VR == 0 ? 0 : ((decimal)currentStorno.VR / 100)))));
+                                    currentStorno.UPB = (currentStorno.UPA / ((1 + (currentStorno.VR == 0 ? 0 : (currentStorno.VR / 100))) * (1 - (currentStorno.R == 0 ? 0 : (currentStorno.R / 100)))));
+                                    currentStorno.PA = currentStorno.UPA * Micros.ParseDecimalTotal(currentStorno.Q.ToString(App.ci));
+                                    currentStorno.VA = currentStorno.PA * (1 - (1 / (1 + (currentStorno.VR == 0 ? 0 : (currentStorno.VR / 100)))));
                                     currentStorno.PB = currentStorno.PA - currentStorno.VA;
                                     currentStorno.VASpecified = true;
                                     currentStorno.VRSpecified = true;
@@ -577,9 +577,9 @@ namespace eFiscalTray.Fiscalization
                                     currentStorno.VR = s.VR;
                                     currentStorno.Q = left * -1;
                                     currentStorno.UPA = s.UPA;
-                                    currentStorno.UPB = (currentStorno.UPA / ((1 + (currentStorno.VR == 0 ? 0 : ((decimal)currentStorno.VR / 100))) * (1 - (currentStorno.R == 0 ? 0 : ((decimal)currentStorno.R / 100)))));
-                                    currentStorno.PA = (decimal)currentStorno.UPA * Micros.ParseDecimalTotal(currentStorno.Q.ToString(App.ci));
-                                    currentStorno.VA = currentStorno.PA * (1 - (1 / (1 + (currentStorno.VR == 0 ? 0 : ((decimal)currentStorno.VR / 100)))));
+                                    currentStorno.UPB = (currentStorno.UPA / ((1 + (currentStorno.VR == 0 ? 0 : (currentStorno.VR / 100))) * (1 - (currentStorno.R == 0 ? 0 : (currentStorno.R / 100)))));
+                                    currentStorno.PA = currentStorno.UPA * Micros.ParseDecimalTotal(currentStorno.Q.ToString(App.ci));
+                                    currentStorno.VA = currentStorno.PA * (1 - (1 / (1 + (currentStorno.VR == 0 ? 0 : (currentStorno.VR / 100)))));
                                     currentStorno.PB = currentStorno.PA - currentStorno.VA;
                                     currentStorno.VASpecified = true;
                                     currentStorno.VRSpecified = true;
@@ -634,7 +634,7 @@ namespace eFiscalTray.Fiscalization
                                         item.VR = s.VR;
                                         item.Q = item.Q * -1;
                                         item.UPA = s.UPA;
-                                        item.PA = (decimal)item.UPA * Micros.ParseDecimalTotal(item.Q.ToString(App.ci));
+                                        item.PA = item.UPA * Micros.ParseDecimalTotal(item.Q.ToString(App.ci));
                                         MutualMethods.CalculateItemValues(3, item);
                                         item.VASpecified = true;
                                         item.VRSpecified = true;
@@ -664,7 +664,7 @@ namespace eFiscalTray.Fiscalization
                                         item.VR = s.VR;
                                         item.Q = item.Q * -1;
                                         item.UPA = s.UPA;
-                                        item.PA = (decimal)item.UPA * Micros.ParseDecimalTotal(item.Q.ToString(App.ci));
+                                        item.PA = item.UPA * Micros.ParseDecimalTotal(item.Q.ToString(App.ci));
                                         MutualMethods.CalculateItemValues(3, item);
                                         item.VASpecified = true;
                                         item.VRSpecified = true;

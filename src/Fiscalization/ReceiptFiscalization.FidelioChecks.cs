@@ -54,7 +54,7 @@ namespace eFiscalTray.Fiscalization
                     // Selects the ORGJED values of registered 2024 invoices for this device that
                     // have a nonzero amount and have not yet been marked CORRECTED; marking one
                     // CORRECTED removes it from later runs.
-                    var invoices = ctx.fiscRequests.Where(a => a.ENUCODE == App.code && a.AMOUNT != (int)(0) && a.ORGJED != null && a.IND == "O" && a.FIC != null && a.DATUM_RACUNA.Year == 2024 && (a.TABLE_NUMBER == null || a.TABLE_NUMBER != "CORRECTED")).Select(a => a.ORGJED).ToList();
+                    var invoices = ctx.fiscRequests.Where(a => a.ENUCODE == App.code && a.AMOUNT != 0 && a.ORGJED != null && a.IND == "O" && a.FIC != null && a.DATUM_RACUNA.Year == 2024 && (a.TABLE_NUMBER == null || a.TABLE_NUMBER != "CORRECTED")).Select(a => a.ORGJED).ToList();
 
                     foreach (var invoice in invoices)
                     {
@@ -110,7 +110,7 @@ namespace eFiscalTray.Fiscalization
                             {
                                 return;
                             }
-                            var origReq = ctx.fiscRequests.Where(a => a.ENUCODE == App.code && a.AMOUNT != (int)(0) && a.ORGJED != null && a.IND == "O" && a.FIC != null && a.DATUM_RACUNA.Year == 2024 && (a.TABLE_NUMBER == null || a.TABLE_NUMBER != "CORRECTED") && a.ORGJED == (int)invoice).FirstOrDefault();
+                            var origReq = ctx.fiscRequests.Where(a => a.ENUCODE == App.code && a.AMOUNT != 0 && a.ORGJED != null && a.IND == "O" && a.FIC != null && a.DATUM_RACUNA.Year == 2024 && (a.TABLE_NUMBER == null || a.TABLE_NUMBER != "CORRECTED") && a.ORGJED == (int)invoice).FirstOrDefault();
 
                             // Deserialized from the stored request XML, so the comparison below
                             // uses the totals exactly as they were registered.

@@ -39,10 +39,6 @@ namespace eFiscalTray.Fiscalization
 
             App.Log(string.Format("{0} length", Files.Length), "CheckForRoom");
 
-            var appType = App.appType;
-            var id = App.id;
-            var appCode = App.code;
-
             var offline = false;
             App.Log("Start", "CheckForRoom");
             // Pending sends are retried before new backups are scanned.
@@ -308,7 +304,6 @@ namespace eFiscalTray.Fiscalization
         {
             var fc = new FiscalContext();
 
-            XmlSerializer s = new XmlSerializer(typeof(RegisterInvoiceRequest));
             var today = DateTime.Now;
             // Orders whose ORG starts with today's yyMMdd stamp are left out, so only earlier days
             // are touched.

@@ -63,7 +63,6 @@ namespace eFiscalTray.Fiscalization
                     {
                         rir.Invoice.InvOrdNum = 0;
                     }
-                    var totalPrice = iicovi.Sum(a => a.Amount);
                     // The summary total must equal the sum of the referenced orders. Example:
                     // orders 40 and 60 against a total of 100 pass, against 90 they stop.
                     if (rir.Invoice.TotPrice != iicovi.Sum(a => a.Amount))
@@ -127,8 +126,6 @@ namespace eFiscalTray.Fiscalization
 
                 if (!orderFiscalized)
                 {
-                    var ficRac = OperaReceipt.ToList().Where(a =>
-                        a.MANUELNO == "N" && a.RACUN_BR == broj).ToList();
                     // Manually entered items ('Y') of this bill are fiscalized first as their own
                     // order. The summary bill then follows through type 3.
                     var manualItems = OperaReceipt.ToList().Where(a => (a.MANUELNO == "Y" && a.RACUN_BR == broj)).ToList();
@@ -281,7 +278,6 @@ namespace eFiscalTray.Fiscalization
                         rir.Invoice.InvOrdNum = 0;
                     }
 
-                    var totalPrice = iicovi.Sum(a => a.Amount);
                     // The request row is created before the total check. A mismatch leaves it
                     // unregistered.
                     var request = FiscalMethods.CreateDbRequest(rir, ind);
@@ -350,7 +346,6 @@ namespace eFiscalTray.Fiscalization
                 var no = sFic[1].Contains(" ")
                     ? int.Parse(sFic[1].Substring(0, sFic[1].IndexOf(" ")))
                     : int.Parse(sFic[1]);
-                var enu = App.code;
 
                 // Latest fiscalized original from any device. A null ORGJED means the bill number
                 // is matched on INVNO, otherwise on ORGJED. Order records (ORDERS true) are
