@@ -34,9 +34,9 @@ namespace eFiscalTray.Fiscalization
             // invoices and subsequent sends are left out. Room and PM tables are skipped unless
             // amountFix is set or the table matches the receipt. Already summarized orders are
             // kept only when includeSummarized is true.
-            var ooo = ctx.fiscRequests.Where(a => a.ORG == receipt.MICROS_ID && a.ORGJED == receipt.MICROS_NO && a.REV == receipt.RevID && (a.STORNO_REF == null || a.STORNO_REF != "SUMMARY") && a.INVTYPE != null && a.SUBSEQUENT == false
+            var requests = ctx.fiscRequests.Where(a => a.ORG == receipt.MICROS_ID && a.ORGJED == receipt.MICROS_NO && a.REV == receipt.RevID && (a.STORNO_REF == null || a.STORNO_REF != "SUMMARY") && a.INVTYPE != null && a.SUBSEQUENT == false
                         && a.INVTYPE != "SUMMARY" && ((amountFix==false && a.TABLE_NUMBER!="ROOM" && a.TABLE_NUMBER!="PM") || amountFix || a.TABLE_NUMBER == receipt.TableNo) && a.IKOF != null && ((a.SUMMARY_REF == null && includeSummarized == false) || includeSummarized == true) && a.ENUCODE != null).ToList();
-            if (ooo == null && App.logging) App.Log("CalculateOrder() ooo null", receipt.MICROS_ID);
+            if (requests == null && App.logging) App.Log("CalculateOrder() ooo null", receipt.MICROS_ID);
             if (App.logging) App.Log("CalculateOrder() ooo", receipt.MICROS_ID);
 
             // An empty item list means the whole check was voided. Earlier storno orders or orders
@@ -44,7 +44,7 @@ namespace eFiscalTray.Fiscalization
             if (receipt.Invoice.Items.Count() == 0)
             {
                 // check if theres any order that needs to be voided
-                var voidedChecks = ooo.Where(a => (a.STORNO_REF == "ORDER S" || a.REFDOC != null) && a.INVTYPE == "ORDER" && a.STORNO_REF != "SUMMARY" && a.ZKI != null
+                var voidedChecks = requests.Where(a => (a.STORNO_REF == "ORDER S" || a.REFDOC != null) && a.INVTYPE == "ORDER" && a.STORNO_REF != "SUMMARY" && a.ZKI != null
                     && (amountFix == false || a.TABLE_NUMBER != receipt.TableNo)).ToList();
 
                 if (voidedChecks.Count == 0 && App.logging) App.Log("CalculateOrder() voidedChecks null", receipt.MICROS_ID);
@@ -62,7 +62,7 @@ namespace eFiscalTray.Fiscalization
                 }
                 if (App.logging) App.Log("CalculateOrder() voidedCh else", receipt.MICROS_ID);
 
-                var toBeVoided = ooo.Where(a => a.IKOF != null && (a.STORNO_REF == "ORDER S" || a.REFDOC != null) && (amountFix == false || a.TABLE_NUMBER != receipt.TableNo)).ToList();
+                var toBeVoided = requests.Where(a => a.IKOF != null && (a.STORNO_REF == "ORDER S" || a.REFDOC != null) && (amountFix == false || a.TABLE_NUMBER != receipt.TableNo)).ToList();
 
                 if (App.logging) App.Log("CalculateOrder() voidedCh tbv", receipt.MICROS_ID);
                 string toBeVoidedErr = MutualMethods.StornoRequests(toBeVoided, receipt.Operator, null);
@@ -71,17 +71,17 @@ namespace eFiscalTray.Fiscalization
                 if (toBeVoidedErr != "") return toBeVoidedErr;
                 // The orders just voided are taken out so the item comparison below does not count
                 // them again.
-                ooo = ooo.Where(a => a.IKOF == null || (a.STORNO_REF != "ORDER S" && a.REFDOC == null) || (amountFix && a.TABLE_NUMBER == receipt.TableNo)).ToList();
+                requests = requests.Where(a => a.IKOF == null || (a.STORNO_REF != "ORDER S" && a.REFDOC == null) || (amountFix && a.TABLE_NUMBER == receipt.TableNo)).ToList();
             }
-            else if (!ooo.Any(a => a.TABLE_NUMBER == "ROOM" || a.TABLE_NUMBER == "PM") && !includeSummarized)
+            else if (!requests.Any(a => a.TABLE_NUMBER == "ROOM" || a.TABLE_NUMBER == "PM") && !includeSummarized)
             {
                 // When no room or PM order is involved, orders moved from another waiter or table
                 // are ignored unless they now belong to this table.
-                ooo = ooo.Where(a => (a.PREV_WAITER == null && a.PREV_TABLENO == null) || a.TABLE_NUMBER == receipt.TableNo).ToList();
+                requests = requests.Where(a => (a.PREV_WAITER == null && a.PREV_TABLENO == null) || a.TABLE_NUMBER == receipt.TableNo).ToList();
             }
             if (App.logging) App.Log("CalculateOrder() racoon", receipt.MICROS_ID);
             // There is nothing left to compare and nothing new to send.
-            if (ooo.Count == 0 && receipt.Invoice.Items.Length == 0)
+            if (requests.Count == 0 && receipt.Invoice.Items.Length == 0)
             {
                 if (App.logging) App.Log("CalculateOrder() voidedCh ooo count 0", receipt.MICROS_ID);
                 return "";
@@ -89,7 +89,7 @@ namespace eFiscalTray.Fiscalization
 
 
             // Keeps one row per IKOF, because several rows can share the same fiscal code.
-            var ordersSoFar = ooo.GroupBy(r => r.IKOF).Select(g => g.FirstOrDefault()).ToList();
+            var ordersSoFar = requests.GroupBy(r => r.IKOF).Select(g => g.FirstOrDefault()).ToList();
             XmlSerializer serializer = new XmlSerializer(typeof(RegisterInvoiceRequest));
             if (App.logging) App.Log("CalculateOrder() data", receipt.MICROS_ID);
 
@@ -102,15 +102,15 @@ namespace eFiscalTray.Fiscalization
                    .Select(d => new { d.Key.INVNO, d.Key.C, d.Key.N, d.Key.R, d.Key.VR, d.Key.UPA, d.Key.U, K = d.Sum(x => x.Q) });
             if (App.logging) App.Log("CalculateOrder() dataG", receipt.MICROS_ID);
 
-            // csv is the current net content of the check as rebuilt from the fiscalized orders.
+            // fiscalizedCheck is the current net content of the check as rebuilt from the fiscalized orders.
             // It is compared with receipt.Invoice.Items below.
-            var csv = Micros.GetCheckFromOrders(ordersSoFar);
+            var fiscalizedCheck = Micros.GetCheckFromOrders(ordersSoFar);
             if (receipt.Discount > 0)
             {
                 // A discounted summary is only allowed once every order is fiscalized and their
                 // total equals the receipt total. Room and PM checks and room storno skip this
                 // check.
-                if (csv.Sum(a => a.PA) != receipt.Total && !roomStorno && !receipt.TableNo.Contains("ROOM") && !receipt.TableNo.Contains("PM"))
+                if (fiscalizedCheck.Sum(a => a.PA) != receipt.Total && !roomStorno && !receipt.TableNo.Contains("ROOM") && !receipt.TableNo.Contains("PM"))
                 {
                     response = "Molimo dodajte sve ordere pa zatim napravite sumarni sa popustom.";
                     return response;
@@ -118,30 +118,30 @@ namespace eFiscalTray.Fiscalization
             }
             if (receipt.Discount > 0)
             {
-                if (csv.Sum(a => a.PA) == receipt.Total && !roomStorno && !receipt.TableNo.Contains("ROOM") && !receipt.TableNo.Contains("PM"))
+                if (fiscalizedCheck.Sum(a => a.PA) == receipt.Total && !roomStorno && !receipt.TableNo.Contains("ROOM") && !receipt.TableNo.Contains("PM"))
                 {
                     if (App.logging) App.Log("CalculateOrder() Disc>0 csf = total", receipt.MICROS_ID);
                     // newGroup is still false at this point, so only the else branch runs. Both
                     // branches differ only in whether rows with STORNO_REF "SUMMARY" are excluded.
                     if (newGroup)
                     {
-                        ooo = ctx.fiscRequests.Where(a => a.ORG == receipt.MICROS_ID && a.ORGJED == receipt.MICROS_NO && a.REV == receipt.RevID && a.SUMMARY_REF == null
+                        requests = ctx.fiscRequests.Where(a => a.ORG == receipt.MICROS_ID && a.ORGJED == receipt.MICROS_NO && a.REV == receipt.RevID && a.SUMMARY_REF == null
                                                   && a.STORNO_REF != "SUMMARY" && a.TABLE_NUMBER != "ROOM" && a.TABLE_NUMBER!="PM" && a.IKOF != null && a.ENUCODE != null).ToList();
                         if (App.logging) App.Log("CalculateOrder() Disc>0 csf = total newGroup", receipt.MICROS_ID);
                     }
                     else
                     {
-                        ooo = ctx.fiscRequests.Where(a => a.ORG == receipt.MICROS_ID && receipt.MICROS_NO == a.ORGJED && a.REV == receipt.RevID && a.SUMMARY_REF == null
+                        requests = ctx.fiscRequests.Where(a => a.ORG == receipt.MICROS_ID && receipt.MICROS_NO == a.ORGJED && a.REV == receipt.RevID && a.SUMMARY_REF == null
                                                   && a.TABLE_NUMBER != "ROOM" && a.TABLE_NUMBER!="PM" && a.IKOF != null && a.ENUCODE != null).ToList();
                         if (App.logging) App.Log("CalculateOrder() Disc>0 csf = total group", receipt.MICROS_ID);
                     }
-                    ordersSoFar = ooo.GroupBy(r => r.IKOF).Select(g => g.FirstOrDefault()).ToList();
-                    csv = Micros.GetCheckFromOrders(ordersSoFar);
+                    ordersSoFar = requests.GroupBy(r => r.IKOF).Select(g => g.FirstOrDefault()).ToList();
+                    fiscalizedCheck = Micros.GetCheckFromOrders(ordersSoFar);
                     // The stored AMOUNTs must add up to the receipt total, otherwise no summary is
                     // sent.
                     if (receipt.Total == ordersSoFar.Sum(a => (decimal?)a.AMOUNT))
                     {
-                        foreach (var InvoiceItems in csv)
+                        foreach (var InvoiceItems in fiscalizedCheck)
                         {
                             // Each amount is rounded by formatting it with the app culture and
                             // parsing it back, so it matches the precision of the other items.
@@ -151,7 +151,7 @@ namespace eFiscalTray.Fiscalization
                             InvoiceItems.PA = Micros.ParseDecimal((InvoiceItems.PA).ToString(culture));
                             InvoiceItems.VA = Micros.ParseDecimal((InvoiceItems.VA).ToString(culture));
                         }
-                        RegisterInvoiceRequest smallInvoice = Micros.CreateEmptyInvoice(csv, receipt, false, null);
+                        RegisterInvoiceRequest smallInvoice = Micros.CreateEmptyInvoice(fiscalizedCheck, receipt, false, null);
                         smallInvoice.Invoice.InvType = InvoiceTSType.SUMMARY;
                         // The summary takes the receipt's payment type. This assumes both invoices
                         // have at least one pay method.
@@ -312,7 +312,7 @@ namespace eFiscalTray.Fiscalization
             // Any fiscalized item that no longer appears on the receipt is voided in full.
             // Matching uses code, name, discount, VAT rate and unit price, and a change in any of
             // them counts as a missing item.
-            foreach (var c in csv)
+            foreach (var c in fiscalizedCheck)
             {
                 if (!receipt.Invoice.Items.Any(a => a.C == c.C && a.N == c.N && a.R == c.R && a.VR == c.VR && a.UPA == c.UPA))
                 {
@@ -340,11 +340,11 @@ namespace eFiscalTray.Fiscalization
                 // The receipt quantity is lower than the fiscalized one, so the difference goes
                 // out as a negative storno line. Example: 5 fiscalized and 3 on the receipt gives
                 // Q = -2.
-                if (csv.Any(c => c.C == item.C && c.N == item.N && c.R == item.R && c.VR == item.VR && c.UPA == item.UPA && c.Q > item.Q))
+                if (fiscalizedCheck.Any(c => c.C == item.C && c.N == item.N && c.R == item.R && c.VR == item.VR && c.UPA == item.UPA && c.Q > item.Q))
                 {
                     if (App.logging) App.Log("CalculateOrder() dataG else stornoItem " + item.N, receipt.MICROS_ID);
                     isSomethingToBeVoided = true;
-                    var previousItem = csv.Where(c => c.C == item.C && c.N == item.N && c.R == item.R && c.VR == item.VR && c.UPA == item.UPA && c.Q > item.Q).FirstOrDefault();
+                    var previousItem = fiscalizedCheck.Where(c => c.C == item.C && c.N == item.N && c.R == item.R && c.VR == item.VR && c.UPA == item.UPA && c.Q > item.Q).FirstOrDefault();
                     InvoiceItemType InvoiceItem = new InvoiceItemType();
                     InvoiceItem.C = previousItem.C;
                     InvoiceItem.N = previousItem.N;
@@ -364,13 +364,13 @@ namespace eFiscalTray.Fiscalization
                     InvoiceItem.VRSpecified = true;
 
                     stornoOrders.Add(InvoiceItem);
-                    var json1 = JsonConvert.SerializeObject(InvoiceItem);
-                    App.Log(json1, "json1", true);
+                    var json = JsonConvert.SerializeObject(InvoiceItem);
+                    App.Log(json, "json1", true);
                 }
-                else if (csv.Any(c => c.C == item.C && c.N == item.N && c.R == item.R && c.VR == item.VR && c.UPA == item.UPA && c.Q < item.Q) || !csv.Any(c => c.C == item.C && c.N == item.N && c.R == item.R && c.VR == item.VR && c.UPA == item.UPA))
+                else if (fiscalizedCheck.Any(c => c.C == item.C && c.N == item.N && c.R == item.R && c.VR == item.VR && c.UPA == item.UPA && c.Q < item.Q) || !fiscalizedCheck.Any(c => c.C == item.C && c.N == item.N && c.R == item.R && c.VR == item.VR && c.UPA == item.UPA))
                 {
                     newGroup = true;
-                    var previousItem = csv.Where(c => c.C == item.C && c.N == item.N && c.R == item.R && c.VR == item.VR && c.UPA == item.UPA && c.Q < item.Q).FirstOrDefault();
+                    var previousItem = fiscalizedCheck.Where(c => c.C == item.C && c.N == item.N && c.R == item.R && c.VR == item.VR && c.UPA == item.UPA && c.Q < item.Q).FirstOrDefault();
                     InvoiceItemType InvoiceItem = new InvoiceItemType();
                     if (previousItem == null)
                     {
@@ -459,9 +459,9 @@ namespace eFiscalTray.Fiscalization
                 if (ordersSoFar.Where(a => stornoOrders.Any(s => a.ITEM == s.N && a.QTY == Convert.ToDecimal(Math.Abs(s.Q)))).Any())
                 {
                     if (App.logging) App.Log("CalculateOrder() dataG else anystorno any", receipt.MICROS_ID);
-                    var agna = ordersSoFar.Where(a => stornoOrders.Any(s => a.ITEM == s.N)).ToList();
+                    var sameNameOrders = ordersSoFar.Where(a => stornoOrders.Any(s => a.ITEM == s.N)).ToList();
                     var invNo = -1;
-                    foreach (var match in agna)
+                    foreach (var match in sameNameOrders)
                     {
                         foreach (var s in stornoOrders)
                         {
@@ -565,9 +565,9 @@ namespace eFiscalTray.Fiscalization
                                 if (stornoOrders.Sum(a => (decimal?)a.PA) != unija)
                                 {
 
-                                    List<InvoiceItemType> stornoOrders1 = goldenList.Where(a => a.inv == i).Select(b => b.item).ToList();
+                                    List<InvoiceItemType> stornoLines = goldenList.Where(a => a.inv == i).Select(b => b.item).ToList();
                                     var matchOrder = ordersSoFar.Where(a => a.INVNUM == i).FirstOrDefault();
-                                    RegisterInvoiceRequest correctiveRequest = Micros.CreateEmptyInvoice(stornoOrders1, receipt, false, null);
+                                    RegisterInvoiceRequest correctiveRequest = Micros.CreateEmptyInvoice(stornoLines, receipt, false, null);
                                     correctiveRequest.Invoice.InvType = InvoiceTSType.CORRECTIVE;
                                     correctiveRequest.Invoice.CorrectiveInv = new CorrectiveInvType();
                                     correctiveRequest.Invoice.CorrectiveInv.IICRef = matchOrder.IKOF;
@@ -692,9 +692,9 @@ namespace eFiscalTray.Fiscalization
                         {
                             if (stornoOrders.Sum(a => (decimal?)a.PA) != unija)
                             {
-                                List<InvoiceItemType> stornoOrders1 = goldenList.Where(a => a.inv == i).Select(b => b.item).ToList();
+                                List<InvoiceItemType> stornoLines = goldenList.Where(a => a.inv == i).Select(b => b.item).ToList();
                                 var matchOrder = ordersSoFar.Where(a => a.INVNUM == i).FirstOrDefault();
-                                RegisterInvoiceRequest correctiveRequest = Micros.CreateEmptyInvoice(stornoOrders1, receipt, false, null);
+                                RegisterInvoiceRequest correctiveRequest = Micros.CreateEmptyInvoice(stornoLines, receipt, false, null);
                                 correctiveRequest.Invoice.InvType = InvoiceTSType.CORRECTIVE;
                                 correctiveRequest.Invoice.CorrectiveInv = new CorrectiveInvType();
                                 correctiveRequest.Invoice.CorrectiveInv.IICRef = matchOrder.IKOF;

@@ -39,7 +39,7 @@ namespace eFiscalTray.Fiscalization
             // Only requests that already carry IKOF and ENUCODE count as fiscalized. Summary
             // requests and subsequent ones are left out. Unless includeSummarized is set, requests
             // already tied to a summary are also excluded, so they are never corrected twice.
-            var ooo = fsc.fiscRequests.Where(s => s.ORG == receipt.MICROS_ID && s.ORGJED == receipt.MICROS_NO
+            var requests = fsc.fiscRequests.Where(s => s.ORG == receipt.MICROS_ID && s.ORGJED == receipt.MICROS_NO
                                    && s.REV == receipt.RevID && (s.STORNO_REF == null || s.STORNO_REF != "SUMMARY") && s.INVTYPE != null && s.SUBSEQUENT == false
                                    && s.INVTYPE != "SUMMARY"
                                    && (amountFix || ((s.TABLE_NUMBER != "ROOM" && s.TABLE_NUMBER != "PM") || amountFix || s.TABLE_NUMBER == receipt.TableNo || receipt.Group.Contains("VOID CLOSED CHECK")))
@@ -47,11 +47,11 @@ namespace eFiscalTray.Fiscalization
                                     && s.ENUCODE != null).ToList();
             // An earlier order from a regular table overrides the check's table number, so later
             // documents keep the table the check was first fiscalized under.
-            if (ooo.Any(s => s.TABLE_NUMBER != "ROOM" && s.TABLE_NUMBER != "PM"))
+            if (requests.Any(s => s.TABLE_NUMBER != "ROOM" && s.TABLE_NUMBER != "PM"))
             {
-                receipt.TableNo = ooo.FirstOrDefault(s => s.TABLE_NUMBER != "ROOM" && s.TABLE_NUMBER != "PM").TABLE_NUMBER;
+                receipt.TableNo = requests.FirstOrDefault(s => s.TABLE_NUMBER != "ROOM" && s.TABLE_NUMBER != "PM").TABLE_NUMBER;
             }
-            if (ooo == null)
+            if (requests == null)
             {
                 if (App.logging)
                 {
@@ -69,7 +69,7 @@ namespace eFiscalTray.Fiscalization
             // is voided through StornoRequests, and pending discount requests are only resent.
             if (receipt.Invoice.Items.Count() == 0)
             {
-                var voidedChecks = ooo.Where(s => s.STORNO_REF == "REQUEST").ToList();
+                var voidedChecks = requests.Where(s => s.STORNO_REF == "REQUEST").ToList();
                 if (voidedChecks.Count == 0)
                 {
                     if (App.logging)
@@ -103,7 +103,7 @@ namespace eFiscalTray.Fiscalization
                 {
                     App.Log("CalculateOrder() voidedCh else", receipt.MICROS_ID);
                 }
-                var toBeVoided = ooo.Where(s => s.STORNO_REF != "REQUEST").ToList();
+                var toBeVoided = requests.Where(s => s.STORNO_REF != "REQUEST").ToList();
                 if (App.logging)
                 {
                     App.Log("CalculateOrder() voidedCh tbv", receipt.MICROS_ID);
@@ -119,11 +119,11 @@ namespace eFiscalTray.Fiscalization
                 }
                 // Discount rows are dropped after voiding, so the steps below work only on the
                 // ordinary orders.
-                ooo = ooo.Where(s => s.STORNO_REF != "REQUEST").ToList();
+                requests = requests.Where(s => s.STORNO_REF != "REQUEST").ToList();
             }
-            else if (!ooo.Any(s => s.STORNO_REF != null) && !includeSummarized)
+            else if (!requests.Any(s => s.STORNO_REF != null) && !includeSummarized)
             {
-                ooo = ooo.Where(s => s.STORNO_REF != "REQUEST").ToList();
+                requests = requests.Where(s => s.STORNO_REF != "REQUEST").ToList();
             }
             if (App.logging)
             {
@@ -131,7 +131,7 @@ namespace eFiscalTray.Fiscalization
             }
             // No earlier orders and no items leaves nothing to correct or add. The empty string is
             // the "nothing done" result.
-            if (ooo.Count == 0 && receipt.Invoice.Items.Length == 0)
+            if (requests.Count == 0 && receipt.Invoice.Items.Length == 0)
             {
                 if (App.logging)
                 {
@@ -141,16 +141,16 @@ namespace eFiscalTray.Fiscalization
             }
             // One request per ORDER_ID_1 is kept, so an order stored more than once is counted
             // once when the check is rebuilt.
-            orderRequests = ooo.Where(s => s.STORNO_REF != "REQUEST").GroupBy(s => s.ORDER_ID_1).Select(s => s.First()).ToList();
+            orderRequests = requests.Where(s => s.STORNO_REF != "REQUEST").GroupBy(s => s.ORDER_ID_1).Select(s => s.First()).ToList();
             // Discount requests are deduplicated by the transaction they refer to (TRANS_ID_REF).
-            List<FiscalRequest> stornoRequests = ooo.Where(s => s.STORNO_REF == "REQUEST").GroupBy(s => s.TRANS_ID_REF).Select(s => s.First()).ToList();
+            List<FiscalRequest> stornoRequests = requests.Where(s => s.STORNO_REF == "REQUEST").GroupBy(s => s.TRANS_ID_REF).Select(s => s.First()).ToList();
             if (App.logging)
             {
                 App.Log("CalculateOrder() data", receipt.MICROS_ID);
             }
             // Items from all requests are flattened and deduplicated on the full key, including
             // INVNO. The same article on two invoices therefore stays as two entries.
-            finalData = ooo.Select(s => s.REQUEST).SelectMany(x => x).GroupBy(s => new
+            finalData = requests.Select(s => s.REQUEST).SelectMany(x => x).GroupBy(s => new
             {
                 s.Name,
                 s.INVNO,
@@ -220,9 +220,9 @@ namespace eFiscalTray.Fiscalization
             dataCloneBeforeForeach = new List<buff>();
             // Applies each discount request to the raw invoice items, so the later split by
             // invoice sees the discounted rows and can tell them apart through vrsta "RABAT".
-            if (ooo.Any(s => s.STORNO_REF == "REQUEST"))//NEGATIVNA FISKALIZACIJA
+            if (requests.Any(s => s.STORNO_REF == "REQUEST"))//NEGATIVNA FISKALIZACIJA
             {
-                foreach (var rabatRequest in ooo.Where(s => s.STORNO_REF == "REQUEST"))
+                foreach (var rabatRequest in requests.Where(s => s.STORNO_REF == "REQUEST"))
                 {
                     var obicniOrderi = finalData.Where(s => s.unit_price == rabatRequest.VOIDED_UNIT_PRICE && s.Name == rabatRequest.VOIDED_ITEM_NAME && s.INVNO == rabatRequest.VOIDED_INVNO && s.code == rabatRequest.VOIDED_CODE && s.R == rabatRequest.VOIDED_R);
                     foreach(var rabatData in obicniOrderi)
@@ -319,11 +319,11 @@ namespace eFiscalTray.Fiscalization
                             erD.RSpecified = true;
                             erD.RABAT = true;
                             stornoOrders.Add(erD);
-                            var remakin = receipt.Invoice.Items.ToList();
+                            var remainingItems = receipt.Invoice.Items.ToList();
                             // The matched current item is removed from the check, so it is not
                             // fiscalized again as a new order.
-                            remakin.Remove(remakin.FirstOrDefault(s => s.N != c.N));
-                            receipt.Invoice.Items = remakin.ToArray();
+                            remainingItems.Remove(remainingItems.FirstOrDefault(s => s.N != c.N));
+                            receipt.Invoice.Items = remainingItems.ToArray();
                             c.R = 100 - erD.R;
                             MutualMethods.CalculateItemValues(4, c);
                         }
@@ -384,10 +384,10 @@ namespace eFiscalTray.Fiscalization
                 }
                 else if (c.U == "kg" && checkSoFar.Count(s => s.N == c.N) > 1)
                 {
-                    var rck = receipt.Invoice.Items.FirstOrDefault(s => s.N == c.N && s.PROCESSED != true);
-                    if (rck != null)
+                    var unprocessedLine = receipt.Invoice.Items.FirstOrDefault(s => s.N == c.N && s.PROCESSED != true);
+                    if (unprocessedLine != null)
                     {
-                        rck.PROCESSED = true;
+                        unprocessedLine.PROCESSED = true;
                     }
                     else
                     {
@@ -419,7 +419,7 @@ namespace eFiscalTray.Fiscalization
             // different discount or a new article goes to the new orders.
             foreach (var item in receipt.Invoice.Items)
             {
-                var c2c = checkSoFar.Where(s => s.N == item.N).ToList();
+                var sameNameLines = checkSoFar.Where(s => s.N == item.N).ToList();
                 if (checkSoFar.Any(s => s.N == item.N && s.Q == item.Q && s.UPA != item.UPA))
                 {
                     anyStorno = true;
@@ -517,10 +517,10 @@ namespace eFiscalTray.Fiscalization
                 }
                 else if (item.U == "kg" && receipt.Invoice.Items.Count(s => s.N == item.N) > 1)
                 {
-                    var rck = checkSoFar.FirstOrDefault(s => s.N == item.N && s.PROCESSED != true);
-                    if (rck != null)
+                    var unprocessedLine = checkSoFar.FirstOrDefault(s => s.N == item.N && s.PROCESSED != true);
+                    if (unprocessedLine != null)
                     {
-                        rck.PROCESSED = true;
+                        unprocessedLine.PROCESSED = true;
                     }
                     else
                     {
@@ -528,7 +528,7 @@ namespace eFiscalTray.Fiscalization
                         newOrders.Add(item);
                     }
                 }
-                else if (c2c == null || !c2c.Any())
+                else if (sameNameLines == null || !sameNameLines.Any())
                 {
                     anyOrder = true;
                     newOrders.Add(item);
@@ -961,11 +961,11 @@ namespace eFiscalTray.Fiscalization
             {
                 if (newOrders.Count > 0)
                 {
-                    var invoiceApporoach = Micros.CreateEmptyInvoice(newOrders, receipt, false, null);
-                    invoiceApporoach.Storno_ref = receipt.Storno_ref;
+                    var addedItemsInvoice = Micros.CreateEmptyInvoice(newOrders, receipt, false, null);
+                    addedItemsInvoice.Storno_ref = receipt.Storno_ref;
                     if (noSummary)
                     {
-                        invoiceApporoach.NoSummary = true;
+                        addedItemsInvoice.NoSummary = true;
                     }
                     if(eFiscal.Shared.Models.App.logging)
                     {
@@ -973,7 +973,7 @@ namespace eFiscalTray.Fiscalization
                     }
                     // This call's result is not kept. fiscalResult still holds the corrective
                     // outcome, so the return value reflects only the returns.
-                    Micros.Fiskalizuj(invoiceApporoach, "M", "");
+                    Micros.Fiskalizuj(addedItemsInvoice, "M", "");
                     if (eFiscal.Shared.Models.App.logging)
                     {
                         eFiscal.Shared.Models.App.Log("CalculateOrder() anyOrder", receipt.MICROS_ID);
@@ -985,11 +985,11 @@ namespace eFiscalTray.Fiscalization
                     }
                     // Prints on the final order when the PIB setting is not empty, and always
                     // prints an "ORDER S" invoice, unless avoidPrint is set.
-                    if ((finalOrder && App.PIB != "") || invoiceApporoach.Storno_ref == "ORDER S")
+                    if ((finalOrder && App.PIB != "") || addedItemsInvoice.Storno_ref == "ORDER S")
                     {
                         if (!avoidPrint)
                         {
-                            PrinterSettings.PrintReceipt(invoiceApporoach, false, "yes", false);
+                            PrinterSettings.PrintReceipt(addedItemsInvoice, false, "yes", false);
                         }
                     }
                 }
