@@ -70,7 +70,6 @@ namespace eFiscalTray
 
                 string csv = e.FullPath;
                 var appType = App.appType;
-                var id = App.id;
 
                 #endregion vars
                 try
@@ -127,7 +126,7 @@ namespace eFiscalTray
                         }
                     }
 
-                    var req2 = new RegisterInvoiceRequest();
+                    var receipt = new RegisterInvoiceRequest();
 
                     var depozitAutoRegValid = App.autoDeposit;
                     var depozitIznos = App.deposit;
@@ -150,10 +149,10 @@ namespace eFiscalTray
                         return;
                     }
 
-                    // req2 gets the request built by Micros.CreateInvoiceRequest, and that request
+                    // receipt gets the request built by Micros.CreateInvoiceRequest, and that request
                     // is what gets printed. An empty or null result means success.
-                    string s = Fiskalizuj(request, out req2, "S", false) ?? "";
-                    if (s == "" || s == null)
+                    string error = Fiskalizuj(request, out receipt, "S", false) ?? "";
+                    if (error == "" || error == null)
                     {
                         if (appType == App.AppType.Spareceipts)
                         {
@@ -178,7 +177,7 @@ namespace eFiscalTray
                                 }
                             }
                         }
-                        string pp = "";
+                        string codesFile = "";
                         if (App.appType == App.AppType.MB)
                         {
                             try
@@ -193,18 +192,18 @@ namespace eFiscalTray
                                     File.AppendAllText("RenameDebugEx.txt", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + "Inner Exception: " + ex.InnerException.Message + "\n");
                                 }
                             }
-                            string csvnew = @"D:\QRCodeImages\CSV\";
-                            var debitAccount = request.Invoice.IssueDateTime.Year;
-                            pp = csvnew + debitAccount + ".txt";
+                            string folder = @"D:\QRCodeImages\CSV\";
+                            var year = request.Invoice.IssueDateTime.Year;
+                            codesFile = folder + year + ".txt";
 
                             // The stored record is matched by the invoice IIC. If no row matches,
-                            // val is null, and the append below throws into its catch, which logs
+                            // fiscData is null, and the append below throws into its catch, which logs
                             // the error to FileListenerDebug.txt.
-                            var val = ctx.fiscData.Where(a => a.IKOF == request.Invoice.IIC).FirstOrDefault();
+                            var fiscData = ctx.fiscData.Where(a => a.IKOF == request.Invoice.IIC).FirstOrDefault();
 
                             try
                             {
-                                File.AppendAllText(pp, request.MICROS_NO + "," + val.IKOF + "," + val.JIKR + "," + val.LINK + ";" +
+                                File.AppendAllText(codesFile, request.MICROS_NO + "," + fiscData.IKOF + "," + fiscData.JIKR + "," + fiscData.LINK + ";" +
                                 Environment.NewLine);
                             }
                             catch (Exception ex)
@@ -217,30 +216,30 @@ namespace eFiscalTray
                             }
                         }
 
-                        // This sets pp for every type except Autograf, which overwrites the MB
-                        // path set above. pp is not read after this point.
+                        // This sets codesFile for every type except Autograf, which overwrites the MB
+                        // path set above. codesFile is not read after this point.
                         if (App.appType != App.AppType.Autograf)
                         {
-                            string csvnew = @"C:\spareceipts\";
-                            var debitAccount = request.Invoice.IssueDateTime.Year;
-                            pp = csvnew + debitAccount + ".txt";
+                            string folder = @"C:\spareceipts\";
+                            var year = request.Invoice.IssueDateTime.Year;
+                            codesFile = folder + year + ".txt";
                         }
                     }
                     else
                     {
-                        MessageBox.Show(s);
+                        MessageBox.Show(error);
                     }
 
                     // Printing is skipped for every error text this class or the fiscal helpers
                     // can return, and always for MB. A new error message that matches none of
-                    // these tests would still print req2, so any new message should be added here.
-                    if (s != "Greska! Racun je vec fiskalizovan!" && !s.Contains("The TIN") && !s.Contains("Code=11") && !s.Contains("XML validation against") && s != "Iznos racuna ne odgovara stavkama. Molimo provjerite stavke." && !s.ToUpper().StartsWith("GRESKA!") && s != "Order nije u potpunosti storniran. Molimo provjerite ordere."
+                    // these tests would still print receipt, so any new message should be added here.
+                    if (error != "Greska! Racun je vec fiskalizovan!" && !error.Contains("The TIN") && !error.Contains("Code=11") && !error.Contains("XML validation against") && error != "Iznos racuna ne odgovara stavkama. Molimo provjerite stavke." && !error.ToUpper().StartsWith("GRESKA!") && error != "Order nije u potpunosti storniran. Molimo provjerite ordere."
                          && App.appType != App.AppType.MB
                         )
                     {
                         try
                         {
-                            PrinterSettings.PrintReceipt(req2, false);
+                            PrinterSettings.PrintReceipt(receipt, false);
                         }
                         catch (Exception)
                         {
@@ -248,7 +247,7 @@ namespace eFiscalTray
 
                             try
                             {
-                                PrinterSettings.PrintReceipt(req2, false);
+                                PrinterSettings.PrintReceipt(receipt, false);
                             }
                             catch (Exception)
                             {
@@ -396,8 +395,7 @@ namespace eFiscalTray
                     {
                         al.password = App.PIB.Substring(4, 4);
                         al.ShowDialog();
-                        bool z = al.success;
-                        if (!z)
+                        if (!al.success)
                         {
                             return;
                         }
@@ -449,10 +447,8 @@ namespace eFiscalTray
         /// </summary>
         string Fiskalizuj(RegisterInvoiceRequest r, out RegisterInvoiceRequest receipt, string ind, bool discount)
         {
-            var id = App.id;
-
             paperWidth = PrinterSettings.paperWidth;
-            p = new PrintFiscal(int.Parse(paperWidth), null);
+            printFiscal = new PrintFiscal(int.Parse(paperWidth), null);
 
             if(App.logging)
             {
@@ -465,8 +461,6 @@ namespace eFiscalTray
             {
                 App.Log("Fiskalizuj() Created", r.MICROS_ID);
             }
-
-            string ziwID = r.ZWIN_ID.ToString();
 
             if (receipt.Storno_ref != null && receipt.Storno_ref.ToUpper().StartsWith("GRESKA!"))
             {
@@ -519,7 +513,7 @@ namespace eFiscalTray
                     App.Log("OrderTest().AssignEnuSettings", req.MICROS_ID);
                 }
 
-                string con = "";
+                string result = "";
 
                 // ROOM and PM table numbers are left out of both lookups, so those orders never
                 // count as existing ones.
@@ -531,10 +525,10 @@ namespace eFiscalTray
                         App.Log("OrderTest().if", req.MICROS_ID);
                     }
 
-                    con = Micros.Fiskalizuj(req, "M", "");
+                    result = Micros.Fiskalizuj(req, "M", "");
                     if (App.logging)
                     {
-                        App.Log("OrderTest() resp:" + con, req.MICROS_ID);
+                        App.Log("OrderTest() resp:" + result, req.MICROS_ID);
                     }
 
                     // The order is printed only for a final order or when Storno_ref is "ORDER S".
@@ -560,27 +554,27 @@ namespace eFiscalTray
                             App.Log("OrderTest().else.summary.if", req.MICROS_ID);
                         }
 
-                        con = ReceiptFiscalization.CalculateOrder(req, finalOrder, false, false, false, false, false);
+                        result = ReceiptFiscalization.CalculateOrder(req, finalOrder, false, false, false, false, false);
 
                         if (App.logging)
                         {
-                            App.Log("OrderTest().else.summary.if resp:" + con, req.MICROS_ID);
+                            App.Log("OrderTest().else.summary.if resp:" + result, req.MICROS_ID);
                         }
 
                         // Recalculation runs at most five times in total, counting the first call,
                         // while the sum mismatch remains. The last message is returned even if it
                         // is still the mismatch.
-                        if (con.Contains("Suma ordera nije jednaka iznosu racuna"))
+                        if (result.Contains("Suma ordera nije jednaka iznosu racuna"))
                         {
-                            int q = 1;
-                            while (con.Contains("Suma ordera nije jednaka iznosu racuna"))
+                            int attempts = 1;
+                            while (result.Contains("Suma ordera nije jednaka iznosu racuna"))
                             {
-                                if (q == 5)
+                                if (attempts == 5)
                                 {
                                     break;
                                 }
-                                q++;
-                                con = ReceiptFiscalization.CalculateOrder(req, finalOrder, false, false, false, false, false);
+                                attempts++;
+                                result = ReceiptFiscalization.CalculateOrder(req, finalOrder, false, false, false, false, false);
                             }
                         }
 
@@ -588,11 +582,11 @@ namespace eFiscalTray
                     }
                     else
                     {
-                        con = $"Ovaj racun je sumarizovan iznosom {dbReq.AMOUNT}e.";
+                        result = $"Ovaj racun je sumarizovan iznosom {dbReq.AMOUNT}e.";
                     }
                 }
                 receipt = req;
-                return con;
+                return result;
             }
         }
         /// <summary>

@@ -16,29 +16,28 @@ namespace eFiscalTray
     {
       using (var tmpDb = new FiscalContext())
       {
-        // The cutoff is two months back, despite the variable name.
-        var monthAgo = DateTime.Now.AddMonths(-2);
-        var f2Summary = tmpDb.fiscRequests.Where(f1 => f1.INVTYPE == "SUMMARY" && f1.FIC != null && f1.IKOF != null && f1.DATUM_RACUNA > monthAgo);
+        var twoMonthsAgo = DateTime.Now.AddMonths(-2);
+        var summaries = tmpDb.fiscRequests.Where(a => a.INVTYPE == "SUMMARY" && a.FIC != null && a.IKOF != null && a.DATUM_RACUNA > twoMonthsAgo);
         // Only summaries that no request yet points to through SUMMARY_REF are checked; the list
         // is materialised before the loop writes to the same table.
-        foreach (var summaryCheck in f2Summary.Where(f1 => tmpDb.fiscRequests.Where(f2 => f2.SUMMARY_REF == f1.IKOF).Count() == 0).ToList())
+        foreach (var summaryCheck in summaries.Where(summary => tmpDb.fiscRequests.Where(a => a.SUMMARY_REF == summary.IKOF).Count() == 0).ToList())
         {
           var amount = tmpDb.fiscRequests.Where(a => a.SUMMARY_REF == summaryCheck.IKOF && a.SUBSEQUENT == false && a.IKOF != null && a.ORDERS == true).Sum(a => a.AMOUNT).GetValueOrDefault();
           // A mismatch between the linked order total and the summary amount means links are
           // missing, so they are rebuilt from the IIC references stored in the summary request.
           if (amount != summaryCheck.AMOUNT)
           {
-            var summaryIic = MutualMethods.DeserializeRequest(summaryCheck).Invoice.IICRefs;
-            foreach (var iicRef in summaryIic)
+            var iicRefs = MutualMethods.DeserializeRequest(summaryCheck).Invoice.IICRefs;
+            foreach (var iicRef in iicRefs)
             {
-              foreach (var fr in tmpDb.fiscRequests.Where(a => a.IKOF == iicRef.IIC))
+              foreach (var order in tmpDb.fiscRequests.Where(a => a.IKOF == iicRef.IIC))
               {
-                fr.SUMMARY_REF = summaryCheck.IKOF;
-                fr.SUMMARY_DATE = summaryCheck.DATUM_RACUNA;
+                order.SUMMARY_REF = summaryCheck.IKOF;
+                order.SUMMARY_DATE = summaryCheck.DATUM_RACUNA;
                 // An order is marked summarized only when it was issued on the same calendar day
                 // as the summary.
-                if (fr.DATUM_RACUNA.Date == summaryCheck.DATUM_RACUNA.Date)
-                  fr.SUMMARIZED = true;
+                if (order.DATUM_RACUNA.Date == summaryCheck.DATUM_RACUNA.Date)
+                  order.SUMMARIZED = true;
                 tmpDb.SaveChanges();
               }
             }
@@ -65,14 +64,14 @@ namespace eFiscalTray
       }
       // Expects at least two elements, the second the room charges' "org,orgjed,rev" lines; a
       // shorter array throws here, on the calling thread.
-      var str = (string[])o;
-      var txt2 = str[1];
+      var args = (string[])o;
+      var roomCharges = args[1];
       new Thread(() =>
       {
         Thread.CurrentThread.IsBackground = true;
         try
         {
-          Fiscalization.ReceiptFiscalization.CheckForStorno(txt2);
+          Fiscalization.ReceiptFiscalization.CheckForStorno(roomCharges);
         }
         catch (Exception ex)
         {

@@ -46,7 +46,7 @@ namespace eFiscalTray
             UnsummarizedChecksMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.TrayIconContextMenu.SuspendLayout();
             System.Drawing.Font MainFont = new System.Drawing.Font("Serif", 19, System.Drawing.FontStyle.Bold);
-            System.Drawing.Font sub1 = new System.Drawing.Font("Serif", 15, System.Drawing.FontStyle.Bold);
+            System.Drawing.Font HeaderFont = new System.Drawing.Font("Serif", 15, System.Drawing.FontStyle.Bold);
             // 
             // TrayIconContextMenu
             // 
@@ -60,7 +60,7 @@ namespace eFiscalTray
             this.HeaderMenuItem.Text = "Enu:";
             this.HeaderMenuItem.Enabled = false;
             this.HeaderMenuItem.Click += new System.EventHandler(this.MenItemZatvoriAplikaciju);
-            this.HeaderMenuItem.Font = sub1;
+            this.HeaderMenuItem.Font = HeaderFont;
             // 
             // CloseMenuItem
             // 
@@ -524,8 +524,8 @@ namespace eFiscalTray
                             bool isElevated = principal.IsInRole(WindowsBuiltInRole.Administrator);
                             if (isElevated)
                             {
-                                worker.DoWork += new System.ComponentModel.DoWorkEventHandler(Listener);
-                                worker.RunWorkerAsync();
+                                listenerWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(Listener);
+                                listenerWorker.RunWorkerAsync();
                             }
                             else
                             {
@@ -542,8 +542,8 @@ namespace eFiscalTray
                         if (!Shared.Models.App.admin)
                         {
                             syncControl.CreateControl();
-                            worker1.DoWork += new System.ComponentModel.DoWorkEventHandler(FileListener);
-                            worker1.RunWorkerAsync();
+                            fileListenerWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(FileListener);
+                            fileListenerWorker.RunWorkerAsync();
                         }
                     }
                 }
@@ -569,19 +569,19 @@ namespace eFiscalTray
             catch (Exception) { }
             if (Shared.Models.App.wrongAmounts)
             {
-                DateTime monthAgoDate = DateTime.Now.AddDays(-8);
+                DateTime day = DateTime.Now.AddDays(-8);
                 {
                     try
                     {
                         if (Shared.Models.Simphony.SimphonyDatabase.Datastore != null)
                         {
                             Shared.Models.SimphonyServerContext ctx = new Shared.Models.SimphonyServerContext();
-                            Shared.Models.Simphony.Datastore DS = Shared.Models.Simphony.SimphonyDatabase.Datastore;
+                            Shared.Models.Simphony.Datastore datastore = Shared.Models.Simphony.SimphonyDatabase.Datastore;
                             using (Shared.Models.FiscalContext f = new Shared.Models.FiscalContext())
                             {
                                 while (true)
                                 {
-                                    var checks = ctx.ChecksTrans.Where(a => a.CHECKCLOSE != null && a.PAYMENT != null && a.CHECKCLOSE.Day == monthAgoDate.Day && a.CHECKCLOSE.Month == monthAgoDate.Month && a.CHECKCLOSE.Year == monthAgoDate.Year).ToList();
+                                    var checks = ctx.ChecksTrans.Where(a => a.CHECKCLOSE != null && a.PAYMENT != null && a.CHECKCLOSE.Day == day.Day && a.CHECKCLOSE.Month == day.Month && a.CHECKCLOSE.Year == day.Year).ToList();
                                     foreach (Shared.Models.Simphony.ChecksTrans check in checks)
                                     {
                                         if (f.fiscRequests.Any(a => a.ORG == check.GUID))
@@ -589,16 +589,16 @@ namespace eFiscalTray
                                             decimal? amt = f.fiscRequests.Where(a => a.ORG == check.GUID && a.IKOF != null && a.SUBSEQUENT == false && a.INVTYPE != "SUMMARY").Sum(a=>a.AMOUNT);
                                             if (amt != check.PAYMENT)
                                             {
-                                                Shared.Models.App.Log($"{check.GUID} - {check.CHECKNUMBER} - {check.PAYMENT}", $"{check.REVCTRID}-{monthAgoDate.ToString("yyyy-dd-MM")}-UNEQUAL_AMOUNT", true);
+                                                Shared.Models.App.Log($"{check.GUID} - {check.CHECKNUMBER} - {check.PAYMENT}", $"{check.REVCTRID}-{day.ToString("yyyy-dd-MM")}-UNEQUAL_AMOUNT", true);
                                             }
                                         }
                                         else
                                         {
-                                            Shared.Models.App.Log($"{check.GUID} - {check.CHECKNUMBER} - {check.PAYMENT}", $"{check.REVCTRID}-{monthAgoDate.ToString("yyyy-dd-MM")}-UNFISCALIZED", true);
+                                            Shared.Models.App.Log($"{check.GUID} - {check.CHECKNUMBER} - {check.PAYMENT}", $"{check.REVCTRID}-{day.ToString("yyyy-dd-MM")}-UNFISCALIZED", true);
                                         }
                                     }
-                                    monthAgoDate = monthAgoDate.AddDays(1);
-                                    if (monthAgoDate.Date >= DateTime.Now.Date)
+                                    day = day.AddDays(1);
+                                    if (day.Date >= DateTime.Now.Date)
                                     {
                                         break;
                                     }
@@ -612,38 +612,38 @@ namespace eFiscalTray
                             {
                                 while (true)
                                 {
-                                    foreach (var check in ctx.CheckData.Where(a => a.CheckClose != null && a.CheckClose.Value.Day == monthAgoDate.Day && a.CheckClose.Value.Month == monthAgoDate.Month && a.CheckClose.Value.Year == monthAgoDate.Year && a.DetailType == 4).ToList())
+                                    foreach (var check in ctx.CheckData.Where(a => a.CheckClose != null && a.CheckClose.Value.Day == day.Day && a.CheckClose.Value.Month == day.Month && a.CheckClose.Value.Year == day.Year && a.DetailType == 4).ToList())
                                     {
                                         if (f.fiscRequests.Any(a => a.ORG == check.Guid))
                                         {
                                             decimal? amt = f.fiscRequests.Where(a => a.ORG == check.Guid && a.IKOF != null && a.SUBSEQUENT == false && a.INVTYPE != "SUMMARY").Sum(a => a.AMOUNT);
                                             if (amt != check.TotalPrice)
                                             {
-                                                Shared.Models.App.Log($"{check.Guid} - {check.CheckNumber} - {check.TotalPrice}", $"{check.RevenueCenter}-{monthAgoDate.ToString("yyyy-dd-MM")}-UNEQUAL_AMOUNT", true);
+                                                Shared.Models.App.Log($"{check.Guid} - {check.CheckNumber} - {check.TotalPrice}", $"{check.RevenueCenter}-{day.ToString("yyyy-dd-MM")}-UNEQUAL_AMOUNT", true);
                                             }
                                         }
                                         else
                                         {
                                             if (check.TotalPrice != 0M)
                                             {
-                                                Shared.Models.App.Log($"{check.Guid} - {check.CheckNumber} - {check.TotalPrice}", $"{check.RevenueCenter}-{monthAgoDate.ToString("yyyy-dd-MM")}-UNFISCALIZED", true);
+                                                Shared.Models.App.Log($"{check.Guid} - {check.CheckNumber} - {check.TotalPrice}", $"{check.RevenueCenter}-{day.ToString("yyyy-dd-MM")}-UNFISCALIZED", true);
                                             }
                                         }
                                     }
-                                    foreach (var request in f.fiscRequests.Where(a => a.IND == "M" && a.IKOF != null && a.SUBSEQUENT == false && a.DATUM_RACUNA.Year == monthAgoDate.Year && a.DATUM_RACUNA.Month == monthAgoDate.Month && a.DATUM_RACUNA.Day == monthAgoDate.Day).ToList())
+                                    foreach (var request in f.fiscRequests.Where(a => a.IND == "M" && a.IKOF != null && a.SUBSEQUENT == false && a.DATUM_RACUNA.Year == day.Year && a.DATUM_RACUNA.Month == day.Month && a.DATUM_RACUNA.Day == day.Day).ToList())
                                     {
                                         if (!ctx.CheckData.Any(a => a.Guid == request.ORG))
                                         {
-                                            if (ctx.CheckData.Any(a => a.CheckClose != null && a.CheckClose.Value.Day == monthAgoDate.Day && a.CheckClose.Value.Month == monthAgoDate.Month && a.CheckClose.Value.Year == monthAgoDate.Year))
+                                            if (ctx.CheckData.Any(a => a.CheckClose != null && a.CheckClose.Value.Day == day.Day && a.CheckClose.Value.Month == day.Month && a.CheckClose.Value.Year == day.Year))
                                             {
                                                 decimal? amt = f.fiscRequests
                                                             .Where(a => a.ORG == request.ORG && a.IKOF != null && a.SUBSEQUENT == false && a.INVTYPE != "SUMMARY").Sum(a => a.AMOUNT);
-                                                Shared.Models.App.Log($"{request.ORG} - amt: {amt}", $"{request.REV} - {monthAgoDate.ToString("yyyy-dd-MM")}", true);
+                                                Shared.Models.App.Log($"{request.ORG} - amt: {amt}", $"{request.REV} - {day.ToString("yyyy-dd-MM")}", true);
                                             }
                                         }
                                     }
-                                    monthAgoDate = monthAgoDate.AddDays(1);
-                                    if (monthAgoDate.Date >= DateTime.Now.Date)
+                                    day = day.AddDays(1);
+                                    if (day.Date >= DateTime.Now.Date)
                                     {
                                         break;
                                     }
@@ -683,7 +683,7 @@ namespace eFiscalTray
                 MessageBox.Show($"Date je {Shared.Models.App.date}!");
             }
             string txt = "";
-            string txt1 = "";
+            string operatorName = "";
             string stornoTxt = "";
             try
             {
@@ -698,30 +698,30 @@ namespace eFiscalTray
                 {
                     var lines = txt.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
                     Shared.Models.SimphonyServerContext ctx = new Shared.Models.SimphonyServerContext();
-                    Shared.Models.Simphony.Datastore DS = Shared.Models.Simphony.SimphonyDatabase.Datastore;
+                    Shared.Models.Simphony.Datastore datastore = Shared.Models.Simphony.SimphonyDatabase.Datastore;
                     foreach (var line in lines)
                     {
                         var check = ctx.ChecksTrans.Where(a => a.GUID == line.Trim()).FirstOrDefault();
-                        eFiscalTray.Fiscalization.ReceiptFiscalization.CalculateOrder(DS.GetInvoiceFromDatastore(check, check.GUID, check.CHECKNUMBER, check.REVCTRID, check.EMPLOYEEID), true, false, false, true, true, false);
+                        eFiscalTray.Fiscalization.ReceiptFiscalization.CalculateOrder(datastore.GetInvoiceFromDatastore(check, check.GUID, check.CHECKNUMBER, check.REVCTRID, check.EMPLOYEEID), true, false, false, true, true, false);
                     }
                 }
             }
             catch (Exception) { }
             txt = "";
-            string txt2 = "";
+            string roomCharges = "";
             try
             {
-                txt2 = System.IO.File.ReadAllText("C:\\Obnora\\roomcharge.txt");
+                roomCharges = System.IO.File.ReadAllText("C:\\Obnora\\roomcharge.txt");
             }
             catch (Exception) { }
-            if (txt2 != "")
+            if (roomCharges != "")
             {
                 new Thread(() =>
                 {
                     Thread.CurrentThread.IsBackground = true;
                     try
                     {
-                        eFiscalTray.Fiscalization.ReceiptFiscalization.CheckForStorno(txt2);
+                        eFiscalTray.Fiscalization.ReceiptFiscalization.CheckForStorno(roomCharges);
                     }
                     catch (Exception ee)
                     {
@@ -733,7 +733,7 @@ namespace eFiscalTray
 
             if (stornoTxt != "")
             {
-                Shared.Fiscal.MutualMethods.StornoChecks(System.IO.File.ReadAllLines("C:\\Obnora\\storno.txt").Select(a => Shared.Models.StornoModel.ReadLines(a)).ToList(), txt1, false);
+                Shared.Fiscal.MutualMethods.StornoChecks(System.IO.File.ReadAllLines("C:\\Obnora\\storno.txt").Select(a => Shared.Models.StornoModel.ReadLines(a)).ToList(), operatorName, false);
             }
             using (Shared.Models.FiscalContext ctx = new Shared.Models.FiscalContext())
             {

@@ -40,7 +40,7 @@ namespace eFiscalTray
 
         private string paperWidth;
         /// <summary>
-        /// Despite the name, this holds a loopback address, not a port number.
+        /// The listener's port (App.listenerPort), set as the menu is built; until then it holds the loopback address.
         /// </summary>
         private string port = "127.0.0.1";
         private string path;
@@ -49,10 +49,10 @@ namespace eFiscalTray
         private string enuName;
         private string enuCode;
 
-        private PrintFiscal p;
+        private PrintFiscal printFiscal;
 
-        private BackgroundWorker worker = new BackgroundWorker();
-        private BackgroundWorker worker1 = new BackgroundWorker();
+        private BackgroundWorker listenerWorker = new BackgroundWorker();
+        private BackgroundWorker fileListenerWorker = new BackgroundWorker();
         static FileSystemWatcher fsw;
 
         static ESCPOS_NET.Emitters.ICommandEmitter ep;

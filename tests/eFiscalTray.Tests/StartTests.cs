@@ -268,7 +268,7 @@ namespace eFiscalTray.Tests
             Station(enu, "bookingmest", ("ENU", "FileFolder", folder), ("ENU", "AutoDeposit", "True"));
             new eFiscalTrayContext();
             // The watcher comes up on the tray's background worker; the PMS's file comes once that is done.
-            var worker = (System.ComponentModel.BackgroundWorker)typeof(eFiscalTrayContext).GetField("worker1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(eFiscalTrayContext.appContext);
+            var worker = (System.ComponentModel.BackgroundWorker)typeof(eFiscalTrayContext).GetField("fileListenerWorker", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(eFiscalTrayContext.appContext);
             Pump(() => !worker.IsBusy);
 
             File.WriteAllText(Path.Combine(folder, "racun.csv"),
