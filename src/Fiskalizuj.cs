@@ -112,7 +112,6 @@ namespace eFiscalTray
 
         private void btnFiscalize_Click_1(object sender, EventArgs e)
         {
-            var t = App.id;
             App.Log(DateTime.Now.ToString() + ":Click", txtReceiptNumber.Text);
 
             var autoDeposit = App.autoDeposit;
@@ -315,10 +314,10 @@ namespace eFiscalTray
                 Setting voidPassword = db.fiscSettings.FirstOrDefault(a => a.KEY == "Fiscalization" && a.TYPE == "OperaVoid");
                 if (voidPassword != null && voidPassword.VALUE != null && voidPassword.VALUE != "")
                 {
-                    using (AdministratorskaLozinka overrideMenu = new AdministratorskaLozinka() { password = voidPassword.VALUE })
+                    using (AdministratorskaLozinka passwordDialog = new AdministratorskaLozinka() { password = voidPassword.VALUE })
                     {
-                        overrideMenu.ShowDialog();
-                        if (overrideMenu.success == true)
+                        passwordDialog.ShowDialog();
+                        if (passwordDialog.success == true)
                         {
 
                             StornoModel reverse = new StornoModel();
@@ -508,8 +507,8 @@ namespace eFiscalTray
                             rows = rows.Where(a => !(a.ZWIN_ID == zwinId.Value)).ToList();
                         }
                     }
-                    var data = rows.Select(o => new { o.ZWIN_ID, o.KUPAC }).Distinct().OrderBy(o => o.ZWIN_ID).ThenBy(o => o.KUPAC).ToList();
-                    var display = string.Join(Environment.NewLine, data.Select(o => $"{o.ZWIN_ID} - {o.KUPAC}"));
+                    var buyers = rows.Select(o => new { o.ZWIN_ID, o.KUPAC }).Distinct().OrderBy(o => o.ZWIN_ID).ThenBy(o => o.KUPAC).ToList();
+                    var display = string.Join(Environment.NewLine, buyers.Select(o => $"{o.ZWIN_ID} - {o.KUPAC}"));
                     MessageBox.Show($"Racun ima vise od jednog kupca, molimo ispravite.{Environment.NewLine}{display}", "Greška", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 return;
@@ -533,9 +532,9 @@ namespace eFiscalTray
                 {
                     var otherZpos = db.Database.SqlQuery<decimal>(query).FirstOrDefault();
 
-                    decimal? ttt = rows.Where(a => a.PDV == "P").Sum(a => a.CIJENA_BRUTO);
+                    decimal? paymentsTotal = rows.Where(a => a.PDV == "P").Sum(a => a.CIJENA_BRUTO);
 
-                    if (otherZpos != ttt)
+                    if (otherZpos != paymentsTotal)
                     {
                         foreach (var item in rows)
                         {
@@ -544,8 +543,8 @@ namespace eFiscalTray
                             item.NETO = item.NETO / count;
                         }
 
-                        ttt = rows.Where(a => a.PDV == "P").Sum(a => a.CIJENA_BRUTO);
-                        if (otherZpos != ttt)
+                        paymentsTotal = rows.Where(a => a.PDV == "P").Sum(a => a.CIJENA_BRUTO);
+                        if (otherZpos != paymentsTotal)
                         {
                             MessageBox.Show($"Molimo zatvorite sve prozore u Fideliu vezane za ovaj račun pa fiskalizujte isti." + string.Format("{0}{1} - {2}", Environment.NewLine, otherZpos.ToString(App.ci), rows.Where(a => a.PDV == "P").Sum(a => a.CIJENA_BRUTO)));
                             return;
@@ -584,18 +583,18 @@ namespace eFiscalTray
                 {
                     if (rows.Any(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO == (item.BRUTO * -1) && a.PDV == item.PDV))
                     {
-                        Fiskalizacija row1 = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO == (item.BRUTO * -1) && a.PDV == item.PDV).FirstOrDefault();
-                        rows.Remove(row1);
+                        Fiskalizacija counterpart = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO == (item.BRUTO * -1) && a.PDV == item.PDV).FirstOrDefault();
+                        rows.Remove(counterpart);
                         rows.Remove(item);
                     }
                     else if (rows.Any(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO >= (item.BRUTO * -1) && a.PDV == item.PDV))
                     {
-                        Fiskalizacija row1 = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO > (item.BRUTO * -1) && a.PDV == item.PDV).FirstOrDefault();
-                        rows.Remove(row1);
+                        Fiskalizacija counterpart = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO > (item.BRUTO * -1) && a.PDV == item.PDV).FirstOrDefault();
+                        rows.Remove(counterpart);
                         rows.Remove(item);
                         List<Fiskalizacija> l = new List<Fiskalizacija>
                         {
-                            row1,
+                            counterpart,
                             item
                         };
                         l = Opera.GroupFiskalizacijaRows(l);
@@ -618,18 +617,18 @@ namespace eFiscalTray
                 {
                     if (rows.Any(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO == (item.BRUTO * -1) && a.PDV == item.PDV))
                     {
-                        Fiskalizacija row1 = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO == (item.BRUTO * -1) && a.PDV == item.PDV).FirstOrDefault();
-                        rows.Remove(row1);
+                        Fiskalizacija counterpart = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO == (item.BRUTO * -1) && a.PDV == item.PDV).FirstOrDefault();
+                        rows.Remove(counterpart);
                         rows.Remove(item);
                     }
                     else if (rows.Any(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO <= (item.BRUTO * -1) && a.PDV == item.PDV))
                     {
-                        Fiskalizacija row1 = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO < (item.BRUTO * -1) && a.PDV == item.PDV).FirstOrDefault();
-                        rows.Remove(row1);
+                        Fiskalizacija counterpart = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO < (item.BRUTO * -1) && a.PDV == item.PDV).FirstOrDefault();
+                        rows.Remove(counterpart);
                         rows.Remove(item);
                         List<Fiskalizacija> l = new List<Fiskalizacija>
                         {
-                            row1,
+                            counterpart,
                             item
                         };
                         l = Opera.GroupFiskalizacijaRows(l);
@@ -647,7 +646,7 @@ namespace eFiscalTray
 
             if (rows.FirstOrDefault() != null)
             {
-                var orgjed = rows.FirstOrDefault().IND;
+                var ind = rows.FirstOrDefault().IND;
                 var type = Opera.ReceiptType(rows);
 
                 #region invoiceId
@@ -745,7 +744,7 @@ namespace eFiscalTray
                         now = DateTime.Now;
                         App.Log(now.ToString() + ":Check ready", txtReceiptNumber.Text);
 
-                        ReceiptFiscalization.FiscalizeReceipt(rows, all, orgjed, type, broj, large, null);
+                        ReceiptFiscalization.FiscalizeReceipt(rows, all, ind, type, broj, large, null);
 
                         now = DateTime.Now;
                         App.Log(now.ToString() + ":Check sent", txtReceiptNumber.Text);
@@ -779,11 +778,11 @@ namespace eFiscalTray
                                 QRCoder.QRCodeData qrCodeData = qrGenerator.CreateQrCode(invoice.URL, QRCoder.QRCodeGenerator.ECCLevel.M);
                                 QRCoder.QRCode qrCode = new QRCoder.QRCode(qrCodeData);
                                 Bitmap qrCodeImage = qrCode.GetGraphic(5);
-                                byte[] barr = null;
+                                byte[] qrPng = null;
                                 using (MemoryStream ms = new MemoryStream())
                                 {
                                     qrCodeImage.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-                                    barr = ms.ToArray();
+                                    qrPng = ms.ToArray();
                                 }
 
                                 FiscalData data = db.fiscData.Create();
@@ -791,7 +790,7 @@ namespace eFiscalTray
                                 // JIKR is the FIC with dashes removed and upper-cased. For
                                 // example, "ab-12" becomes "AB12".
                                 data.JIKR = fisc.FIC.Replace("-", string.Empty).ToUpper();
-                                data.QR = barr;
+                                data.QR = qrPng;
                                 data.INVNO = invoice.Invoice.InvOrdNum;
                                 data.IND = fisc.IND;
                                 data.LINK = invoice.URL;
@@ -908,20 +907,20 @@ namespace eFiscalTray
                     // so its IICRefs can be re-linked below. If a summary has no matching details,
                     // Sum over an empty set yields null, and the comparison is then false in SQL,
                     // so that summary is not picked.
-                    var pdvIds = tmpDb.fiscRequests.Where(summary => summary.INVTYPE == "SUMMARY" && summary.FIC != null && summary.DATUM_RACUNA > monthAgo).Where(summary => summary.AMOUNT > tmpDb.fiscRequests.Where(detail => detail.SUBSEQUENT == false && detail.SUMMARY_REF == summary.IKOF && detail.ORDERS == true).Sum(detail => detail.AMOUNT)).Select(summary => summary).ToList();
-                    foreach (var item in pdvIds)
+                    var summaries = tmpDb.fiscRequests.Where(summary => summary.INVTYPE == "SUMMARY" && summary.FIC != null && summary.DATUM_RACUNA > monthAgo).Where(summary => summary.AMOUNT > tmpDb.fiscRequests.Where(detail => detail.SUBSEQUENT == false && detail.SUMMARY_REF == summary.IKOF && detail.ORDERS == true).Sum(detail => detail.AMOUNT)).Select(summary => summary).ToList();
+                    foreach (var item in summaries)
                     {
                         var request = MutualMethods.DeserializeRequest(item);
                         var refs = request.Invoice.IICRefs;
                         for (int i = 0; i < refs.Length; i++)
                         {
-                            var invoice = refs[i];
-                            foreach (var item1 in tmpDb.fiscRequests.Where(a => a.IKOF == invoice.IIC))
+                            var iicRef = refs[i];
+                            foreach (var order in tmpDb.fiscRequests.Where(a => a.IKOF == iicRef.IIC))
                             {
                                 // Every request whose IKOF appears in the summary's IICRefs is
                                 // pointed back at the summary, by its IKOF and its issue date.
-                                item1.SUMMARY_REF = item.IKOF;
-                                item1.SUMMARY_DATE = item.DATUM_RACUNA;
+                                order.SUMMARY_REF = item.IKOF;
+                                order.SUMMARY_DATE = item.DATUM_RACUNA;
                                 tmpDb.SaveChanges();
                             }
                         }

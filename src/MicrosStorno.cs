@@ -132,15 +132,15 @@ namespace eFiscalTray
                 request = db.fiscRequests.Where(a => a.INVNO == inv && a.FIC != null && a.ENUCODE == enu && a.DATUM_RACUNA.Year == year && a.SUMMARY_REF == null).OrderByDescending(a => a.DATUM).FirstOrDefault();
                 // A row with an error and no FIC means the original was sent but never fiscalized.
                 // That case gets its own message.
-                FiscalRequest rqst2 = db.fiscRequests.Where(a => a.INVNO == inv && a.FIC == null && a.ERROR != null && a.ENUCODE == enu && a.DATUM_RACUNA.Year == year && a.SUMMARY_REF == null).OrderByDescending(a => a.DATUM).FirstOrDefault();
-                if (request == null && rqst2 == null)
+                FiscalRequest unfiscalized = db.fiscRequests.Where(a => a.INVNO == inv && a.FIC == null && a.ERROR != null && a.ENUCODE == enu && a.DATUM_RACUNA.Year == year && a.SUMMARY_REF == null).OrderByDescending(a => a.DATUM).FirstOrDefault();
+                if (request == null && unfiscalized == null)
                 {
                     status = "Neispravan broj racuna!";
                     
                     System.Windows.MessageBox.Show("Ne postoji fiskalizovani račun sa tim brojem u toj godini!");
                     return;
                 }
-                if (request == null && rqst2 != null)
+                if (request == null && unfiscalized != null)
                 {
                     status = "Originalni racun nije fiskalizovan!";
 
@@ -161,21 +161,21 @@ namespace eFiscalTray
                 if (db.fiscRequests.Any(a => a.FIC != null && a.STORNO_REF == "DISCOUNT" && a.CORRECTIVE_REF == request.IKOF))
                 {
                     discount = (RegisterInvoiceRequest)ser.Deserialize(new StringReader(db.fiscRequests.Where(a => a.FIC != null && a.STORNO_REF == "DISCOUNT" && a.CORRECTIVE_REF == request.IKOF).FirstOrDefault().REQUEST));
-                    var TOtPriceFinal = Math.Abs(stornoReceipt.Invoice.TotPrice);
+                    var stornoTotal = Math.Abs(stornoReceipt.Invoice.TotPrice);
                     var originalTotalPrice = request.AMOUNT;
-                    var priceAmountZero = (decimal?)db.fiscRequests.Where(a => a.FIC != null && a.STORNO_REF == "DISCOUNT" && a.CORRECTIVE_REF == request.IKOF).Sum(a => a.AMOUNT);
+                    var discountTotal = db.fiscRequests.Where(a => a.FIC != null && a.STORNO_REF == "DISCOUNT" && a.CORRECTIVE_REF == request.IKOF).Sum(a => a.AMOUNT);
 
                     
 
                     // Nullable arithmetic: if either amount is null, the comparison value stays
                     // null and cannot match.
-                    decimal? totalPriceFinalCompare = originalTotalPrice == null || priceAmountZero == null ? null : originalTotalPrice + priceAmountZero;
+                    decimal? totalPriceFinalCompare = originalTotalPrice == null || discountTotal == null ? null : originalTotalPrice + discountTotal;
 
                     // The discount path is used only when the storno total equals the original
                     // amount plus the summed discount amounts. For example, an original of 100
                     // with discounts totalling -10 needs a storno total of -90, because |−90| =
                     // 100 + (−10). A null on either side turns the path off.
-                    isDiscountNoStandardFiscalCheck = TOtPriceFinal == totalPriceFinalCompare && totalPriceFinalCompare != null;
+                    isDiscountNoStandardFiscalCheck = stornoTotal == totalPriceFinalCompare && totalPriceFinalCompare != null;
                 }
 
                 App.Log("Discount", "MicrosStorno", debug_specific: true);
@@ -197,7 +197,7 @@ namespace eFiscalTray
                     
                     foreach (var order in orders)
                     {
-                        var lastORderData = (RegisterInvoiceRequest)ser.Deserialize(new StringReader(order.REQUEST));
+                        var orderReceipt = (RegisterInvoiceRequest)ser.Deserialize(new StringReader(order.REQUEST));
                     }
                 }
                 else
@@ -222,8 +222,8 @@ namespace eFiscalTray
                 App.Log("RoomOrderStorno", "MicrosStorno", debug_specific: true);
                 if (db.fiscRequests.Where(a => a.ORG == originalReceipt.MICROS_ID && a.ORGJED == originalReceipt.MICROS_NO && a.REV == originalReceipt.RevID && ikof != null && a.SUBSEQUENT == false && a.ORDERS == true).Count() > 1)
                 {
-                    var amountFinal = (decimal?)db.fiscRequests.Where(a => a.ORG == originalReceipt.MICROS_ID && a.ORGJED == originalReceipt.MICROS_NO && a.REV == originalReceipt.RevID && ikof != null && a.SUBSEQUENT == false && a.FIC != null && a.ORDERS == true).Sum(a => a.AMOUNT);
-                    var TOtPriceFinal = stornoReceipt.Invoice.TotPrice * -1;
+                    var amountFinal = db.fiscRequests.Where(a => a.ORG == originalReceipt.MICROS_ID && a.ORGJED == originalReceipt.MICROS_NO && a.REV == originalReceipt.RevID && ikof != null && a.SUBSEQUENT == false && a.FIC != null && a.ORDERS == true).Sum(a => a.AMOUNT);
+                    var stornoTotal = stornoReceipt.Invoice.TotPrice * -1;
                 }
                 #endregion
 
@@ -316,11 +316,11 @@ namespace eFiscalTray
                 // The group is every non-subsequent order with an IKOF that shares ORG, ORGJED and
                 // REV with that order.
                 var orders = db.fiscRequests.Where(a => a.ORGJED == lastOrder.ORGJED && a.ORG == lastOrder.ORG && a.REV == lastOrder.REV && a.IKOF != null && a.SUBSEQUENT == false).ToList();
-                var barAmountZero = orders.Sum(a => a.AMOUNT);
+                var ordersTotal = orders.Sum(a => a.AMOUNT);
                 // Storno payment amounts are negative, so their negated sum must equal the order
                 // total. For example, orders of 100 + 50 need storno payments summing to -150.
-                var core = stornoReceipt.Invoice.PayMethods.Sum(a => a.Amt) * -1;
-                if (barAmountZero != core)
+                var stornoTotal = stornoReceipt.Invoice.PayMethods.Sum(a => a.Amt) * -1;
+                if (ordersTotal != stornoTotal)
                 {
                     status = "Iznos storno računa nije jednak iznosu sume ordera!";
                     System.Windows.MessageBox.Show(status);
@@ -332,9 +332,9 @@ namespace eFiscalTray
                 {
                     var tax_a = orders.Sum(a => a.TAX_A);
                     var tax_vat = stornoReceipt.Invoice.SameTaxes.FirstOrDefault(a => a.VATRate == 21).VATAmt;
-                    var txavs = tax_a + tax_vat;
+                    var taxADifference = tax_a + tax_vat;
                     // Tax totals per VAT rate may differ by up to 0.01 to allow for rounding.
-                    if (Math.Abs(txavs.Value) > 0.01m)
+                    if (Math.Abs(taxADifference.Value) > 0.01m)
                     {
                         status = "Porezi na računima nisu isti!";
                         System.Windows.MessageBox.Show(status);
@@ -345,8 +345,8 @@ namespace eFiscalTray
                 {
                     var tax_b = orders.Sum(a => a.TAX_B);
                     var tax_vatb = stornoReceipt.Invoice.SameTaxes.FirstOrDefault(a => a.VATRate == 7).VATAmt;
-                    var txbvs = tax_b + tax_vatb;
-                    if (Math.Abs(txbvs.Value) > 0.01m)
+                    var taxBDifference = tax_b + tax_vatb;
+                    if (Math.Abs(taxBDifference.Value) > 0.01m)
                     {
                         status = "Porezi na računima nisu isti!";
                         System.Windows.MessageBox.Show(status);
@@ -357,8 +357,8 @@ namespace eFiscalTray
                 {
                     var tax_d = orders.Sum(a => a.TAX_D);
                     var tax_vatd = stornoReceipt.Invoice.SameTaxes.FirstOrDefault(a => a.VATRate == 15).VATAmt;
-                    var txdvs = tax_d + tax_vatd;
-                    if (Math.Abs(txdvs.Value) > 0.01m)
+                    var taxDDifference = tax_d + tax_vatd;
+                    if (Math.Abs(taxDDifference.Value) > 0.01m)
                     {
                         status = "Porezi na računima nisu isti!";
                         System.Windows.MessageBox.Show(status);
@@ -382,17 +382,17 @@ namespace eFiscalTray
                 // The group is reloaded after CalculateOrder. A zero sum means the storno row
                 // balances the orders.
                 var group = db.fiscRequests.Where(a => a.ORGJED == lastOrder.ORGJED && a.ORG == lastOrder.ORG && a.REV == lastOrder.REV && a.IKOF != null && a.SUBSEQUENT == false).ToList();
-                var barAmount = group.Sum(a => a.AMOUNT);
-                if (barAmount == 0)
+                var groupTotal = group.Sum(a => a.AMOUNT);
+                if (groupTotal == 0)
                 {
                     // Rows in the group that were not marked are moved onto the storno receipt's
                     // ORG, ORGJED, REV and table number.
-                    foreach (var gp in group.Where(a => a.GROUP_CODE == null || a.GROUP_CODE != "GROUP VOIDED"))
+                    foreach (var row in group.Where(a => a.GROUP_CODE == null || a.GROUP_CODE != "GROUP VOIDED"))
                     {
-                        gp.REV = stornoReceipt.RevID;
-                        gp.ORG = stornoReceipt.MICROS_ID;
-                        gp.ORGJED = stornoReceipt.MICROS_NO;
-                        gp.TABLE_NUMBER = stornoReceipt.TableNo;
+                        row.REV = stornoReceipt.RevID;
+                        row.ORG = stornoReceipt.MICROS_ID;
+                        row.ORGJED = stornoReceipt.MICROS_NO;
+                        row.TABLE_NUMBER = stornoReceipt.TableNo;
                         db.SaveChanges();
                     }
                     status = "GROUP VOIDED";
