@@ -124,9 +124,9 @@ namespace eFiscalTray
             this.dataGridView1.Rows.Clear();
             // One grid row is shown per invoice number, built from its newest attempt by DATUM, so
             // repeated attempts on one invoice appear once.
-            foreach(Nullable<int> n in this.requests.Select(x => x.INVNO).Distinct())
+            foreach(Nullable<int> invoiceNumber in this.requests.Select(x => x.INVNO).Distinct())
             {
-                var entry = this.requests.OrderByDescending(a => a.DATUM).Where(x => x.INVNO == n).First();
+                var entry = this.requests.OrderByDescending(a => a.DATUM).Where(x => x.INVNO == invoiceNumber).First();
                 DataGridViewRow dataGridViewRow = new DataGridViewRow();
                 dataGridViewRow.CreateCells(this.dataGridView1);
                 // ORGJED is shown as the invoice number when present; INVNO is used otherwise.
@@ -177,16 +177,16 @@ namespace eFiscalTray
                     {
                         if (!db.fiscRequests.Any(a => a.ORG == null && a.INVNO == invNo && a.DATUM_RACUNA.Year == first.INV_DATE.Year && a.ENUCODE == code))
                         {
-                            DataGridViewRow dataGridViewRow2 = new DataGridViewRow();
-                            dataGridViewRow2.CreateCells(dataGridView1);
-                            dataGridViewRow2.Cells[0].Value = (first.INV_NO);
-                            dataGridViewRow2.Cells[1].Value = ("Nema registrovanog pokušaja fiskalizacije.");
-                            dataGridViewRow2.Cells[2].Value = (fileName);
-                            dataGridViewRow2.Cells[3].Value = (first.INV_DATE.ToString("dd.MM.yyyy. HH:mm:ss"));
-                            var dataGridViewButtonCell2 = new DataGridViewButtonCell();
-                            dataGridViewButtonCell2.Value = "Fiskalizuj";
-                            dataGridViewRow2.Cells[4].Value = dataGridViewButtonCell2.Value;
-                            dataGridView1.Rows.Add(dataGridViewRow2);
+                            DataGridViewRow fileRow = new DataGridViewRow();
+                            fileRow.CreateCells(dataGridView1);
+                            fileRow.Cells[0].Value = (first.INV_NO);
+                            fileRow.Cells[1].Value = ("Nema registrovanog pokušaja fiskalizacije.");
+                            fileRow.Cells[2].Value = (fileName);
+                            fileRow.Cells[3].Value = (first.INV_DATE.ToString("dd.MM.yyyy. HH:mm:ss"));
+                            var fileButtonCell = new DataGridViewButtonCell();
+                            fileButtonCell.Value = "Fiskalizuj";
+                            fileRow.Cells[4].Value = fileButtonCell.Value;
+                            dataGridView1.Rows.Add(fileRow);
                         }
                     }
                 }
@@ -209,8 +209,8 @@ namespace eFiscalTray
                             string contents = File.ReadAllText(fileName);
                             // The JSON body is cut from the first '{' to the last '}' in the file, so
                             // text before or after the object is dropped.
-                            int idxTmp = Micros.Reverse(contents).IndexOf('}');
-                            contents = contents.Substring(contents.IndexOf('{'), contents.Length - (idxTmp) - contents.IndexOf('{'));
+                            int trailing = Micros.Reverse(contents).IndexOf('}');
+                            contents = contents.Substring(contents.IndexOf('{'), contents.Length - (trailing) - contents.IndexOf('{'));
 
                             var inv = JsonConvert.DeserializeObject<RegisterInvoiceRequest>(contents);
                             var invID = inv.MICROS_ID;
@@ -220,16 +220,16 @@ namespace eFiscalTray
                             {
                                 if (!db.fiscRequests.Any(a => a.ORG == null && a.INVNO == invNo && a.DATUM_RACUNA.Year == inv.Invoice.IssueDateTime.Year && a.ENUCODE == code))
                                 {
-                                    DataGridViewRow dataGridViewRow2 = new DataGridViewRow();
-                                    dataGridViewRow2.CreateCells(dataGridView1);
-                                    dataGridViewRow2.Cells[0].Value = (invNo);
-                                    dataGridViewRow2.Cells[1].Value = ("Nema registrovanog pokušaja fiskalizacije.");
-                                    dataGridViewRow2.Cells[2].Value = (contents);
-                                    dataGridViewRow2.Cells[3].Value = (inv.Invoice.IssueDateTime.ToString("dd.MM.yyyy. HH:mm:ss"));
-                                    var dataGridViewButtonCell2 = new DataGridViewButtonCell();
-                                    dataGridViewButtonCell2.Value = "Fiskalizuj";
-                                    dataGridViewRow2.Cells[4].Value = dataGridViewButtonCell2.Value;
-                                    dataGridView1.Rows.Add(dataGridViewRow2);
+                                    DataGridViewRow fileRow = new DataGridViewRow();
+                                    fileRow.CreateCells(dataGridView1);
+                                    fileRow.Cells[0].Value = (invNo);
+                                    fileRow.Cells[1].Value = ("Nema registrovanog pokušaja fiskalizacije.");
+                                    fileRow.Cells[2].Value = (contents);
+                                    fileRow.Cells[3].Value = (inv.Invoice.IssueDateTime.ToString("dd.MM.yyyy. HH:mm:ss"));
+                                    var fileButtonCell = new DataGridViewButtonCell();
+                                    fileButtonCell.Value = "Fiskalizuj";
+                                    fileRow.Cells[4].Value = fileButtonCell.Value;
+                                    dataGridView1.Rows.Add(fileRow);
                                 }
                             }
                         }catch(Exception e){}
@@ -273,14 +273,14 @@ namespace eFiscalTray
                     {
                         // Every payment method asks the operator for its type; the invoice type
                         // and buyer from the last dialog shown win.
-                        foreach (PayMethodType type in request.Invoice.PayMethods)
+                        foreach (PayMethodType payMethod in request.Invoice.PayMethods)
                         {
-                            using (var form = new QUASANIXPayment(type.Amt))
+                            using (var form = new QUASANIXPayment(payMethod.Amt))
                             {
                                 form.StartPosition = FormStartPosition.CenterScreen;
                                 form.BringToFront();
                                 form.ShowDialog();
-                                type.Type = form.paymentMethodType;
+                                payMethod.Type = form.paymentMethodType;
                                 request.Invoice.TypeOfInv = form.InvoiceSType;
                                 request.Invoice.Buyer = form.buyer;
                             }
@@ -292,9 +292,9 @@ namespace eFiscalTray
                     // counts as a mismatch.
                     if (request.Invoice.InvType == InvoiceTSType.CORRECTIVE)
                     {
-                        FiscalRequest correctiveInv = this.db.fiscRequests.Where(a => a.IKOF == request.Invoice.CorrectiveInv.IICRef && a.FIC != null).FirstOrDefault<FiscalRequest>();
+                        FiscalRequest originalRequest = this.db.fiscRequests.Where(a => a.IKOF == request.Invoice.CorrectiveInv.IICRef && a.FIC != null).FirstOrDefault<FiscalRequest>();
                         XmlSerializer serializer = new XmlSerializer(typeof(RegisterInvoiceRequest));
-                        string input = correctiveInv.REQUEST;
+                        string input = originalRequest.REQUEST;
                         RegisterInvoiceRequest registerInvoiceRequest;
                         using (StringReader stringReader = new StringReader(input))
                         {
@@ -318,7 +318,7 @@ namespace eFiscalTray
                     }
                     else
                     {
-                        var result = new RegisterInvoiceRequest();
+                        var receipt = new RegisterInvoiceRequest();
 
                         bool autoDeposit = App.autoDeposit;
                         decimal deposit = App.deposit;
@@ -332,7 +332,7 @@ namespace eFiscalTray
                             }
                         }
 
-                        string error = this.Fiskalizuj(request, out result, "S");
+                        string error = this.Fiskalizuj(request, out receipt, "S");
                         // A GDI+ error is treated as success; it comes from output after the
                         // fiscal step, not from the service.
                         if (string.IsNullOrEmpty(error) || error == "" || error == "A generic error occurred in GDI+.")
@@ -380,7 +380,7 @@ namespace eFiscalTray
 
                                 if (App.appType == App.AppType.LOCALFILE)
                                 {
-                                    PrinterSettings.PrintReceipt(result);
+                                    PrinterSettings.PrintReceipt(receipt);
                                 }
 
                                 var path = "";

@@ -35,11 +35,11 @@ namespace eFiscalTray
         private List<FiscalRequest> GetUnfiscalized()
         {
             var enu = App.code;
-            var customerDB = new FiscalContext(false);
+            var db = new FiscalContext(false);
             var unFiscalized = new List<FiscalRequest>();
             // Stored requests are looked back over two months from now. The CSV scan uses 31 days
             // and the hotel query 30 days, so each source has its own window.
-            var threeMontsAgo = DateTime.Now.AddMonths(-2);
+            var twoMonthsAgo = DateTime.Now.AddMonths(-2);
             if (App.appType == App.AppType.spasoft || App.appType == App.AppType.postec || App.appType == App.AppType.sol)
             {
                 var di = new System.IO.DirectoryInfo(App.fileFolder);
@@ -53,13 +53,13 @@ namespace eFiscalTray
                     {
                         continue;
                     }
-                    var pats = file.FullName;
+                    var filePath = file.FullName;
                     List<SpasoftItem> spasoftItems = null;
                     // An unreadable or malformed export file is skipped quietly, so one bad file
                     // does not hide the rest.
                     try
                     {
-                        spasoftItems = SpasoftItem.readFile(pats);
+                        spasoftItems = SpasoftItem.readFile(filePath);
                     }
                     catch (Exception ex)
                     {
@@ -76,7 +76,7 @@ namespace eFiscalTray
                         // (invoice id), ORGJED (invoice number), invoice year and ENU code, and a
                         // non-null IKOF. Comparing the year lets numbering restart each year
                         // without false matches.
-                        if (!customerDB.fiscRequests.Any(a => a.ORG != null && a.ORGJED != null && a.ORGJED == invNo && a.ORG == invID && a.IKOF != null && a.DATUM_RACUNA.Year == spasoftItem.INV_DATE.Year && a.ENUCODE == enuCode))
+                        if (!db.fiscRequests.Any(a => a.ORG != null && a.ORGJED != null && a.ORGJED == invNo && a.ORG == invID && a.IKOF != null && a.DATUM_RACUNA.Year == spasoftItem.INV_DATE.Year && a.ENUCODE == enuCode))
                         {
                             // For file-based rows, IKOF holds the whole file text and STORNO_REF
                             // holds the file path. CreateAndFiscalizeInvoice reads the path back
@@ -87,8 +87,8 @@ namespace eFiscalTray
                                 ORGJED = spasoftItem.INV_ID,
                                 DATUM_RACUNA = spasoftItem.INV_DATE,
                                 ERROR = "Nema registrovanog pokušaja fiskalizacije.",
-                                IKOF = System.IO.File.ReadAllText(pats),
-                                STORNO_REF = pats,
+                                IKOF = System.IO.File.ReadAllText(filePath),
+                                STORNO_REF = filePath,
                             };
                             unFiscalized.Add(record);
                         }
@@ -99,7 +99,7 @@ namespace eFiscalTray
             if (App.appType == App.AppType.Opera)
             {
                 var now = DateTime.Now.Date;
-                var day30 = now.AddDays(-30);
+                var thirtyDaysAgo = now.AddDays(-30);
 
                 var operaSQL = "";
                 var operaParameters = new object[0];
@@ -117,7 +117,7 @@ namespace eFiscalTray
                                         and financial_transactions.ft_subtype='FC'
                                         and financial_transactions.cheque_number is null
                                         and FINANCIAL_TRANSACTIONS.BILL_NO = FOLIO_HISTORY.BILL_NO
-                                        and FOLIO_HISTORY.BILL_GENERATION_DATE > to_date('{day30.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture)}', 'DD/MM/YYYY')
+                                        and FOLIO_HISTORY.BILL_GENERATION_DATE > to_date('{thirtyDaysAgo.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture)}', 'DD/MM/YYYY')
                                         and financial_transactions.resort = :hotelCode1
                                         and FOLIO_HISTORY.Resort=:hotelCode2
                                         and financial_transactions.bill_no not in(
@@ -128,7 +128,7 @@ namespace eFiscalTray
                                         and orders = 0
                                         and orgjed is not null
                                         and HOTELCODE = :hotelCode3
-                                        and datum_racuna > to_date('{day30.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture)}', 'DD/MM/YYYY')
+                                        and datum_racuna > to_date('{thirtyDaysAgo.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture)}', 'DD/MM/YYYY')
                                         )
                                         order by FOLIO_HISTORY.BILL_GENERATION_DATE desc";
                     operaParameters = new object[]
@@ -146,7 +146,7 @@ namespace eFiscalTray
                                         and financial_transactions.ft_subtype='FC'
                                         and financial_transactions.cheque_number is null
                                         and FINANCIAL_TRANSACTIONS.BILL_NO = FOLIO_HISTORY.BILL_NO
-                                        and FOLIO_HISTORY.BILL_GENERATION_DATE > to_date('{day30.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture)}', 'DD/MM/YYYY')
+                                        and FOLIO_HISTORY.BILL_GENERATION_DATE > to_date('{thirtyDaysAgo.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture)}', 'DD/MM/YYYY')
                                         and financial_transactions.bill_no not in(
                                         select orgjed
                                         from fiscalrequests
@@ -154,7 +154,7 @@ namespace eFiscalTray
                                         and fic is not null
                                         and orders = 0
                                         and orgjed is not null
-                                        and datum_racuna > to_date('{day30.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture)}', 'DD/MM/YYYY')
+                                        and datum_racuna > to_date('{thirtyDaysAgo.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture)}', 'DD/MM/YYYY')
                                         )
                                         order by FOLIO_HISTORY.BILL_GENERATION_DATE desc";
                 }
@@ -175,7 +175,7 @@ namespace eFiscalTray
                 if (operaBills.Count > 0)
                 {
                     // Bills whose reference contains "BEZ FISKALIZACIJE" in any case are skipped.
-                    // Line 161 then drops every other line of such a bill, so one marked line
+                    // The check below then drops every other line of such a bill, so one marked line
                     // excludes the whole bill.
                     foreach (var transaction in operaBills.Where(a => a.Reference == null || !a.Reference.ToUpper().Contains("BEZ FISKALIZACIJE")).OrderByDescending(a => a.Bill_No))
                     {
@@ -209,7 +209,7 @@ namespace eFiscalTray
             }
             // Stored requests must have a non-zero amount, an IKOF, an error, FISCALIZED false and
             // SUBSEQUENT false. Newest come first, and they follow the file and hotel rows.
-            var requests = customerDB.fiscRequests.Where(a => a.ENUCODE == enu && a.DATUM_RACUNA > threeMontsAgo && (a.SUBSEQUENT == false) && (a.IKOF != null) && (a.AMOUNT != 0)
+            var requests = db.fiscRequests.Where(a => a.ENUCODE == enu && a.DATUM_RACUNA > twoMonthsAgo && (a.SUBSEQUENT == false) && (a.IKOF != null) && (a.AMOUNT != 0)
             && a.FISCALIZED == false && a.ERROR != null && a.FISCALIZED == false).OrderByDescending(a => a.DATUM_RACUNA).ToList();
             unFiscalized.AddRange(requests);
             return unFiscalized;
@@ -280,7 +280,7 @@ namespace eFiscalTray
         /// </summary>
         private void CreateAndFiscalizeInvoice(string request, string invno, string orgjed, string rev, string org, string user, string table, string group, string storno, string error, string ind, string ikof)
         {
-            var customerDB = new FiscalContext(false);
+            var db = new FiscalContext(false);
             var serializer = new System.Xml.Serialization.XmlSerializer(typeof(eFiscal.Shared.FiscalService.RegisterInvoiceRequest));
             eFiscal.Shared.FiscalService.RegisterInvoiceRequest invRequest = new eFiscal.Shared.FiscalService.RegisterInvoiceRequest();
             try
@@ -289,22 +289,21 @@ namespace eFiscalTray
                 // for character.
                 if (error == "Nema registrovanog pokušaja fiskalizacije.")
                 {
-                    var pat = storno;
-                    List<SpasoftItem> spasoftItems = SpasoftItem.readFile(pat);
-                    invRequest = SpasoftItem.CreateRegisterInvoiceRequest(spasoftItems, customerDB, true);
+                    List<SpasoftItem> spasoftItems = SpasoftItem.readFile(storno);
+                    invRequest = SpasoftItem.CreateRegisterInvoiceRequest(spasoftItems, db, true);
                     // For this POS type, each payment method opens a dialog. The last dialog's
                     // invoice type and buyer win for the whole invoice.
                     if (App.appType == App.AppType.sol)
                     {
-                        foreach (var dkvs in invRequest.Invoice.PayMethods)
+                        foreach (var payMethod in invRequest.Invoice.PayMethods)
                         {
-                            using (var quasanixForm = new QUASANIXPayment(dkvs.Amt))
+                            using (var quasanixForm = new QUASANIXPayment(payMethod.Amt))
                             {
                                 quasanixForm.StartPosition = FormStartPosition.CenterScreen;
                                 quasanixForm.BringToFront();
                                 quasanixForm.ShowDialog();
 
-                                dkvs.Type = quasanixForm.paymentMethodType;
+                                payMethod.Type = quasanixForm.paymentMethodType;
                                 invRequest.Invoice.TypeOfInv = quasanixForm.InvoiceSType;
                                 invRequest.Invoice.Buyer = quasanixForm.buyer;
                             }
@@ -314,7 +313,7 @@ namespace eFiscalTray
                     // Either both have no buyer, or both have equal, non-null name and ID number.
                     if (invRequest.Invoice.InvType == eFiscal.Shared.FiscalService.InvoiceTSType.CORRECTIVE)
                     {
-                        var originalInv = serializer.Deserialize(new System.IO.StringReader(customerDB.fiscRequests.Where(a => a.IKOF == invRequest.Invoice.CorrectiveInv.IICRef && a.FIC != null).FirstOrDefault().REQUEST)) as eFiscal.Shared.FiscalService.RegisterInvoiceRequest;
+                        var originalInv = serializer.Deserialize(new System.IO.StringReader(db.fiscRequests.Where(a => a.IKOF == invRequest.Invoice.CorrectiveInv.IICRef && a.FIC != null).FirstOrDefault().REQUEST)) as eFiscal.Shared.FiscalService.RegisterInvoiceRequest;
                         if (!((originalInv.Invoice.Buyer == null && invRequest.Invoice.Buyer == null) || (originalInv.Invoice.Buyer.Name != null && invRequest.Invoice.Buyer.Name != null && originalInv.Invoice.Buyer.IDNum != null && invRequest.Invoice.Buyer.IDNum != null && originalInv.Invoice.Buyer.Name == invRequest.Invoice.Buyer.Name && originalInv.Invoice.Buyer.IDNum == invRequest.Invoice.Buyer.IDNum)))
                         {
                             MessageBox.Show("Greska! Kupac na storno racunu nije isti kao onaj na originalnom.");
@@ -412,7 +411,7 @@ namespace eFiscalTray
                             {
                                 path = @"C:\spareceipts\" + invRequest.Invoice.IssueDateTime.Year + ".txt";
                             }
-                            var fiskal = customerDB.fiscData.Where(a => a.IKOF == invRequest.Invoice.IIC).FirstOrDefault();
+                            var fiskal = db.fiscData.Where(a => a.IKOF == invRequest.Invoice.IIC).FirstOrDefault();
                             try
                             {
 
@@ -451,7 +450,7 @@ namespace eFiscalTray
                     invRequest = serializer.Deserialize(new System.IO.StringReader(request)) as eFiscal.Shared.FiscalService.RegisterInvoiceRequest;
                     if (invRequest != null && invRequest.Invoice.InvType == eFiscal.Shared.FiscalService.InvoiceTSType.CORRECTIVE)
                     {
-                        var originalInv = customerDB.fiscRequests.Where(a => a.IKOF == invRequest.Invoice.CorrectiveInv.IICRef && a.FIC != null).FirstOrDefault();
+                        var originalInv = db.fiscRequests.Where(a => a.IKOF == invRequest.Invoice.CorrectiveInv.IICRef && a.FIC != null).FirstOrDefault();
                         if (originalInv == null)
                         {
                             MessageBox.Show("Molimo prvo fiskalizujte originalni račun kojim se ovaj račun koriguje.");
@@ -461,7 +460,7 @@ namespace eFiscalTray
                     if (invRequest != null && invRequest.Invoice.InvType == eFiscal.Shared.FiscalService.InvoiceTSType.SUMMARY)
                     {
                         var iicRefs = invRequest.Invoice.IICRefs.Select(a => a.IIC).ToList();
-                        if (customerDB.fiscRequests.Any(a => iicRefs.Contains(a.IKOF) && a.FISCALIZED != true))
+                        if (db.fiscRequests.Any(a => iicRefs.Contains(a.IKOF) && a.FISCALIZED != true))
                         {
                             MessageBox.Show("Molimo prvo fiskalizujte sve ordere pa zatim fiskalizujte ovaj sumarni račun.");
                             return;
@@ -498,14 +497,13 @@ namespace eFiscalTray
                     invRequest.Group = group;
                     invRequest.Storno_ref = storno;
 
-                    var error_lower = error;
                     if (!string.IsNullOrEmpty(error))
                     {
-                        if (error_lower.Contains("Operator code is not valid."))
+                        if (error.Contains("Operator code is not valid."))
                         {
                             invRequest.Invoice.OperatorCode = App.defaultOperator;
                         }
-                        else if (error_lower.Contains("Real issuer VAT status is different than claimed.") && !App.inVAT)
+                        else if (error.Contains("Real issuer VAT status is different than claimed.") && !App.inVAT)
                         {
                             invRequest.Invoice.IsIssuerInVAT = false;
                             invRequest.Invoice.SameTaxes = null;
@@ -529,8 +527,8 @@ namespace eFiscalTray
                     invRequest.Signature = null;
                     invRequest.Header.UUID = Guid.NewGuid().ToString();
                     invRequest.Header.SendDateTime = eFiscal.Shared.FiscalService.Common.forXML(DateTime.Now);
-                    var receipt2 = new eFiscal.Shared.FiscalService.RegisterInvoiceRequest();
-                    receipt2.RevID = invRequest.RevID;
+                    var receipt = new eFiscal.Shared.FiscalService.RegisterInvoiceRequest();
+                    receipt.RevID = invRequest.RevID;
                     // An invoice type left unset becomes INVOICE.
                     if (!invRequest.Invoice.InvTypeSpecified)
                     {
@@ -541,9 +539,9 @@ namespace eFiscalTray
                     {
                         invRequest.Invoice.Buyer.IDTypeSpecified = true;
                     }
-                    var errorr = FiskalizujRed(invRequest, out receipt2, ind);
+                    var resendError = FiskalizujRed(invRequest, out receipt, ind);
 
-                    if (errorr == "")
+                    if (resendError == "")
                     {
                         foreach (DataGridViewRow row in unfiscalizedChecksDGV.Rows)
                         {
@@ -557,7 +555,7 @@ namespace eFiscalTray
                     else
                     {
                         var message = "";
-                        switch (errorr.Trim())
+                        switch (resendError.Trim())
                         {
                             case "Initial Cash Deposit must be registered before invoice fiscalization.":
                                 message = "Molimo unesite dnevni depozit.";
@@ -569,7 +567,7 @@ namespace eFiscalTray
                                 message = "ENU nije aktivan, molimo pokušajte kasnije.";
                                 break;
                             default:
-                                message = "Račun nije moguće fiskalizovati, molimo kontaktirajte administratora." + System.Environment.NewLine + System.Environment.NewLine + errorr;
+                                message = "Račun nije moguće fiskalizovati, molimo kontaktirajte administratora." + System.Environment.NewLine + System.Environment.NewLine + resendError;
                                 break;
                         }
                         // Answering No sets stop, which ends the batch in FiscalizeRows_Click.
