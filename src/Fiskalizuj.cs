@@ -372,8 +372,8 @@ namespace eFiscalTray
             {
                 // Shows the first conflicting request's ID and the other ENU's description and
                 // code.
-                var otherEnuName = db.fiscENU.Where(a => a.CODE == otherEnu.FirstOrDefault().ENUCODE).FirstOrDefault();
-                MessageBox.Show($"Fiskalizacija ovog računa je započeta na drugom ENU. {otherEnu.FirstOrDefault().ID} {Environment.NewLine}{otherEnuName.DESCR}({otherEnuName.CODE})", "Greška", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                var otherEnuRecord = db.fiscENU.Where(a => a.CODE == otherEnu.FirstOrDefault().ENUCODE).FirstOrDefault();
+                MessageBox.Show($"Fiskalizacija ovog računa je započeta na drugom ENU. {otherEnu.FirstOrDefault().ID} {Environment.NewLine}{otherEnuRecord.DESCR}({otherEnuRecord.CODE})", "Greška", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
 
@@ -592,20 +592,20 @@ namespace eFiscalTray
                         Fiskalizacija counterpart = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO > (item.BRUTO * -1) && a.PDV == item.PDV).FirstOrDefault();
                         rows.Remove(counterpart);
                         rows.Remove(item);
-                        List<Fiskalizacija> l = new List<Fiskalizacija>
+                        List<Fiskalizacija> lines = new List<Fiskalizacija>
                         {
                             counterpart,
                             item
                         };
-                        l = Opera.GroupFiskalizacijaRows(l);
-                        rows.AddRange(l);
+                        lines = Opera.GroupFiskalizacijaRows(lines);
+                        rows.AddRange(lines);
                     }
                     else
                     {
-                        List<Fiskalizacija> l = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.PDV == item.PDV).ToList();
-                        l = Opera.GroupFiskalizacijaRows(l);
+                        List<Fiskalizacija> lines = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.PDV == item.PDV).ToList();
+                        lines = Opera.GroupFiskalizacijaRows(lines);
                         rows = rows.Where(a => !(a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.PDV == item.PDV)).ToList();
-                        rows.AddRange(l.Where(a => a.CIJENA_BRUTO != 0));
+                        rows.AddRange(lines.Where(a => a.CIJENA_BRUTO != 0));
                     }
                 }
             }
@@ -626,20 +626,20 @@ namespace eFiscalTray
                         Fiskalizacija counterpart = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.BRUTO < (item.BRUTO * -1) && a.PDV == item.PDV).FirstOrDefault();
                         rows.Remove(counterpart);
                         rows.Remove(item);
-                        List<Fiskalizacija> l = new List<Fiskalizacija>
+                        List<Fiskalizacija> lines = new List<Fiskalizacija>
                         {
                             counterpart,
                             item
                         };
-                        l = Opera.GroupFiskalizacijaRows(l);
-                        rows.AddRange(l);
+                        lines = Opera.GroupFiskalizacijaRows(lines);
+                        rows.AddRange(lines);
                     }
                     else
                     {
-                        List<Fiskalizacija> l = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.PDV == item.PDV).ToList();
-                        l = Opera.GroupFiskalizacijaRows(l);
+                        List<Fiskalizacija> lines = rows.Where(a => a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.PDV == item.PDV).ToList();
+                        lines = Opera.GroupFiskalizacijaRows(lines);
                         rows = rows.Where(a => !(a.SIFRA_USLUGE == item.SIFRA_USLUGE && a.PDV == item.PDV)).ToList();
-                        rows.AddRange(l);
+                        rows.AddRange(lines);
                     }
                 }
             }
@@ -760,11 +760,11 @@ namespace eFiscalTray
                             // cleared, so the outer check treats it as done next time.
                             if (db.fiscData.Any(a => a.IKOF == fisc.IKOF))
                             {
-                                var obj = db.fiscRequests.Where(x => (x.IND == "O" || x.IND == "F") && ((x.ORGJED == null && x.INVNO == broj) || (x.ORGJED != null && x.ORGJED == broj)) && (x.DATUM_RACUNA.Year == godinaIzdavanja || x.DATUM_RACUNA.Year == DateTime.Now.Year) && x.ORG == id && x.FIC != null && x.ERROR != null && x.ORDERS == false && (hotelCode == null || hotelCode == "" || x.HOTELCODE == hotelCode)).FirstOrDefault();
-                                if (obj != null)
+                                var withError = db.fiscRequests.Where(x => (x.IND == "O" || x.IND == "F") && ((x.ORGJED == null && x.INVNO == broj) || (x.ORGJED != null && x.ORGJED == broj)) && (x.DATUM_RACUNA.Year == godinaIzdavanja || x.DATUM_RACUNA.Year == DateTime.Now.Year) && x.ORG == id && x.FIC != null && x.ERROR != null && x.ORDERS == false && (hotelCode == null || hotelCode == "" || x.HOTELCODE == hotelCode)).FirstOrDefault();
+                                if (withError != null)
                                 {
-                                    obj.TABLE_NUMBER = obj.ERROR;
-                                    obj.ERROR = null;
+                                    withError.TABLE_NUMBER = withError.ERROR;
+                                    withError.ERROR = null;
                                     db.SaveChanges();
                                 }
                             }
@@ -849,11 +849,11 @@ namespace eFiscalTray
                                 // After the QR code is attached, the ERROR text moves to
                                 // GROUP_CODE and ERROR is cleared. This is the same pattern as
                                 // above, but in a different column.
-                                var obj = db.fiscRequests.Where(x => (x.IND == "O" || x.IND == "F") && ((x.ORGJED == null && x.INVNO == broj) || (x.ORGJED != null && x.ORGJED == broj)) && (x.DATUM_RACUNA.Year == godinaIzdavanja || x.DATUM_RACUNA.Year == DateTime.Now.Year) && x.ORG == id && x.FIC != null && x.ERROR != null && x.ORDERS == false && (hotelCode == null || hotelCode == "" || x.HOTELCODE == hotelCode)).FirstOrDefault();
-                                if (obj != null)
+                                var withError = db.fiscRequests.Where(x => (x.IND == "O" || x.IND == "F") && ((x.ORGJED == null && x.INVNO == broj) || (x.ORGJED != null && x.ORGJED == broj)) && (x.DATUM_RACUNA.Year == godinaIzdavanja || x.DATUM_RACUNA.Year == DateTime.Now.Year) && x.ORG == id && x.FIC != null && x.ERROR != null && x.ORDERS == false && (hotelCode == null || hotelCode == "" || x.HOTELCODE == hotelCode)).FirstOrDefault();
+                                if (withError != null)
                                 {
-                                    obj.GROUP_CODE = obj.ERROR;
-                                    obj.ERROR = null;
+                                    withError.GROUP_CODE = withError.ERROR;
+                                    withError.ERROR = null;
                                     db.SaveChanges();
                                 }
                             }
