@@ -81,10 +81,10 @@ namespace eFiscalTray
                 // Only requests that already have an IKOF are considered, so the newest ID here is
                 // the newest fiscalized request for this register, printed or not.
                 int lastId = db.fiscRequests.Where(a => a.ENUCODE == enuCode && a.IKOF != null).Max(a => a.ID);
-                var checkLast = db.fiscRequests.Where(a => a.ID == lastId).FirstOrDefault().PRINTED ?? false;
+                var lastIsPrinted = db.fiscRequests.Where(a => a.ID == lastId).FirstOrDefault().PRINTED ?? false;
                 // When the newest fiscalized request is already printed there is no backlog, and
                 // the method prints nothing.
-                if (checkLast)
+                if (lastIsPrinted)
                     return;
                 // Orders older than the last printed request are never reprinted. Only the gap
                 // after it is filled.
@@ -108,16 +108,16 @@ namespace eFiscalTray
                         // receipt is already on paper, so nothing more happens.
                         if (db.fiscRequests.Any(a => a.IKOF == order.IKOF && a.PRINTED == true))
                         { return; }
-                        XmlSerializer x = new XmlSerializer(typeof(eFiscal.Shared.FiscalService.RegisterInvoiceRequest));
-                        var laZ = (eFiscal.Shared.FiscalService.RegisterInvoiceRequest)x.Deserialize(new StringReader(order.REQUEST));
-                        laZ.FIC = order.FIC;
-                        laZ.MICROS_NO = order.ORGJED.Value;
-                        laZ.MICROS_NO = order.ORGJED.Value;
-                        laZ.User = order.USER_NAME;
+                        XmlSerializer serializer = new XmlSerializer(typeof(eFiscal.Shared.FiscalService.RegisterInvoiceRequest));
+                        var receipt = (eFiscal.Shared.FiscalService.RegisterInvoiceRequest)serializer.Deserialize(new StringReader(order.REQUEST));
+                        receipt.FIC = order.FIC;
+                        receipt.MICROS_NO = order.ORGJED.Value;
+                        receipt.MICROS_NO = order.ORGJED.Value;
+                        receipt.User = order.USER_NAME;
                         // PrintReceipt marks the row with this IKOF as printed in its own context.
                         // Setting PRINTED here as well keeps this context's tracked entity from
                         // saving a stale false value.
-                        if (!PrintReceipt(laZ, false, "", false))
+                        if (!PrintReceipt(receipt, false, "", false))
                             return;
                         order.PRINTED = true;
                         // Saving after each print means a failure partway through leaves the
@@ -133,12 +133,12 @@ namespace eFiscalTray
                             { continue; }
                             else
                             {
-                                XmlSerializer x = new XmlSerializer(typeof(eFiscal.Shared.FiscalService.RegisterInvoiceRequest));
-                                var laZ = (eFiscal.Shared.FiscalService.RegisterInvoiceRequest)x.Deserialize(new StringReader(order.REQUEST));
-                                laZ.FIC = order.FIC;
-                                laZ.MICROS_NO = order.ORGJED.Value;
-                                laZ.User = order.USER_NAME;
-                                if (!PrintReceipt(laZ, false, "", false))
+                                XmlSerializer serializer = new XmlSerializer(typeof(eFiscal.Shared.FiscalService.RegisterInvoiceRequest));
+                                var receipt = (eFiscal.Shared.FiscalService.RegisterInvoiceRequest)serializer.Deserialize(new StringReader(order.REQUEST));
+                                receipt.FIC = order.FIC;
+                                receipt.MICROS_NO = order.ORGJED.Value;
+                                receipt.User = order.USER_NAME;
+                                if (!PrintReceipt(receipt, false, "", false))
                                     return;
                                 order.PRINTED = true;
                                 db.SaveChanges();
@@ -157,12 +157,12 @@ namespace eFiscalTray
                 // the selected INVNO in the current year.
                 foreach (var order in db.fiscRequests.Where(a => a.ENUCODE == enuCode && a.PRINTED == false && a.INVNO == lastInvNo && ((a.STORNO_REF != null && a.STORNO_REF.Contains("ORDER")) || a.STORNO_REF == "SUMMARY" || a.STORNO_REF == "DISCOUNT") && !errors.Contains(a.ORG) && a.IKOF != null && a.DATUM.Year == today.Year).ToList())
                 {
-                    XmlSerializer x = new XmlSerializer(typeof(eFiscal.Shared.FiscalService.RegisterInvoiceRequest));
-                    var laZ = (eFiscal.Shared.FiscalService.RegisterInvoiceRequest)x.Deserialize(new StringReader(order.REQUEST));
-                    laZ.FIC = order.FIC;
-                    laZ.MICROS_NO = order.ORGJED.Value;
-                    laZ.User = order.USER_NAME;
-                    if (!PrintReceipt(laZ, false, "", false))
+                    XmlSerializer serializer = new XmlSerializer(typeof(eFiscal.Shared.FiscalService.RegisterInvoiceRequest));
+                    var receipt = (eFiscal.Shared.FiscalService.RegisterInvoiceRequest)serializer.Deserialize(new StringReader(order.REQUEST));
+                    receipt.FIC = order.FIC;
+                    receipt.MICROS_NO = order.ORGJED.Value;
+                    receipt.User = order.USER_NAME;
+                    if (!PrintReceipt(receipt, false, "", false))
                         return;
                     order.PRINTED = true;
                     db.SaveChanges();
@@ -229,19 +229,19 @@ namespace eFiscalTray
         /// Sends already-built ESC/POS chunks, joined in list order, with no cut appended. Any cut
         /// must be included in the list by the caller.
         /// </summary>
-        public static void PrintByteArray(List<byte[]> pr)
+        public static void PrintByteArray(List<byte[]> chunks)
         {
             if (printerType == "Mrežni" && printerAddress != null && tcpPort != null)
             {
                 NetworkPrinter printer = new NetworkPrinter(printerAddress, Int32.Parse(tcpPort));
-                var command = ByteSplicer.Combine(pr.ToArray());
+                var command = ByteSplicer.Combine(chunks.ToArray());
                 printer.Write(command);
                 printer.Dispose();
             }
             else if (printerType == "Serijski" && comPort != null)
             {
                 SerialPrinter serial = new SerialPrinter(portName: comPort, baudRate: baudRate);
-                var command = ByteSplicer.Combine(pr.ToArray());
+                var command = ByteSplicer.Combine(chunks.ToArray());
                 serial.Write(command);
                 Timer disposeTimer = new Timer();
                 disposeTimer.Interval = 500;
@@ -255,7 +255,7 @@ namespace eFiscalTray
             else if (printerType == "USB" && printerName != null)
             {
                 Printer printer = new Printer(printerName, "IBM860");
-                var command = ByteSplicer.Combine(pr.ToArray());
+                var command = ByteSplicer.Combine(chunks.ToArray());
                 printer.Clear();
                 printer.Append(command);
                 printer.PrintDocument();

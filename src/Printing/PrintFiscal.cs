@@ -79,28 +79,28 @@ namespace eFiscalTray.Printing
         private List<string> GetPayMethods()
         {
             List<string> items = new List<string>();
-            foreach (PayMethodType pt in _requestInvoice.Invoice.PayMethods ?? new PayMethodType[0])
+            foreach (PayMethodType payMethod in _requestInvoice.Invoice.PayMethods ?? new PayMethodType[0])
             {
-                string Type = pt.Type.ToString();
-                switch (pt.Type)
+                string label = payMethod.Type.ToString();
+                switch (payMethod.Type)
                 {
                     case PaymentMethodTypeSType.BANKNOTE:
-                        Type = "GOTOVINA";
+                        label = "GOTOVINA";
                         break;
                     case PaymentMethodTypeSType.CARD:
-                        Type = "KARTICA";
+                        label = "KARTICA";
                         break;
                     case PaymentMethodTypeSType.ACCOUNT:
-                        Type = "VIRMAN";
+                        label = "VIRMAN";
                         break;
                     case PaymentMethodTypeSType.ORDER:
-                        Type = "KREDIT/ORDER";
+                        label = "KREDIT/ORDER";
                         break;
                     case PaymentMethodTypeSType.ADVANCE:
-                        Type = "AVANS";
+                        label = "AVANS";
                         break;
                 }
-                items.Add(TwoColumns(Type, pt.Amt.ToString("F")));
+                items.Add(TwoColumns(label, payMethod.Amt.ToString("F")));
             }
             return items;
         }

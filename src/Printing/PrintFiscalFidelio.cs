@@ -84,26 +84,26 @@ namespace eFiscalTray.Printing
         private List<string> GetPayMethods()
         {
             List<string> items = new List<string>();
-            foreach (PayMethodType pt in _requestInvoice.Invoice.PayMethods)
+            foreach (PayMethodType payMethod in _requestInvoice.Invoice.PayMethods)
             {
-                string Type = "";
-                switch (pt.Type)
+                string label = "";
+                switch (payMethod.Type)
                 {
                     case PaymentMethodTypeSType.BANKNOTE:
-                        Type = "GOTOVINA";
+                        label = "GOTOVINA";
                         break;
                     case PaymentMethodTypeSType.ACCOUNT:
-                        Type = "VIRMAN";
+                        label = "VIRMAN";
                         break;
                     case PaymentMethodTypeSType.CARD:
-                        Type = "KARTICA";
+                        label = "KARTICA";
                         break;
                     case PaymentMethodTypeSType.ORDER:
-                        Type = "KREDIT/ORDER";
+                        label = "KREDIT/ORDER";
                         break;
                 }
-                string cond = Type.ToString().PadRight(_paperWidth / 2) + pt.Amt.ToString("F").PadLeft(_paperWidth / 2 + _paperWidth % 2);
-                items.Add(cond);
+                string line = label.ToString().PadRight(_paperWidth / 2) + payMethod.Amt.ToString("F").PadLeft(_paperWidth / 2 + _paperWidth % 2);
+                items.Add(line);
             }
 
             return items;
@@ -133,15 +133,15 @@ namespace eFiscalTray.Printing
             var qrCodeData = qrGenerator.CreateQrCode(_requestInvoice.URL, QRCoder.QRCodeGenerator.ECCLevel.M);
             var qRCode = new QRCoder.QRCode(qrCodeData);
             var qr = qRCode.GetGraphic(6);
-            byte[] rw = null;
+            byte[] bmp = null;
             using (MemoryStream memoryStream = new MemoryStream())
             {
 
                 qr.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
-                rw = memoryStream.ToArray();
+                bmp = memoryStream.ToArray();
             }
 
-            return rw;
+            return bmp;
         }
 
         private string getItemsHeaderLine()

@@ -12,10 +12,10 @@ namespace eFiscalTray.Printing
     {
         FiscalContext db;
         System.Configuration.Configuration config;
-        System.Configuration.KeyValueConfigurationElement enuid;
+        System.Configuration.KeyValueConfigurationElement enuSetting;
         int enu_id;
         string printerType;
-        EPSON ep;
+        EPSON emitter;
 
         string comPort;
         int baudRate;
@@ -33,11 +33,11 @@ namespace eFiscalTray.Printing
         {
             db = new FiscalContext(false, false);
             config = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None);
-            enuid = config.AppSettings.Settings["ENU"];
-            ep = new EPSON();
-            if (enuid != null)
+            enuSetting = config.AppSettings.Settings["ENU"];
+            emitter = new EPSON();
+            if (enuSetting != null)
             {
-                enu_id = int.Parse(enuid.Value);
+                enu_id = int.Parse(enuSetting.Value);
                 printerType = db.fiscSettings.Where(x => x.KEY == "PrinterType" && x.TYPE == "Stampaci" && x.ENU == enu_id).FirstOrDefault().VALUE;
             }
 
