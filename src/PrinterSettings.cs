@@ -62,8 +62,7 @@ namespace eFiscalTray
                 paperWidth = settings.Where(x => x.KEY == "PaperWidth" && x.TYPE == "Stampaci" && x.ENU == enuId).FirstOrDefault().VALUE;
                 // Registering this provider is what makes legacy code pages such as IBM860
                 // available on this runtime.
-                EncodingProvider provider = System.Text.CodePagesEncodingProvider.Instance;
-                Encoding.RegisterProvider(provider);
+                Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
                 printerName = settings.Where(x => x.KEY == "Name" && x.TYPE == "Stampaci" && x.ENU == enuId).FirstOrDefault().VALUE;
             }
         }
@@ -111,7 +110,6 @@ namespace eFiscalTray
                         XmlSerializer serializer = new XmlSerializer(typeof(eFiscal.Shared.FiscalService.RegisterInvoiceRequest));
                         var receipt = (eFiscal.Shared.FiscalService.RegisterInvoiceRequest)serializer.Deserialize(new StringReader(order.REQUEST));
                         receipt.FIC = order.FIC;
-                        receipt.MICROS_NO = order.ORGJED.Value;
                         receipt.MICROS_NO = order.ORGJED.Value;
                         receipt.User = order.USER_NAME;
                         // PrintReceipt marks the row with this IKOF as printed in its own context.

@@ -44,7 +44,7 @@ namespace eFiscalTray.Printing
                 string name = item.N.Length > _paperWidth / 2 ? item.N.Substring(0, _paperWidth / 2) : item.N;
                 // The quantity keeps its fractional part: Q 2.5 at UPA 4.00 prints 10.00.
                 string total = ((decimal)item.Q * item.UPA).ToString("F");
-                string line = name.ToString().PadRight(_paperWidth / 2) + total.ToString().PadLeft((_paperWidth / 2 + _paperWidth % 2));
+                string line = name.PadRight(_paperWidth / 2) + total.PadLeft((_paperWidth / 2 + _paperWidth % 2));
                 items.Add(line);
             }
             return items;
@@ -102,7 +102,7 @@ namespace eFiscalTray.Printing
                         label = "KREDIT/ORDER";
                         break;
                 }
-                string line = label.ToString().PadRight(_paperWidth / 2) + payMethod.Amt.ToString("F").PadLeft(_paperWidth / 2 + _paperWidth % 2);
+                string line = label.PadRight(_paperWidth / 2) + payMethod.Amt.ToString("F").PadLeft(_paperWidth / 2 + _paperWidth % 2);
                 items.Add(line);
             }
 
@@ -228,7 +228,7 @@ namespace eFiscalTray.Printing
         {
             return ByteSplicer.Combine(
             e.CenterAlign(),
-            e.Print(String.Join("\n", getHeaderLines().ToArray())),
+            e.Print(String.Join("\n", getHeaderLines())),
             e.Print("\n"),
             e.PrintLine("PIB: " + _requestInvoice.Invoice.Seller.IDNum),
             e.FeedLines(1),
