@@ -28,8 +28,8 @@ namespace eFiscalTray
         /// </summary>
         public void ThermalReportsReportData(string selected)
         {
-            int fiscalDayStart = -1;
-            var data1 = new { errors = App.errors, operatorCode = App.defaultOperator, datum = DateTime.Now.Date };
+            int sign = -1;
+            var reportInfo = new { errors = App.errors, operatorCode = App.defaultOperator, datum = DateTime.Now.Date };
 
             // Companies
             int enu = App.id;
@@ -39,7 +39,7 @@ namespace eFiscalTray
             string location = $"{town}" + ", " + $"{address}";
             string PIB = App.PIB;
             var BUC = App.BUC;
-            string operators = App.operators.Where(a => a.VAZI_DO == null && a.KOD_OPERATORA == data1.operatorCode).Select(a => a.IME_I_PREZIME).DefaultIfEmpty("").FirstOrDefault();
+            string operators = App.operators.Where(a => a.VAZI_DO == null && a.KOD_OPERATORA == reportInfo.operatorCode).Select(a => a.IME_I_PREZIME).DefaultIfEmpty("").FirstOrDefault();
             bool inVat = App.inVAT;
             string objectName = App.objectName;
             string objectLocation = App.objectTown + ", " + App.objectAddress;
@@ -60,31 +60,31 @@ namespace eFiscalTray
 
             writelist.Header = name + "\nAdresa: " + location + "\nPIB: " + PIB + "\nNaziv objekta: " + objectName + "\nAdresa objekta: " + objectLocation + "\nENU: " + enuCode + " (" + enuName + ")";
             writelist.Datum = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss");
-            writelist.Operator = operators + " / " + data1.operatorCode;
+            writelist.Operator = operators + " / " + reportInfo.operatorCode;
             writelist.OD = DateTime.Now.Date.ToString("dd.MM.yyyy HH:mm:ss");
             writelist.DO = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss");
 
             #endregion
 
-            DateTime smkFilter = DateTime.Now;
-            DateTime ekaFilter = DateTime.Now;
+            DateTime dateFrom = DateTime.Now;
+            DateTime dateTo = DateTime.Now;
             try
             {
                 #region GenerisanIzvjestaj
                 
                 if (selected == "Presjek stanja")
                 {
-                    smkFilter = DateTime.Now.Date;
-                    ekaFilter = DateTime.Now;
-                    checking = db1.fiscRequests.Where(x => !data1.errors.Contains(x.ORG) && x.SUBSEQUENT == false && x.IKOF != null && ((adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode) || (!admin && x.ENUCODE == enuCode)) && DbFunctions.TruncateTime(x.DATUM_RACUNA) == DbFunctions.TruncateTime(DateTime.Now)).ToList();
+                    dateFrom = DateTime.Now.Date;
+                    dateTo = DateTime.Now;
+                    checking = db1.fiscRequests.Where(x => !reportInfo.errors.Contains(x.ORG) && x.SUBSEQUENT == false && x.IKOF != null && ((adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode) || (!admin && x.ENUCODE == enuCode)) && DbFunctions.TruncateTime(x.DATUM_RACUNA) == DbFunctions.TruncateTime(DateTime.Now)).ToList();
 
                     writelist.Vrsta = "x";
                 }
                 else if (selected == "Periodični izvještaj")
                 {
-                    smkFilter = dtpPocetniDatum.Value.Date;
-                    ekaFilter = dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1);
-                    checking = db1.fiscRequests.Where(x => !data1.errors.Contains(x.ORG) && x.SUBSEQUENT == false && x.IKOF != null && ((adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode) || (!admin && x.ENUCODE == enuCode)) && DbFunctions.TruncateTime(x.DATUM_RACUNA) >= dtpPocetniDatum.Value.Date && DbFunctions.TruncateTime(x.DATUM_RACUNA) <= dtpKrajnjiDatum.Value.Date).ToList();
+                    dateFrom = dtpPocetniDatum.Value.Date;
+                    dateTo = dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1);
+                    checking = db1.fiscRequests.Where(x => !reportInfo.errors.Contains(x.ORG) && x.SUBSEQUENT == false && x.IKOF != null && ((adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode) || (!admin && x.ENUCODE == enuCode)) && DbFunctions.TruncateTime(x.DATUM_RACUNA) >= dtpPocetniDatum.Value.Date && DbFunctions.TruncateTime(x.DATUM_RACUNA) <= dtpKrajnjiDatum.Value.Date).ToList();
 
                     writelist.OD = dtpPocetniDatum.Value.Date.ToString("dd.MM.yyyy HH:mm:ss");
                     writelist.DO = dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1).ToString("dd.MM.yyyy HH:mm:ss");
@@ -92,14 +92,14 @@ namespace eFiscalTray
                 }
                 else if (selected == "Kraj dana")
                 {
-                    smkFilter = DateTime.Now.Date;
-                    ekaFilter = DateTime.Now.Date.AddDays(1).AddSeconds(-1);
-                    checking = db1.fiscRequests.Where(x => !data1.errors.Contains(x.ORG) && x.SUBSEQUENT == false && x.IKOF != null && ((adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode) || (!admin && x.ENUCODE == enuCode)) && DbFunctions.TruncateTime(x.DATUM_RACUNA) == dtpDatumKrajDana.Value.Date).ToList();
+                    dateFrom = DateTime.Now.Date;
+                    dateTo = DateTime.Now.Date.AddDays(1).AddSeconds(-1);
+                    checking = db1.fiscRequests.Where(x => !reportInfo.errors.Contains(x.ORG) && x.SUBSEQUENT == false && x.IKOF != null && ((adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode) || (!admin && x.ENUCODE == enuCode)) && DbFunctions.TruncateTime(x.DATUM_RACUNA) == dtpDatumKrajDana.Value.Date).ToList();
 
                     writelist.OD = dtpDatumKrajDana.Value.Date.ToString("dd.MM.yyyy HH:mm:ss");
                     writelist.DO = dtpDatumKrajDana.Value.Date.AddDays(1).AddSeconds(-1).ToString("dd.MM.yyyy HH:mm:ss");
                     writelist.Vrsta = "z";
-                    data1 = new { errors = data1.errors, operatorCode = data1.operatorCode, datum = dtpDatumKrajDana.Value.Date };
+                    reportInfo = new { errors = reportInfo.errors, operatorCode = reportInfo.operatorCode, datum = dtpDatumKrajDana.Value.Date };
                 }
                 #endregion
             }
@@ -196,13 +196,12 @@ namespace eFiscalTray
                                 // This correction is counted from the row, as its reference is
                                 // not saved yet.
                                 var sumCorrective = (db2.fiscRequests.Where(a => a.CORRECTIVE_REF == upd.CORRECTIVE_REF && a.FIC != null && a.ID != upd.ID).Select(a => a.AMOUNT).Sum() ?? 0) + (upd.FIC != null ? upd.AMOUNT ?? 0 : 0);
-                                // days is always -1 here. The check below therefore marks the
-                                // original as voided only when the fiscalized corrections add up
-                                // to the exact negative of its amount. For example, an original of
-                                // 100.00 becomes voided once its corrections sum to -100.00.
-                                decimal days = fiscalDayStart;
+                                // sign is -1, so the check below marks the original as voided
+                                // only when the fiscalized corrections add up to the exact
+                                // negative of its amount. For example, an original of 100.00
+                                // becomes voided once its corrections sum to -100.00.
 
-                                if ((sumCorrective) == (db2.fiscRequests.Where(a => a.IKOF == upd.CORRECTIVE_REF && a.FIC != null).FirstOrDefault().AMOUNT * days))
+                                if ((sumCorrective) == (db2.fiscRequests.Where(a => a.IKOF == upd.CORRECTIVE_REF && a.FIC != null).FirstOrDefault().AMOUNT * sign))
                                 {
                                     db2.fiscRequests.Where(a => a.IKOF == upd.CORRECTIVE_REF && a.FIC != null).FirstOrDefault().VOIDED = true;
                                 }
@@ -293,13 +292,13 @@ namespace eFiscalTray
                 db1 = new FiscalContext(false);
                 if (selected == "Presjek stanja")
                 {
-                    checking = db1.fiscRequests.Where(x => !data1.errors.Contains(x.ORG) && x.SUBSEQUENT == false && x.IKOF != null && ((adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode) || (!admin && x.ENUCODE == enuCode)) && DbFunctions.TruncateTime(x.DATUM_RACUNA) == DbFunctions.TruncateTime(DateTime.Now)).ToList();
+                    checking = db1.fiscRequests.Where(x => !reportInfo.errors.Contains(x.ORG) && x.SUBSEQUENT == false && x.IKOF != null && ((adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode) || (!admin && x.ENUCODE == enuCode)) && DbFunctions.TruncateTime(x.DATUM_RACUNA) == DbFunctions.TruncateTime(DateTime.Now)).ToList();
 
                     writelist.Vrsta = "x";
                 }
                 else if (selected == "Periodični izvještaj")
                 {
-                    checking = db1.fiscRequests.Where(x => !data1.errors.Contains(x.ORG) && x.SUBSEQUENT == false && x.IKOF != null && ((adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode) || (!admin && x.ENUCODE == enuCode)) && DbFunctions.TruncateTime(x.DATUM_RACUNA) >= dtpPocetniDatum.Value.Date && DbFunctions.TruncateTime(x.DATUM_RACUNA) <= dtpKrajnjiDatum.Value.Date).ToList();
+                    checking = db1.fiscRequests.Where(x => !reportInfo.errors.Contains(x.ORG) && x.SUBSEQUENT == false && x.IKOF != null && ((adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode) || (!admin && x.ENUCODE == enuCode)) && DbFunctions.TruncateTime(x.DATUM_RACUNA) >= dtpPocetniDatum.Value.Date && DbFunctions.TruncateTime(x.DATUM_RACUNA) <= dtpKrajnjiDatum.Value.Date).ToList();
 
                     writelist.OD = dtpPocetniDatum.Value.Date.ToString("dd.MM.yyyy HH:mm:ss");
                     writelist.DO = dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1).ToString("dd.MM.yyyy HH:mm:ss");
@@ -307,32 +306,32 @@ namespace eFiscalTray
                 }
                 else if (selected == "Kraj dana")
                 {
-                    checking = db1.fiscRequests.Where(x => !data1.errors.Contains(x.ORG) && x.SUBSEQUENT == false && x.IKOF != null && ((adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode) || (!admin && x.ENUCODE == enuCode)) && DbFunctions.TruncateTime(x.DATUM_RACUNA) == dtpDatumKrajDana.Value.Date).ToList();
+                    checking = db1.fiscRequests.Where(x => !reportInfo.errors.Contains(x.ORG) && x.SUBSEQUENT == false && x.IKOF != null && ((adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode) || (!admin && x.ENUCODE == enuCode)) && DbFunctions.TruncateTime(x.DATUM_RACUNA) == dtpDatumKrajDana.Value.Date).ToList();
 
                     writelist.OD = dtpDatumKrajDana.Value.Date.ToString("dd.MM.yyyy HH:mm:ss");
                     writelist.DO = dtpDatumKrajDana.Value.Date.AddDays(1).AddSeconds(-1).ToString("dd.MM.yyyy HH:mm:ss");
                     writelist.Vrsta = "z";
-                    data1 = new { errors = data1.errors, operatorCode = data1.operatorCode, datum = dtpDatumKrajDana.Value.Date };
+                    reportInfo = new { errors = reportInfo.errors, operatorCode = reportInfo.operatorCode, datum = dtpDatumKrajDana.Value.Date };
                 }
             }
-            ReportData data2 = new ReportData();
-            // smkFilter and ekaFilter give the reported range. For "Kraj dana" they still span
+            ReportData reportData = new ReportData();
+            // dateFrom and dateTo give the reported range. For "Kraj dana" they still span
             // today, not the picked date, while checking follows the picked date.
-            data2.SetReportData(smkFilter, ekaFilter, enuCode, checking);
+            reportData.SetReportData(dateFrom, dateTo, enuCode, checking);
             #endregion
 
             #region Tax&Payment
 
             var PayMethods = new List<PayMethodType>();
-            var taxExempt = data2.taxExempt;
+            var taxExempt = reportData.taxExempt;
             var list1 = checking.Where(a => a.INVTYPE != "SUMMARY").ToList();
 
             // The 21% and 7% lines are printed only when both base and tax are non-zero. The 15%
             // and 0% lines need only a non-zero base, so a 0% line with 0 tax still prints.
-            if (data2.taxABase != 0)
+            if (reportData.taxABase != 0)
             {
-                var pibase = data2.taxABase;
-                var pi = data2.taxA;
+                var pibase = reportData.taxABase;
+                var pi = reportData.taxA;
 
                 if (pibase != 0 && pi != 0)
                 {
@@ -344,12 +343,12 @@ namespace eFiscalTray
                     taxList.Add(p);
                 }
             }
-            if (data2.taxDBase != 0)
+            if (reportData.taxDBase != 0)
             {
-                var pdbase = data2.taxDBase;
+                var pdbase = reportData.taxDBase;
                 var listD = list1.Select(a => a.AMOUNT).DefaultIfEmpty(0).Sum();
 
-                var pd = data2.taxD;
+                var pd = reportData.taxD;
                 var listD2 = list1.Select(a => a.TAX_A + a.TAX_B + a.TAX_C + a.TAX_D).DefaultIfEmpty(0).Sum();
 
                 if (pdbase != 0)
@@ -362,12 +361,12 @@ namespace eFiscalTray
                     taxList.Add(p);
                 }
             }
-            if (data2.taxBBase != 0)
+            if (reportData.taxBBase != 0)
             {
-                var pbase = data2.taxBBase;
+                var pbase = reportData.taxBBase;
                 var listB = list1.Select(a => a.AMOUNT).DefaultIfEmpty(0).Sum();
 
-                var pb = data2.taxB;
+                var pb = reportData.taxB;
                 var listB2 = list1.Select(a => a.TAX_A + a.TAX_B + a.TAX_C + a.TAX_D).DefaultIfEmpty(0).Sum();
 
                 if (pbase != 0 && pb != 0)
@@ -380,12 +379,12 @@ namespace eFiscalTray
                     taxList.Add(p);
                 }
             }
-            if (data2.taxCBase != 0)
+            if (reportData.taxCBase != 0)
             {
-                var pcbase = data2.taxCBase;
+                var pcbase = reportData.taxCBase;
                 var listC = list1.Select(a => a.AMOUNT).DefaultIfEmpty(0).Sum();
 
-                var pc = data2.taxC;
+                var pc = reportData.taxC;
                 var listC2 = list1.Select(a => a.TAX_A + a.TAX_B + a.TAX_C + a.TAX_D).DefaultIfEmpty(0).Sum();
 
                 if (pcbase != 0)
@@ -404,77 +403,77 @@ namespace eFiscalTray
             var inv = new List<FiscalRequest>();
 
             inv = checking.ToList();
-            if (data2.paymentCA != 0)
+            if (reportData.paymentCA != 0)
             {
                 var am = new XYZReport.Amount();
                 am.Vrsta = "CASH";
-                am.Promet = data2.paymentCA;
+                am.Promet = reportData.paymentCA;
                 am.Naziv = "GOTOVINA";
                 if (am.Promet != 0)
                 {
                     amList.Add(am);
                 }
             }
-            if (data2.paymentCC != 0)
+            if (reportData.paymentCC != 0)
             {
                 var am = new XYZReport.Amount();
                 am.Vrsta = "CASH";
-                am.Promet = data2.paymentCC;
+                am.Promet = reportData.paymentCC;
                 am.Naziv = "KARTICA";
                 if (am.Promet != 0)
                 {
                     amList.Add(am);
                 }
             }
-            if (data2.paymentCL != 0)
+            if (reportData.paymentCL != 0)
             {
                 var am = new XYZReport.Amount();
                 am.Vrsta = "NONCASH";
-                am.Promet = data2.paymentCL;
+                am.Promet = reportData.paymentCL;
                 am.Naziv = "VIRMAN";
                 if (am.Promet != 0)
                 {
                     amList.Add(am);
                 }
             }
-            if (data2.paymentAD != 0)
+            if (reportData.paymentAD != 0)
             {
                 var am = new XYZReport.Amount();
                 am.Vrsta = "NONCASH";
-                am.Promet = data2.paymentAD;
+                am.Promet = reportData.paymentAD;
                 am.Naziv = "AVANS";
                 if (am.Promet != 0)
                 {
                     amList.Add(am);
                 }
             }
-            if (data2.paymentRC != 0)
+            if (reportData.paymentRC != 0)
             {
                 var am = new XYZReport.Amount();
                 am.Vrsta = "NONCASH";
-                am.Promet = data2.paymentRC;
+                am.Promet = reportData.paymentRC;
                 am.Naziv = "ORDER (ROOM CHARGE)";
                 if (am.Promet != 0)
                 {
                     amList.Add(am);
                 }
             }
-            if (data2.paymentOR != 0)
+            if (reportData.paymentOR != 0)
             {
                 var am = new XYZReport.Amount();
                 am.Vrsta = "NONCASH";
-                am.Promet = data2.paymentOR;
+                am.Promet = reportData.paymentOR;
                 am.Naziv = "ORDER (OPEN TABLE)";
                 if (am.Promet != 0)
                 {
                     amList.Add(am);
                 }
             }
-            if (data2.paymentOT != 0)
+            if (reportData.paymentOT != 0)
             {
                 var am = new XYZReport.Amount();
                 am.Vrsta = "NONCASH";
-                am.Promet = data2.paymentOT;
+                am.Promet = reportData.paymentOT;
                 am.Naziv = "OTHER";
                 if (am.Promet != 0)
                 {
@@ -488,33 +487,33 @@ namespace eFiscalTray
 
             if (checking.Any(a => a.INVTYPE == "CORRECTIVE"))
             {
-                var i6 = new XYZReport.Invoice();
-                i6.Vrsta = "KOREKCIJA";
-                i6.Broj = (int)data2.correctiveCount;
-                i6.Porez = data2.correctiveTax;
-                i6.Promet = data2.correctiveAmount;
-                invoiceList.Add(i6);
+                var invoice = new XYZReport.Invoice();
+                invoice.Vrsta = "KOREKCIJA";
+                invoice.Broj = (int)reportData.correctiveCount;
+                invoice.Porez = reportData.correctiveTax;
+                invoice.Promet = reportData.correctiveAmount;
+                invoiceList.Add(invoice);
             }
 
             // The OFFLINE line appears when any request in the selection has no FIC.
             if (!(checking.All(a => a.FIC != null)))
             {
-                var i6 = new XYZReport.Invoice();
-                i6.Vrsta = "OFFLINE";
-                i6.Broj = (int)data2.offlineCount;
-                i6.Porez = data2.offlineTax;
-                i6.Promet = data2.offlineAmount;
-                invoiceList.Add(i6);
+                var invoice = new XYZReport.Invoice();
+                invoice.Vrsta = "OFFLINE";
+                invoice.Broj = (int)reportData.offlineCount;
+                invoice.Porez = reportData.offlineTax;
+                invoice.Promet = reportData.offlineAmount;
+                invoiceList.Add(invoice);
             }
 
             if (checking.Any(a => a.ORDERS == true))
             {
-                var i7 = new XYZReport.Invoice();
-                i7.Vrsta = "ORDER";
-                i7.Broj = (int)data2.orderCount;
-                i7.Porez = data2.orderTax;
-                i7.Promet = data2.orderAmount;
-                invoiceList.Add(i7);
+                var invoice = new XYZReport.Invoice();
+                invoice.Vrsta = "ORDER";
+                invoice.Broj = (int)reportData.orderCount;
+                invoice.Porez = reportData.orderTax;
+                invoice.Promet = reportData.orderAmount;
+                invoiceList.Add(invoice);
             }
 
             #endregion
@@ -525,11 +524,11 @@ namespace eFiscalTray
             // The opening deposit is the latest fiscalized initial deposit on the report date.
             // Withdrawals on that date, or over the period's days, are summed. Both give 0 when
             // there are none.
-            var cashin = db1.fiscRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositInitial" && x.ENUCODE == enuCode && DbFunctions.TruncateTime(x.DATUM) == data1.datum && x.FCDC != null).OrderByDescending(a => a.DATUM).Select(a => a.AMOUNT ?? 0).DefaultIfEmpty(0).FirstOrDefault();
+            var cashin = db1.fiscRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositInitial" && x.ENUCODE == enuCode && DbFunctions.TruncateTime(x.DATUM) == reportInfo.datum && x.FCDC != null).OrderByDescending(a => a.DATUM).Select(a => a.AMOUNT ?? 0).DefaultIfEmpty(0).FirstOrDefault();
             // The fiscal day number is one more than the count of earlier distinct dates that had
             // a fiscalized initial deposit. For example, deposits on 3 earlier days give day 4.
-            var fdCount1 = (db1.fiscRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositInitial" && x.ENUCODE == enuCode && DbFunctions.TruncateTime(x.DATUM) < data1.datum && x.FCDC != null).Select(x => DbFunctions.TruncateTime(x.DATUM)).Distinct().Count()) + 1;
-            var cashout = db1.fiscRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositWithdraw" && x.ENUCODE == enuCode && ((selected != "Periodični izvještaj" && DbFunctions.TruncateTime(x.DATUM) == data1.datum) || (selected == "Periodični izvještaj" && DbFunctions.TruncateTime(x.DATUM) >= smkFilter && DbFunctions.TruncateTime(x.DATUM) <= ekaFilter)) && x.FCDC != null).Select(a => a.AMOUNT ?? 0).DefaultIfEmpty(0).Sum();
+            var fiscalDay = (db1.fiscRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositInitial" && x.ENUCODE == enuCode && DbFunctions.TruncateTime(x.DATUM) < reportInfo.datum && x.FCDC != null).Select(x => DbFunctions.TruncateTime(x.DATUM)).Distinct().Count()) + 1;
+            var cashout = db1.fiscRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositWithdraw" && x.ENUCODE == enuCode && ((selected != "Periodični izvještaj" && DbFunctions.TruncateTime(x.DATUM) == reportInfo.datum) || (selected == "Periodični izvještaj" && DbFunctions.TruncateTime(x.DATUM) >= dateFrom && DbFunctions.TruncateTime(x.DATUM) <= dateTo)) && x.FCDC != null).Select(a => a.AMOUNT ?? 0).DefaultIfEmpty(0).Sum();
 
             #endregion
 
@@ -537,7 +536,7 @@ namespace eFiscalTray
             taxList = taxList.GroupBy(a => a.Stopa).Select(a => new XYZReport.Tax { Stopa = a.Key, Porez = a.Sum(b => b.Porez), Osnovica = a.Sum(b => b.Osnovica), Promet = a.Sum(b => b.Promet) }).ToList();
             amList = amList.GroupBy(a => new { a.Vrsta, a.Naziv }).Select(a => new XYZReport.Amount { Vrsta = a.Key.Vrsta, Naziv = a.Key.Naziv, Promet = a.Sum(b => b.Promet) }).ToList();
             invoiceList = invoiceList.GroupBy(a => new { a.Vrsta }).Select(a => new XYZReport.Invoice { Vrsta = a.Key.Vrsta, Broj = a.Sum(b => b.Broj), Porez = a.Sum(b => b.Porez), Promet = a.Sum(b => b.Promet) }).ToList();
-            cashList.Add(new XYZReport.Cash { Deposit = cashin, Withdraw = cashout, FiskalniDan = fdCount1 });
+            cashList.Add(new XYZReport.Cash { Deposit = cashin, Withdraw = cashout, FiskalniDan = fiscalDay });
             #endregion
             #endregion
 

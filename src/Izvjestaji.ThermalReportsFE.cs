@@ -32,17 +32,17 @@ namespace eFiscalTray
             var sign = -1;
             var companyId = App.id;
             var company = App.company;
-            var cul = App.town;
-            var ca = App.companyAddress;
-            var ca1 = cul + ", " + ca;
+            var town = App.town;
+            var address = App.companyAddress;
+            var companyAddress = town + ", " + address;
             var pib = App.PIB;
             var buc = App.BUC;
 
             var operatorCode = App.defaultOperator;
-            var oi = App.operators.Where(a => a.KOD_OPERATORA.ToString() == operatorCode).Select(a => a.IME_I_PREZIME).DefaultIfEmpty("").FirstOrDefault();
+            var operatorName = App.operators.Where(a => a.KOD_OPERATORA.ToString() == operatorCode).Select(a => a.IME_I_PREZIME).DefaultIfEmpty("").FirstOrDefault();
             var vat = App.inVAT;
-            var on = App.objectName;
-            var oa = App.objectTown + ", " + App.objectAddress;
+            var objectName = App.objectName;
+            var objectAddress = App.objectTown + ", " + App.objectAddress;
             var techName = App.name ?? "";
 
             var session = new StanjaPresjek();
@@ -51,17 +51,17 @@ namespace eFiscalTray
 
             var report = new XYZReport();
 
-            var td = new List<XYZReport.Tax>();
+            var taxLines = new List<XYZReport.Tax>();
             var amts = new List<XYZReport.Amount>();
             var invs = new List<XYZReport.Invoice>();
 
             // The header text is built before the selection is read, so it is the same for every
             // report type.
             report.Header = "" + company
-                + "\nAdresa: " + ca1 + "\nPIB: " + pib
-                + "\nNaziv objekta: " + on + "\nAdresa objekta: " + oa + "\nENU: " + enuCode + " (" + techName + ")";
+                + "\nAdresa: " + companyAddress + "\nPIB: " + pib
+                + "\nNaziv objekta: " + objectName + "\nAdresa objekta: " + objectAddress + "\nENU: " + enuCode + " (" + techName + ")";
             report.Datum = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss");
-            report.Operator = oi + " / " + operatorCode;
+            report.Operator = operatorName + " / " + operatorCode;
             // Defaults give today from midnight to now. The period and end-of-day branches
             // overwrite them with their own picker ranges.
             report.OD = DateTime.Now.Date.ToString("dd.MM.yyyy HH:mm:ss");
@@ -207,9 +207,9 @@ namespace eFiscalTray
                                     // example -50 and -50 against 100, the original is marked voided.
                                     amt = (db.fiscRequests.Where(a => a.CORRECTIVE_REF == r.CORRECTIVE_REF && a.FIC != null && a.ID != r.ID).Select(a => a.AMOUNT).Sum() ?? 0) + (r.FIC != null ? r.AMOUNT ?? 0 : 0);
 
-                                    var laAmt = db.fiscRequests.Where(a => a.IKOF == r.CORRECTIVE_REF && a.FIC != null).FirstOrDefault().AMOUNT;
+                                    var originalAmount = db.fiscRequests.Where(a => a.IKOF == r.CORRECTIVE_REF && a.FIC != null).FirstOrDefault().AMOUNT;
 
-                                    if (amt == laAmt * sign)
+                                    if (amt == originalAmount * sign)
                                     {
                                         db.fiscRequests.Where(a => a.IKOF == r.CORRECTIVE_REF && a.FIC != null).FirstOrDefault().VOIDED = true;
                                     }
@@ -337,7 +337,7 @@ namespace eFiscalTray
                 // The 21% and 7% rows are printed only when both the base and the tax are nonzero.
                 if (osA != decimal.Zero && poA != decimal.Zero)
                 {
-                    td.Add(new XYZReport.Tax { Osnovica = osA, Porez = poA, Promet = osA + poA, Stopa = "21%" });
+                    taxLines.Add(new XYZReport.Tax { Osnovica = osA, Porez = poA, Promet = osA + poA, Stopa = "21%" });
                 }
             }
 
@@ -346,7 +346,7 @@ namespace eFiscalTray
                 decimal osD = taxDBase, poD = taxD;
                 if (osD != decimal.Zero)
                 {
-                    td.Add(new XYZReport.Tax { Osnovica = osD, Porez = poD, Promet = osD + poD, Stopa = "15%" });
+                    taxLines.Add(new XYZReport.Tax { Osnovica = osD, Porez = poD, Promet = osD + poD, Stopa = "15%" });
                 }
             }
 
@@ -355,7 +355,7 @@ namespace eFiscalTray
                 decimal osB = taxBBase, poB = taxB;
                 if (osB != decimal.Zero && poB != decimal.Zero)
                 {
-                    td.Add(new XYZReport.Tax { Osnovica = osB, Porez = poB, Promet = osB + poB, Stopa = "7%" });
+                    taxLines.Add(new XYZReport.Tax { Osnovica = osB, Porez = poB, Promet = osB + poB, Stopa = "7%" });
                 }
             }
 
@@ -365,7 +365,7 @@ namespace eFiscalTray
                 decimal osC = taxCBase, poC = 0;
                 if (osC != decimal.Zero)
                 {
-                    td.Add(new XYZReport.Tax { Osnovica = osC, Porez = poC, Promet = osC + poC, Stopa = "0%" });
+                    taxLines.Add(new XYZReport.Tax { Osnovica = osC, Porez = poC, Promet = osC + poC, Stopa = "0%" });
                 }
             }
 
@@ -518,26 +518,26 @@ namespace eFiscalTray
 
             // The deposit is the most recent fiscalised initial cash deposit on the report date,
             // or 0 if there is none.
-            var depo = db.fiscRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositInitial" 
+            var deposit = db.fiscRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositInitial" 
                                                     && x.ENUCODE == enuCode 
                                                     && DbFunctions.TruncateTime(x.DATUM) == datum && x.FCDC != null)
                                                     .OrderByDescending(a => a.DATUM).Select(a => a.AMOUNT ?? 0).DefaultIfEmpty(0).FirstOrDefault();
 
             // The fiscal day number is the count of distinct earlier dates with a fiscalised
             // initial deposit, plus one. For example, deposits on 3 earlier days give day 4.
-            var cnt = db.fiscRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositInitial" 
+            var fiscalDay = db.fiscRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositInitial" 
                                                     && x.ENUCODE == enuCode
                                                     && DbFunctions.TruncateTime(x.DATUM) < datum && x.FCDC != null).Select(x => DbFunctions.TruncateTime(x.DATUM)).Distinct().Count() + 1;
 
             // Withdrawals are summed over the report's days.
-            var withd = db.fiscRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositWithdraw"
+            var withdrawn = db.fiscRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositWithdraw"
                                                     && x.ENUCODE == enuCode
                                                     && DbFunctions.TruncateTime(x.DATUM) >= od.Date && DbFunctions.TruncateTime(x.DATUM) <= doDate.Date && x.FCDC != null)
                                                     .Select(a => a.AMOUNT ?? 0).DefaultIfEmpty(0).Sum();
 
             // Regrouping merges any duplicate rate, payment or invoice-type lines into one total
             // each.
-            var taxes = td.GroupBy(a => a.Stopa).Select(a => new XYZReport.Tax() { Stopa = a.Key, Porez = a.Sum(b => b.Porez), Osnovica = a.Sum(b => b.Osnovica), Promet = a.Sum(b => b.Promet) }).ToList();
+            var taxes = taxLines.GroupBy(a => a.Stopa).Select(a => new XYZReport.Tax() { Stopa = a.Key, Porez = a.Sum(b => b.Porez), Osnovica = a.Sum(b => b.Osnovica), Promet = a.Sum(b => b.Promet) }).ToList();
 
             var amounts = amts.GroupBy(a => new { a.Vrsta, a.Naziv })
                 .Select(a => new XYZReport.Amount() { Vrsta = a.Key.Vrsta, Naziv = a.Key.Naziv, Promet = a.Sum(b => b.Promet) })
@@ -547,7 +547,7 @@ namespace eFiscalTray
                 .Select(a => new XYZReport.Invoice() { Vrsta = a.Key.Vrsta, Broj = a.Sum(b => b.Broj), Porez = a.Sum(b => b.Porez), Promet = a.Sum(b => b.Promet) })
                 .ToList();
 
-            cashes.Add(new XYZReport.Cash { Deposit = depo, Withdraw = withd, FiskalniDan = cnt });
+            cashes.Add(new XYZReport.Cash { Deposit = deposit, Withdraw = withdrawn, FiskalniDan = fiscalDay });
 
             report.Taxes = taxes;
             report.Amounts = amounts;

@@ -20,7 +20,7 @@ namespace eFiscalTray
        
         /// <summary>
         /// Builds the data sets for one report: type is matched exactly against "Presjek stanja",
-        /// "Periodični izvještaj" or "Kraj dana", and any other value leaves dcg empty. Company
+        /// "Periodični izvještaj" or "Kraj dana", and any other value leaves requests empty. Company
         /// header, tax rows, payment rows, invoice counts and cash position are filled in that
         /// order and bound to the report viewer at the end.
         /// </summary>
@@ -291,7 +291,7 @@ namespace eFiscalTray
             newRow.SetField(ds._StanjaPresjek.VrijemeColumn, DateTime.Now.ToString("HH:mm:ss"));
             newRow.SetField(ds._StanjaPresjek.OperatorColumn, defOper);
 
-            var dcg = new List<FiscalRequest>();
+            var requests = new List<FiscalRequest>();
             var errors = App.errors;
             // For the two mOPERA_FCDC types, an admin gets a message and no report is built.
             if (App.appType == App.AppType.mOPERA_FCDC || App.appType == App.AppType.mOPERA_FCDC_TOPOL)
@@ -322,7 +322,7 @@ namespace eFiscalTray
 
                     // Only fiscalized requests count: FIC and IKOF must both be set, and requests
                     // whose ORG is in App.errors are left out.
-                    dcg = fisContext.fiscRequests
+                    requests = fisContext.fiscRequests
                         .Where(x => x.FIC != null
                         && (x.ORG == null || !errors.Contains(x.ORG))
                         && x.IKOF != null
@@ -340,7 +340,7 @@ namespace eFiscalTray
                 {
                     dateFrom = dtpPocetniDatum.Value.Date;
                     dateTo = dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1);
-                    dcg = fisContext.fiscRequests
+                    requests = fisContext.fiscRequests
                         .Where(x => x.FIC != null
                         && (x.ORG == null || !errors.Contains(x.ORG))
                          && x.IKOF != null
@@ -353,8 +353,8 @@ namespace eFiscalTray
                     newRow.SetField(ds._StanjaPresjek.OdColumn, dtpPocetniDatum.Value.ToString("dd.MM.yyyy"));
                     newRow.SetField(ds._StanjaPresjek.DoColumn, dtpKrajnjiDatum.Value.ToString("dd.MM.yyyy."));
                     // INVNO is nullable: a period with no invoices gets no invoice numbers.
-                    newRow.SetField(ds._StanjaPresjek.RacunOdColumn, dcg.Min(x => x.INVNO).ToString());
-                    newRow.SetField(ds._StanjaPresjek.RacunDoColumn, dcg.Max(x => x.INVNO).ToString());
+                    newRow.SetField(ds._StanjaPresjek.RacunOdColumn, requests.Min(x => x.INVNO).ToString());
+                    newRow.SetField(ds._StanjaPresjek.RacunDoColumn, requests.Max(x => x.INVNO).ToString());
 
                 }
                 else if (type == "Kraj dana")
@@ -365,7 +365,7 @@ namespace eFiscalTray
 
                     // The end-of-day query does not use the App.errors filter applied by the other
                     // two types.
-                    dcg = fisContext.fiscRequests.OrderByDescending(x => x.DATUM)
+                    requests = fisContext.fiscRequests.OrderByDescending(x => x.DATUM)
                         .Where(x => x.FIC != null && x.IKOF != null &&
                         x.ENUCODE == enuCode &&
                         DbFunctions.TruncateTime(x.DATUM_RACUNA) == dtpDatumKrajDana.Value.Date
@@ -406,7 +406,7 @@ namespace eFiscalTray
                     // A device code containing "+" is always excluded, subsequent requests are
                     // left out, and the lower bound is strict, so an invoice stamped exactly at
                     // dateFrom is not counted.
-                    dcg = fisContext.fiscRequests.Where(x => (x.ORG == null || !errors.Contains(x.ORG))
+                    requests = fisContext.fiscRequests.Where(x => (x.ORG == null || !errors.Contains(x.ORG))
                         && (x.SUBSEQUENT == false || x.SUBSEQUENT == null)
                         && x.IKOF != null
                     && !x.ENUCODE.Contains("+") && (enuCode == "Svi ENU" || ((adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode && !x.ENUCODE.Contains("+")) || (!admin && x.ENUCODE == enuCode))) && x.DATUM_RACUNA > dateFrom && x.DATUM_RACUNA <= dateTo).ToList();
@@ -429,7 +429,7 @@ namespace eFiscalTray
                     }
                     // With cbxMicrosSales checked, only requests with IND "M" are kept; unchecked,
                     // the IND filter is off.
-                    dcg = fisContext.fiscRequests.Where(x => (x.ORG == null || !errors.Contains(x.ORG))
+                    requests = fisContext.fiscRequests.Where(x => (x.ORG == null || !errors.Contains(x.ORG))
                        && (x.SUBSEQUENT == false || x.SUBSEQUENT == null)
                          && x.IKOF != null
                           && ((cbxMicrosSales.Checked && x.IND == "M") || (!cbxMicrosSales.Checked && true))
@@ -438,8 +438,8 @@ namespace eFiscalTray
                     newRow.SetField(ds._StanjaPresjek.OdColumn, dtpPocetniDatum.Value.ToString("dd.MM.yyyy"));
                     newRow.SetField(ds._StanjaPresjek.DoColumn, dtpKrajnjiDatum.Value.ToString("dd.MM.yyyy."));
                     // INVNO is nullable: a period with no invoices gets no invoice numbers.
-                    newRow.SetField(ds._StanjaPresjek.RacunOdColumn, dcg.Min(x => x.INVNO).ToString());
-                    newRow.SetField(ds._StanjaPresjek.RacunDoColumn, dcg.Max(x => x.INVNO).ToString());
+                    newRow.SetField(ds._StanjaPresjek.RacunOdColumn, requests.Min(x => x.INVNO).ToString());
+                    newRow.SetField(ds._StanjaPresjek.RacunDoColumn, requests.Max(x => x.INVNO).ToString());
                 }
                 else if (type == "Kraj dana")
                 {
@@ -455,7 +455,7 @@ namespace eFiscalTray
                     }
 
 
-                    dcg = fisContext.fiscRequests.Where(x => (x.ORG == null || !errors.Contains(x.ORG))
+                    requests = fisContext.fiscRequests.Where(x => (x.ORG == null || !errors.Contains(x.ORG))
                     && (x.SUBSEQUENT == false || x.SUBSEQUENT == null)
                     && x.IKOF != null
                     && ((cbxMicrosSales.Checked && x.IND == "M") || (!cbxMicrosSales.Checked && true))
@@ -480,16 +480,16 @@ namespace eFiscalTray
 
             // A request missing INVTYPE or SUBSEQUENT is completed by Micros.UpdateColumns, and
             // the list is then read again through a new context so the filled values are used.
-            if (dcg.Any(a => a.INVTYPE == null || !a.SUBSEQUENT.HasValue))
+            if (requests.Any(a => a.INVTYPE == null || !a.SUBSEQUENT.HasValue))
             {
-                Micros.UpdateColumns(dcg.Where(a => a.INVTYPE == null || !a.SUBSEQUENT.HasValue));
+                Micros.UpdateColumns(requests.Where(a => a.INVTYPE == null || !a.SUBSEQUENT.HasValue));
 
                 fisContext = new FiscalContext(false);
                 if (type == "Presjek stanja")
                 {
                     // The re-read needs SUBSEQUENT to be false, since null should now be filled,
                     // and takes the devices and the times (dateFrom, dateTo) of the first read.
-                    dcg = fisContext.fiscRequests
+                    requests = fisContext.fiscRequests
                         .Where(x => (x.ORG == null || !errors.Contains(x.ORG)) && x.SUBSEQUENT == false && x.IKOF != null
                         && (enuCode == "Svi ENU" && !x.ENUCODE.Contains("+") || adminEnu && x.ENUCODE == enuCode || (adminOrg && x.ORGJEDCODE == enuCode && !x.ENUCODE.Contains("+")) || (!admin && x.ENUCODE == enuCode)) &&
                         x.DATUM_RACUNA > dateFrom && x.DATUM_RACUNA <= dateTo
@@ -502,7 +502,7 @@ namespace eFiscalTray
                 }
                 else if (type == "Periodični izvještaj")
                 {
-                    dcg = fisContext.fiscRequests
+                    requests = fisContext.fiscRequests
                         .Where(x => (x.ORG == null || !errors.Contains(x.ORG)) && x.SUBSEQUENT == false && x.IKOF != null
                          && ((cbxMicrosSales.Checked && x.IND == "M") || (!cbxMicrosSales.Checked && true))
                         && (enuCode == "Svi ENU" && !x.ENUCODE.Contains("+") || adminEnu && x.ENUCODE == enuCode || (adminOrg && x.ORGJEDCODE == enuCode && !x.ENUCODE.Contains("+")) || (!admin && x.ENUCODE == enuCode))
@@ -513,13 +513,13 @@ namespace eFiscalTray
 
                     newRow.SetField(ds._StanjaPresjek.OdColumn, dtpPocetniDatum.Value.ToString("dd.MM.yyyy"));
                     newRow.SetField(ds._StanjaPresjek.DoColumn, dtpKrajnjiDatum.Value.ToString("dd.MM.yyyy"));
-                    newRow.SetField(ds._StanjaPresjek.RacunOdColumn, dcg.Min(x => x.INVNO).ToString());
-                    newRow.SetField(ds._StanjaPresjek.RacunDoColumn, dcg.Max(x => x.INVNO).ToString());
+                    newRow.SetField(ds._StanjaPresjek.RacunOdColumn, requests.Min(x => x.INVNO).ToString());
+                    newRow.SetField(ds._StanjaPresjek.RacunDoColumn, requests.Max(x => x.INVNO).ToString());
                 }
                 else if (type == "Kraj dana")
                 {
 
-                    dcg = fisContext.fiscRequests
+                    requests = fisContext.fiscRequests
                         .Where(x => (x.ORG == null || !errors.Contains(x.ORG)) && x.SUBSEQUENT == false && x.IKOF != null
                          && ((cbxMicrosSales.Checked && x.IND == "M") || (!cbxMicrosSales.Checked && true))
                         && (enuCode == "Svi ENU" && !x.ENUCODE.Contains("+") || adminEnu && x.ENUCODE == enuCode || (adminOrg && x.ORGJEDCODE == enuCode && !x.ENUCODE.Contains("+")) || (!admin && x.ENUCODE == enuCode))
@@ -545,9 +545,9 @@ namespace eFiscalTray
             var reportData = new ReportData();
             // ReportData computes the tax, payment and invoice-group totals that the sections
             // below read; dateFrom and dateTo must already hold the chosen range.
-            reportData.SetReportData(dateFrom, dateTo, enuCode, dcg);
+            reportData.SetReportData(dateFrom, dateTo, enuCode, requests);
 
-            var taxO = reportData.taxExempt;
+            var taxExempt = reportData.taxExempt;
 
             App.Log("start", "repots");
 
@@ -559,23 +559,23 @@ namespace eFiscalTray
 
             // Exempt turnover gets a row of its own with zero tax, and base, total base and net
             // all equal to the exempt amount.
-            if (taxO != 0)
+            if (taxExempt != 0)
             {
                 var dPD = poreziPl.Porezi.Rows.Add();
                 dPD.SetField(poreziPl.Porezi.IznosColumn, 0);
                 dPD.SetField(poreziPl.Porezi.StopaColumn, "Oslobodjeni promet");
                 dPD.SetField(poreziPl.Porezi.UkupnoColumn, 0);
-                dPD.SetField(poreziPl.Porezi.OsnovicaColumn, taxO);
-                dPD.SetField(poreziPl.Porezi.OsnovicaUkupnoColumn, taxO);
-                dPD.SetField(poreziPl.Porezi.NetoColumn, taxO);
+                dPD.SetField(poreziPl.Porezi.OsnovicaColumn, taxExempt);
+                dPD.SetField(poreziPl.Porezi.OsnovicaUkupnoColumn, taxExempt);
+                dPD.SetField(poreziPl.Porezi.NetoColumn, taxExempt);
             }
-            // SUMMARY requests are left out of the amount and tax totals but stay in dcg for the
+            // SUMMARY requests are left out of the amount and tax totals but stay in requests for the
             // per-rate checks and the cash sums.
-            var reports = dcg.Where(a => a.INVTYPE != "SUMMARY").ToList();
+            var reports = requests.Where(a => a.INVTYPE != "SUMMARY").ToList();
 
             // A rate row is added only when some request has tax at that rate and both the base
             // and the tax from ReportData are non-zero.
-            if (!dcg.All(a => a.TAX_A == 0))
+            if (!requests.All(a => a.TAX_A == 0))
             {
                 var osnovica = reportData.taxABase;
                 // OsnovicaUkupno and Ukupno are totals over all rates and repeat on every rate
@@ -597,7 +597,7 @@ namespace eFiscalTray
                     newPRow.SetField(poreziPl.Porezi.NetoColumn, osnovicaUkupno - ukupno);
                 }
             }
-            if (!dcg.All(a => a.TAX_D == 0))
+            if (!requests.All(a => a.TAX_D == 0))
             {
                 var osnovica = reportData.taxDBase;
                 var osnovicaUkupno = reports.Select(a => a.AMOUNT).DefaultIfEmpty(0).Sum();
@@ -617,7 +617,7 @@ namespace eFiscalTray
                     newPRow.SetField(poreziPl.Porezi.NetoColumn, osnovicaUkupno - ukupno);
                 }
             }
-            if (!dcg.All(a => a.TAX_B == 0))
+            if (!requests.All(a => a.TAX_B == 0))
             {
                 var osnovica = reportData.taxBBase;
                 var osnovicaUkupno = reports.Select(a => a.AMOUNT).DefaultIfEmpty(0).Sum();
@@ -639,7 +639,7 @@ namespace eFiscalTray
             }
             // The 0% row depends on TAX_C_BASE, not on TAX_C, and needs only a non-zero base,
             // because its tax is expected to be zero.
-            if (!dcg.All(a => a.TAX_C_BASE == 0))
+            if (!requests.All(a => a.TAX_C_BASE == 0))
             {
                 var osnovica = reportData.taxCBase;
                 var osnovicaUkupno = reports.Select(a => a.AMOUNT).DefaultIfEmpty(0).Sum();
@@ -667,7 +667,7 @@ namespace eFiscalTray
             // Collects only the non-cash methods that count toward "Bezgotovinski promet":
             // transfer, advance, room-charge order and other. Card and open-table order are not
             // added.
-            var totalXml = decimal.Zero;
+            var nonCashTotal = decimal.Zero;
             #region Get Payment data
             if (reportData.paymentCA != 0)
             {
@@ -697,7 +697,7 @@ namespace eFiscalTray
 
                 if (payMethodTypeCL.Amt != 0)
                     payments.Add(payMethodTypeCL);
-                totalXml += payMethodTypeCL.Amt;
+                nonCashTotal += payMethodTypeCL.Amt;
             }
             if (reportData.paymentAD != 0)
             {
@@ -707,7 +707,7 @@ namespace eFiscalTray
 
                 if (payMethodTypeAD.Amt != 0)
                     payments.Add(payMethodTypeAD);
-                totalXml += payMethodTypeAD.Amt;
+                nonCashTotal += payMethodTypeAD.Amt;
             }
             //POS:ORDER
             if (reportData.paymentRC != 0)
@@ -721,7 +721,7 @@ namespace eFiscalTray
 
                 if (payMethodTypeRC.Amt != 0)
                     payments.Add(payMethodTypeRC);
-                totalXml += payMethodTypeRC.Amt;
+                nonCashTotal += payMethodTypeRC.Amt;
             }
             if (reportData.paymentOR != 0)
             {
@@ -743,7 +743,7 @@ namespace eFiscalTray
 
                 if (payMethodTypeOT.Amt != 0)
                     payments.Add(payMethodTypeOT);
-                totalXml += payMethodTypeOT.Amt;
+                nonCashTotal += payMethodTypeOT.Amt;
             }
             #endregion
             App.Log("start", "repots");
@@ -784,41 +784,41 @@ namespace eFiscalTray
 
             // Three fixed rows are always added (corrective, offline and order invoices), even
             // when their counts are zero.
-            var raccs = new Racuni();
-            var newRak = raccs._Racuni.Rows.Add();
-            newRak.SetField(raccs._Racuni.OpisColumn, "Računi sa korekcijom");
-            newRak.SetField(raccs._Racuni.UkupanBrojColumn, reportData.correctiveCount);
-            newRak.SetField(raccs._Racuni.UkupanPrometColumn, reportData.correctiveAmount);
-            newRak.SetField(raccs._Racuni.UkupanPorezColumn, reportData.correctiveTax);
+            var racuni = new Racuni();
+            var correctiveRow = racuni._Racuni.Rows.Add();
+            correctiveRow.SetField(racuni._Racuni.OpisColumn, "Računi sa korekcijom");
+            correctiveRow.SetField(racuni._Racuni.UkupanBrojColumn, reportData.correctiveCount);
+            correctiveRow.SetField(racuni._Racuni.UkupanPrometColumn, reportData.correctiveAmount);
+            correctiveRow.SetField(racuni._Racuni.UkupanPorezColumn, reportData.correctiveTax);
 
-            var newOrRac = raccs._Racuni.Rows.Add();
-            newOrRac.SetField(raccs._Racuni.OpisColumn, "Računi u offline režimu rada");
-            newOrRac.SetField(raccs._Racuni.UkupanBrojColumn, reportData.offlineCount);
-            newOrRac.SetField(raccs._Racuni.UkupanPrometColumn, reportData.offlineAmount);
-            newOrRac.SetField(raccs._Racuni.UkupanPorezColumn, reportData.offlineTax);
+            var offlineRow = racuni._Racuni.Rows.Add();
+            offlineRow.SetField(racuni._Racuni.OpisColumn, "Računi u offline režimu rada");
+            offlineRow.SetField(racuni._Racuni.UkupanBrojColumn, reportData.offlineCount);
+            offlineRow.SetField(racuni._Racuni.UkupanPrometColumn, reportData.offlineAmount);
+            offlineRow.SetField(racuni._Racuni.UkupanPorezColumn, reportData.offlineTax);
 
-            var newORRac = raccs._Racuni.Rows.Add();
-            newORRac.SetField(raccs._Racuni.OpisColumn, "Računi \"order\"");
-            newORRac.SetField(raccs._Racuni.UkupanBrojColumn, reportData.orderCount);
-            newORRac.SetField(raccs._Racuni.UkupanPrometColumn, reportData.orderAmount);
-            newORRac.SetField(raccs._Racuni.UkupanPorezColumn, reportData.orderTax);
+            var orderRow = racuni._Racuni.Rows.Add();
+            orderRow.SetField(racuni._Racuni.OpisColumn, "Računi \"order\"");
+            orderRow.SetField(racuni._Racuni.UkupanBrojColumn, reportData.orderCount);
+            orderRow.SetField(racuni._Racuni.UkupanPrometColumn, reportData.orderAmount);
+            orderRow.SetField(racuni._Racuni.UkupanPorezColumn, reportData.orderTax);
 
             var gotovina = new KalkulacijaGotovine();
 
             // Cash-register requests are matched on the chosen enuCode, so deposits and
             // withdrawals come from the device the report is for.
             var enu = enuCode;
-            var reportsValues = dcg.Select(a => a.PAYMENT_CASH + a.PAYMENT_CC).DefaultIfEmpty(0).Sum();
+            var reportsValues = requests.Select(a => a.PAYMENT_CASH + a.PAYMENT_CC).DefaultIfEmpty(0).Sum();
             // cashSum is nullable; if any CASH is null the sum skips it, and .Value below requires
             // the result to be non-null.
-            var cashSum = dcg.Select(a => a.CASH).DefaultIfEmpty(0).Sum();
+            var cashSum = requests.Select(a => a.CASH).DefaultIfEmpty(0).Sum();
 
-            var restSum = payments.Sum(a => a.Amt);
+            var totalTurnover = payments.Sum(a => a.Amt);
 
-            var totalPayments = payments.Where(a => a.Type == PaymentMethodTypeSType.CARD).Sum(a => a.Amt);
+            var cardTotal = payments.Where(a => a.Type == PaymentMethodTypeSType.CARD).Sum(a => a.Amt);
             // Builds a query only; it runs separately for the deposit and the withdrawals, each
             // limited by date to the report range.
-            var lastCloseDay = fisContext.fiscRequests.OrderByDescending(x => x.DATUM).Where(x => x.FCDC != null
+            var cashDepositRequests = fisContext.fiscRequests.OrderByDescending(x => x.DATUM).Where(x => x.FCDC != null
             && x.ENUCODE == enu &&
                    DbFunctions.TruncateTime(x.DATUM) >= DbFunctions.TruncateTime(dateFrom.Date) &&
                    DbFunctions.TruncateTime(x.DATUM) <= DbFunctions.TruncateTime(dateTo.Date)
@@ -826,11 +826,11 @@ namespace eFiscalTray
              );
 
             // Only the latest initial deposit in the range counts, chosen by highest ID.
-            var depositRequest = lastCloseDay.Where(x => x.REQUEST_TYPE == "RegisterCashDepositInitial")
+            var depositRequest = cashDepositRequests.Where(x => x.REQUEST_TYPE == "RegisterCashDepositInitial")
                .OrderByDescending(x => x.ID)
                .FirstOrDefault();
 
-            var depositWithdrawRequest = lastCloseDay
+            var depositWithdrawRequest = cashDepositRequests
                    .Where(x => x.REQUEST_TYPE == "RegisterCashDepositWithdraw")
                    .OrderByDescending(x => x.ID)
                     .ToList();
@@ -842,17 +842,17 @@ namespace eFiscalTray
             var withdrawDeposit = depositWithdrawRequest != null ? depositWithdrawRequest.Sum(x => x.AMOUNT).GetValueOrDefault() : 0;
             // Cash in the device is initial deposit plus cash taken minus withdrawals; for
             // example, 100 + 450 − 200 gives 350. A null AMOUNT on the deposit makes .Value throw.
-            var deposit = inicDeposit.Value + cashSum.Value - withdrawDeposit;
+            var cashInEnu = inicDeposit.Value + cashSum.Value - withdrawDeposit;
 
             var fieldValues = new Dictionary<string, decimal>();
             // Keys are the printed labels of the cash section, and the rows appear in the order
             // they are added here.
             fieldValues.Add("Inicijalni gotovinski depozit:", inicDeposit.Value);
-            fieldValues.Add("Ukupan promet:", restSum);
-            fieldValues.Add("Bezgotovinski promet:", totalXml);
-            fieldValues.Add("Kartica:", totalPayments);
+            fieldValues.Add("Ukupan promet:", totalTurnover);
+            fieldValues.Add("Bezgotovinski promet:", nonCashTotal);
+            fieldValues.Add("Kartica:", cardTotal);
             fieldValues.Add("Isplata gotovine:", withdrawDeposit);
-            fieldValues.Add("Gotovina u ENU:", deposit);
+            fieldValues.Add("Gotovina u ENU:", cashInEnu);
             foreach (var newParameter in fieldValues)
             {
                 var newRa = gotovina._KalkulacijaGotovine.Rows.Add();
@@ -868,7 +868,7 @@ namespace eFiscalTray
             crRprt.Subreports["Porezi.rpt"].SetDataSource(poreziPl);
             crRprt.Subreports["PoreziRC.rpt"].SetDataSource(poreziRC);
             crRprt.Subreports["Placanja.rpt"].SetDataSource(tipoviPlacanja);
-            crRprt.Subreports["RacuniPresjek.rpt"].SetDataSource(raccs);
+            crRprt.Subreports["RacuniPresjek.rpt"].SetDataSource(racuni);
             crRprt.Subreports["GotovinaKalkulacija.rpt"].SetDataSource(gotovina);
             // poreziRC is never filled in this method, so the room-charge section is always
             // hidden.

@@ -17,7 +17,7 @@ namespace eFiscalTray
         private void IzvjestajXYZReportDataFE(string type)
         {
             int reportType = -1;
-            int emuType = -1;
+            int sign = -1;
             FiscalContext db = new FiscalContext(true);
 
             int? enu_id = App.id;
@@ -67,9 +67,9 @@ namespace eFiscalTray
                 try
                 {
                     firma = settings.Where(a => a.KEY == "Company" && a.ENU == enu_id).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "Company" && a.ENU == enu_id).FirstOrDefault().VALUE;
-                    string owner = settings.Where(a => a.KEY == "Town" && a.ENU == enu_id).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "Town" && a.ENU == enu_id).FirstOrDefault().VALUE;
+                    string town = settings.Where(a => a.KEY == "Town" && a.ENU == enu_id).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "Town" && a.ENU == enu_id).FirstOrDefault().VALUE;
                     string address = settings.Where(a => a.KEY == "Address" && a.ENU == enu_id).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "Address" && a.ENU == enu_id).FirstOrDefault().VALUE;
-                    tacnaAdresaFirma = owner + ", " + address;
+                    tacnaAdresaFirma = town + ", " + address;
                     PIBFirma = settings.Where(a => a.KEY == "IssuerTIN" && a.ENU == enu_id).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "IssuerTIN" && a.ENU == enu_id).FirstOrDefault().VALUE;
                     if (settings.Where(a => a.KEY == "BusinessUnitCode" && a.ENU == enu_id).FirstOrDefault().VALUE != null)
                     {
@@ -77,17 +77,17 @@ namespace eFiscalTray
                     }
 
                     objekat = settings.Where(a => a.KEY == "NameO" && a.ENU == enu_id).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "NameO" && a.ENU == enu_id).FirstOrDefault().VALUE;
-                    string townо = settings.Where(a => a.KEY == "TownO" && a.ENU == enu_id).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "TownO" && a.ENU == enu_id).FirstOrDefault().VALUE;
+                    string townO = settings.Where(a => a.KEY == "TownO" && a.ENU == enu_id).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "TownO" && a.ENU == enu_id).FirstOrDefault().VALUE;
                     string addressO = settings.Where(a => a.KEY == "AddressO" && a.ENU == enu_id).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "AddressO" && a.ENU == enu_id).FirstOrDefault().VALUE;
-                    tacnaAdresaObjekat = townо + ", " + addressO;
+                    tacnaAdresaObjekat = townO + ", " + addressO;
                 }
                 catch (Exception)
                 {
                     int enu = enuLista.FirstOrDefault().ID;
                     firma = settings.Where(a => a.KEY == "Company" && a.TYPE == "ENU" && a.ENU == enu).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "Company" && a.TYPE == "ENU" && a.ENU == enu).FirstOrDefault().VALUE;
-                    string owner = settings.Where(a => a.KEY == "Town" && a.TYPE == "ENU" && a.ENU == enu).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "Town" && a.TYPE == "ENU" && a.ENU == enu).FirstOrDefault().VALUE;
+                    string town = settings.Where(a => a.KEY == "Town" && a.TYPE == "ENU" && a.ENU == enu).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "Town" && a.TYPE == "ENU" && a.ENU == enu).FirstOrDefault().VALUE;
                     string address = settings.Where(a => a.KEY == "Address" && a.TYPE == "ENU" && a.ENU == enu).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "Address" && a.TYPE == "ENU" && a.ENU == enu).FirstOrDefault().VALUE;
-                    tacnaAdresaFirma = owner + ", " + address;
+                    tacnaAdresaFirma = town + ", " + address;
                     PIBFirma = settings.Where(a => a.KEY == "IssuerTIN" && a.TYPE == "ENU" && a.ENU == enu).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "IssuerTIN" && a.TYPE == "ENU" && a.ENU == enu).FirstOrDefault().VALUE;
                     if (settings.Where(a => a.KEY == "BusinessUnitCode" && a.TYPE == "ENU" && a.ENU == enu).FirstOrDefault().VALUE != null)
                     {
@@ -95,9 +95,9 @@ namespace eFiscalTray
                     }
 
                     objekat = settings.Where(a => a.KEY == "NameO" && a.TYPE == "Objekat" && a.ENU == enu).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "NameO" && a.TYPE == "Objekat" && a.ENU == enu).FirstOrDefault().VALUE;
-                    string townо = settings.Where(a => a.KEY == "TownO" && a.TYPE == "Objekat" && a.ENU == enu).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "TownO" && a.TYPE == "Objekat" && a.ENU == enu).FirstOrDefault().VALUE;
+                    string townO = settings.Where(a => a.KEY == "TownO" && a.TYPE == "Objekat" && a.ENU == enu).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "TownO" && a.TYPE == "Objekat" && a.ENU == enu).FirstOrDefault().VALUE;
                     string addressO = settings.Where(a => a.KEY == "AddressO" && a.TYPE == "Objekat" && a.ENU == enu).FirstOrDefault().VALUE == null ? "" : settings.Where(a => a.KEY == "AddressO" && a.TYPE == "Objekat" && a.ENU == enu).FirstOrDefault().VALUE;
-                    tacnaAdresaObjekat = townо + ", " + addressO;
+                    tacnaAdresaObjekat = townO + ", " + addressO;
                 }
             }
 
@@ -198,14 +198,14 @@ namespace eFiscalTray
                 db = new FiscalContext(false);
                 // The recovery window starts after the day before the report start, so it covers
                 // from the start date onward.
-                DateTime monthAgo = from.AddDays(-1);
+                DateTime dayBefore = from.AddDays(-1);
                 //Recovery
-                if (db.fiscRequests.Any(a => DbFunctions.TruncateTime(a.DATUM) > monthAgo && a.IKOF != null && (a.INVTYPE == null || a.SUBSEQUENT == null) && a.AMOUNT != 0 && a.ENUCODE == enuCode))
+                if (db.fiscRequests.Any(a => DbFunctions.TruncateTime(a.DATUM) > dayBefore && a.IKOF != null && (a.INVTYPE == null || a.SUBSEQUENT == null) && a.AMOUNT != 0 && a.ENUCODE == enuCode))
                 {
                     XmlSerializer xml = new XmlSerializer(typeof(RegisterInvoiceRequest));
                     // Newest rows are processed first. Each row is stored on its own, so a failure
                     // partway leaves earlier rows repaired.
-                    List<FiscalRequest> requests = db.fiscRequests.Where(a => DbFunctions.TruncateTime(a.DATUM) > monthAgo && a.IKOF != null && a.AMOUNT != 0 && a.ENUCODE == enuCode && (a.INVTYPE == null || a.SUBSEQUENT == null) && db.fiscRequests.Any(b => b.IKOF == a.IKOF && b.FIC != null)).OrderByDescending(a => a.DATUM).ToList();
+                    List<FiscalRequest> requests = db.fiscRequests.Where(a => DbFunctions.TruncateTime(a.DATUM) > dayBefore && a.IKOF != null && a.AMOUNT != 0 && a.ENUCODE == enuCode && (a.INVTYPE == null || a.SUBSEQUENT == null) && db.fiscRequests.Any(b => b.IKOF == a.IKOF && b.FIC != null)).OrderByDescending(a => a.DATUM).ToList();
                     if (requests.Any())
                     {
                         foreach (FiscalRequest r in requests)
@@ -271,11 +271,11 @@ namespace eFiscalTray
 
                                 // This correction counts as itself, its CORRECTIVE_REF may be unsaved.
                                 decimal? alreadyCorrected = (db.fiscRequests.Where(a => a.CORRECTIVE_REF == r.CORRECTIVE_REF && a.FIC != null && a.ID != r.ID).Sum(a => a.AMOUNT) ?? 0) + (r.FIC != null ? r.AMOUNT : 0);
-                                // emuType stays -1 in this method, so the target is the original
+                                // sign stays -1 in this method, so the target is the original
                                 // amount negated: an original of 50.00 gives -50.00, and negative
                                 // corrections summing to -50.00 mark the original as fully
                                 // corrected.
-                                decimal? toBeCorrected = db.fiscRequests.Where(a => a.IKOF == r.CORRECTIVE_REF && a.FIC != null).FirstOrDefault().AMOUNT * emuType;
+                                decimal? toBeCorrected = db.fiscRequests.Where(a => a.IKOF == r.CORRECTIVE_REF && a.FIC != null).FirstOrDefault().AMOUNT * sign;
                                 if (alreadyCorrected == toBeCorrected)
                                 {
                                     // This change is made on a tracked entity of the same context
@@ -619,23 +619,23 @@ namespace eFiscalTray
             decimal orderAmount = reportData.orderAmount;
             decimal orderTax = reportData.orderTax;
 
-            DataRow dadCorrective = dsRacuni._Racuni.Rows.Add();
-            dadCorrective.SetField(dsRacuni._Racuni.OpisColumn, "Računi sa korekcijom");
-            dadCorrective.SetField(dsRacuni._Racuni.UkupanBrojColumn, correctiveCount);
-            dadCorrective.SetField(dsRacuni._Racuni.UkupanPrometColumn, correctiveAmount);
-            dadCorrective.SetField(dsRacuni._Racuni.UkupanPorezColumn, correctiveTax);
+            DataRow correctiveRow = dsRacuni._Racuni.Rows.Add();
+            correctiveRow.SetField(dsRacuni._Racuni.OpisColumn, "Računi sa korekcijom");
+            correctiveRow.SetField(dsRacuni._Racuni.UkupanBrojColumn, correctiveCount);
+            correctiveRow.SetField(dsRacuni._Racuni.UkupanPrometColumn, correctiveAmount);
+            correctiveRow.SetField(dsRacuni._Racuni.UkupanPorezColumn, correctiveTax);
 
-            DataRow dadOffline = dsRacuni._Racuni.Rows.Add();
-            dadOffline.SetField(dsRacuni._Racuni.OpisColumn, "Računi u offline režimu rada");
-            dadOffline.SetField(dsRacuni._Racuni.UkupanBrojColumn, offlineCount);
-            dadOffline.SetField(dsRacuni._Racuni.UkupanPrometColumn, offlineAmount);
-            dadOffline.SetField(dsRacuni._Racuni.UkupanPorezColumn, offlineTax);
+            DataRow offlineRow = dsRacuni._Racuni.Rows.Add();
+            offlineRow.SetField(dsRacuni._Racuni.OpisColumn, "Računi u offline režimu rada");
+            offlineRow.SetField(dsRacuni._Racuni.UkupanBrojColumn, offlineCount);
+            offlineRow.SetField(dsRacuni._Racuni.UkupanPrometColumn, offlineAmount);
+            offlineRow.SetField(dsRacuni._Racuni.UkupanPorezColumn, offlineTax);
 
-            DataRow dadOrder = dsRacuni._Racuni.Rows.Add();
-            dadOrder.SetField(dsRacuni._Racuni.OpisColumn, "Računi \"order\"");
-            dadOrder.SetField(dsRacuni._Racuni.UkupanBrojColumn, orderCount);
-            dadOrder.SetField(dsRacuni._Racuni.UkupanPrometColumn, orderAmount);
-            dadOrder.SetField(dsRacuni._Racuni.UkupanPorezColumn, orderTax);
+            DataRow orderRow = dsRacuni._Racuni.Rows.Add();
+            orderRow.SetField(dsRacuni._Racuni.OpisColumn, "Računi \"order\"");
+            orderRow.SetField(dsRacuni._Racuni.UkupanBrojColumn, orderCount);
+            orderRow.SetField(dsRacuni._Racuni.UkupanPrometColumn, orderAmount);
+            orderRow.SetField(dsRacuni._Racuni.UkupanPorezColumn, orderTax);
 
             #endregion
 
