@@ -60,7 +60,7 @@ namespace eFiscalTray
             // The ENU filter is evaluated in the database: "Svi ENU" matches every device, an ENU
             // admin matches the exact ENU code, an org admin matches the unit code while excluding
             // combined ENU codes containing "+", and a non-admin matches only its own ENU code.
-            var req = context.fiscRequests.Where(x => !errors.Contains(x.ORG) && x.IKOF != null && x.FIC != null &&
+            var requests = context.fiscRequests.Where(x => !errors.Contains(x.ORG) && x.IKOF != null && x.FIC != null &&
                 (enuCode == "Svi ENU" || (adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode && !x.ENUCODE.Contains("+")) || (!admin && x.ENUCODE == enuCode)) &&
             DbFunctions.TruncateTime(x.DATUM) >= dtpPocetniDatum.Value.Date && DbFunctions.TruncateTime(x.DATUM) <= dtpKrajnjiDatum.Value.Date).ToList();
 
@@ -94,7 +94,7 @@ namespace eFiscalTray
                 worksheet.Cell(i, 21).Value = "15% Tax";
                 worksheet.Cell(i, 22).Value = "Revenue centar";
 
-                foreach (var item in req)
+                foreach (var item in requests)
                 {
                     i++;
                     // Only Opera-origin rows (IND "O") that are not ORDER rows have their stored
@@ -104,13 +104,13 @@ namespace eFiscalTray
                     {
                         XmlSerializer ser = new XmlSerializer(typeof(RegisterInvoiceRequest));
                         TextReader reader = new StringReader(item.REQUEST);
-                        RegisterInvoiceRequest req1 = (RegisterInvoiceRequest)ser.Deserialize(reader);
+                        RegisterInvoiceRequest request = (RegisterInvoiceRequest)ser.Deserialize(reader);
                         // When no operator in App.operators has the request's operator code, the
                         // raw code is written instead of a name.
-                        worksheet.Cell(i, 11).Value = (App.operators.Where(a => a.KOD_OPERATORA == req1.Invoice.OperatorCode).FirstOrDefault() == null) ? req1.Invoice.OperatorCode : App.operators.Where(a => a.KOD_OPERATORA == req1.Invoice.OperatorCode).FirstOrDefault().IME_I_PREZIME;
-                        if (req1.Invoice.Buyer != null)
+                        worksheet.Cell(i, 11).Value = (App.operators.Where(a => a.KOD_OPERATORA == request.Invoice.OperatorCode).FirstOrDefault() == null) ? request.Invoice.OperatorCode : App.operators.Where(a => a.KOD_OPERATORA == request.Invoice.OperatorCode).FirstOrDefault().IME_I_PREZIME;
+                        if (request.Invoice.Buyer != null)
                         {
-                            worksheet.Cell(i, 12).Value = req1.Invoice.Buyer.Name;
+                            worksheet.Cell(i, 12).Value = request.Invoice.Buyer.Name;
                         }
                     }
                     else if (item.STORNO_REF != null && item.STORNO_REF.Contains("ORDER") && item.TABLE_NUMBER != null && item.TABLE_NUMBER.Contains("ROOM"))

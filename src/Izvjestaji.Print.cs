@@ -98,15 +98,15 @@ namespace eFiscalTray
             CultureInfo ci = new CultureInfo("en-US");
             System.Threading.Thread.CurrentThread.CurrentCulture = ci;
 
-            FiscalContext response = new FiscalContext(false, false);
+            FiscalContext context = new FiscalContext(false, false);
 
             List<FiscalMisc> obroci;
 
             DateTime krajnjiDatum = dtpKrajnjiDatum.Value.Date;
             // The upper bound is one day past the chosen end date and inclusive. For an end date
             // of the 10th, the bound is the 11th at 00:00, so all of the 10th is included.
-            DateTime tmp = krajnjiDatum.AddDays(1);
-            obroci = response.fiscMisc.Where(a => a.DATUM >= DbFunctions.TruncateTime(dtpPocetniDatum.Value.Date) && a.DATUM <= DbFunctions.TruncateTime(tmp) && a.TYPE == "U").ToList();
+            DateTime dayAfterEnd = krajnjiDatum.AddDays(1);
+            obroci = context.fiscMisc.Where(a => a.DATUM >= DbFunctions.TruncateTime(dtpPocetniDatum.Value.Date) && a.DATUM <= DbFunctions.TruncateTime(dayAfterEnd) && a.TYPE == "U").ToList();
 
             // Both lunch-packet spellings group as "Lunch packet". Anything other than those and
             // "Personal meal" is written back onto the record as "Regular meal", so First() in the

@@ -86,9 +86,9 @@ namespace eFiscalTray
 
 
             // The report binds to this dataset only after every row has been added.
-            Reports.ArtikliIzvjestaj rptP = new Reports.ArtikliIzvjestaj();
-            rptP.SetDataSource(ds);
-            this.crystalReportViewer1.ReportSource = rptP;
+            Reports.ArtikliIzvjestaj report = new Reports.ArtikliIzvjestaj();
+            report.SetDataSource(ds);
+            this.crystalReportViewer1.ReportSource = report;
         }
     }
     #endregion

@@ -21,7 +21,7 @@ namespace eFiscalTray
 
             var report = new Reports.CrystalReport3();
 
-            var ReportData1 = context.fiscMisc.Where(a =>
+            var regularMeals = context.fiscMisc.Where(a =>
                  DbFunctions.TruncateTime(a.DATUM) >= dtpPocetniDatum.Value.Date &&
                  DbFunctions.TruncateTime(a.DATUM) <= dtpKrajnjiDatum.Value.Date &&
                  a.PLACEHOLDER2 != null && a.PLACEHOLDER2 == eFiscal.Shared.Models.App.hotelCode &&
@@ -36,7 +36,7 @@ namespace eFiscalTray
                 ADULTS = cl.Sum(x => x.ADULTS)
             }).OrderBy(t => t.PLACEHOLDER1);
 
-            var ReportData2 = context.fiscMisc.Where(a =>
+            var packetAndPersonalMeals = context.fiscMisc.Where(a =>
                  DbFunctions.TruncateTime(a.DATUM) >= dtpPocetniDatum.Value.Date &&
                  DbFunctions.TruncateTime(a.DATUM) <= dtpKrajnjiDatum.Value.Date &&
                  a.PLACEHOLDER2 != null && a.PLACEHOLDER2 == eFiscal.Shared.Models.App.hotelCode &&
@@ -52,10 +52,10 @@ namespace eFiscalTray
                 ADULTS = cl.Sum(x => x.ADULTS)
             }).OrderBy(t => t.PLACEHOLDER1);
 
-            List<Printing.FiscalMiscReport> l1 = new List<Printing.FiscalMiscReport>();
-            List<Printing.FiscalMiscReport> l2 = new List<Printing.FiscalMiscReport>();
-            List<Printing.FiscalMiscReport> l3 = new List<Printing.FiscalMiscReport>();
-            List<Printing.FiscalMiscReport> l4 = new List<Printing.FiscalMiscReport>();
+            List<Printing.FiscalMiscReport> header = new List<Printing.FiscalMiscReport>();
+            List<Printing.FiscalMiscReport> breakfast = new List<Printing.FiscalMiscReport>();
+            List<Printing.FiscalMiscReport> lunch = new List<Printing.FiscalMiscReport>();
+            List<Printing.FiscalMiscReport> dinner = new List<Printing.FiscalMiscReport>();
 
             var itemLoc = "A";
             var itemNum = 1;
@@ -63,126 +63,126 @@ namespace eFiscalTray
             var itemDesc = "Registracija obroka za period " + dtpPocetniDatum.Value.Date.ToString("dd-MM-yyyy") + " do " + dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1).ToString("dd-MM-yyyy");
             Printing.FiscalMiscReport lHeader = new Printing.FiscalMiscReport(itemLoc, itemNum, itemDesc, eFiscal.Shared.Models.App.hotelCode == "DRASARO" ? "DRASARO*" + eFiscal.Shared.Models.App.mealPlan : eFiscal.Shared.Models.App.hotelCode);
             
-            l1.Add(lHeader);
+            header.Add(lHeader);
 
-            var cEDoruc = ReportData1.Where(a => a.TYPE == "E" && a.PLACEHOLDER1 == "Dorucak").FirstOrDefault();
+            var cEDoruc = regularMeals.Where(a => a.TYPE == "E" && a.PLACEHOLDER1 == "Dorucak").FirstOrDefault();
             if (cEDoruc != null) {
                 var itemLoc1 = "Očekivanih gostiju";
                 var itemNum1 = (int)cEDoruc.ADULTS.Value;
                 var itemDesc1 = "Registracija obroka za period " + dtpPocetniDatum.Value.Date.ToString("dd-MM-yyyy") + " do " + dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1).ToString("dd-MM-yyyy");
                 Printing.FiscalMiscReport l5 = new Printing.FiscalMiscReport(itemLoc1, itemNum1, itemDesc1, "");
-                l2.Add(l5);
+                breakfast.Add(l5);
             }
-            var cEDoruc1 = ReportData1.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Dorucak").FirstOrDefault();
+            var cEDoruc1 = regularMeals.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Dorucak").FirstOrDefault();
             if (cEDoruc1 != null)
             {
                 var itemLoc1D = "Pansionska ishrana";
                 var itemNum1D = (int)cEDoruc1.ADULTS.Value;
                 var itemDesc1D = "Registracija obroka za period " + dtpPocetniDatum.Value.Date.ToString("dd-MM-yyyy") + " do " + dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1).ToString("dd-MM-yyyy");
                 Printing.FiscalMiscReport l5D = new Printing.FiscalMiscReport(itemLoc1D, itemNum1D, itemDesc1D, "");
-                l2.Add(l5D);
+                breakfast.Add(l5D);
             }
 
-            var cEDoruc1P = ReportData2.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Dorucak" && a.RESERVATION == "Personal meal").FirstOrDefault();
+            var cEDoruc1P = packetAndPersonalMeals.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Dorucak" && a.RESERVATION == "Personal meal").FirstOrDefault();
             if (cEDoruc1P != null)
             {
                 var itemLoc1P = "Personalna ishrana";
                 var itemNum1P = (int)cEDoruc1P.ADULTS.Value;
                 var itemDesc1P = "Registracija obroka za period " + dtpPocetniDatum.Value.Date.ToString("dd-MM-yyyy") + " do " + dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1).ToString("dd-MM-yyyy"); ;
                 Printing.FiscalMiscReport l5P = new Printing.FiscalMiscReport(itemLoc1P, itemNum1P, itemDesc1P, "");
-                l2.Add(l5P);
+                breakfast.Add(l5P);
             }
 
-            var cEDoruc1L = ReportData2.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Dorucak" && a.RESERVATION == "Lunch packet").FirstOrDefault();
+            var cEDoruc1L = packetAndPersonalMeals.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Dorucak" && a.RESERVATION == "Lunch packet").FirstOrDefault();
             if (cEDoruc1L != null)
             {
                 var itemLoc1L = "Lanč paket";
                 var itemNum1L = (int)cEDoruc1L.ADULTS.Value;
                 var itemDesc1L = "Registracija obroka za period " + dtpPocetniDatum.Value.Date.ToString("dd-MM-yyyy") + " do " + dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1).ToString("dd-MM-yyyy");
                 Printing.FiscalMiscReport l5L = new Printing.FiscalMiscReport(itemLoc1L, itemNum1L, itemDesc1L, "");
-                l2.Add(l5L);
+                breakfast.Add(l5L);
             }
 
-            var cERucak = ReportData1.Where(a => a.TYPE == "E" && a.PLACEHOLDER1 == "Rucak").FirstOrDefault();
+            var cERucak = regularMeals.Where(a => a.TYPE == "E" && a.PLACEHOLDER1 == "Rucak").FirstOrDefault();
             if (cERucak != null)
             {
                 var itemLoc2 = "Očekivanih gostiju";
                 var itemNum2 = (int)cERucak.ADULTS.Value;
                 var itemDesc2 = "Registracija obroka za period " + dtpPocetniDatum.Value.Date.ToString("dd-MM-yyyy") + " do " + dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1).ToString("dd-MM-yyyy");
                 Printing.FiscalMiscReport l6 = new Printing.FiscalMiscReport(itemLoc2, itemNum2, itemDesc2, "");
-                l3.Add(l6);
+                lunch.Add(l6);
             }
-            var cERucak1 = ReportData1.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Rucak").FirstOrDefault();
+            var cERucak1 = regularMeals.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Rucak").FirstOrDefault();
             if (cERucak1 != null)
             {
                 var itemLoc2R = "Pansionska ishrana";
                 var itemNum2R = (int)cERucak1.ADULTS.Value;
                 var itemDesc2R = "Registracija obroka za period " + dtpPocetniDatum.Value.Date.ToString("dd-MM-yyyy") + " do " + dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1).ToString("dd-MM-yyyy");
                 Printing.FiscalMiscReport l6R = new Printing.FiscalMiscReport(itemLoc2R, itemNum2R, itemDesc2R, "");
-                l3.Add(l6R);
+                lunch.Add(l6R);
             }
 
-            var cERucak1P = ReportData2.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Rucak" && a.RESERVATION == "Personal meal").FirstOrDefault();
+            var cERucak1P = packetAndPersonalMeals.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Rucak" && a.RESERVATION == "Personal meal").FirstOrDefault();
             if (cERucak1P != null)
             {
                 var itemLoc2P = "Personalna ishrana";
                 var itemNum2P = (int)cERucak1P.ADULTS.Value;
                 var itemDesc2P = "Registracija obroka za period " + dtpPocetniDatum.Value.Date.ToString("dd-MM-yyyy") + " do " + dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1).ToString("dd-MM-yyyy");
                 Printing.FiscalMiscReport l6P = new Printing.FiscalMiscReport(itemLoc2P, itemNum2P, itemDesc2P, "");
-                l3.Add(l6P);
+                lunch.Add(l6P);
             }
 
-            var cERucak1L = ReportData2.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Rucak" && a.RESERVATION == "Lunch packet").FirstOrDefault();
+            var cERucak1L = packetAndPersonalMeals.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Rucak" && a.RESERVATION == "Lunch packet").FirstOrDefault();
             if (cERucak1L != null)
             {
                 var itemLoc2L = "Lanč paket";
                 var itemNum2L = (int)cERucak1L.ADULTS.Value;
                 var itemDesc2L = "Registracija obroka za period " + dtpPocetniDatum.Value.Date.ToString("dd-MM-yyyy") + " do " + dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1).ToString("dd-MM-yyyy");
                 Printing.FiscalMiscReport l6L = new Printing.FiscalMiscReport(itemLoc2L, itemNum2L, itemDesc2L, "");
-                l3.Add(l6L);
+                lunch.Add(l6L);
             }
 
-            var cEVecera = ReportData1.Where(a => a.TYPE == "E" && a.PLACEHOLDER1 == "Vecera").FirstOrDefault();
+            var cEVecera = regularMeals.Where(a => a.TYPE == "E" && a.PLACEHOLDER1 == "Vecera").FirstOrDefault();
             if (cEVecera != null)
             {
                 var itemLoc3 = "Očekivanih gostiju";
                 var itemNum3 = (int)cEVecera.ADULTS.Value;
                 var itemDesc3 = "Registracija obroka za period " + dtpPocetniDatum.Value.Date.ToString("dd-MM-yyyy") + " do " + dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1).ToString("dd-MM-yyyy");
                 Printing.FiscalMiscReport l7 = new Printing.FiscalMiscReport(itemLoc3, itemNum3, itemDesc3, "");
-                l4.Add(l7);
+                dinner.Add(l7);
             }
 
-            var cEVecera1 = ReportData1.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Vecera").FirstOrDefault();
+            var cEVecera1 = regularMeals.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Vecera").FirstOrDefault();
             if (cEVecera1 != null)
             {
                 var itemLoc3V = "Pansionska ishrana";
                 var itemNum3V = (int)cEVecera1.ADULTS.Value;
                 var itemDesc3V = "Registracija obroka za period " + dtpPocetniDatum.Value.Date.ToString("dd-MM-yyyy") + " do " + dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1).ToString("dd-MM-yyyy");
                 Printing.FiscalMiscReport l7V = new Printing.FiscalMiscReport(itemLoc3V, itemNum3V, itemDesc3V, "");
-                l4.Add(l7V);
+                dinner.Add(l7V);
             }
 
-            var cEVecera1P = ReportData2.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Vecera" && a.RESERVATION == "Personal meal").FirstOrDefault();
+            var cEVecera1P = packetAndPersonalMeals.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Vecera" && a.RESERVATION == "Personal meal").FirstOrDefault();
             if (cEVecera1P != null)
             {
                 var itemLoc3P = "Personalna ishrana";
                 var itemNum3P = (int)cEVecera1P.ADULTS.Value;
                 var itemDesc3P = "Registracija obroka za period " + dtpPocetniDatum.Value.Date.ToString("dd-MM-yyyy") + " do " + dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1).ToString("dd-MM-yyyy"); ;
                 Printing.FiscalMiscReport l7P = new Printing.FiscalMiscReport(itemLoc3P, itemNum3P, itemDesc3P, "");
-                l4.Add(l7P);
+                dinner.Add(l7P);
             }
 
-            var cEVecera1L = ReportData2.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Vecera" && a.RESERVATION == "Lunch packet").FirstOrDefault();
+            var cEVecera1L = packetAndPersonalMeals.Where(a => a.TYPE == "U" && a.PLACEHOLDER1 == "Vecera" && a.RESERVATION == "Lunch packet").FirstOrDefault();
             if (cEVecera1L != null)
             {
                 var itemLoc3L = "Lanč paket";
                 var itemNum3L = (int)cEVecera1L.ADULTS.Value;
                 var itemDesc3L = "Registracija obroka za period " + dtpPocetniDatum.Value.Date.ToString("dd-MM-yyyy") + " do " + dtpKrajnjiDatum.Value.Date.AddDays(1).AddSeconds(-1).ToString("dd-MM-yyyy");
                 Printing.FiscalMiscReport l7L = new Printing.FiscalMiscReport(itemLoc3L, itemNum3L, itemDesc3L, "");
-                l4.Add(l7L);
+                dinner.Add(l7L);
             }
 
-            var ReportData4 = context.fiscMisc.Where(a =>
+            var usedMeals = context.fiscMisc.Where(a =>
                  DbFunctions.TruncateTime(a.DATUM) >= dtpPocetniDatum.Value.Date &&
                  DbFunctions.TruncateTime(a.DATUM) <= dtpKrajnjiDatum.Value.Date &&
                  ( type == "*" || (type != "*" && a.PLACEHOLDER3 != null && a.PLACEHOLDER3 == type) ) &&
@@ -190,24 +190,24 @@ namespace eFiscalTray
             ).ToList();
             context.Dispose();
 
-            List<Printing.FiscalMiscReportDaily> l8 = new List<Printing.FiscalMiscReportDaily>();
-            foreach (var item1 in ReportData4.Select(a => a.DATUM.Date).Distinct())
+            List<Printing.FiscalMiscReportDaily> daily = new List<Printing.FiscalMiscReportDaily>();
+            foreach (var day in usedMeals.Select(a => a.DATUM.Date).Distinct())
             {
                 Printing.FiscalMiscReportDaily l5 = new Printing.FiscalMiscReportDaily();
-                l5.Date = item1;
-                l5.Breakfast = (int)ReportData4.Where(a => a.DATUM.Date == item1 && a.PLACEHOLDER1 == "Dorucak").Sum(a => a.ADULTS).Value;
-                l5.Lunch = (int)ReportData4.Where(a => a.DATUM.Date == item1 && a.PLACEHOLDER1 == "Rucak").Sum(a => a.ADULTS).Value;
-                l5.Dinner = (int)ReportData4.Where(a => a.DATUM.Date == item1 && a.PLACEHOLDER1 == "Vecera").Sum(a => a.ADULTS).Value;
-                l8.Add(l5);
+                l5.Date = day;
+                l5.Breakfast = (int)usedMeals.Where(a => a.DATUM.Date == day && a.PLACEHOLDER1 == "Dorucak").Sum(a => a.ADULTS).Value;
+                l5.Lunch = (int)usedMeals.Where(a => a.DATUM.Date == day && a.PLACEHOLDER1 == "Rucak").Sum(a => a.ADULTS).Value;
+                l5.Dinner = (int)usedMeals.Where(a => a.DATUM.Date == day && a.PLACEHOLDER1 == "Vecera").Sum(a => a.ADULTS).Value;
+                daily.Add(l5);
             }
-            l8  = l8.OrderBy(a => a.Date.Date).ToList<Printing.FiscalMiscReportDaily>();
+            daily  = daily.OrderBy(a => a.Date.Date).ToList<Printing.FiscalMiscReportDaily>();
 
-            report.Subreports[0].SetDataSource(l2);
-            report.Subreports[2].SetDataSource(l4);
-            report.Subreports[3].SetDataSource(l3);
-            report.Subreports[1].SetDataSource(l8);
+            report.Subreports[0].SetDataSource(breakfast);
+            report.Subreports[2].SetDataSource(dinner);
+            report.Subreports[3].SetDataSource(lunch);
+            report.Subreports[1].SetDataSource(daily);
 
-            report.SetDataSource(l1);
+            report.SetDataSource(header);
 
             crystalReportViewer1.ReportSource = report;
 

@@ -561,13 +561,13 @@ namespace eFiscalTray
             // all equal to the exempt amount.
             if (taxExempt != 0)
             {
-                var dPD = poreziPl.Porezi.Rows.Add();
-                dPD.SetField(poreziPl.Porezi.IznosColumn, 0);
-                dPD.SetField(poreziPl.Porezi.StopaColumn, "Oslobodjeni promet");
-                dPD.SetField(poreziPl.Porezi.UkupnoColumn, 0);
-                dPD.SetField(poreziPl.Porezi.OsnovicaColumn, taxExempt);
-                dPD.SetField(poreziPl.Porezi.OsnovicaUkupnoColumn, taxExempt);
-                dPD.SetField(poreziPl.Porezi.NetoColumn, taxExempt);
+                var exemptRow = poreziPl.Porezi.Rows.Add();
+                exemptRow.SetField(poreziPl.Porezi.IznosColumn, 0);
+                exemptRow.SetField(poreziPl.Porezi.StopaColumn, "Oslobodjeni promet");
+                exemptRow.SetField(poreziPl.Porezi.UkupnoColumn, 0);
+                exemptRow.SetField(poreziPl.Porezi.OsnovicaColumn, taxExempt);
+                exemptRow.SetField(poreziPl.Porezi.OsnovicaUkupnoColumn, taxExempt);
+                exemptRow.SetField(poreziPl.Porezi.NetoColumn, taxExempt);
             }
             // SUMMARY requests are left out of the amount and tax totals but stay in requests for the
             // per-rate checks and the cash sums.

@@ -93,9 +93,9 @@ namespace eFiscalTray
                 this.cbxEnuSelector.Visible = true;
                 admin = true;
                 List<int?> enuIds = fc.fiscSettings.Where(a => (a.KEY == "SoftCode" && a.VALUE != null && a.VALUE == "cl141rw453")).Select(a => a.ENU).ToList();
-                List<ENU> enush = fc.fiscENU.Where(a => enuIds.Contains(a.ID) && a.DESCR != null && a.HOST != null).ToList();
+                List<ENU> describedEnus = fc.fiscENU.Where(a => enuIds.Contains(a.ID) && a.DESCR != null && a.HOST != null).ToList();
                 // ENUs with a HOST, ordered by ORG, feed the business-unit entries below. Unlike
-                // enush, these do not need a DESCR.
+                // describedEnus, these do not need a DESCR.
                 var enus = fc.fiscENU.Where(a => enuIds.Contains(a.ID) && a.HOST != null).ToList().OrderBy(a => a.ORG);
                 List<Setting> listasettinga = fc.fiscSettings.Where(a => a.KEY == "IssuerTIN").ToList();
                 // Added first so that index 0, selected at the end of the constructor, means all
@@ -103,7 +103,7 @@ namespace eFiscalTray
                 cbxEnuSelector.Items.Add("Svi ENU");
                 // Admins get no print button, whatever report type is chosen.
                 btnStampaj.Visible = false;
-                foreach (ENU enu in enush.OrderBy(a => a.DESCR))
+                foreach (ENU enu in describedEnus.OrderBy(a => a.DESCR))
                 {
 
                     cbxEnuSelector.Items.Add(enu.DESCR + "(" + enu.CODE + ")");
