@@ -24,7 +24,7 @@ namespace eFiscalTray
             // SUBSEQUENT and fall within the chosen days. Only the calendar date is compared. "Svi
             // ENU" shows every device. An org-unit admin sees the unit's devices except codes
             // containing "+". Other users see only their own device.
-            foreach (FiscalRequest fr in db.fiscRequests.Where(a => a.IKOF != null && a.FIC == null && (enuCode == "Svi ENU" || (adminEnu && a.ENUCODE == enuCode) || (adminOrg && a.ORGJEDCODE == enuCode && !a.ENUCODE.Contains("+")) || (!admin && a.ENUCODE == enuCode)) && DbFunctions.TruncateTime((DateTime?)a.DATUM) >= dtpPocetniDatum.Value.Date && DbFunctions.TruncateTime((DateTime?)a.DATUM) <= dtpKrajnjiDatum.Value.Date && a.AMOUNT != 0 && a.SUBSEQUENT == false && !db.fiscRequests.Any(b => b.IKOF == a.IKOF && b.FIC != null)).ToList().Where(x => { return !db.fiscRequests.Any(a => a.INVNO == x.INVNO && a.IKOF == x.IKOF && a.ENUCODE == x.ENUCODE && a.FIC != null); }))
+            foreach (FiscalRequest fr in db.fiscRequests.Where(a => a.IKOF != null && a.FIC == null && (enuCode == "Svi ENU" || (adminEnu && a.ENUCODE == enuCode) || (adminOrg && a.ORGJEDCODE == enuCode && !a.ENUCODE.Contains("+")) || (!admin && a.ENUCODE == enuCode)) && DbFunctions.TruncateTime(a.DATUM) >= dtpPocetniDatum.Value.Date && DbFunctions.TruncateTime(a.DATUM) <= dtpKrajnjiDatum.Value.Date && a.AMOUNT != 0 && a.SUBSEQUENT == false && !db.fiscRequests.Any(b => b.IKOF == a.IKOF && b.FIC != null)).ToList().Where(x => { return !db.fiscRequests.Any(a => a.INVNO == x.INVNO && a.IKOF == x.IKOF && a.ENUCODE == x.ENUCODE && a.FIC != null); }))
             {
                 // Several requests can share one invoice number, IKOF and device. Only the
                 // earliest is kept, so each unconfirmed invoice is listed once. The earliest
@@ -32,10 +32,9 @@ namespace eFiscalTray
                 if (db.fiscRequests.Where(a => a.INVNO == fr.INVNO && a.IKOF == fr.IKOF && a.ENUCODE == fr.ENUCODE).OrderBy(a => a.DATUM).FirstOrDefault().ID == fr.ID)
                 {
 
-                    string zahtjevnef = fr.REQUEST;
                     // REQUEST holds the serialized RegisterInvoiceRequest. Report rows are built
                     // from the XML, not from the table columns.
-                    RegisterInvoiceRequest regza = (RegisterInvoiceRequest)deserializer.Deserialize(new StringReader(zahtjevnef));
+                    RegisterInvoiceRequest regza = (RegisterInvoiceRequest)deserializer.Deserialize(new StringReader(fr.REQUEST));
                     regzahtjevi.Add(regza);
                 }
             }
@@ -74,10 +73,9 @@ namespace eFiscalTray
 
             // Uses the same rights and date filter as the unconfirmed report. Every matching
             // corrective request is listed, without collapsing repeats of one invoice.
-            foreach (FiscalRequest fr in db.fiscRequests.Where(a => a.INVTYPE == "CORRECTIVE" && DbFunctions.TruncateTime((DateTime?)a.DATUM) >= dtpPocetniDatum.Value.Date && DbFunctions.TruncateTime((DateTime?)a.DATUM) <= dtpKrajnjiDatum.Value.Date && a.SUBSEQUENT == false && (enuCode == "Svi ENU" || (adminEnu && a.ENUCODE == enuCode) || (adminOrg && a.ORGJEDCODE == enuCode && !a.ENUCODE.Contains("+")) || (!admin && a.ENUCODE == enuCode))).ToList())
+            foreach (FiscalRequest fr in db.fiscRequests.Where(a => a.INVTYPE == "CORRECTIVE" && DbFunctions.TruncateTime(a.DATUM) >= dtpPocetniDatum.Value.Date && DbFunctions.TruncateTime(a.DATUM) <= dtpKrajnjiDatum.Value.Date && a.SUBSEQUENT == false && (enuCode == "Svi ENU" || (adminEnu && a.ENUCODE == enuCode) || (adminOrg && a.ORGJEDCODE == enuCode && !a.ENUCODE.Contains("+")) || (!admin && a.ENUCODE == enuCode))).ToList())
             {
-                string zahtjevnef = fr.REQUEST;
-                RegisterInvoiceRequest regza = (RegisterInvoiceRequest)deserializer.Deserialize(new StringReader(zahtjevnef));
+                RegisterInvoiceRequest regza = (RegisterInvoiceRequest)deserializer.Deserialize(new StringReader(fr.REQUEST));
                 regzahtjevi.Add(regza);
             }
 

@@ -29,7 +29,7 @@ namespace eFiscalTray
 
             // Only fiscalised (IKOF set), non-subsequent, non-summary requests with a nonzero
             // amount are kept. Time is truncated so that both range ends count as whole days.
-            var fiscRequests = fc.fiscRequests.Where(x => x.AMOUNT != (0) && x.IKOF != null && x.SUBSEQUENT == false && x.INVTYPE != "SUMMARY" && (enuCode == "Svi ENU" || (adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode && !x.ENUCODE.Contains("+")) || (!admin && x.ENUCODE == enuCode)) && DbFunctions.TruncateTime((DateTime?)x.DATUM_RACUNA) >= this.dtpPocetniDatum.Value.Date && DbFunctions.TruncateTime((DateTime?)x.DATUM_RACUNA) <= this.dtpKrajnjiDatum.Value.Date).ToList();
+            var fiscRequests = fc.fiscRequests.Where(x => x.AMOUNT != 0 && x.IKOF != null && x.SUBSEQUENT == false && x.INVTYPE != "SUMMARY" && (enuCode == "Svi ENU" || (adminEnu && x.ENUCODE == enuCode) || (adminOrg && x.ORGJEDCODE == enuCode && !x.ENUCODE.Contains("+")) || (!admin && x.ENUCODE == enuCode)) && DbFunctions.TruncateTime(x.DATUM_RACUNA) >= this.dtpPocetniDatum.Value.Date && DbFunctions.TruncateTime(x.DATUM_RACUNA) <= this.dtpKrajnjiDatum.Value.Date).ToList();
 
             // Grouping happens in memory after deserialization, because the item data exists only
             // inside the XML. If one REQUEST fails to deserialize, the whole report fails.
@@ -45,8 +45,8 @@ namespace eFiscalTray
                 C = b.C,
                 Q = b.Q,
                 VR = b.VR,
-                UPA = (decimal?)b.UPA,
-                R = (decimal)b.R
+                UPA = b.UPA,
+                R = b.R
             })
             .ToList())
             .ToList()

@@ -243,14 +243,14 @@ namespace eFiscalTray
                             {
                                 // Taxes are bucketed by exact rate: A is 21, B is 7, C is 0 and D
                                 // is 15. Amounts at any other rate land in no bucket.
-                                r.TAX_A = ri.Invoice.SameTaxes.Where(a => a.VATRate == Decimal.Parse("21")).Select(a => a.VATAmt).DefaultIfEmpty(Decimal.Zero).Sum();
-                                r.TAX_B = ri.Invoice.SameTaxes.Where(a => a.VATRate == Decimal.Parse("7")).Select(a => a.VATAmt).DefaultIfEmpty(Decimal.Zero).Sum();
-                                r.TAX_C = ri.Invoice.SameTaxes.Where(a => a.VATRate == Decimal.Parse("0")).Select(a => a.VATAmt).DefaultIfEmpty(Decimal.Zero).Sum();
-                                r.TAX_D = ri.Invoice.SameTaxes.Where(a => a.VATRate == Decimal.Parse("15")).Select(a => a.VATAmt).DefaultIfEmpty(Decimal.Zero).Sum();
-                                r.TAX_A_BASE = ri.Invoice.SameTaxes.Where(a => a.VATRate == Decimal.Parse("21")).Select(a => a.PriceBefVAT).DefaultIfEmpty(Decimal.Zero).Sum();
-                                r.TAX_B_BASE = ri.Invoice.SameTaxes.Where(a => a.VATRate == Decimal.Parse("7")).Select(a => a.PriceBefVAT).DefaultIfEmpty(Decimal.Zero).Sum();
-                                r.TAX_C_BASE = ri.Invoice.SameTaxes.Where(a => a.VATRate == Decimal.Parse("0")).Select(a => a.PriceBefVAT).DefaultIfEmpty(Decimal.Zero).Sum();
-                                r.TAX_D_BASE = ri.Invoice.SameTaxes.Where(a => a.VATRate == Decimal.Parse("15")).Select(a => a.PriceBefVAT).DefaultIfEmpty(Decimal.Zero).Sum();
+                                r.TAX_A = ri.Invoice.SameTaxes.Where(a => a.VATRate == 21).Select(a => a.VATAmt).DefaultIfEmpty(Decimal.Zero).Sum();
+                                r.TAX_B = ri.Invoice.SameTaxes.Where(a => a.VATRate == 7).Select(a => a.VATAmt).DefaultIfEmpty(Decimal.Zero).Sum();
+                                r.TAX_C = ri.Invoice.SameTaxes.Where(a => a.VATRate == 0).Select(a => a.VATAmt).DefaultIfEmpty(Decimal.Zero).Sum();
+                                r.TAX_D = ri.Invoice.SameTaxes.Where(a => a.VATRate == 15).Select(a => a.VATAmt).DefaultIfEmpty(Decimal.Zero).Sum();
+                                r.TAX_A_BASE = ri.Invoice.SameTaxes.Where(a => a.VATRate == 21).Select(a => a.PriceBefVAT).DefaultIfEmpty(Decimal.Zero).Sum();
+                                r.TAX_B_BASE = ri.Invoice.SameTaxes.Where(a => a.VATRate == 7).Select(a => a.PriceBefVAT).DefaultIfEmpty(Decimal.Zero).Sum();
+                                r.TAX_C_BASE = ri.Invoice.SameTaxes.Where(a => a.VATRate == 0).Select(a => a.PriceBefVAT).DefaultIfEmpty(Decimal.Zero).Sum();
+                                r.TAX_D_BASE = ri.Invoice.SameTaxes.Where(a => a.VATRate == 15).Select(a => a.PriceBefVAT).DefaultIfEmpty(Decimal.Zero).Sum();
                             }
 
                             // The whole total counts as exempt when the buyer has a tax ID or the
