@@ -240,13 +240,13 @@ namespace eFiscalTray
             // off any room.
             foreach (FiscalMisc guest in periodGuests.Where(a=>a.ROOMNO != null && a.ROOMNO != "Manual"))
             {
-                var tmpGuest = guests.Where(a => a.ROOM_NO == guest.ROOMNO).FirstOrDefault();
-                if (tmpGuest != null)
+                var roomGuest = guests.Where(a => a.ROOM_NO == guest.ROOMNO).FirstOrDefault();
+                if (roomGuest != null)
                 {
                     // Every registration for the room is subtracted, including lunch packets and
                     // personal meals entered with that room number. Example: allowance 3,
                     // registrations of 2 and 1 leave 0.
-                    tmpGuest.ADULTS = tmpGuest.ADULTS - (int) ((guest.ADULTS + guest.KIDS1318 + guest.KIDS312));
+                    roomGuest.ADULTS = roomGuest.ADULTS - (int) ((guest.ADULTS + guest.KIDS1318 + guest.KIDS312));
                 }
             }
 
@@ -325,8 +325,8 @@ namespace eFiscalTray
                 var path = "Meals/";
                 // A missing or unreadable file throws here and is ignored below, leaving only the
                 // queried guests.
-                var tmpGuests = JsonConvert.DeserializeObject<List<MealPlan>>(File.ReadAllText(path + DateTime.Now.Date.ToString("yyyyMMdd") + period + ".txt")).Where(a=> !guests.Select(b=>b.CONFIRMATION_NO).Contains(a.CONFIRMATION_NO)).ToList();
-                foreach (MealPlan newGuest in tmpGuests)
+                var savedGuests = JsonConvert.DeserializeObject<List<MealPlan>>(File.ReadAllText(path + DateTime.Now.Date.ToString("yyyyMMdd") + period + ".txt")).Where(a=> !guests.Select(b=>b.CONFIRMATION_NO).Contains(a.CONFIRMATION_NO)).ToList();
+                foreach (MealPlan newGuest in savedGuests)
                 {
                     guests.Add(newGuest);
                 }
@@ -396,10 +396,10 @@ namespace eFiscalTray
 
             foreach (FiscalMisc guest in periodGuests.Where(a => a.ROOMNO != null && a.ROOMNO != "Manual"))
             {
-                var tmpGuest = guests.Where(a => a.ROOM_NO == guest.ROOMNO).FirstOrDefault();
-                if (tmpGuest != null)
+                var roomGuest = guests.Where(a => a.ROOM_NO == guest.ROOMNO).FirstOrDefault();
+                if (roomGuest != null)
                 {
-                    tmpGuest.ADULTS = tmpGuest.ADULTS - (int)(guest.ADULTS + guest.KIDS1318 + guest.KIDS312);
+                    roomGuest.ADULTS = roomGuest.ADULTS - (int)(guest.ADULTS + guest.KIDS1318 + guest.KIDS312);
                 }
             }
 
@@ -549,10 +549,10 @@ namespace eFiscalTray
 
             List<FiscalMisc> currentGuest = fc.fiscMisc.Where(a => a.ROOMNO == roomNo && a.PLACEHOLDER1 == period && DbFunctions.TruncateTime(a.DATUM) == today).ToList();
             mealsLeftAdults = guests.Where(a => a.ROOM_NO == roomNo).Sum(a => a.ADULTS + a.CH1218);
-            decimal? test1 = currentGuest.Sum(a => a.ADULTS);
+            decimal? registeredAdults = currentGuest.Sum(a => a.ADULTS);
             mealsLeftKids = guests.Where(a => a.ROOM_NO == roomNo).Sum(a => a.CH_212);
-            decimal? test3 = currentGuest.Sum(a => a.KIDS312);
-            if (adults <= (mealsLeftAdults - test1) && kids <= (mealsLeftKids - test3))
+            decimal? registeredKids = currentGuest.Sum(a => a.KIDS312);
+            if (adults <= (mealsLeftAdults - registeredAdults) && kids <= (mealsLeftKids - registeredKids))
             {
                 return "OK";
             }
@@ -569,7 +569,7 @@ namespace eFiscalTray
         /// Children are not counted separately. "Manual" always passes. The room must be in guests:
         /// txtObrok_TextChanged has already returned for rooms that are not found.
         /// </summary>
-        private string MealsLeftProMaxUltra(string roomNo, decimal adults, decimal kids)
+        private string MealsLeftInAllowance(string roomNo, decimal adults, decimal kids)
         {
             if(roomNo == "Manual")
             {
@@ -722,7 +722,7 @@ namespace eFiscalTray
                         {
                             // The room must match a remaining guest exactly after trimming. A
                             // missing room throws here and the entry is rejected.
-                            meal.RESERVATION = guests.Where(a => a.ROOM_NO.Trim() == txtSoba.Text.ToString()).FirstOrDefault().GUEST_NAME;
+                            meal.RESERVATION = guests.Where(a => a.ROOM_NO.Trim() == txtSoba.Text).FirstOrDefault().GUEST_NAME;
                         }
                         catch (Exception ex)
                         {
@@ -786,7 +786,7 @@ namespace eFiscalTray
                     {
                         try
                         {
-                            string message = MealsLeftProMaxUltra(meal.ROOMNO, meal.ADULTS.Value, meal.KIDS312.Value);
+                            string message = MealsLeftInAllowance(meal.ROOMNO, meal.ADULTS.Value, meal.KIDS312.Value);
                             // When the allowance check fails, error is true, so the finally block
                             // skips the local updates.
                             if (message != "OK")
