@@ -102,13 +102,13 @@ namespace eFiscalTray
                 datarow.Cells[2].Value = op.KOD_OPERATORA;
                 datarow.Cells[3].Value = op.SIFRA_SLUZBENIKA;
                 datarow.Cells[4].Value = op.IME_I_PREZIME;
-                DataGridViewButtonCell b1 = new DataGridViewButtonCell();
-                b1.Value = "Izmijeni";
-                datarow.Cells[5].Value = b1.Value;
+                DataGridViewButtonCell editButton = new DataGridViewButtonCell();
+                editButton.Value = "Izmijeni";
+                datarow.Cells[5].Value = editButton.Value;
 
-                DataGridViewButtonCell b2 = new DataGridViewButtonCell();
-                b2.Value = "Obriši";
-                datarow.Cells[6].Value = b2.Value;
+                DataGridViewButtonCell deleteButton = new DataGridViewButtonCell();
+                deleteButton.Value = "Obriši";
+                datarow.Cells[6].Value = deleteButton.Value;
                 this.dataGridView1.Rows.Add(datarow);
 
 

@@ -23,7 +23,7 @@ namespace eFiscalTray
         public string message = "";
 
 
-        public QUASANIXPayment(decimal a)
+        public QUASANIXPayment(decimal amount)
         {
 
             InitializeComponent();
@@ -32,7 +32,7 @@ namespace eFiscalTray
             ControlBox = false;
             cbx_person.Checked = false;
             // The amount is only displayed here and is not stored.
-            lbl_amount.Text = "Iznos: " + a.ToString();         
+            lbl_amount.Text = "Iznos: " + amount.ToString();         
         }
 
         private void btn_cash_Click(object sender, EventArgs e)

@@ -42,29 +42,29 @@ namespace eFiscalTray
                 return;
             }
 
-            decimal x = decimal.Parse(txtIznos.Text, App.ci);
+            decimal amount = decimal.Parse(txtIznos.Text, App.ci);
             decimal stanjeKase = _stanjeKase.UkupnoStanje();
 
             // The same request object is sent by both the withdrawal branch and the deposit
             // branch.
-            var cash = Opera.CashDeposit(x, _type, depositDate.Value);
+            var cash = Opera.CashDeposit(amount, _type, depositDate.Value);
 
             if(_type == CashDepositOperationSType.WITHDRAW)
             {
                 // An amount equal to the balance is allowed. For example, a balance of 100 permits
                 // a withdrawal of 100.
-                if (x <= stanjeKase)
-                    checkRequest(cash);
+                if (amount <= stanjeKase)
+                    SendCashDeposit(cash);
                 else
                     MessageBox.Show(this, "Nema dovoljno novca u kasi.", "Greška", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             else
             {
-                var items = _db.fiscRequests;
+                var requests = _db.fiscRequests;
                  
                 // A deposit is accepted only while this device (ENUCODE equal to App.code) has no
                 // fiscalized cash receipt (FIC set, NONCASH 0) for that day.
-                if (!items.Any(a => a.ENUCODE == App.code &&
+                if (!requests.Any(a => a.ENUCODE == App.code &&
                     a.FIC != null &&
                     a.NONCASH == 0 &&
                     DbFunctions.TruncateTime(a.DATUM_RACUNA) == depositDate.Value.Date))
@@ -75,19 +75,19 @@ namespace eFiscalTray
                         // one entered counts, so a repeat needs confirmation.
                         DialogResult result = MessageBox.Show("Depozit je već unesen za ovaj dan. \nDepoziti se ne sabiraju već će biti važeći onaj što je unesen poslednji. \nDa li želite da unesete novi depozit?", "Depozit je već unesen.", MessageBoxButtons.YesNo);
                         if (result == DialogResult.Yes)
-                            checkRequest(cash);
+                            SendCashDeposit(cash);
                         else
                             return;
                     }
                     else
-                        checkRequest(cash);
+                        SendCashDeposit(cash);
                 }
                 else
                     MessageBox.Show(this, "Depozit je već unesen.", "Greška", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
-        private void checkRequest(RegisterCashDepositRequest cash)
+        private void SendCashDeposit(RegisterCashDepositRequest cash)
         {
             var response = FiscalMethods.RegisterCashDeposit(cash);
             if (response.Success)
