@@ -16,9 +16,9 @@ namespace eFiscalTray.Controls
             // FiscalContext is created with both flags false, and one instance is kept for the
             // life of this control.
             db = new FiscalContext(false, false);
-            var appSettings = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None).AppSettings.Settings["ENU"];
+            var enuSetting = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None).AppSettings.Settings["ENU"];
             // The ENU app setting must exist and hold an integer, or this constructor throws.
-            this.enu_id = int.Parse(appSettings.Value);
+            this.enu_id = int.Parse(enuSetting.Value);
         }
 
         private void txtAddress_Leave(object sender, EventArgs e)

@@ -26,14 +26,14 @@ namespace eFiscalTray.Controls
             if (db.fiscMisc.Any(a => a.TYPE == "HOTELCODE"))
             {
                 this.cbxHotelCode.Visible = true;
-                var meals = new List<string>();
+                var hotels = new List<string>();
                 // Items are ordered by MEALS and show PLACEHOLDER2, while the saved code is
                 // matched against PLACEHOLDER1.
-                foreach (var element in db.fiscMisc.Where(a => a.TYPE == "HOTELCODE").OrderBy(a => a.MEALS))
+                foreach (var hotel in db.fiscMisc.Where(a => a.TYPE == "HOTELCODE").OrderBy(a => a.MEALS))
                 {
-                    meals.Add(element.PLACEHOLDER2);
+                    hotels.Add(hotel.PLACEHOLDER2);
                 }
-                this.cbxHotelCode.Items.AddRange(meals.ToArray());
+                this.cbxHotelCode.Items.AddRange(hotels.ToArray());
             }
             else
             {
