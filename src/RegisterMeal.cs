@@ -569,7 +569,7 @@ namespace eFiscalTray
         /// Children are not counted separately. "Manual" always passes. The room must be in guests:
         /// txtObrok_TextChanged has already returned for rooms that are not found.
         /// </summary>
-        private string MealsLeftInAllowance(string roomNo, decimal adults, decimal kids)
+        private string MealsLeftProMaxUltra(string roomNo, decimal adults, decimal kids)
         {
             if(roomNo == "Manual")
             {
@@ -786,7 +786,7 @@ namespace eFiscalTray
                     {
                         try
                         {
-                            string message = MealsLeftInAllowance(meal.ROOMNO, meal.ADULTS.Value, meal.KIDS312.Value);
+                            string message = MealsLeftProMaxUltra(meal.ROOMNO, meal.ADULTS.Value, meal.KIDS312.Value);
                             // When the allowance check fails, error is true, so the finally block
                             // skips the local updates.
                             if (message != "OK")

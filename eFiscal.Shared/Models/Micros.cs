@@ -257,7 +257,7 @@ namespace eFiscal.Shared.Models
         /// The item lines of one stored request in two segments: those fiscalized on its invoice
         /// (INVNO = the request's invoice number) and the voided ones (100 % rebate, INVNO null).
         /// </summary>
-        public static IEnumerable<IEnumerable<buff>> Desegment2(FiscalRequest order)
+        public static IEnumerable<IEnumerable<buff>> Desegment(FiscalRequest order)
         {
             var lines = MutualMethods.DeserializeRequest(order).Invoice.Items ?? new InvoiceItemType[0];
             Func<InvoiceItemType, int?, buff> line = (i, invNo) => new buff { INVNO = invNo, C = i.C, N = i.N, R = i.R, VR = i.VR, UPA = i.UPA, UPB = i.UPB, PA = i.PA, Q = i.Q, RABAT = order.RABAT };

@@ -125,7 +125,7 @@ namespace eFiscalTray.Fiscalization
                 App.Log("CalculateOrder() data", receipt.MICROS_ID);
             // Flattens the item segments of all requests and sums Q per identical line. INVNO null
             // marks voided lines; a non-null INVNO marks the invoice a line was fiscalized on.
-            var data = requests.Select(d => Micros.Desegment2(d)).SelectMany(_ => _).SelectMany(_ => _).ToList()
+            var data = requests.Select(d => Micros.Desegment(d)).SelectMany(_ => _).SelectMany(_ => _).ToList()
                 .GroupBy(o => new { o.C, o.RABAT, o.N, o.INVNO, o.UPA, o.UPB, o.R, o.PA, o.VR, o.vrsta }).Select(o => new buff { vrsta = o.Key.vrsta, R = o.Key.R, PA = o.Key.PA, INVNO = o.Key.INVNO, Q = o.Sum(s => s.Q), RABAT = o.Key.RABAT, UPA = o.Key.UPA, UPB = o.Key.UPB, C = o.Key.C, N = o.Key.N, VR = o.Key.VR }).ToList();
 
             if (App.logging)
